@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Jalriren.Core {
+	public class BattleAuto : SavableSingleton<BattleAuto> {
+		public bool is_auto = false;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Jalriren.Core {
+	public class BattleSpeed : SavableSingleton<BattleSpeed> {
+		public bool is_speedx2 = false;
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using System;
+
+using Jalriren.Login;
+using Jalriren.Request;
+using Jalriren.Util;
+
+namespace Jalriren.VO
+{
+    [Serializable]
+    public class EmblemProductItemMasterVO
+    {
+        public ItemVO itemVO;
+    } // end of class
+} // end of namespace

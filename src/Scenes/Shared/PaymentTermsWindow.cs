@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Jalriren.Core;
+using Jalriren.SceneController;
+
+namespace Scenes.Shared
+{
+/// <summary>
+/// Static terms page; closing it destroys its object.
+/// </summary>
+public class PaymentTermsWindow : WindowBase {
+
+		public void OnClickCancelButton ()
+		{
+				AnimationClose ();
+		}
+
+		protected override void Dispose ()
+		{
+				base.Dispose ();
+				Destroy (gameObject);
+		}
+
+}
+}

@@ -1,0 +1,126 @@
+// The stand-in's blank placeholders (not a Unity type). The game's scenes and prefabs are not
+// here, so a serialized reference that nothing set gets a blank object of its type before Awake,
+// as a loaded scene would have set it: a child object for a scene part, a sleeping prefab asset
+// for a field named as a prefab, a blank asset for a sprite, texture, material or clip.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.StandIn
+{
+    static class Placeholders
+    {
+        const int MaxDepth = 4;
+        [ThreadStatic] static int _depth;
+
+        static bool IsEngineType(Type t) { return t.Assembly == typeof(Object).Assembly; }
+
+        /// <summary>Whether a placeholder object may answer GetComponent(type) with a blank one.</summary>
+        internal static bool CanMake(Type type)
+        {
+            return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface
+                && type != typeof(Transform) && type != typeof(RectTransform);
+        }
+
+        internal static GameObject Child(string name, Transform parent)
+        {
+            var go = new GameObject(name, false);
+            go.placeholder = true;
+            go.transform.AttachTo(parent);
+            return go;
+        }
+
+        static bool IsPrefabName(string fieldName)
+        {
+            return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        static string ObjectName(string fieldName)
+        {
+            var n = fieldName.TrimStart('_');
+            if (n.StartsWith("<")) n = n.Substring(1, n.IndexOf('>') - 1);
+            return n;
+        }
+
+        /// <summary>Gives the serialized fields of a new component that nothing set a blank value.</summary>
+        internal static void Fill(Component owner)
+        {
+            if (IsEngineType(owner.GetType())) return;
+            if (_depth > MaxDepth) return;
+            _depth++;
+            try
+            {
+                FillObject(owner, owner, 0);
+            }
+            finally
+            {
+                _depth--;
+            }
+        }
+
+        static void FillObject(object target, Component owner, int nesting)
+        {
+            foreach (var f in Cloner.SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null) continue;
+                var value = Make(f.FieldType, ObjectName(f.Name), owner, nesting);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        static object Make(Type type, string name, Component owner, int nesting)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (typeof(Object).IsAssignableFrom(type)) return MakeObject(type, name, owner);
+            if (type.IsValueType || nesting > 3) return null;
+            var plain = Activator.CreateInstance(type, true);
+            FillObject(plain, owner, nesting + 1);
+            return plain;
+        }
+
+        static Object MakeObject(Type type, string name, Component owner)
+        {
+            if (type.IsAbstract || type.IsInterface) return null;
+            if (type == typeof(GameObject)) return MakeGameObject(name, owner);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (!IsEngineType(type))
+                {
+                    // A reference to a controller above this object is most likely that controller.
+                    var above = owner.transform.parent;
+                    while (above != null)
+                    {
+                        var c = above.gameObject.components.Find(x => type.IsInstanceOfType(x));
+                        if (c != null) return c;
+                        above = above.parent;
+                    }
+                }
+                var go = MakeGameObject(name, owner);
+                if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
+                return go.AddComponent(type);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        /// <summary>A blank prefab asset (what a bundle or a prefab field holds).</summary>
+        internal static GameObject Prefab(string name)
+        {
+            var prefab = new GameObject(name, false);
+            prefab.placeholder = true;
+            prefab.prefabAsset = true;
+            return prefab;
+        }
+
+        static GameObject MakeGameObject(string name, Component owner)
+        {
+            if (IsPrefabName(name)) return Prefab(name);
+            return Child(name, owner.transform);
+        }
+    }
+}

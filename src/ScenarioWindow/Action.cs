@@ -1,8 +1,6 @@
-using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace ScenarioWindow
 {

@@ -78,6 +78,12 @@ namespace UnityEngine
     /// <summary>A downloaded bundle: what it holds is a blank placeholder of the asked type.</summary>
     public class AssetBundle : Object
     {
+        /// <summary>A bundle from downloaded bytes (the stand-in reads none of them; crc is not checked).</summary>
+        public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
+        {
+            return binary == null ? null : new AssetBundle();
+        }
+
         public AssetBundleRequest LoadAssetAsync(string name)
         {
             return LoadAssetAsync(name, typeof(Object));

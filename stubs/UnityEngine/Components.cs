@@ -25,6 +25,42 @@ namespace UnityEngine
         {
             return new Vector3(position.x / Screen.width + 0.5f, position.y / Screen.height + 0.5f, position.z);
         }
+        /// <summary>No lens here: an orthographic view along the camera's facing, one world unit to a pixel, centred on the screen.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            return new Vector3(local.x + Screen.width / 2f, local.y + Screen.height / 2f, local.z);
+        }
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var rotation = transform.rotation;
+            var origin = transform.position + rotation * new Vector3(position.x - Screen.width / 2f, position.y - Screen.height / 2f, 0f);
+            return new Ray(origin, rotation * Vector3.forward);
+        }
+    }
+
+    public struct Ray
+    {
+        Vector3 _direction;
+        public Vector3 origin;
+        public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
+        public Vector3 GetPoint(float distance) { return origin + _direction * distance; }
+    }
+
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float a = Vector3.Dot(ray.direction, normal);
+            float num = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Math.Abs(a) < 1e-6f) { enter = 0f; return false; }
+            enter = num / a;
+            return enter > 0f;
+        }
     }
 
     public sealed class Canvas : Behaviour
@@ -99,6 +135,8 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public int priority { get; set; } = 128;
         public bool loop { get; set; }
+        public float time { get; set; }
+        public int timeSamples { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }

@@ -1,6 +1,5 @@
 using System;
 using Jalriren.Core.AssetBundle;
-using Jalriren.SE;
 using Jalriren.SwfMovieClip;
 using Jalriren.Util;
 using UnityEngine;

@@ -5,22 +5,17 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using UniLinq;
-using AsmdefOutput;
-using HR325.ObservableList;
 using UniRx;
 using Jalriren.Core;
 using Jalriren.Core.AssetBundle;
 using Jalriren.LocalDebug;
 using Jalriren.SceneController;
 using Jalriren.VO;
-using DG.Tweening;
 using Jalriren.Util;
 using Scenes.Shared;
 using RSG;
 using RSG.Utils;
 using Jalriren.Battle;
-using Spine.Unity;
-using Spine;
 
 namespace Jalriren.Core {
     /// <summary>
@@ -160,8 +155,8 @@ namespace Jalriren.Core {
         /// <summary>
         /// Searches the hierarchy under App each call; throws if no "WebViewManager" child exists.
         /// </summary>
-        public static Scenes.Shared.WebViewManager webView {
-            get { return Instance.FindDeep("WebViewManager").GetComponent< Scenes.Shared.WebViewManager>(); }
+        public static Shared.WebViewManager webView {
+            get { return Instance.FindDeep("WebViewManager").GetComponent< Shared.WebViewManager>(); }
         }
 
         private void Start() {
@@ -323,7 +318,7 @@ namespace Jalriren.Core {
             var promise = new Promise<int>();
             // Only success is handled; if login fails this promise never settles and the chain
             // stalls.
-            proxy.userProxy.DebugLogin(user_id, onSuccess:delegate {
+            proxy.userProxy.DebugLogin(user_id, callback: delegate {
                 Utils.Log ("ログイン 成功\n", Utils.LogLevel.INFO);
                 GameInit(promise);
             });
@@ -333,7 +328,7 @@ namespace Jalriren.Core {
         private Promise<int> UuidLogin()
         {
             var promise = new Promise<int>();
-            proxy.userProxy.Login(onSuccess: delegate {
+            proxy.userProxy.Login(callback: delegate {
                 Utils.Log ("ログイン 成功\n", Utils.LogLevel.INFO);
                 GameInit(promise);
             });
@@ -360,7 +355,7 @@ namespace Jalriren.Core {
         private Promise<int> LoadSelfPlayer(int i)
         {
             var promise = new Promise<int>();
-            proxy.playerProxy.LoadSelf(onSuccess: delegate {
+            proxy.playerProxy.LoadSelf(callback: delegate {
                 Utils.Log ("プレイヤー情報読み込み\n", Utils.LogLevel.INFO);
                 promise.Resolve(i);
             });
@@ -373,7 +368,7 @@ namespace Jalriren.Core {
         private Promise<int> LoadSelfUnits(int i)
         {
             var promise = new Promise<int> ();
-            proxy.unitProxy.LoadSelfUnits (onSuccess: delegate {
+            proxy.unitProxy.LoadSelfUnits (callback: delegate {
                 Utils.Log ("自ユニット情報読み込み\n", Utils.LogLevel.INFO);
                 promise.Resolve (1);
             });
@@ -384,7 +379,7 @@ namespace Jalriren.Core {
         private Promise<int> LoadInventory(int i)
         {
             var promise = new Promise<int> ();
-            proxy.inventoryProxy.LoadInventory (onSuccess: delegate {
+            proxy.inventoryProxy.LoadInventory (callback: delegate {
                 Utils.Log ("所持アイテム情報読み込み\n", Utils.LogLevel.INFO);
                 promise.Resolve (1);
             });
@@ -416,7 +411,7 @@ namespace Jalriren.Core {
                         promise.Resolve(i);
                         return promise;
                     }
-                    proxy.gameProxy.Masters(onSuccess: delegate {
+                    proxy.gameProxy.Masters(callback: delegate {
                         promise.Resolve(i);
                         _isLoadedMasters = true;
                     });
@@ -528,7 +523,7 @@ namespace Jalriren.Core {
 
         public void DisableMenuCamera()
         {
-            var menuCam = FindDeep("MenuCamera");
+            var menuCam = this.FindDeep("MenuCamera");
 
             menuCam.SetActive(false);
         }

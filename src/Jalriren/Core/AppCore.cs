@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UniLinq;
-using AsmdefOutput;
-using HR325.ObservableList;
 using UniRx;
 using Scenes.Guild;
 using Jalriren.Battle;

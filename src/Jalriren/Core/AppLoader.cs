@@ -335,7 +335,7 @@ namespace Jalriren.Core
                     var stream = DecryptCBC(ServerConfig.Instance.assetsVersion, cByte);
                     System.IO.MemoryStream outStream = new System.IO.MemoryStream();
                     string ret;
-                    using (var zipStream = new Unity.IO.Compression.GZipStream(stream, Unity.IO.Compression.CompressionMode.Decompress))
+                    using (var zipStream = new System.IO.Compression.GZipStream(stream, System.IO.Compression.CompressionMode.Decompress))
                     {
                         try
                         {

@@ -13,7 +13,6 @@ using UniRx.Triggers;
 using Jalriren.Util;
 using Jalriren.VO;
 using Scenes.Shared;
-using Scenes.SupportUnitView;
 
 namespace Jalriren.Core
 {

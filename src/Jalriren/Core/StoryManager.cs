@@ -7,8 +7,7 @@ using Jalriren.VO;
 using System.Linq;
 using Jalriren.UI;
 using System.Collections.Generic;
-using DG.Tweening;
-using Jalriren.UI.Tutorial;
+using Jalriren.Core.AssetBundle;
 using Jalriren.UI.Story;
 
 namespace Jalriren.Core

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.Core;
-using P31RestKit;
 using System.Reflection;
-using WebSocketSharp;
 
 namespace Jalriren.LocalDebug
 {
@@ -26,7 +24,7 @@ namespace Jalriren.LocalDebug
             _app = App.Instance;
             // The flag is read by reflection, so renaming the field on App breaks this lookup.
             _field = App.Instance.GetType().
-                GetField("fayeProxyCreated",BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                GetField("_fayeProxyCreated",BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
             _canvasGroup = GameObject.Find("ButtonGroup").GetComponentInChildren<CanvasGroup>();
             _inputField = GameObject.Find("InputField").GetComponent<InputField>();
             _ipaddrInputField = GameObject.Find("IpAddrInputField").GetComponent<InputField>();

@@ -1,4 +1,3 @@
-using P31RestKit;
 using Jalriren.SceneController;
 using Scenes.Shared;
 using UnityEngine;

@@ -1,10 +1,8 @@
 using Jalriren.Battle;
 using Jalriren.Core;
-using Jalriren.GameData;
 using Jalriren.Util;
 using Jalriren.VO;
 using LitJson;
-using P31RestKit;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

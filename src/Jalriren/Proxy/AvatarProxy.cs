@@ -4,8 +4,6 @@ using Jalriren.Core;
 using Jalriren.VO;
 using Jalriren.Util;
 
-using P31RestKit;
-using P31;
 
 
 namespace Jalriren.Proxy {

@@ -6,8 +6,6 @@ using Jalriren.Core;
 using System.Linq;
 
 using Jalriren.Util;
-using DG.Tweening;
-using Account;
 using Scenes.Event;
 
 namespace Jalriren.Proxy

@@ -35,7 +35,7 @@ namespace Jalriren.Proxy{
                 // The callback always receives the shared list, so any changes the caller makes
                 // are what Save later posts.
                 callback(App.core.gardenObjectVOs, ap);
-            }, null, null, showLoading: true, showConnecting: true, showTips: showTips);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: showTips);
         }
 
         public void Save(Action callback, Boolean showTips = false){
@@ -43,7 +43,7 @@ namespace Jalriren.Proxy{
             data["garden_objects"] = BuildGardenObjectVOsParams().ToJsonData();
             loader.PostJSON("/api/gardens.json", data, json => {
                 callback();
-            }, showLoading: true, showConnecting: true, showTips: showTips);
+            }, isShowModal: true, isShowImage: true, showTips: showTips);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/gardens/receive_garden_ap.json", null, json => {
                 App.core.playerVO.ap = (int)json["ap"];
                 callback();
-            }, showLoading: false, showConnecting: true, showTips: false);
+            }, isShowModal: false, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Jalriren.Proxy{
                 if (callback != null){
                     callback(vos, units, playerVOBase);
                 }
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>

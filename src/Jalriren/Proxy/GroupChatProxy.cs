@@ -20,7 +20,7 @@ namespace Jalriren.Proxy{
             data["name"] = group_chat_name;
             loader.PostJSON("/api/group_chats.json", data, json => {
                 callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Jalriren.Proxy{
             loader.GetJSON("/api/group_chats/owner_or_sub_leader_group_chats.json", null, json => {
                 List<GroupChatVO> vos = BuildGroupChatVOs(json);
                 callback(vos);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Load(Action<List<GroupChatVO>> callback){
@@ -41,7 +41,7 @@ namespace Jalriren.Proxy{
                 // App.core.currentGroupChatVOs and see the new list.
                 App.core.currentGroupChatVOs = vos;
                 callback(vos);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Invite(int group_chat_id, int player_id, Action callback){
@@ -50,7 +50,7 @@ namespace Jalriren.Proxy{
             data["player_id"] = (JsonData)player_id;
             loader.PostJSON("/api/group_chats/invite.json", data, json => {
                 callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Jalriren.Proxy{
                 // becomes the cache.
                 App.core.currentGroupChatVOs = vos;
                 callback(vos);
-            }, error_callback, showLoading: true, showConnecting: true, showTips: false);
+            }, error_callback, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void RejectApplication(int group_chat_id, Action<List<GroupChatVO>> callback, AppLoader.ErrorCallback error_callback = null){
@@ -76,7 +76,7 @@ namespace Jalriren.Proxy{
                 List<GroupChatVO> vos = BuildGroupChatVOs(json);
                 App.core.currentGroupChatVOs = vos;
                 callback(vos);
-            }, error_callback, showLoading: true, showConnecting: true, showTips: false);
+            }, error_callback, isShowModal: true, isShowImage: true, showTips: false);
         }
 
 
@@ -91,7 +91,7 @@ namespace Jalriren.Proxy{
                 List<GroupChatVO> vos = BuildGroupChatVOs(json);
                 App.core.currentGroupChatVOs = vos;
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void RemoveChat(int group_chat_id, Action<List<GroupChatVO>> callback){
@@ -101,7 +101,7 @@ namespace Jalriren.Proxy{
                 List<GroupChatVO> vos = BuildGroupChatVOs(json);
                 App.core.currentGroupChatVOs = vos;
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Jalriren.Proxy{
             loader.GetJSON("/api/group_chats/members.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/group_chats/remove_member.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void AssignSubLeader(int group_chat_id, int player_id, Action<List<GroupChatMemberVO>> callback){
@@ -139,7 +139,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/group_chats/assign_sub_leader.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/group_chats/resign_sub_leader.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void DevolutionAuth(int group_chat_id, int player_id, Action<List<GroupChatMemberVO>> callback){
@@ -161,7 +161,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/group_chats/devolution_group_chat_auth.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void RemoveApplication(int group_chat_id, int player_id, Action<List<GroupChatMemberVO>> callback){
@@ -172,7 +172,7 @@ namespace Jalriren.Proxy{
             loader.PostJSON("/api/group_chats/remove_application.json", data, json => {
                 var vos = BuildGroupChatMemberVOs(json);
                 callback(vos);
-            }, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 using UniLinq;
-using Jalriren.Facade;
 using Jalriren.Core;
 using Jalriren.VO;
-using Jalriren.Facade.Notifications;
 
 namespace Jalriren.Proxy{
     /// <summary>
@@ -28,21 +26,21 @@ namespace Jalriren.Proxy{
                 // without a reload.
                 App.core.playerVO.UpdateGuildInfo(guildVO.id, guildVO.name);
                 if (callback != null) callback(guildVO);
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Load(int guild_id, Action<GuildVO> callback){
             loader.GetJSON("/api/guilds/" + guild_id + ".json", null, json => {
                 GuildVO guildVO = BuildGuildVO(json);
                 if (callback != null) callback(guildVO);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void PickRandom(Action<List<GuildVO>> callback){
             loader.GetJSON("/api/guilds/pick_random.json", null, json => {
                 List<GuildVO> guildVOs = BuildGuildVOs(json);
                 if (callback != null) callback(guildVOs);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void SearchPlayers(string name, string display_id, Action<List<PlayerVOBase>> callback){
@@ -58,7 +56,7 @@ namespace Jalriren.Proxy{
                     playerVOs.Add(BuildPlayerVOBase(json[i]));
                 }
                 if (callback != null) callback(playerVOs);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>
@@ -75,7 +73,7 @@ namespace Jalriren.Proxy{
                 vo.sender_id = App.core.playerVO.id;
                 guildVO.guild_invitation_vos.Add(vo);
                 if (callback != null) callback(guildVO);
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Join(GuildVO guildVO, Action<GuildVO> callback){
@@ -93,7 +91,7 @@ namespace Jalriren.Proxy{
                 guildVO.member_count++;
                 guildVO.guild_member_vos.Add(vo);
                 if (callback != null) callback(guildVO);
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void SearchGuild(string name, string display_id, Action<List<GuildVO>> callback){
@@ -104,14 +102,14 @@ namespace Jalriren.Proxy{
             loader.GetJSON("/api/guilds/search.json", data, json => {
                 List<GuildVO> guildVOs = BuildGuildVOs(json);
                 if (callback != null) callback(guildVOs);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void GetInvitaitons(Action<List<GuildVO>> callback){
             loader.GetJSON("/api/guilds/invitations.json", null, json => {
                 List<GuildVO> guildVOs = BuildGuildVOs(json);
                 if (callback != null) callback(guildVOs);
-            }, null, null, showLoading: true, showConnecting: true, showTips: false);
+            }, null, null, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Authorize(GuildVO guildVO, int player_id, Action<GuildVO> callback){
@@ -127,7 +125,7 @@ namespace Jalriren.Proxy{
                     }
                 }
                 if (callback != null) callback(guildVO);
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Kick(GuildVO guildVO, int player_id, Action<GuildVO> callback){
@@ -140,7 +138,7 @@ namespace Jalriren.Proxy{
                 guildVO.guild_member_vos.Remove(vo);
                 guildVO.member_count--;
                 if (callback != null) callback(guildVO);
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Deactivate(int guild_id, Action callback){
@@ -150,7 +148,7 @@ namespace Jalriren.Proxy{
                 App.core.playerVO.UpdateGuildInfo(0, "未所属");
                 App.core.huntingStatus = 0;
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void Quit(int guild_id, Action callback){
@@ -158,7 +156,7 @@ namespace Jalriren.Proxy{
                 App.core.playerVO.UpdateGuildInfo(0, "未所属");
                 App.core.huntingStatus = 0;
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void UpdateMessage(int guild_id, string message, Action callback){
@@ -166,7 +164,7 @@ namespace Jalriren.Proxy{
             data["message"] = (JsonData)message;
             loader.PostJSON("/api/guilds/" + guild_id + "/message.json", data, json => {
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void UpdatePolicy(int guild_id, GuildVO.POLICY policy, Action callback){
@@ -175,7 +173,7 @@ namespace Jalriren.Proxy{
             data["policy"] = (JsonData)(int)policy;
             loader.PostJSON("/api/guilds/" + guild_id + "/policy.json", data, json => {
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void UpdateIconImage(int guild_id, string icon_name, Action callback){
@@ -183,7 +181,7 @@ namespace Jalriren.Proxy{
             data["icon_name"] = (JsonData)icon_name;
             loader.PostJSON("/api/guilds/" + guild_id + "/icon.json", data, json => {
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void UpdateRecruitMessage(int guild_id, string recruit_message, Action callback){
@@ -191,7 +189,7 @@ namespace Jalriren.Proxy{
             data["recruit_message"] = (JsonData)recruit_message;
             loader.PostJSON("/api/guilds/" + guild_id + "/recruit_message.json", data, json => {
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         public void UpdateRecruitStatus(int guild_id, int recruit_target, int active_status, int active_time, Action callback){
@@ -201,7 +199,7 @@ namespace Jalriren.Proxy{
             data["active_time"] = (JsonData)active_time;
             loader.PostJSON("/api/guilds/" + guild_id + "/recruit_status.json", data, json => {
                 if (callback != null) callback();
-            }, showLoading: true, showConnecting: true, showTips: false);
+            }, isShowModal: true, isShowImage: true, showTips: false);
         }
 
         /// <summary>

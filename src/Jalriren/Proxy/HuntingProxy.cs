@@ -1,7 +1,6 @@
 using UnityEngine;
 using LitJson;
 using Jalriren.VO;
-using DarkTonic.MasterAudio;
 using System.Collections.Generic;
 using Jalriren.Util;
 

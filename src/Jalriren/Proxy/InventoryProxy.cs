@@ -98,17 +98,17 @@ namespace Jalriren.Proxy
             {
                 // Money, Point and Ap go onto the player totals and are never added to the item
                 // list.
-                if (itemVO.master.kind == ItemKind.Money)
+                if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.MONEY)
                 {
                     App.core.playerVO.money += itemVO.num;
                     // Money and Ap are clamped after adding; Point has no such check here.
                     App.core.playerVO.CheckLimitOver();
                 }
-                else if (itemVO.master.kind == ItemKind.Point)
+                else if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.POWER)
                 {
                     App.core.playerVO.point += itemVO.num;
                 }
-                else if (itemVO.master.kind == ItemKind.Ap)
+                else if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.AP)
                 {
                     App.core.playerVO.ap += itemVO.num;
                     App.core.playerVO.CheckLimitOver();

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Jalriren.Core;
 using Jalriren.Util;
 using Jalriren.VO;
-using Facebook.MiniJSON;
 using LitJson;
 using UniRx;
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 namespace Jalriren.Proxy
 {

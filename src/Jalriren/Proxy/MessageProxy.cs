@@ -5,7 +5,6 @@ using Jalriren.Core;
 using Jalriren.VO;
 using Jalriren.Util;
 using LitJson;
-using Security;
 
 namespace Jalriren.Proxy
 {

@@ -5,8 +5,6 @@ using LitJson;
 using Jalriren.VO;
 using Jalriren.Core;
 using Jalriren.Util;
-using Jalriren.Data;
-using Security;
 
 namespace Jalriren.Proxy
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using LitJson;
 
 using Jalriren.Core;
-using Jalriren.Data;
 using Jalriren.VO;
 using Jalriren.Util;
-using Security;
 
 namespace Jalriren.Proxy
 {

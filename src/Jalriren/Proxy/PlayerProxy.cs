@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalriren.Core;
-using Jalriren.Data;
 using Jalriren.VO;
 using Jalriren.Util;
 using LitJson;
 using Facebook.Unity;
 	
-using Security;
 
 namespace Jalriren.Proxy
 {

@@ -3,7 +3,6 @@ using Jalriren.Core;
 using Jalriren.Util;
 using Jalriren.VO;
 using LitJson;
-using Security;
 
 namespace Jalriren.Proxy
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalriren.VO;
-using Jalriren.Main;
 using Jalriren.Core;
 using LitJson;
 

@@ -2,7 +2,6 @@ using Jalriren.Core;
 using LitJson;
 using System;
 using Jalriren.VO;
-using Jalriren.Utility;
 
 namespace Jalriren.Proxy
 {
@@ -23,7 +22,7 @@ namespace Jalriren.Proxy
             loader.PostJSON("/api/vote_rankings/delivery_affection.json", jd, (json) =>
             {
                 // 提供分を減らす
-                App.core.items.Find(a => a.master.kind == (int)ItemType.KIND_44).num -= amount;
+                App.core.items.Find(a => a.master.kind == (int)ItemMasterVO.ITEM_KIND.VOTE_TIKET).num -= amount;
                 // Returns how many reward items the server granted for this delivery.
                 int num = UpdateSpiritMedal(json["reward_item"]);
                 if (callback != null)

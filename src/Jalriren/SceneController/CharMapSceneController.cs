@@ -22,7 +22,7 @@ namespace Jalriren.SceneController
 		
 		public override string bgmName
 		{
-			get { return BGM.storymap01; }
+			get { return "storymap01"; }
 		}
 
 		public override Action returnThisScene

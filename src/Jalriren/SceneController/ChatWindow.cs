@@ -5,7 +5,6 @@ using Jalriren.Proxy;
 using Jalriren.Sound;
 using Jalriren.UI;
 using Jalriren.VO;
-using DG.Tweening;
 using Scenes.Matching;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -4,7 +4,6 @@ using Jalriren.Core;
 using Jalriren.Sound;
 using System;
 using Jalriren.VO;
-using Jalriren.Resource;
 
 namespace Jalriren.SceneController
 {

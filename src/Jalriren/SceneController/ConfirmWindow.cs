@@ -118,10 +118,10 @@ namespace Jalriren.SceneController
         /// インスタンスをビルドして返却
         /// </summary>
         /// <returns></returns>
-        public static ConfirmWindow Build(string titleStr, string mainStr, Action onConfirmClick = null, string btnStr = "閉じる")
+        public static ConfirmWindow Build(string titleStr, string mainStr, Action onConfirmClick = null, string closeButtonText = "閉じる")
         {
             var win = GameObject.Instantiate(WindowManager.confirmWindowPrefab).GetComponent<ConfirmWindow>();
-            win.Initialize(titleStr, mainStr, onConfirmClick, btnStr);
+            win.Initialize(titleStr, mainStr, onConfirmClick, closeButtonText);
             return win;
         }
 

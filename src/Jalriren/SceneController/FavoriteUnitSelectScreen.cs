@@ -2,8 +2,6 @@ using UnityEngine;
 using Jalriren.Core;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using DG.Tweening;
-using Jalriren.Extension;
 using Jalriren.UI;
 using UniLinq;
 using Scenes.UnitMenu.UnitsList;

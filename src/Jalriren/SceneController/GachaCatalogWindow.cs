@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Jalriren.Core;
 using Jalriren.VO;
-using Jalriren.Enum;
 using Scenes.Shared;
 using Scenes.Gacha;
 using UniLinq;
@@ -179,12 +178,12 @@ namespace Jalriren.SceneController
             GameObject gardenObjectGO = _probabilityGroupGO.FindDeep("GardenObject");
             GameObject itemGO = _probabilityGroupGO.FindDeep("Item");
 
-            var shikihimeList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemKind.JOB).ToList();
+            var shikihimeList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI).ToList();
             // Key-ring tickets count as key rings, and the item list excludes them. This way each
             // prize falls into exactly one of the four lists, matching the filters in UpdateList.
-            var keyRingList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemKind.KEY_RING || a.item_master.is_key_ring_ticket == true).ToList();
-            var gardenObjectList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemKind.GARDEN_OBJECT).ToList();
-            var itemList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind != (int)ItemKind.JOB && a.item_master.kind != (int)ItemKind.KEY_RING && a.item_master.kind != (int)ItemKind.GARDEN_OBJECT && a.item_master.is_key_ring_ticket == false).ToList();
+            var keyRingList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING || a.item_master.is_key_ring_ticket == true).ToList();
+            var gardenObjectList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT).ToList();
+            var itemList = currentGachaStepMasterVO.gacha_item_masters.Where(a => a.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KATAGAMI && a.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KEYRING && a.item_master.kind != (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT && a.item_master.is_key_ring_ticket == false).ToList();
 
             shikihimeGO.SetActive(shikihimeList.Count > 0);
             keyRingGO.SetActive(keyRingList.Count > 0);
@@ -264,25 +263,25 @@ namespace Jalriren.SceneController
                 switch (_type)
                 {
                     case Type.SHIKIHIME:
-                        if (vo.item_master.kind != (int)ItemKind.JOB)
+                        if (vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
                             continue;
                         break;
                     case Type.KEY_RING:
-                        if (vo.item_master.kind != (int)ItemKind.KEY_RING && vo.item_master.is_key_ring_ticket == false)
+                        if (vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KEYRING && vo.item_master.is_key_ring_ticket == false)
                             continue;
                         break;
                     case Type.GARDEN_OBJECT:
-                        if (vo.item_master.kind != (int)ItemKind.GARDEN_OBJECT)
+                        if (vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
                             continue;
                         break;
                     case Type.ITEM:
-                        if (vo.item_master.kind == (int)ItemKind.JOB)
+                        if (vo.item_master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
                             continue;
 
-                        if (vo.item_master.kind == (int)ItemKind.KEY_RING && !vo.item_master.is_key_ring_ticket)
+                        if (vo.item_master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING && !vo.item_master.is_key_ring_ticket)
                             continue;
 
-                        if (vo.item_master.kind == (int)ItemKind.GARDEN_OBJECT)
+                        if (vo.item_master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
                             continue;
                         break;
                 }
@@ -334,14 +333,14 @@ namespace Jalriren.SceneController
             }
 
             //ガーデンオブジェクトとその他のアイテムは1
-            if(vo.item_master.kind == (int)ItemKind.GARDEN_OBJECT)
+            if(vo.item_master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
             {
                 return 1;
             }
             // Ordinary items and garden objects ignore their rarity and share section 1.
             // Characters, key rings and tickets go into section rarity + 1, so rarity 1 lands in
             // section 2.
-            if (vo.item_master.kind != (int)ItemKind.GARDEN_OBJECT && vo.item_master.kind != (int)ItemKind.JOB && vo.item_master.kind != (int)ItemKind.KEY_RING && !vo.item_master.is_key_ring_ticket)
+            if (vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT && vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KATAGAMI && vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.KEYRING && !vo.item_master.is_key_ring_ticket)
             {
                 return 1;
             }

@@ -93,7 +93,7 @@ namespace Jalriren.SceneController
         [SerializeField]
         GameObject _screenShotTweetButtonGO;
 
-        HalloweenEventManager _gardenBattleManager;
+        TanabataEventManager _gardenBattleManager;
 
 		static bool _isLoadLoginBonus;
 		static bool _isOpenedLimitedLoginBonusScreen;
@@ -141,7 +141,7 @@ namespace Jalriren.SceneController
             this.onBeforeQuit += () => {
                 SceneLoader.Instance.mainOverlay.beforeOpenQuest = null;
             };
-            _gardenBattleManager = GetComponent<HalloweenEventManager>();
+            _gardenBattleManager = GetComponent<TanabataEventManager>();
 		}
 
         /// <summary>
@@ -837,7 +837,7 @@ namespace Jalriren.SceneController
             {
                 if (!onInitialize)
                 {
-                    var window = ConfirmWindow.Build("確認", "現在挑戦可能な「次の挑戦」が存在しません。", onBack: null, backButtonText: "閉じる");
+                    var window = ConfirmWindow.Build("確認", "現在挑戦可能な「次の挑戦」が存在しません。", onConfirmClick: null, closeButtonText: "閉じる");
                     WindowManager.OpenWithModal(window);
                 }
                 return;
@@ -870,7 +870,7 @@ namespace Jalriren.SceneController
                 }
                 if (bingoVOs.Count == 0)
                 {
-                    var window = ConfirmWindow.Build("確認", "現在開催中のビンゴはありません。", onBack: null, backButtonText: "閉じる");
+                    var window = ConfirmWindow.Build("確認", "現在開催中のビンゴはありません。", onConfirmClick: null, closeButtonText: "閉じる");
                     WindowManager.OpenWithModal(window);
                     return;
                 }
@@ -893,7 +893,7 @@ namespace Jalriren.SceneController
                 // be null.
                 if (huntingVO == null && !force)
                 {
-                    var window = ConfirmWindow.Build("確認", "現在開催されている同盟戦はありません", onBack: null, backButtonText: "閉じる");
+                    var window = ConfirmWindow.Build("確認", "現在開催されている同盟戦はありません", onConfirmClick: null, closeButtonText: "閉じる");
                     WindowManager.OpenWithModal(window);
                     return;
                 }

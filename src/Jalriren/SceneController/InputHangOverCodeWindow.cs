@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Jalriren.Core;
 using Jalriren.UI;
 using Jalriren.VO;
-using DG.Tweening;
 
 namespace Jalriren.SceneController
 {

@@ -4,7 +4,6 @@ using Jalriren.VO;
 using Jalriren.Core;
 using System.Collections.Generic;
 using Jalriren.Sound;
-using GameDataEditor;
 
 namespace Jalriren.SceneController
 {

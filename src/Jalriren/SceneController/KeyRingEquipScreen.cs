@@ -4,7 +4,6 @@ using Jalriren.VO;
 using Jalriren.Core;
 using System.Collections.Generic;
 using Scenes.Shared;
-using GameDataEditor;
 
 namespace Jalriren.SceneController
 {

@@ -1,6 +1,5 @@
 using System;
 using Jalriren.Core;
-using Jalriren.Core.Helper;
 using Jalriren.Sound;
 using Jalriren.UI;
 using Jalriren.VO;

@@ -5,9 +5,7 @@ using Jalriren.Sound;
 using System;
 using System.Collections.Generic;
 using Jalriren.VO;
-using Jalriren.Resource;
 using Scenes.Shared;
-using Goxel;
 
 namespace Jalriren.SceneController
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.VO;
-using Jalriren.UI.ListItem;
 using Jalriren.Core;
 using Scenes.Shared;
 using System;

@@ -2,7 +2,6 @@ using System;
 using Jalriren.Core;
 using Jalriren.UI;
 using Jalriren.VO;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 

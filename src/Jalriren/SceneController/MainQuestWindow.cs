@@ -9,7 +9,6 @@ using Jalriren.VO;
 using UnityEngine;
 using UnityEngine.UI;
 using Scenes.Shared;
-using Scenes.StoryList;
 
 namespace Jalriren.SceneController
 {

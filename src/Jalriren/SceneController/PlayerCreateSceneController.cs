@@ -92,14 +92,14 @@ namespace Jalriren.SceneController
                         // A transport error only shows a dialog and never completes the
                         // observable, so it does not trigger Retry.
                         WindowManager.OpenWithModal(ConfirmWindow.Build(
-                            title: "プレイヤー作成失敗",
-                            message: "プレイヤー作成に失敗しました。\nタイトル画面に戻ります。",
-                            okCallback: () =>
+                            titleStr: "プレイヤー作成失敗",
+                            mainStr: "プレイヤー作成に失敗しました。\nタイトル画面に戻ります。",
+                            onConfirmClick: () =>
                             {
                                 StoryManager.Instance.ForceStopStory();
                                 TapStartSceneController.Load();
                             },
-                            okButtonText: "閉じる"
+                            closeButtonText: "閉じる"
                         ));
                     }
                 );
@@ -128,14 +128,14 @@ namespace Jalriren.SceneController
                          SavableSingleton<LoginID>.Instance.Save();
 
                           WindowManager.OpenWithModal(ConfirmWindow.Build(
-                             title: "プレイヤー作成失敗",
-                             message: "プレイヤー作成に失敗しました。\nタイトル画面に戻ります。",
-                             okCallback: () =>
+                             titleStr: "プレイヤー作成失敗",
+                             mainStr: "プレイヤー作成に失敗しました。\nタイトル画面に戻ります。",
+                             onConfirmClick: () =>
                              {
                                  StoryManager.Instance.ForceStopStory();
                                  TapStartSceneController.Load();
                              },
-                             okButtonText: "閉じる"
+                             closeButtonText: "閉じる"
                          ));
 
                          return Observable.Empty<bool>();

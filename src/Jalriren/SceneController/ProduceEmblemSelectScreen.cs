@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Jalriren.Core;
 using Jalriren.VO;
 using Jalriren.UI;
-using Jalriren.Scene;
 using Scenes.Shared;
 using Scenes.Produce;
 

@@ -5,7 +5,6 @@ using Scenes.Shared;
 using Jalriren.VO;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Jalriren.Extension;
 
 namespace Jalriren.SceneController
 {

@@ -6,7 +6,6 @@ using UniLinq;
 using Jalriren.VO;
 using Jalriren.Core;
 using Scenes.Shared;
-using I2.Loc;
 
 namespace Jalriren.SceneController
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalriren.UI.ListItem;
 
 namespace Jalriren.SceneController {
 	public class QuestionChatMessageList : ChatListBase {

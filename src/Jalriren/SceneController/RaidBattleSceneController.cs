@@ -1,20 +1,15 @@
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using Scenes.ExpeditionMenu.Battle;
 using Scenes.ExpeditionMenu.Result;
 using UniLinq;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.Battle;
-using Jalriren.Battle.Common;
 using Jalriren.Battle.Unit;
 using Jalriren.Battle.UI;
 using Jalriren.Core;
 using Jalriren.Effect;
-using Jalriren.UI.Common;
-using Jalriren.UI.Menu.Common;
-using Jalriren.UI.Unit;
 using Jalriren.Util;
 using Jalriren.VO;
 
@@ -156,7 +151,7 @@ namespace Jalriren.SceneController
                 // straight back to the garden.
                 if (App.core.currentBattleVO == null)
                 {
-                    GardenSceneController.LoadMyGarden(isBattleLose: false, wasInGarden: false, isUIbackground: false);
+                    GardenSceneController.LoadMyGarden();
                     return;
                 }
 
@@ -193,7 +188,7 @@ namespace Jalriren.SceneController
                             // The battle object can be gone after a long pause; with nothing to
                             // load a result for, the player goes back to the garden.
                             if (App.core.currentRaidBattle == null)
-                                GardenSceneController.LoadMyGarden(isBattleLose: false, wasInGarden: false, isUIbackground: false);
+                                GardenSceneController.LoadMyGarden();
                             else
                                 App.core.currentRaidBattle.StartLoadResult();
                             break;
@@ -256,7 +251,7 @@ namespace Jalriren.SceneController
             App.proxy.unitProxy.LoadSelfUnits(() =>
             {
             }, null);
-            GardenSceneController.LoadMyGarden(isBattleLose: false, wasInGarden: false, isUIbackground: false);
+            GardenSceneController.LoadMyGarden();
         }
 
         public void OnClickRaidRetireMenu()

@@ -1,10 +1,8 @@
 using System.Collections;
 using Jalriren.Core;
-using Jalriren.SavedData;
 using Jalriren.UI;
 using Jalriren.VO;
 using UnityEngine;
-using Scenes.VillagePlace.Arika.Village;
 using Jalriren.Util;
 using Jalriren.Core.AssetBundle;
 

@@ -1,11 +1,8 @@
 using System.Collections;
 using Jalriren.Core;
-using Jalriren.SavedData;
 using Jalriren.Util;
 using Jalriren.VO;
-using Scenes.Garden.KintyoRoom;
 using Scenes.Shared;
-using Scenes.VillagePlace.Arika.Village;
 using UnityEngine;
 using UnityEngine.UI;
 

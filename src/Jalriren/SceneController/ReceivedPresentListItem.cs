@@ -77,20 +77,20 @@ namespace Jalriren.SceneController
             _avatarIcon.gameObject.SetActive(false);
             switch (item.master.kind)
             {
-                case ItemMasterVO.Kind.KEY_RING:
+                case (int)ItemMasterVO.ITEM_KIND.KEYRING:
                     _keyRingIcon.gameObject.SetActive(true);
                     // Throws if keyRingMasterDic has no entry for kind_code.
                     _keyRingIcon.Initialize(Jalriren.Core.App.core.keyRingMasterDic[item.master.kind_code]);
                     break;
-                case ItemMasterVO.Kind.KATAGAMI:
+                case (int)ItemMasterVO.ITEM_KIND.KATAGAMI:
                     _katagamiIcon.gameObject.SetActive(true);
                     _katagamiIcon.Initialize(item.master);
                     break;
-                case ItemMasterVO.Kind.AVATAR:
+                case (int)ItemMasterVO.ITEM_KIND.AVATAR:
                     _avatarIcon.gameObject.SetActive(true);
                     _avatarIcon.Initialize(item.master);
                     break;
-                case ItemMasterVO.Kind.GARDEN_OBJECT:
+                case (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT:
                     _gardenObjectIcon.gameObject.SetActive(true);
                     _gardenObjectIcon.SetGardenObjectIcon(item.master);
                     break;

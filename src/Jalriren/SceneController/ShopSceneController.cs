@@ -1,18 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using System.Linq;
-using Template.Sound;
 using Jalriren.Core;
 using Jalriren.VO;
 using Jalriren.SceneController;
 using Scenes.Shop;
-using Constants.Map;
 using Scenes.Event;
-using Constants.Addressable;
-using Scenes.Home;
 using System;
-using Constants;
 
 namespace Jalriren.SceneController{
 	/// <summary>

@@ -55,7 +55,7 @@ namespace Jalriren.SceneController
             {
                 // エリア情報取得完了時
                 App.proxy.battleProxy.EnemyPopSolo(areaCode, easyModeFlg,
-                    onEnemyPopEnd: (mode) =>
+                    (mode) =>
                     {
                         App.proxy.fayeProxy.OpenBattleCh(App.core.currentBattleVO.id);
                         var enemyGroupCodes = App.core.currentBattleVO.iEnemyGroupCodes;
@@ -71,7 +71,7 @@ namespace Jalriren.SceneController
                                 App.core.currentBattleVO.currntRepeatNum = currentRepeatNum;
 
                                 //マイガーデンからの戦闘だったらTOPに戻るようにする
-                                if(Scenes.Event.GardenBattleEventManager.isMyGarden)
+                                if(Scenes.Event.TanabataEventManager.isMyGarden)
                                 {
                                     // Clearing the stored garden area code makes the later return
                                     // go to the top instead of the garden.
@@ -171,9 +171,9 @@ namespace Jalriren.SceneController
             {
                 var status = App.core.currentSoloBattle.OnEnterFrame();
 
-                // READY means the battle continues normally; any other status either locks the
+                // STAY means the battle continues normally; any other status either locks the
                 // pause menu (CANNOT_PAUSE) or ends the battle.
-                if (status != BaseBattle.ReturnStatus.READY)
+                if (status != BaseBattle.ReturnStatus.STAY)
                 {
                     if (status == BaseBattle.ReturnStatus.CANNOT_PAUSE)
                     {
@@ -190,7 +190,7 @@ namespace Jalriren.SceneController
                         }
                     }
 
-                    // Every status other than READY and CANNOT_PAUSE is treated as the end of the
+                    // Every status other than STAY and CANNOT_PAUSE is treated as the end of the
                     // battle; anything that is not WON takes the defeat path.
                     if (status != BaseBattle.ReturnStatus.CANNOT_PAUSE)
                     {
@@ -267,12 +267,12 @@ namespace Jalriren.SceneController
 
             // The garden check comes before the area_code > 0 check, so garden areas never reach
             // the region-kind switch.
-            if (Scenes.Event.HalloweenEventManager.isGardenArea(App.core.currentBattleVO.area_code))
+            if (Scenes.Event.TanabataEventManager.isGardenArea(App.core.currentBattleVO.area_code))
             {
                 //マイガーデンかどうかでガーデンに戻る時の挙動が変わる
                 SceneLoader.Instance.blackOutInLayer.BlackOut();
                 SceneLoader.Instance.EnterOverlay(false);
-                if (Scenes.Event.HalloweenEventManager.isMyGarden)
+                if (Scenes.Event.TanabataEventManager.isMyGarden)
                 {
                     GardenSceneController.LoadMyGarden();
                 }
@@ -301,13 +301,13 @@ namespace Jalriren.SceneController
                         var returnTutorialMapAreaMasterVO = newPlayerAreaMasterVO;
                         WorldMapSceneController.Load(
                             regionCode,
-                            onEnterEnded: onWorldMapLoaded_1,
-                            returnTutorialMapAreaMasterVO: returnTutorialMapAreaMasterVO);
+                            onWorldMapLoaded_1,
+                            returnTutorialMapAreaMasterVO);
                         break;
                     case 2:
                         CharMapSceneController.Load(
                             regionVO.required_shikihime_code,
-                            onCharLoaded: () =>
+                            () =>
                             {
                                 SceneLoader.Instance.blackOutInLayer.BlackIn();
                                 SceneLoader.Instance.EnterOverlay(false);
@@ -328,23 +328,22 @@ namespace Jalriren.SceneController
                         };
 
                         TowerMapSceneController.Load(
-                            returntutorialMapTowerMasterVO: returntutorialMapTowerMasterVO,
-                            onMapLoaded: onTowerMapLoaded,
-                            chestVO: chestVO,
-                            towerCode: regionVO.tower_code,
-                            isNewArrival: false);
+                            returntutorialMapTowerMasterVO,
+                            onTowerMapLoaded,
+                            towerChestVO: chestVO,
+                            code: regionVO.tower_code);
 
                         break;
                     case 4:
                         EventMapSceneController.Load(
                             regionVO.event_code,
-                            onEnterEnded: () =>
+                            () =>
                             {
                                 SceneLoader.Instance.blackOutInLayer.BlackIn();
                                 SceneLoader.Instance.EnterOverlay(false);
                             },
                             regionCode: regionVO.code,
-                            returnTutorialMapAreaMasterVO: null);
+                            openAreaPoint: null);
 
                         break;
 
@@ -371,7 +370,7 @@ namespace Jalriren.SceneController
 
                         WorldMapSceneController.Load(
                             regionCode0,
-                            onEnterEnded: onWorldMapLoaded0);
+                            onWorldMapLoaded0);
                         break;
                 }
             }

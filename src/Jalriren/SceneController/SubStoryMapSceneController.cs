@@ -75,8 +75,8 @@ namespace Jalriren.SceneController {
 							c._mapModule.OpenAreaInfoScreen(regionMasterVO, openAreaPoint);
 						}
 					},
-					loadSoundBank: true,
-					enterOverlay: true,
+					modal: true,
+					showTips: true,
                     force: force
 				);
 			});

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jalriren.Sound;
 using Jalriren.UI;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalriren.VO;
-using Jalriren.UI.ListItem;
 using Jalriren.Core;
 using Scenes.Shared;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DG.Tweening;
 
 namespace Jalriren.UI
 {

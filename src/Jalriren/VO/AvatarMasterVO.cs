@@ -3,7 +3,6 @@ using Jalriren.Core;
 using UniLinq;
 using Jalriren.Core.AssetBundle;
 using Jalriren.Battle;
-using Jalriren.Manager;
 
 namespace Jalriren.VO {
   /// <summary>
@@ -54,7 +53,7 @@ namespace Jalriren.VO {
       get {
         if (_item_master == null) {
           // Cached only when found; a null result is searched again on every access.
-          _item_master = App.core.itemMasters.FirstOrDefault(a => a.Value.kind_code == code && a.Value.kind == (int)DungeonUtil.ItemKind.AVATAR).Value;
+          _item_master = App.core.itemMasters.FirstOrDefault(a => a.Value.kind_code == code && a.Value.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR).Value;
         }
         return _item_master;
       }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Jalriren.Battle;
+using BattleInfo = Jalriren.Battle.BattleInfo;
 using UnityEngine;
 using Jalriren.Core;
 using Jalriren.Util;

@@ -13,6 +13,7 @@ namespace Jalriren.VO {
       MEMBER,       
       BONUS,        
    };
+    public const int KIND_BONUS = (int)KIND.BONUS;
     public int kind;
     public ItemVO itemVO;
     public int item_code{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Jalriren.Battle;
+using BattleInfo = Jalriren.Battle.BattleInfo;
 using Jalriren.Util;
 
 namespace Jalriren.VO
@@ -59,6 +60,9 @@ namespace Jalriren.VO
             SOLO = 0,
             RAID = 1
         }
+
+        /// <summary>RaidMasterVO.kind</summary>
+        public enum RaidKind { RAID_BOSS = 1 }
 
         private int _id;
         private string _infoCh;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 
 namespace Jalriren.VO

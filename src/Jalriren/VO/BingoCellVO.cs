@@ -2,8 +2,6 @@ using UnityEngine;
 using UniLinq;
 using System;
 
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 
 namespace Jalriren.VO

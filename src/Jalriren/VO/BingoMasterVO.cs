@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System;
 
 using Jalriren.Core;
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 using Jalriren.Core.AssetBundle;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using Jalriren.Core;
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 using Jalriren.Core.AssetBundle;
 

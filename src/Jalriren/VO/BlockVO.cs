@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 
 namespace Jalriren.VO
@@ -17,6 +15,7 @@ namespace Jalriren.VO
         public enum REASONS
         {
             NONE = 0,
+            Unselected = NONE,
             MANNERS = 1,
             CHEAT = 2,
             OTHER = 3

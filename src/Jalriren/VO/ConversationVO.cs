@@ -1,11 +1,8 @@
 using UnityEngine;
 using System;
 
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 using Jalriren.Core;
-using Jalriren.Core.Utils;
 
 namespace Jalriren.VO
 {

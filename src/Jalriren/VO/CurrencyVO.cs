@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Jalriren.Login;
-using Jalriren.Request;
 using Jalriren.Util;
 
 namespace Jalriren.VO

@@ -3,7 +3,6 @@ using UniLinq;
 using System.Collections.Generic;
 using Jalriren.Battle;
 using Jalriren.Core;
-using Jalriren.Core.Utils;
 using Jalriren.Core.AssetBundle;
 using Jalriren.Util;
 
@@ -63,6 +62,9 @@ namespace Jalriren.VO
             MEMBER = 1,
             BONUS = 2
         }
+        public const int TYPE_ORGANIZER = (int)DropType.OWNER;
+        public const int TYPE_COMMON = (int)DropType.MEMBER;
+        public const int TYPE_BONUS = (int)DropType.BONUS;
 
         private ItemMasterVO _master;
         public ItemMasterVO master

@@ -64,6 +64,12 @@ namespace Jalriren.VO
 			}
 		}
 
+		/// <summary>攻撃ごとのエフェクト</summary>
+		protected override System.Collections.Generic.IEnumerable<string> EffectNames()
+		{
+			return master.attacks.Select(a => a.effect_name);
+		}
+
 		/// <summary>
 		/// バリアを持っているかどうか
 		/// </summary>

@@ -16,6 +16,7 @@ namespace Jalriren.VO
             TOWER = 3,
             EVENT = 4,
             SUB_STORY = 5,
+            NORMAL = MAIN, UNIT = CHAR, SUBSTORY = SUB_STORY,	// AreaMasterVOでの呼び名
         };
 		public int code;
 		public string name;

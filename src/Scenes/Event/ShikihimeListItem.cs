@@ -1,5 +1,4 @@
 using Jalriren.VO;
-using Scenes.Enhance_Skill;
 using Scenes.Shared;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,3 +1,4 @@
+using Jalriren.Core;
 using Jalriren.SceneController;
 using Jalriren.UI;
 using Jalriren.VO;

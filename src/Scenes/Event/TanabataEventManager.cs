@@ -1,6 +1,7 @@
 using Jalriren.Core;
 using Jalriren.Proxy;
 using Jalriren.SceneController;
+using Jalriren.VO;
 using Jalriren.UI;
 using Scenes.WorldMap;
 using System;

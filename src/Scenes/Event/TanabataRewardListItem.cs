@@ -51,7 +51,7 @@ namespace Scenes.Event
             ItemMasterVO itemMasterVO = MasterVO.Instance.ItemMasterDic[reward.rewardItemCode];
             _rewardText.text = "達成報酬：" + itemMasterVO.name;
 
-            if (itemMasterVO.kind == (int)ItemType.Avatar)
+            if (itemMasterVO.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR)
             {
                 _itemIcon.gameObject.SetActive(false);
                 _avatarIcon.gameObject.SetActive(true);

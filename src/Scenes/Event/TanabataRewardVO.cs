@@ -4,6 +4,7 @@ namespace Scenes.Event
     /// One step of the event reward ladder: the boss to defeat, the item count required, and the
     /// reward's item code and amount.
     /// </summary>
+    [System.Serializable]
     public class TanabataRewardVO
     {
         public int enemyCode;

@@ -5,6 +5,8 @@ namespace Scenes.Event
     /// </summary>
     public class VoteRankingVO
     {
+        public enum KIND { valentine2019 = 1 }
+
         public int kind_code;
         public int vote;
         public int rank;

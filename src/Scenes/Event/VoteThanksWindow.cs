@@ -4,7 +4,6 @@ namespace Scenes.Event
     using Jalriren.VO;
     using Jalriren.SceneController;
     using UnityEngine;
-    using UnityEngine.Assertions;
     using UnityEngine.SceneManagement;
     using System;
     using System.Collections.Generic;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using Jalriren.Core;
 using Jalriren.VO;
-using Jalriren.Enum;
 using Scenes.Shared;
 using UniLinq;
 
@@ -66,7 +65,7 @@ namespace Scenes.Gacha
            
 switch (vo.item_master.kind)
             {
-                case (int)ItemKind.JOB:
+                case (int)ItemMasterVO.ITEM_KIND.KATAGAMI:
                     nameTextComponent.text = vo.shikihime_master.name;
                     if (onClickAvatarDetailButton != null)
                     {
@@ -106,7 +105,7 @@ switch (vo.item_master.kind)
                     avatarDetailButtonGO.SetActive(_onClickAvatarDetailButton != null);
                     keyRingDetailButtonGO.SetActive(false);
                     break;
-                case (int)ItemKind.KEY_RING:
+                case (int)ItemMasterVO.ITEM_KIND.KEYRING:
                     nameTextComponent.text = vo.item_master.name;
                     if (itemIconGO != null)
                     {
@@ -121,7 +120,7 @@ switch (vo.item_master.kind)
                     // Garden objects and key-ring tickets show the bare name. Every other kind
                     // gets a quantity suffix, e.g. "Name ×10".
                     nameTextComponent.text = vo.item_master.name;
-                    if (vo.item_master.kind != (int)ItemKind.GARDEN_OBJECT && !vo.item_master.is_key_ring_ticket)
+                    if (vo.item_master.kind != (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT && !vo.item_master.is_key_ring_ticket)
                     {
                         nameTextComponent.text = nameTextComponent.text + " ×" + vo.quantity;
                     }

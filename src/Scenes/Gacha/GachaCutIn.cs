@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.VO;
-using Jalriren.Model.Lang;
 using Jalriren.Core;
 using Jalriren.Sound;
 using System.Collections;

@@ -1,5 +1,4 @@
 using Jalriren.Core;
-using Jalriren.Model.Lang;
 using Jalriren.VO;
 using Scenes.Shared;
 using System;

@@ -1194,7 +1194,7 @@ namespace Scenes.Gacha
 			List<string> ownPathList = new List<string>();
 			foreach (StoryVO storyVO in storyVOs)
 			{
-				ownPathList.AddRange(Jalriren.SceneController.FaceScenePathBuilder.Run(storyVO.sceneVOs, false));
+				ownPathList.AddRange(Jalriren.Core.AssetBundle.FaceScenePathBuilder.Run(storyVO.sceneVOs, false));
 			}
 			// The dictionary is filled only when loading ends; before that the story player gets
 			// null.

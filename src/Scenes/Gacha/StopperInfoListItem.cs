@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.Core;
 using Jalriren.VO;
-using Jalriren.Services;
 using Jalriren.SceneController;
-using Shikihime.API;
 
 namespace Scenes.Gacha
 {

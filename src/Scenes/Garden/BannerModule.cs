@@ -1,15 +1,10 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Jalriren.Core;
-using Jalriren.API;
-using Jalriren.Services;
-using Scenes.Booster;
+using Jalriren.VO;
 using Jalriren.SceneController;
-using Shikihime.API;
-using AppsFlyerSDK;
 using Facebook.Unity;
 
 namespace Scenes.Garden

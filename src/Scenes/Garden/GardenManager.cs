@@ -8,7 +8,6 @@ using UniLinq;
 using Jalriren.Core;
 using Jalriren.SwfMovieClip;
 using Object = UnityEngine.Object;
-using Jalriren.Extentions;
 using Jalriren.VO;
 using Jalriren.SceneController;
 using Jalriren.Sound;
@@ -643,7 +642,7 @@ namespace Scenes.Garden
             return true;
         }
 
-        private bool AbleToSetArea(Vector3 pos)
+        internal static bool AbleToSetArea(Vector3 pos)
         {
             // 直進領域
             if (-17.0f <= pos.x && pos.x <= 16.0f && -1.0f <= pos.z && pos.z <= 12.5)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Scenes.Common.ObjectPool;
 using Jalriren.VO;
 using UnityEngine;
 using UnityEngine.AI;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using DG.Tweening;
 using UniRx;
 using Scenes.Garden;
 using Jalriren.SceneController;

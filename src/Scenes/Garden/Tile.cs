@@ -1,11 +1,9 @@
 using UnityEngine;
 
 using Jalriren.Core;
-using Jalriren.Devices;
 using Jalriren.UI;
 using Jalriren.VO;
 
-using NepisGarden;
 using UnityEngine.UI;
 
 

@@ -5,7 +5,6 @@ using UniLinq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Scenes.Config;
 using Scenes.Shared;
 
 namespace Scenes.Guild {

@@ -1,7 +1,6 @@
 using System;
 using Jalriren.Sound;
 using Jalriren.SceneController;
-using DG.Tweening;
 using UnityEngine;
 
 using Scenes.Shared;

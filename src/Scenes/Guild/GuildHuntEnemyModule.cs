@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Jalriren.Structure;
 using Jalriren;
 using Jalriren.UI;
 using Jalriren.Core;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalriren.Bundle;
 using Jalriren.SceneController;
 using Jalriren.Core;
 using Jalriren.VO;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.UI;
 using Jalriren.VO;
-using Jalriren.Utils;
 using Scenes.Shared;
 
 namespace Scenes.Guild

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.UI;
 using Jalriren.VO;
-using Jalriren.Utils;
 using Jalriren.Core;
 using Scenes.Shared;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalriren.UI;
 using Jalriren.VO;
-using Jalriren.Utils;
 using Jalriren.Core;
 using UniLinq;
 

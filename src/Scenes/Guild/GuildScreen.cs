@@ -196,7 +196,7 @@ namespace Scenes.Guild
 				// The checks run in order and only the first reason that matches is shown. For a
 				// private guild, joining stays allowed only if one of the invitations is addressed
 				// to this player.
-				if (_guildVO.policy == GuildVO.POLICY.PRIVATE
+				if (_guildVO.policy == (int)GuildVO.POLICY.PRIVATE
 					&& !_guildVO.guild_invitation_vos.Exists (a => a.recipient_id == App.core.playerVO.id)) {
 					_joinButton.interactable = false;
 					_cannnotJoinText.text = "※非公開設定がされています";
@@ -445,7 +445,7 @@ namespace Scenes.Guild
 				App.core.playerVO.guild_id,
 				GuildVO.POLICY.PUBLIC,
 				() => {
-					_guildVO.policy = GuildVO.POLICY.PUBLIC;
+					_guildVO.policy = (int)GuildVO.POLICY.PUBLIC;
 					UpdatePolicyToggle ();
 				});
 		}
@@ -455,7 +455,7 @@ namespace Scenes.Guild
 				App.core.playerVO.guild_id,
 				GuildVO.POLICY.PRIVATE,
 				() => {
-					_guildVO.policy = GuildVO.POLICY.PRIVATE;
+					_guildVO.policy = (int)GuildVO.POLICY.PRIVATE;
 					UpdatePolicyToggle ();
 				});
 		}

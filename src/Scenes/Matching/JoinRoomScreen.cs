@@ -188,7 +188,7 @@ namespace Scenes.Matching
 
       _stampModule.Initialize (
         App.core.stampMasters.Values.ToList(),
-        (StampMasterVO stampMaster) => { App.proxy.matchingProxy.Stamp(stampMaster.name); }
+        (StampMasterVO stampMaster) => { App.proxy.matchingProxy.Stamp(stampMaster.name, null); }
       );
     }
 

@@ -2,7 +2,6 @@ using UniRx;
 
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 
 using Jalriren.Core;
 using Jalriren.SceneController;

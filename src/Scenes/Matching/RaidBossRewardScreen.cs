@@ -2,7 +2,6 @@ using UniRx;
 
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 using System.Collections.Generic;
 using System.Linq;
 

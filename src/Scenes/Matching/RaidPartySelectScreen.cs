@@ -5,7 +5,6 @@ using Jalriren.Core;
 using Jalriren.Proxy;
 using Jalriren.SceneController;
 using Jalriren.VO;
-using DG.Tweening;
 using Scenes.WorldMap;
 using UnityEngine;
 

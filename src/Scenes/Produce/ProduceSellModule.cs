@@ -23,7 +23,7 @@ namespace Scenes.Produce {
 		public void SetSoulNum() {
 			// Takes the first item master whose kind is SOUL; if none exists, FirstOrDefault
 			// yields a default pair and reading Value throws.
-			_keyRingNumText.text = App.core.itemMasters.FirstOrDefault(x => x.Value.kind == (int)ItemKind.SOUL).Value.have_num.ToString();
+			_keyRingNumText.text = App.core.itemMasters.FirstOrDefault(x => x.Value.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING_SOUL).Value.have_num.ToString();
 		}
 
 		public void SetData (int num, int value) {

@@ -23,7 +23,7 @@ namespace Scenes.Shared{
 
         public void Initialize(ItemMasterVO itemMasterVO) {
             // Items of any other kind leave the icon unchanged.
-            if(itemMasterVO.kind == (int)ItemKind.AVATAR) {
+            if(itemMasterVO.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR) {
                 var avatarMasterVO = MasterVO.Instance.AvatarMasterDic[itemMasterVO.kind_code];
                 // Image name built from the appearance code padded to three digits.
                 var avatarCode = "c_0_" + Utils.ZeroPadding (avatarMasterVO.appearance_code, 3) + "_0001";

@@ -2,7 +2,6 @@ using Jalriren.Core;
 using Jalriren.SceneController;
 using Jalriren.Services;
 using Jalriren.VO;
-using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -1,7 +1,6 @@
 using Jalriren.Core;
 using Jalriren.Util;
 using Jalriren.VO;
-using DG.Tweening;
 using System;
 using System.Linq;
 using UniRx;

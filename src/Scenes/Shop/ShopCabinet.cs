@@ -4,7 +4,6 @@ using Jalriren;
 using Jalriren.Core;
 using Jalriren.SceneController;
 using Jalriren.VO;
-using Facebook.MiniJSON;
 using Scenes.Gacha;
 using Scenes.Shared;
 using UniRx;

@@ -2,7 +2,6 @@ using System;
 using Jalriren;
 using Jalriren.Core;
 using Jalriren.VO;
-using Facebook.MiniJSON;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using System.Linq;
 using Jalriren;
 using Jalriren.Core;
 using Jalriren.VO;
-using Facebook.MiniJSON;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

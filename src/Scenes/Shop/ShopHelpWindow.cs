@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using System.Linq;
 using Jalriren.Core;
 using Jalriren.VO;
@@ -7,7 +6,6 @@ using Jalriren.SceneController;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Scenes.Shared;
-using Template.Effect;
 using Scenes.Matching;
 
 namespace Scenes.Shop{

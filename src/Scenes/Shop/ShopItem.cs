@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using System.Linq;
 using Jalriren.Core;
 using Jalriren.VO;
@@ -84,7 +83,7 @@ namespace Scenes.Shop{
 				_stockText.text = string.Format("{0:#,0}", _shopItemVO.stock) +"回";
 			}
 			// Keyrings and avatars hide the stock panel.
-			_stockText.transform.parent.gameObject.SetActiveEx(itemMaster.kind != ItemMasterVO.KIND.KEYRING && itemMaster.kind != ItemMasterVO.KIND.AVATAR);
+			_stockText.transform.parent.gameObject.SetActiveEx(itemMaster.kind != (int)ItemMasterVO.ITEM_KIND.KEYRING && itemMaster.kind != (int)ItemMasterVO.ITEM_KIND.AVATAR);
 
 			// A set sold_at marks the item as sold out: the button is disabled and no click
 			// listener is added.
@@ -159,7 +158,7 @@ namespace Scenes.Shop{
 		/// Only keyrings and avatars get a detail button; other kinds leave it in its prefab state.
 		/// </summary>
 		void SetDetailButton(ItemMasterVO buyItemMaster,System.Action<ItemMasterVO> OpenDetailWindow) {
-			if (buyItemMaster.kind == ItemMasterVO.KIND.KEYRING || buyItemMaster.kind == ItemMasterVO.KIND.AVATAR) {
+			if (buyItemMaster.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING || buyItemMaster.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR) {
 				_detailButton.gameObject.SetActive(true);
 				_detailButton.onClick.AddListener(() =>{
 					OpenDetailWindow.Invoke(buyItemMaster);
@@ -174,7 +173,7 @@ namespace Scenes.Shop{
 			UnitVO targetUnitVO = null;
 			switch (itemMasterVO.kind) {
 				//鍵は式姫いらない場合がある
-				case ItemMasterVO.KIND.KEYRING:
+				case (int)ItemMasterVO.ITEM_KIND.KEYRING:
 					int requiredHimeCode = MasterVO.Instance.KeyRingMasterDic[itemMasterVO.kind_code].required_shikihime_code;
 					// Keyrings with required code -1 or the material-only code need no character,
 					// so no ownership check is made.
@@ -186,7 +185,7 @@ namespace Scenes.Shop{
 						SetWarning(BUY_WARNING.NOT_HAVE);
 					}
 					break;
-				case ItemMasterVO.KIND.KATAGAMI:
+				case (int)ItemMasterVO.ITEM_KIND.KATAGAMI:
 					targetUnitVO = UnitVO.FindByShikihimeCode(itemMasterVO.kind_code);
 					if (targetUnitVO == null) {
 						SetWarning(BUY_WARNING.NOT_HAVE);
@@ -199,7 +198,7 @@ namespace Scenes.Shop{
 					}
 					break;
 				//式姫いるはずだが一応
-				case ItemMasterVO.KIND.AVATAR:
+				case (int)ItemMasterVO.ITEM_KIND.AVATAR:
 					targetUnitVO = UnitVO.FindByShikihimeCode(MasterVO.Instance.AvatarMasterDic[itemMasterVO.kind_code].shikihime_code);
 					if (targetUnitVO == null) {
 						SetWarning(BUY_WARNING.NOT_HAVE);
@@ -224,11 +223,11 @@ namespace Scenes.Shop{
 		}
 
 		bool CurrencyIsItem() {
-			return _currencyItemMaster.kind != ItemMasterVO.KIND.COIN &&
-				_currencyItemMaster.kind != ItemMasterVO.KIND.PAID_COIN;
+			return _currencyItemMaster.kind != (int)ItemMasterVO.ITEM_KIND.MONEY &&
+				_currencyItemMaster.kind != (int)ItemMasterVO.ITEM_KIND.POWER;
 		}
 		bool CurrencyIsPoint() {
-			return _currencyItemMaster.kind == ItemMasterVO.KIND.PAID_COIN;
+			return _currencyItemMaster.kind == (int)ItemMasterVO.ITEM_KIND.POWER;
 		}
 	}
 }

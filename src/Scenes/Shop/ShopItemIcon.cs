@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using System.Linq;
 using Jalriren.Core;
 using Jalriren.VO;
@@ -41,19 +40,19 @@ namespace Scenes.Shop{
 				// Only the matching icon is activated; the others keep their prefab state, so the
 				// prefab should start with all of them inactive.
 				switch (itemMaster.kind) {
-					case ItemMasterVO.KIND.KEYRING:
+					case (int)ItemMasterVO.ITEM_KIND.KEYRING:
 						_keyRingIcon.gameObject.SetActive(true);
 						_keyRingIcon.Initialize(App.core.keyRingMasterDic[itemMaster.kind_code]);
 						break;
-					case ItemMasterVO.KIND.KATAGAMI:
+					case (int)ItemMasterVO.ITEM_KIND.KATAGAMI:
 						_katagamiIcon.gameObject.SetActive(true);
 						_katagamiIcon.Initialize(itemMaster);
 						break;
-					case ItemMasterVO.KIND.GARDEN_OBJECT:
+					case (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT:
 						_gardenObjectIcon.gameObject.SetActive(true);
 						_gardenObjectIcon.SetGardenObjectIcon(itemMaster);
 						break;
-					case ItemMasterVO.KIND.AVATAR:
+					case (int)ItemMasterVO.ITEM_KIND.AVATAR:
 						_avatarIcon.gameObject.SetActive(true);
 						_avatarIcon.Initialize(itemMaster);
 						break;

@@ -2,17 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.UI;
-using Template.Sound;
-using Template.Effect;
 using Jalriren.Core;
-using Jalriren.Net;
 using Jalriren.VO;
 using Jalriren.SceneController;
 using Jalriren.UI;
 using Scenes.Shared;
-using Constants.Addressable;
 using UniRx;
 using Scenes.Event;
 
@@ -95,8 +90,8 @@ namespace Scenes.Shop{
 				case 201:
 					// Both coin lookups assume exactly one item master of each kind exists; a
 					// missing one leaves a null that fails on have_num.
-					ItemMasterVO largeCoin = App.core.itemMasters.FirstOrDefault(a => a.Value.kind == ItemMasterVO.KIND.PREMIUM_METAL_MONEY).Value;
-					ItemMasterVO smallCoin = App.core.itemMasters.FirstOrDefault(a => a.Value.kind == ItemMasterVO.KIND.METAL_MONEY).Value;
+					ItemMasterVO largeCoin = App.core.itemMasters.FirstOrDefault(a => a.Value.kind == (int)ItemMasterVO.ITEM_KIND.LARGE_GOLD_COIN).Value;
+					ItemMasterVO smallCoin = App.core.itemMasters.FirstOrDefault(a => a.Value.kind == (int)ItemMasterVO.ITEM_KIND.SMALL_GOLD_COIN).Value;
 					if (largeCoin.have_num > 0 || smallCoin.have_num > 0)
 					{
 						OpenExchangeGoldWindow(largeCoin, smallCoin, () => Refresh(false));
@@ -185,7 +180,7 @@ namespace Scenes.Shop{
 
             foreach (UnitVO unitVO in App.core.unitVOs) {
                 if (unitVO.rarity == 5) {
-                    ItemVO surplusKatagami = App.core.items.Find(x => x.master.kind == ItemMasterVO.KIND.KATAGAMI && x.master.kind_code == unitVO.shikihime_code && x.num != 0);
+                    ItemVO surplusKatagami = App.core.items.Find(x => x.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI && x.master.kind_code == unitVO.shikihime_code && x.num != 0);
                     if (surplusKatagami != null) {
                         surplusKatagamiList.Add(surplusKatagami);
                     }            

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Jalriren.SceneController;
 using Jalriren.Core;
 using Jalriren.UI;
@@ -38,7 +37,7 @@ namespace Scenes.UnitMenu
             {
                 // Looked up again on every access; First throws if the master data holds no item
                 // of kind DROP_BONUS.
-                return MasterVO.Instance.ItemMasterVOs.First(vo => vo.kind == ItemKindType.DROP_BONUS);
+                return MasterVO.Instance.ItemMasterVOs.First(vo => vo.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_BONUS_ITEM);
             }
         }
 

@@ -59,7 +59,7 @@ namespace Scenes.UnitMenu
 				SetSkillInfo(abilityVO);
 				_skillIconImage.material = null;
 			}
-			else if(keyRingVO.master.active_ability_kind != (int)ActiveAbilityType.None)
+			else if(keyRingVO.master.active_ability_kind != ActiveAbilityDef.ABILITY_KIND_NONE)
 			{
 				// First throws if no level 1 entry exists for that kind.
 				var abilityVO = MasterVO.Instance.ActiveAbilityMasterVOs.First(x => x.kind == keyRingVO.master.active_ability_kind && x.level == 1);
@@ -114,7 +114,7 @@ namespace Scenes.UnitMenu
 				datailWindow.Initialize(abilityVO);
 				WindowManager.OpenWithModal(datailWindow, true);			
 			}
-			else if (_keyRingVO.master.active_ability_kind != (int)ActiveAbilityType.None)
+			else if (_keyRingVO.master.active_ability_kind != ActiveAbilityDef.ABILITY_KIND_NONE)
 			{
 				var abilityVO = MasterVO.Instance.ActiveAbilityMasterVOs.First(x => x.kind == _keyRingVO.master.active_ability_kind && x.level == 1);
 				var datailWindow = Instantiate(_skillDatailWindowPrefab).GetComponent<SkillDatailWindow>();

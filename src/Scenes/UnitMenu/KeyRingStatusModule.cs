@@ -1,7 +1,6 @@
 using System.Linq;
 using Jalriren;
 using Jalriren.Core;
-using Jalriren.Core.Helper;
 using Jalriren.VO;
 using Scenes.Shared;
 using UnityEngine;

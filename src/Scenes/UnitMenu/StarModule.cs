@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Jalriren.Core;
 using Jalriren.Sound;
 using AudioContainer=Jalriren.Sound.SEContainer;
 

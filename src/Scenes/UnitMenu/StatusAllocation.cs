@@ -1,4 +1,3 @@
-using Jalriren.Core.Helper;
 using System.Collections;
 using System.Collections.Generic;
 using Jalriren.VO;

@@ -1,12 +1,9 @@
-using Jalriren.Constants;
 using Jalriren.Core;
 using Jalriren.SceneController;
 using Jalriren.UI;
 using Jalriren.VO;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Window = Jalriren.UI.Window;
 using Scenes.Shared;
 
 namespace Scenes.UnitMenu

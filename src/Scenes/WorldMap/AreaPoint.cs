@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.Core;
-using Jalriren.Help;
 using Jalriren.VO;
 using Jalriren.UI;
-using Jalriren.Common;
 
 namespace Scenes.WorldMap {
 	/// <summary>

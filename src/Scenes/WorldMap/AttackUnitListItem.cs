@@ -68,7 +68,7 @@ namespace Scenes.WorldMap
         {
             // The unit is looked up again in the player's unit list by id, and its max values
             // scale the gauges.
-            var unitVO = Core.App.core.unitVOs.Find(a => a.id == _unitVO.id);
+            var unitVO = App.core.unitVOs.Find(a => a.id == _unitVO.id);
 
             // With no tower data, the gauges are built from the unit's own values.
             if (towerUnitVO == null)

@@ -4,7 +4,6 @@ using Jalriren.Core;
 using Jalriren.SceneController;
 using Jalriren.VO;
 using System;
-using Constants = Jalriren.Core.Constants;
 using Scenes.Shared;
 using Scenes.WorldMap.CharMapsList;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -8,7 +7,6 @@ using UniLinq;
 using Jalriren.UI;
 using Jalriren.Core;
 using Jalriren.VO;
-using Jalriren.Define;
 using Jalriren.SceneController;
 using Scenes.Shared;
 

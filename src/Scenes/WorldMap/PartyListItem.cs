@@ -102,7 +102,7 @@ namespace Scenes.WorldMap
           }
 
           var unitFaceIcon = GameObject.Instantiate(_unitFaceIconPrefab).GetComponent<UnitFaceIcon>();
-          unitFaceIcon.Initialize(unitVO, onClickUnitFaceIcon: onClickUnitFaceIcon, towerUnitVO: towerUnitVO, huntingUnitVO: huntingUnitVO, displayAvatarBonus: _displayAvatarBonus);
+          unitFaceIcon.Initialize(unitVO, onClick: onClickUnitFaceIcon, towerUnitVO: towerUnitVO, huntingUnitVO: huntingUnitVO, displayAvatarBonus: _displayAvatarBonus);
           unitFaceIcon.transform.SetParent(_unitFaceIconParent, false);
           if (_huntingVO != null && _huntingVO.isUsedUnit(unitVO.id)) {
             unitFaceIcon.SetIconColor(Color.gray);

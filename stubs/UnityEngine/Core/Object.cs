@@ -191,7 +191,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
             if (t.IsGenericType) return false;
             if (t.IsInterface || t.IsAbstract) return false;
-            return t.IsSerializable || t.Namespace == "UnityEngine";
+            return (t.Attributes & TypeAttributes.Serializable) != 0 || t.Namespace == "UnityEngine";
         }
 
         static IEnumerable<FieldInfo> AllFields(Type t)

@@ -154,6 +154,8 @@ namespace UnityEngine
             set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
         }
 
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
+
         public Vector3 eulerAngles
         {
             get { return rotation.eulerAngles; }
@@ -200,6 +202,12 @@ namespace UnityEngine
         {
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get { return localPosition; }
+            set { localPosition = value; }
         }
 
         public Rect rect

@@ -245,6 +245,9 @@ namespace Jalriren.Battle.BattleInfo
     /// </summary>
     public class Unit
     {
+        public const int UNIT_TYPE_PLAYER = Jalriren.VO.BattleVO.UNIT_TYPE_PLAYER;
+        public const int UNIT_TYPE_ENEMY = Jalriren.VO.BattleVO.UNIT_TYPE_ENEMY;
+
         /// <summary>
         /// ユニットタイプ
         /// </summary>

@@ -3,11 +3,9 @@ using System.Linq;
 
 using Jalriren.Battle.BattleInfo;
 using Jalriren.Core;
-using Jalriren.Core.Animations;
 using Jalriren.UI;
 using Jalriren.VO;
 
-using DG.Tweening;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +15,6 @@ using Color = UnityEngine.Color;
 using Jalriren.Core.AssetBundle;
 using Jalriren.Battle.Unit;
 using Jalriren.Battle.UI;
-using Jalriren.Battle.UI.AbilityDetail;
 using System.IO;
 
 // Face of a party character: HP, MP, ATB gauge and buff icons

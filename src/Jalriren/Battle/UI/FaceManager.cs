@@ -11,9 +11,8 @@ using UnityEngine;
 
 using Color = UnityEngine.Color;
 using Jalriren.Util;
-using Jalriren.Scenes.ExpeditionMenu.Battle;
+using Scenes.ExpeditionMenu.Battle;
 using Jalriren.Sound;
-using Jalriren.TimeEvents;
 
 // Manages the faces ( Face.cs ) of the own party
 namespace Jalriren.Battle.UI

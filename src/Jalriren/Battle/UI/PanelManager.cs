@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Jalriren.Core;
-using Jalriren.Core.Util;
-using Jalriren.ExceptionExtensions;
 using Jalriren.Battle.Unit;
 using Jalriren.UI;
 using Jalriren.VO;
-using Jalriren.Scenes.Battle;
 using Jalriren.Battle.BattleInfo;
 
 using UnityEngine ;

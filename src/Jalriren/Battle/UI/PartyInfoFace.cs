@@ -2,7 +2,6 @@ using UnityEngine;
 using Jalriren.Util;
 using Jalriren.VO;
 using Jalriren.Battle.Unit ;
-using Jalriren.Scenes.ExpeditionMenu;
 using Jalriren.UI;
 using UnityEngine.UI;
 

@@ -241,7 +241,7 @@ namespace Jalriren.Battle.Unit
 			}
 		}
 		
-		public virtual void SyncUnit( BattleInfo.Unit a_unit, bool a_fromSync )
+		public virtual void SyncUnit( BattleInfo.Unit a_unit, bool a_fromSync = true )
 		{
 			// Server updates can arrive out of order. A snapshot older than the newest one already
 			// applied is dropped whole, including its buffs and the alive flag.

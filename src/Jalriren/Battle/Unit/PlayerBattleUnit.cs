@@ -449,7 +449,7 @@ namespace Jalriren.Battle.Unit
         /// </summary>
         /// <param name="a_unit"></param>
         /// <param name="a_fromSync"></param>
-        public override void SyncUnit(Info.Unit a_unit, bool a_fromSync)
+        public override void SyncUnit(Info.Unit a_unit, bool a_fromSync = true)
         {
             //前回の同期から時間が経っていなければ処理しない
             if (ValiantSyncUnit(a_unit.unixTime)) return;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Jalriren.Battle;
+using BattleInfo = Jalriren.Battle.BattleInfo;
 
 namespace Scenes.ExpeditionMenu.Battle
 {

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Scenes.Shared;
 using Jalriren.VO;
 using UnityEngine;
@@ -39,7 +38,7 @@ namespace Scenes.ExpeditionMenu.Result
             switch (_itemVO.master.kind)
             {
                 // 型紙
-                case (int)ItemMasterVO.Mode.KATAGAMI_TYPE:
+                case (int)ItemMasterVO.ITEM_KIND.KATAGAMI:
                     _katagamiIcon.Initialize(_itemVO.master);
                     _katagamiIcon.gameObject.SetActive(true);
                     break;

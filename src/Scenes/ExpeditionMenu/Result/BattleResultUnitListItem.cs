@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Scenes.Shared;
 using System.Collections.Generic;
 using Jalriren.Core;

@@ -154,7 +154,7 @@ namespace Scenes.ExpeditionMenu.Result
 
             // OrderByDescending on a bool puts card-back items ahead of the rest. LINQ ordering is
             // stable, so first-seen order is kept within each group.
-            bundleBattleRewardItemVOs = bundleBattleRewardItemVOs.OrderByDescending( a => ( a.itemVO.master.kind == ItemMasterVO.KIND_CARD_BACK ) ).ToList();
+            bundleBattleRewardItemVOs = bundleBattleRewardItemVOs.OrderByDescending( a => ( a.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI ) ).ToList();
             battleRewardItemVOs.AddRange( bundleBattleRewardItemVOs );
             // This replaces the reward's item list with the merged and reordered one, so the
             // caller's reward object is changed.
@@ -264,7 +264,7 @@ namespace Scenes.ExpeditionMenu.Result
         {
             if ( _rewardKatagamiAnimation != null ) {
                 // The card-back animation plays only if a created item row is a card back.
-                if ( _createdItemListItems.Find( a => a._itemVO.master.kind == ItemMasterVO.KIND_CARD_BACK ) != null ) {
+                if ( _createdItemListItems.Find( a => a._itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI ) != null ) {
                     var katagami = Instantiate( _rewardKatagamiAnimation ).GetComponent<RewardKatagamiAnimation>();
                     // It is parented under MovieManager so it shows outside this screen's
                     // hierarchy.

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Jalriren.UI;
 
 using Scenes.Shared;
-using Scenes.UnitMenu.Formation;
 using Jalriren.VO;
 
 namespace Scenes.UnitMenu.KeyRingsList

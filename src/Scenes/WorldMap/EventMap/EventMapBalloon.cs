@@ -148,9 +148,9 @@ namespace Scenes.WorldMap.EventMap
                 {
                     // && binds tighter than ||. The callback fires for a different event map or a
                     // different tower floor, never for the one already shown.
-                    if (master.kind == (int)EventMasterVO.EventKind.EVENT_MAP
+                    if (master.kind == (int)EventMasterVO.KIND.EVENTMAP
                         && _kind_code != master.code
-                        || master.kind == (int)EventMasterVO.EventKind.TOWER
+                        || master.kind == (int)EventMasterVO.KIND.TOWERMAP
                         && _kind_code != master.kind_code)
                     {
                         CloseBalloon();
@@ -164,12 +164,12 @@ namespace Scenes.WorldMap.EventMap
             switch (master.kind)
             {
                 // イベントマップ
-                case (int)EventMasterVO.EventKind.EVENT_MAP:
+                case (int)EventMasterVO.KIND.EVENTMAP:
                     EventMapSceneController.Load(master.code);
                     break;
 
                 // レイド
-                case (int)EventMasterVO.EventKind.RAID:
+                case (int)EventMasterVO.KIND.RAID:
                     SceneLoader.Instance.mainOverlay.OpenRaidMenuScreen(
                         RaidMenuScreen.Menu.NORMAL_BOSS_LIST,
                         master.kind_code,
@@ -177,9 +177,9 @@ namespace Scenes.WorldMap.EventMap
                     break;
 
                 // タワー
-                case (int)EventMasterVO.EventKind.TOWER:
+                case (int)EventMasterVO.KIND.TOWERMAP:
                     var floor = master.kind_code;
-                    TowerMapSceneController.Load(floorMaster_code: floor);
+                    TowerMapSceneController.Load(code: floor);
                     break;
             }
         }

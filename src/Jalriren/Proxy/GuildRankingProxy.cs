@@ -1,0 +1,9 @@
+namespace Jalriren.Proxy
+{
+	public class GuildRankingProxy : BaseProxy
+	{
+		public GuildRankingProxy()
+		{
+		}
+	}
+}

@@ -33,7 +33,6 @@ namespace GameServer
                         throw new ApiException(STATUS_PLAYER_ERROR, "パーティが見つかりません。");
                     }
                 }
-                r.Player.SetInt("current_area_code", code);
                 r.Player.Data["entered"] = new JsonObject {
                     ["area_code"] = code,
                     ["party_kind"] = partyKind,

@@ -75,7 +75,7 @@ namespace GameServer
             });
 
             // GameProxy.LoadMasterWithIterator: game info at the root, every master list.
-            Get("games/masters", Need.User, r => S.Masters);
+            Get("games/masters", Need.Nothing, r => S.Masters);
 
             // PlayerProxy.Create {name, os_type}
             Post("players", Need.User, r => {

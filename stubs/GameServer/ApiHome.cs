@@ -223,8 +223,8 @@ namespace GameServer
                 return new JsonObject();
             });
             Post("players/search_display_id", Need.Player, r => {
-                var displayId = Int(r.Body, "display_id");
-                var other = S.Players.Values.FirstOrDefault(p => p.GetInt("display_id") == displayId);
+                var displayId = Str(r.Body, "display_id");
+                var other = S.Players.Values.FirstOrDefault(p => (string)p.Profile["display_id"] == displayId);
                 if (other == null) throw new ApiException(STATUS_PLAYER_NOT_FOUND, "プレイヤーが見つかりません。");
                 var body = PlayerBase(other);
                 var support = other.GardenUnits().FirstOrDefault();

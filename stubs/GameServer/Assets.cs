@@ -50,8 +50,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// "name,size" for each bundle the masters name (character chips, item and garden-object
-        /// icons, enemy chips and icons, the masters bundle) and those server.json lists; no blank line.
+        /// "name,size" for each bundle the masters name (character chips, faces and icons, NPC faces,
+        /// system voices, item and garden-object icons, enemy chips and icons, the masters bundle)
+        /// and those server.json lists; no blank line.
         /// </summary>
         string SizeCsv()
         {
@@ -62,7 +63,28 @@ namespace GameServer
                 names.Add("masters/masters");
                 foreach (JsonObject row in state.MasterList("shikihime_masters"))
                 {
+                    // ShikihimeMasterVO.chip_path, and UnitVO's paths from GetImageNameFromAppearanceCode
                     names.Add("gameobject/char_chip/c_0_" + (int)row["appearance_code"] + "_0001");
+                    foreach (var code in new[] { (int)row["code"], (int)row["appearance_code"] })
+                    {
+                        var image = string.Format("c_0_{0:D3}_0001", code);
+                        names.Add("gameobject/char_chip/" + image);
+                        names.Add("gameobject/face_scene/" + image);
+                        names.Add("texture2d/face_icon/" + image);
+                        names.Add("texture2d/face_icon_mask/" + image);
+                    }
+                }
+                foreach (JsonObject row in state.MasterList("npc_masters"))
+                {
+                    // NpcMasterVO.FaceScenePath(emotion) for the emotions the home uses
+                    for (int emotion = 1; emotion <= 2; emotion++)
+                    {
+                        names.Add(string.Format("gameobject/face_scene/c_1_{0:D3}_{1:D4}", (int)row["code"], emotion));
+                    }
+                }
+                foreach (JsonObject row in state.MasterList("voice_masters"))
+                {
+                    names.Add("gameobject/voice/system/" + (string)row["file_name"]);
                 }
                 foreach (JsonObject row in state.MasterList("item_masters"))
                 {

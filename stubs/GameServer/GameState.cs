@@ -150,7 +150,7 @@ namespace GameServer
             var id = _nextPlayerId++;
             var profile = data["player"].AsObject();
             profile["id"] = id;
-            profile["display_id"] = 100000000 + id;
+            profile["display_id"] = (100000000 + id).ToString();
             profile["name"] = name;
             profile["os_type"] = osType;
 

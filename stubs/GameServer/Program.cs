@@ -34,6 +34,7 @@ namespace GameServer
 
             using (var server = StandInServer.Start(port, dataDir))
             {
+                server.Log = Console.WriteLine;
                 Console.WriteLine("GameServer: listening on " + server.BaseUrl + " (Ctrl+C stops it)");
                 var stop = new ManualResetEventSlim();
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

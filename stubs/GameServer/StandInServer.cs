@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -13,6 +14,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServer
@@ -55,6 +57,7 @@ namespace GameServer
                 ContentRootPath = AppContext.BaseDirectory,
             });
             builder.Logging.ClearProviders();
+            builder.Services.AddSingleton<IHostLifetime, SignalFreeLifetime>();
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
             var app = builder.Build();
 
@@ -118,6 +121,16 @@ namespace GameServer
             var dir = Path.Combine(AppContext.BaseDirectory, "data");
             if (Directory.Exists(dir)) return dir;
             return Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "data");
+        }
+
+        /// <summary>
+        /// The host takes no Ctrl+C or SIGTERM of its own: the program or the test that started
+        /// the stand-in decides when it stops.
+        /// </summary>
+        sealed class SignalFreeLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken cancellationToken) { return Task.CompletedTask; }
+            public Task StopAsync(CancellationToken cancellationToken) { return Task.CompletedTask; }
         }
 
         public void Dispose()

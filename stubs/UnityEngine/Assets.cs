@@ -1,5 +1,5 @@
 // Stand-in of Unity's asset types (Sprite, Texture, Texture2D, Material, Shader, AudioClip,
-// ScriptableObject, AssetBundle, Resources): blank assets that carry the values the game sets.
+// ScriptableObject, AssetBundle, Resources, Caching): blank assets that carry the values the game sets.
 using System;
 using System.Collections.Generic;
 
@@ -41,17 +41,23 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
 
+        /// <summary>A blank material, for a serialized field that nothing set.</summary>
+        Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             shader = source.shader;
             color = source.color;
             mainTexture = source.mainTexture;
+            mainTextureOffset = source.mainTextureOffset;
+            mainTextureScale = source.mainTextureScale;
         }
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
+        public Vector2 mainTextureOffset { get; set; }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
 
         public void SetTexture(string name, Texture value) { _textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return _textures.TryGetValue(name, out t) ? t : null; }
@@ -100,6 +106,12 @@ namespace UnityEngine
         }
 
         public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
+    }
+
+    /// <summary>The player's cache of downloaded bundles: the stand-in keeps none on disk, so clearing always succeeds.</summary>
+    public static class Caching
+    {
+        public static bool ClearCache() { return true; }
     }
 
     public static class Resources

@@ -89,6 +89,8 @@ namespace UnityEngine
         public string error { get { return result == null ? null : result.error; } }
         public byte[] bytes { get { return result == null ? new byte[0] : result.body; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+        /// <summary>The downloaded image: a blank texture (the stand-in decodes no image).</summary>
+        public Texture2D texture { get { return isDone && error == null ? new Texture2D { name = _url } : null; } }
 
         public Dictionary<string, string> responseHeaders
         {

@@ -704,7 +704,7 @@ namespace Jalriren.Proxy
         }
 
         //スタンプ実装
-        public int BattleNotifyStampCmd(BattleInfo.Stamp stamp)
+        public int BattleNotifyStampCmd(Battle.BattleInfo.Stamp stamp)
         {
             Int32 publish_timer = Util.Utils.GetTimer();
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Jalriren.Core;
-using Jalriren.Model;
 using Jalriren.Sound;
 using Jalriren.VO;
 using Scenes.Shared;

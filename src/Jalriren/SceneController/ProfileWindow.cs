@@ -178,7 +178,7 @@ namespace Jalriren.SceneController
             // not wait for a reply.
             if (_playerNameEdit.text != App.core.playerVO.name)
             {
-                App.proxy.playerProxy.UpdateName(_playerNameEdit.text);
+                App.proxy.playerProxy.UpdateName(_playerNameEdit.text, null);
             }
             Close();
         }

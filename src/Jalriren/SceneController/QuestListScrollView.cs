@@ -46,7 +46,7 @@ namespace Jalriren.SceneController
         //　報酬一括受け取りコマンド
         public bool CompleteQuestCount()
         {
-            return UniLinq.Enumerable.ToList(tableData.Select(a => a.questVO)).Count == 0;
+            return Enumerable.ToList(tableData.Select(a => a.questVO)).Count == 0;
         }
     }
 }

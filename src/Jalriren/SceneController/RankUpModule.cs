@@ -1,5 +1,6 @@
 using System.Collections;
 using Jalriren.Core;
+using Jalriren.UI;
 using Jalriren.Util;
 using Jalriren.VO;
 using Scenes.Shared;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalriren.VO;
 using Jalriren.Core;
+using Jalriren.Proxy.Faye;
 using Scenes.Shared;
 
 namespace Jalriren.SceneController {
@@ -26,19 +27,19 @@ namespace Jalriren.SceneController {
 				Color nameColor;
 
 				switch (messageVO.message_type) {
-					case (int)ChatConst.CHATTYPE.WORLD:
+					case (int)MessageType.GENERAL:
 						typeName = "[全] ";
 						typeColor = "FFFFFF";
 						break;
-					case (int)ChatConst.CHATTYPE.QUESTION:
+					case (int)MessageType.QUESTION:
 						typeName = "[質] ";
 						typeColor = "FFFFFF";
 						break;
-					case (int)ChatConst.CHATTYPE.GUILD:
+					case (int)MessageType.GUILD:
 						typeName = "[同] ";
 						typeColor = "#F7E948";
 						break;
-					case (int)ChatConst.CHATTYPE.PERSONAL:
+					case (int)MessageType.PERSONAL:
 						typeName = "[個] ";
 						typeColor = "#70FDB6";
 						break;

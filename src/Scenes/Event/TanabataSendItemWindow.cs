@@ -42,7 +42,7 @@ namespace Scenes.Event
             _onDelivered = onDelivered;
 
             // Affection is the item of kind 44; holding none counts as zero.
-            ItemVO itemVO = App.core.items.Find(a => a.master.kind == (int)ItemType.KIND_44);
+            ItemVO itemVO = App.core.items.Find(a => a.master.kind == (int)ItemMasterVO.ITEM_KIND.VOTE_TIKET);
             _haveNum = itemVO == null ? 0 : itemVO.num;
 
             UpdateData(0);

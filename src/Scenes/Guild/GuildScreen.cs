@@ -179,7 +179,7 @@ namespace Scenes.Guild
 				_joinButton.gameObject.SetActive (false);
 				_cannnotJoinText.gameObject.SetActive (false);
 
-				// The first argument 1 matches the group code that OpenHuntScreen loads with.
+				// The first argument 1 is the guild screen's own tab (GuildTab.SCREEN_KIND.GUILD).
 				_guildTab.Initialize (
 					1,
 					null,

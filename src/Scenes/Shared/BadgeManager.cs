@@ -1,6 +1,5 @@
 using Jalriren.Core;
 using Jalriren.SceneController;
-using Jalriren.Services;
 using Jalriren.VO;
 using System;
 using System.Collections.Generic;

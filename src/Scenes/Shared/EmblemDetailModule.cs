@@ -64,12 +64,12 @@ namespace Scenes.Shared
         {
             _roleAndIconDic = new Dictionary<int, Texture2D>
             {
-                { (int)RoleConst.SWORD, SceneLoader.Instance.uiAssets.iconSwordPlain },
-                { (int)RoleConst.SPEAR, SceneLoader.Instance.uiAssets.iconSpearPlain },
-                { (int)RoleConst.AX, SceneLoader.Instance.uiAssets.iconAxePlain },
-                { (int)RoleConst.BOW, SceneLoader.Instance.uiAssets.iconBowPlain },
-                { (int)RoleConst.MAGIC, SceneLoader.Instance.uiAssets.iconMagicPlain },
-                { (int)RoleConst.HEAL, SceneLoader.Instance.uiAssets.iconHealPlain }
+                { (int)EmblemMasterVO.ROLES.SWORD, SceneLoader.Instance.uiAssets.iconSwordPlain },
+                { (int)EmblemMasterVO.ROLES.SPEAR, SceneLoader.Instance.uiAssets.iconSpearPlain },
+                { (int)EmblemMasterVO.ROLES.AXE, SceneLoader.Instance.uiAssets.iconAxePlain },
+                { (int)EmblemMasterVO.ROLES.BOW, SceneLoader.Instance.uiAssets.iconBowPlain },
+                { (int)EmblemMasterVO.ROLES.MAGIC, SceneLoader.Instance.uiAssets.iconMagicPlain },
+                { (int)EmblemMasterVO.ROLES.HEAL, SceneLoader.Instance.uiAssets.iconHealPlain }
             };
         }
 

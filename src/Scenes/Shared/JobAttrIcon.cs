@@ -37,22 +37,22 @@ namespace Scenes.Shared
             if (_jobImage == null) return;
             switch (jobKind)
             {
-                case (int)EJobKind.Sword:
+                case (int)EmblemMasterVO.ROLES.SWORD:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconSword;
                     break;
-                case (int)EJobKind.Spear:
+                case (int)EmblemMasterVO.ROLES.SPEAR:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconSpear;
                     break;
-                case (int)EJobKind.Axe:
+                case (int)EmblemMasterVO.ROLES.AXE:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconAxe;
                     break;
-                case (int)EJobKind.Bow:
+                case (int)EmblemMasterVO.ROLES.BOW:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconBow;
                     break;
-                case (int)EJobKind.Magic:
+                case (int)EmblemMasterVO.ROLES.MAGIC:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconMagic;
                     break;
-                case (int)EJobKind.Heal:
+                case (int)EmblemMasterVO.ROLES.HEAL:
                     _jobImage.texture = SceneLoader.Instance.uiAssets.iconHeal;
                     break;
                 // Unknown job kinds fall back to the sword icon.

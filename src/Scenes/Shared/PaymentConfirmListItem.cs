@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Jalriren.Common;
 using Jalriren.Core;
 using Jalriren.VO;
 using Jalriren.SceneController;

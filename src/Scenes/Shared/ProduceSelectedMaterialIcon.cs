@@ -46,7 +46,7 @@ namespace Scenes.Shared
             if (_keyRingIcon == null)
             {
                 // The icon is created lazily once and reused on later calls.
-                _keyRingIcon = _createKeyRing.CreateKeyRingItem(null);
+                _keyRingIcon = _createKeyRing.CreateKeyRingItem();
             }
 
             _keyRingIcon.gameObject.SetActive(true);

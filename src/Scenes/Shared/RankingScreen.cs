@@ -7,7 +7,6 @@ using Jalriren.VO;
 using Jalriren.Core;
 using Jalriren.Core.AssetBundle;
 using System.Linq;
-using Jalriren.Parts;
 using Jalriren.UI;
 
 namespace Scenes.Shared {

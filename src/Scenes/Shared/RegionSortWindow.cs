@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jalriren.Core;
 using Jalriren.VO;
 using UnityEngine.UI;
-using Constants = Jalriren.Core.Constants;
 using System.Linq;
 
 namespace Scenes.Shared

@@ -38,7 +38,7 @@ namespace Scenes.Shop
         [SerializeField] private GameObject      _shopitemPrefab;                 // ショップアイテムのプレハブ
         [SerializeField] private GameObject      _buyWindowPrefab;                // 購入するウィンドウのプレハブ
 
-        private WindowModal _buyWindowModal;                                        // 購入するウィンドウ
+        private WindowBase _buyWindowModal;                                         // 購入するウィンドウ
 
         /// <summary>
         /// Seconds left until the restock notice; Update subtracts deltaTime every frame, so once
@@ -190,7 +190,8 @@ namespace Scenes.Shop
             window.Initialize(currencyItemIconMasterVO, item, (level,num) => Buy(category, item, num, level));
             // Kept so that Update can tell whether a buy window is open when the restock time
             // arrives.
-            _buyWindowModal = WindowManager.OpenWithModal(window);
+            _buyWindowModal = window;
+            WindowManager.OpenWithModal(window);
         }
 
         /// <summary>

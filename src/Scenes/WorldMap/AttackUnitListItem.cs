@@ -29,7 +29,7 @@ namespace Scenes.WorldMap
         {
             _unitVO = unitVO;
 
-            _unitFaceIcon.Initialize(_unitVO, isShowable: true);
+            _unitFaceIcon.Initialize(_unitVO);
 
             var targetText = _powerGO.FindDeep("Text").GetComponent<Text>();
 

@@ -48,7 +48,10 @@ namespace Scenes.WorldMap
 				return;
 			}
 
-			_unitFaceIcon.Initialize(unitVO,0,null, onClickFaceIconAction: null, viewRarity: false);
+			_unitFaceIcon.Initialize(unitVO,0,null);
+			// The character map shows no rarity stars on the face.
+			var rarityStars = _unitFaceIcon.FindDeep("RarityStars");
+			if (rarityStars != null) rarityStars.SetActive(false);
 
 			_jobNameText.text = unitVO.name;
 

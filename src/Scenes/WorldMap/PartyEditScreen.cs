@@ -165,7 +165,7 @@ namespace Scenes.WorldMap
         }
 
         var unitFaceIcon = GameObject.Instantiate(_unitFaceIconPrefab).GetComponent<UnitFaceIcon>();
-        unitFaceIcon.Initialize(unitVO, SavableSingleton<SortStatus>.Instance.unit_sort_type, OnClickFaceIconInPage, towerUnitVO, huntingUnitVO, _displayAvatarBonus, isSortTargetUnit: true);
+        unitFaceIcon.Initialize(unitVO, (SortType)SavableSingleton<SortStatus>.Instance.unit_sort_type, OnClickFaceIconInPage, towerUnitVO, huntingUnitVO, _displayAvatarBonus);
         unitFaceIcon.transform.SetParent(_unitFaceIconParent, false);
 
         // カラーリングの処理
@@ -274,7 +274,7 @@ namespace Scenes.WorldMap
     List<UnitVO> GetUnitList()
     {
       UnitSortWindow.SetSortText(_sortText,_ascendingText , isMenu:false);
-      var filteredOwnUnitList = _filterList.GetFilteredList(App.core.unitVOs, isPartyEdit: true);
+      var filteredOwnUnitList = _filterList.GetFilteredList(App.core.unitVOs);
       
       var sortedList = UnitSortWindow.GetSortedList(filteredOwnUnitList );
 

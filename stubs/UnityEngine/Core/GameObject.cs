@@ -77,11 +77,16 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type componentType)
+        public Component AddComponent(Type componentType) { return AddComponent(componentType, false); }
+
+        /// <summary>A blank component stands for one that a prefab held as the editor added it:
+        /// its Reset message has run, as the editor runs it on adding a component.</summary>
+        internal Component AddComponent(Type componentType, bool blank)
         {
             if (componentType == typeof(Transform) || componentType == typeof(RectTransform)) return _transform;
             var c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
+            if (blank && c is MonoBehaviour mb) Player.Call(mb, "Reset");
             Placeholders.Fill(c);
             Player.UpdateActiveState(c);
             return c;
@@ -95,7 +100,7 @@ namespace UnityEngine
             {
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             }
-            if (placeholder && Placeholders.CanMake(type)) return AddComponent(type);
+            if (placeholder && Placeholders.CanMake(type)) return AddComponent(type, true);
             return null;
         }
 
@@ -112,7 +117,7 @@ namespace UnityEngine
         {
             var found = FindInChildren<T>(this, includeInactive);
             if (found != null) return found;
-            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)AddComponent(typeof(T));
+            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)AddComponent(typeof(T), true);
             return default(T);
         }
 

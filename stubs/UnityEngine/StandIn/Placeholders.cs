@@ -100,7 +100,7 @@ namespace UnityEngine.StandIn
                 }
                 var go = MakeGameObject(name, owner);
                 if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
-                return go.AddComponent(type);
+                return go.AddComponent(type, true);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
             var asset = (Object)Activator.CreateInstance(type, true);

@@ -191,7 +191,8 @@ namespace Jalriren.Battle.Unit
 					}
 
 					unit.SetInitPosAndScale(partyOrder, i, partyOrder == 0 && party.unitVOs.Count == 1);
-					if (party.changeParty == BattlePartyVO.CHANGE_PARTY_IN)
+					// 出撃してきたパーティと、まだ出ていないユニットは登場させる
+					if (party.changeParty == BattlePartyVO.CHANGE_PARTY_IN || !unit.gameObject.activeSelf)
 					{
 						unit.PlayStartMotion();
 					}
@@ -322,8 +323,7 @@ namespace Jalriren.Battle.Unit
 		// 追撃
 		public void HpBurst(Info.HpBurstInfo a_info)
 		{
-			BattleUnitBase unit = SyncActor(a_info.actor);
-			if (unit == null) return;
+			if (SyncActor(a_info.actor) == null) return;
 			uiManager.ShowSkillWord(a_info.ability_name, 0, null);
 		}
 

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.UI;
-using Jalriren.Core;
 using Jalriren.Core.AssetBundle;
 using Jalriren.SwfMovieClip;
 using Jalriren.VO;
@@ -66,7 +64,7 @@ namespace Jalriren.Battle.Unit
             // 湧いて出る敵（pos が -1）は出番まで隠しておく
             gameObject.SetActive(a_enemyUnitVO.pos != -1);
 
-            _unitMovieClip = gameObject.AddComponent<UnitMovieClip>();
+            _unitMovieClip = gameObject.AddComponent<EnemyMovieClip>();
             var asset = BattleAssets.Instance.GetAsset<GameObject>(a_enemyUnitVO.chip_path);
             if (asset == null)
             {

@@ -377,9 +377,9 @@ namespace Jalriren.Proxy.Faye
 		/// </summary>
 		/// <returns>The effect.</returns>
 		/// <param name="json">Json.</param>
-		private Effect CreateEffect(JsonData json)
+		private Battle.BattleInfo.Effect CreateEffect(JsonData json)
 		{
-			Effect effect = new Effect();
+			Battle.BattleInfo.Effect effect = new Battle.BattleInfo.Effect();
 			BaseProxy.json2vo(effect, json);
 			
 			// The three value lists are always created, so consumers get an empty list rather than

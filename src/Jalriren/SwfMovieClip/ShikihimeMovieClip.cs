@@ -1,0 +1,9 @@
+namespace Jalriren.SwfMovieClip
+{
+	/// <summary>
+	/// Clip player of a shikihime chip.
+	/// </summary>
+	public class ShikihimeMovieClip : UnitMovieClip
+	{
+	}
+}

@@ -7,7 +7,18 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
+        /// <summary>The first enabled camera; a scene with none answers with a blank one, as its
+        /// missing scene would have held its own.</summary>
+        public static Camera main
+        {
+            get
+            {
+                var camera = Object.FindObjectOfType<Camera>();
+                if (camera != null) return camera;
+                var scene = GameObject.Find(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                return scene == null ? null : StandIn.Placeholders.Child("Main Camera", scene.transform).AddComponent<Camera>();
+            }
+        }
         public static Camera[] allCameras
         {
             get

@@ -12,6 +12,11 @@ namespace UnityEngine.StandIn
     static class Placeholders
     {
         const int MaxDepth = 4;
+
+        /// <summary>How many blank elements a serialized array of references that nothing set holds:
+        /// the game indexes such arrays by rarity, grade, party slot or day, so an empty one would
+        /// fail where the scene's would not.</summary>
+        const int ArrayLength = 32;
         [ThreadStatic] static int _depth;
 
         static bool IsEngineType(Type t) { return t.Assembly == typeof(Object).Assembly; }
@@ -36,11 +41,12 @@ namespace UnityEngine.StandIn
             return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
+        /// <summary>Objects are named as a scene names them: "_titleText" becomes "TitleText".</summary>
         static string ObjectName(string fieldName)
         {
             var n = fieldName.TrimStart('_');
             if (n.StartsWith("<")) n = n.Substring(1, n.IndexOf('>') - 1);
-            return n;
+            return n.Length == 0 ? fieldName : char.ToUpperInvariant(n[0]) + n.Substring(1);
         }
 
         /// <summary>Gives the serialized fields of a new component that nothing set a blank value.</summary>
@@ -72,7 +78,14 @@ namespace UnityEngine.StandIn
         static object Make(Type type, string name, Component owner, int nesting)
         {
             if (type == typeof(string)) return "";
-            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsArray)
+            {
+                var element = type.GetElementType();
+                if (!typeof(Object).IsAssignableFrom(element) || element.IsAbstract) return Array.CreateInstance(element, 0);
+                var array = Array.CreateInstance(element, ArrayLength);
+                for (int i = 0; i < ArrayLength; i++) array.SetValue(MakeObject(element, name + i, owner), i);
+                return array;
+            }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             if (typeof(Object).IsAssignableFrom(type)) return MakeObject(type, name, owner);
             if (type.IsValueType || nesting > 3) return null;
@@ -98,7 +111,8 @@ namespace UnityEngine.StandIn
                         above = above.parent;
                     }
                 }
-                var go = MakeGameObject(name, owner);
+                // A game's manager or module is found by its class name elsewhere (FindDeep("BattleUIManager")).
+                var go = MakeGameObject(IsEngineType(type) || IsPrefabName(name) ? name : type.Name, owner);
                 if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
                 return go.AddComponent(type, true);
             }

@@ -1,16 +1,23 @@
 using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
 using Jalriren.Core;
+using Jalriren.Core.AssetBundle;
 
 namespace Jalriren.SceneController
 {
     /// <summary>
-    /// ログインの後、ゲームに入る前に通るシーン。表示し終えたらゲームへ進む。
+    /// ログインの後、ゲームに入る前に通るシーン（初回ダウンロード）。自分の式姫の絵をまとめて
+    /// ダウンロードしてからゲームへ進む。
     /// </summary>
     public class AssetBundleDownloadSceneController : SceneControllerBase
     {
         public const string SCENE_NAME = "AssetBundleDownload";
 
         private Action _callback;
+
+        [SerializeField] private Text _downloadSizeText;
 
         public override string sceneName
         {
@@ -35,10 +42,25 @@ namespace Jalriren.SceneController
 
         protected override void OnEnterCompleteLocal()
         {
-            if (_callback != null)
+            var names = new List<string>();
+            foreach (var unitVO in App.core.unitVOs)
             {
-                _callback();
+                if (!names.Contains(unitVO.chip_path))
+                {
+                    names.Add(unitVO.chip_path);
+                }
             }
+            AssetBundleSizer.LoadDownloadSize(names, downloadSize =>
+            {
+                _downloadSizeText.text = string.Format("ダウンロード中 {0:F1}MB", downloadSize / 1024f / 1024f);
+                AssetBundleManager.Instance.LoadAssetsAsync(names.ToArray(), assets =>
+                {
+                    if (_callback != null)
+                    {
+                        _callback();
+                    }
+                }, true);
+            });
         }
     }
 }

@@ -30,6 +30,10 @@ namespace Jalriren.SceneController
         private GameObject _keyRingOverlayGO;
         [SerializeField]
         private ProfileFaceIcon _supportUnitFaceIcon;
+        [SerializeField]
+        private Text _playerNameText;
+        [SerializeField]
+        private Text _apText;
 
         [SerializeField]
         private GameObject _raidMenuScreenPrefab;
@@ -90,6 +94,16 @@ namespace Jalriren.SceneController
                     _onClickReturn();
                 }
             });
+        }
+
+        /// <summary>
+        /// メニューバーにプレイヤー名とスタミナ（現在／最大）を出す
+        /// </summary>
+        void Update()
+        {
+            var playerVO = App.core.playerVO;
+            _playerNameText.text = playerVO.name;
+            _apText.text = playerVO.ap + "／" + playerVO.max_ap;
         }
 
         #region 表示

@@ -117,7 +117,8 @@ namespace UnityEngine
         {
             var found = FindInChildren<T>(this, includeInactive);
             if (found != null) return found;
-            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)AddComponent(typeof(T), true);
+            // The part sat on a child of the missing prefab: a blank child holds it.
+            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)Placeholders.Child(typeof(T).Name, _transform).AddComponent(typeof(T), true);
             return default(T);
         }
 

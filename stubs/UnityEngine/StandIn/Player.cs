@@ -34,7 +34,8 @@ namespace UnityEngine.StandIn
             public float at;
         }
 
-        internal static IEnumerable<GameObject> Roots() { return _roots.ToArray(); }
+        /// <summary>The objects at the top of the hierarchy (App, the loaded scene, copies made at the root).</summary>
+        public static IEnumerable<GameObject> Roots() { return _roots.ToArray(); }
 
         internal static IEnumerable<GameObject> SceneObjects()
         {

@@ -123,6 +123,14 @@ namespace UnityEngine.UI
 
         public void StopMovement() { velocity = Vector2.zero; }
 
+        /// <summary>A blank scroll view is laid out as Unity's "Scroll View" is made: a Viewport
+        /// holding the Content.</summary>
+        void Reset()
+        {
+            if (viewport == null) viewport = (RectTransform)StandIn.Player.CreatePlaceholder("Viewport", transform).transform;
+            if (content == null) content = (RectTransform)StandIn.Player.CreatePlaceholder("Content", viewport).transform;
+        }
+
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }

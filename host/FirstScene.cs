@@ -1,0 +1,102 @@
+// The Unity player's part (not game code): the build's scene list and the first scene's
+// persistent objects, which the missing "Initialize" scene held and the game finds by name.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Jalriren.Core;
+using Jalriren.SceneController;
+using Scenes.Shared;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class FirstScene
+    {
+        /// <summary>Scene name to the controller the scene holds, as the build's scene list gave them.</summary>
+        public static readonly Dictionary<string, Type> scenes = new Dictionary<string, Type>
+        {
+            { InitializeSceneController.SCENE_NAME, typeof(InitializeSceneController) },
+            { TapStartSceneController.SCENE_NAME, typeof(TapStartSceneController) },
+            { "PlayerCreate", typeof(PlayerCreateSceneController) },
+            { AssetBundleDownloadSceneController.SCENE_NAME, typeof(AssetBundleDownloadSceneController) },
+            { DummySceneController.SCENE_NAME, typeof(DummySceneController) },
+            { "Garden", typeof(GardenSceneController) },
+            { "WorldMap", typeof(WorldMapSceneController) },
+            { SceneName.CharMap, typeof(CharMapSceneController) },
+            { "TowerMap", typeof(TowerMapSceneController) },
+            { "EventMap", typeof(EventMapSceneController) },
+            { "SubStoryMap", typeof(SubStoryMapSceneController) },
+            { "GachaMenu", typeof(GachaMenuSceneController) },
+            { SceneName.SHOP, typeof(ShopSceneController) },
+            { "UnitMenu", typeof(UnitMenuSceneController) },
+            { "Produce", typeof(ProduceMenuSceneController) },
+            { "SoloBattle", typeof(SoloBattleScene) },
+            { "RaidBattle", typeof(RaidBattleSceneController) },
+        };
+
+        /// <summary>Makes App and the objects under it that the game looks up by name, then loads
+        /// the first scene, whose controller goes on to the title.</summary>
+        public static App Create()
+        {
+            foreach (var pair in scenes) Player.scenes[pair.Key] = pair.Value;
+
+            // The objects wake together once the hierarchy stands, as a loaded scene's do.
+            var appGO = new GameObject("App");
+            appGO.SetActive(false);
+            var app = appGO.AddComponent<App>();
+            // The scene's App loads the masters from the server (a serialized setting of the scene).
+            typeof(App).GetField("_loadMasterMethod", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, App.LoadMasterMethod.FromServer);
+
+            var sceneLoaderGO = Container("SceneLoader", appGO);
+            Part<Camera>("MenuCamera", sceneLoaderGO);
+            Part<HTTPConnectionModal>("HTTPConnectionModal", sceneLoaderGO);
+            Container("CachedScenes", sceneLoaderGO);
+            var mainCanvas = Container("MainCanvas", sceneLoaderGO);
+            mainCanvas.AddComponent<Canvas>();
+            Container("MainContent", mainCanvas);
+            var overlay = Part<MainOverlayController>("MainOverlay", mainCanvas);
+            Part<ChatWindow>("ChatWindow", overlay.gameObject);
+            var fullscreenCanvas = Container("FullscreenCanvas", sceneLoaderGO);
+            fullscreenCanvas.AddComponent<Canvas>();
+            Part<Image>("BackgroundImage", fullscreenCanvas);
+            Container("FullscreenContent", fullscreenCanvas);
+            Part<BlackOutInLayer>("BlackOutInLayer", sceneLoaderGO);
+            Player.CreatePlaceholder("CutInLayer", sceneLoaderGO.transform);
+            sceneLoaderGO.AddComponent<SceneLoader>();
+
+            Part<StoryManager>("StoryManager", appGO);
+            Part<RateBoxManager>("RateBoxManager", appGO);
+            Part<BadgeManager>("BadgeManager", appGO);
+            Part<Shared.WebViewManager>("WebViewManager", appGO);
+            Part<WindowManager>("WindowManager", appGO);
+            Part<CanvasModal>("CanvasModal", appGO);
+            Part<TutorialPlayer>("TutorialPlayer", appGO);
+            Part<ScreenShotTweetManager>("ScreenShotTweetManager", appGO);
+            Part<MovieManager>("MovieManager", appGO);
+            Part<SoundManager>("SoundManager", appGO);
+            Part<ButtonGroupManager>("ButtonGroupManager", appGO);
+            // Billing sleeps until the first purchase wakes it.
+            Part<Prime31.AppIABEventListener>("InAppBilling", appGO).gameObject.SetActive(false);
+
+            appGO.SetActive(true);
+            Player.LoadScene(InitializeSceneController.SCENE_NAME);
+            return app;
+        }
+
+        /// <summary>A plain object that holds others (the game finds nothing in it but what it put there).</summary>
+        static GameObject Container(string name, GameObject parent)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>A part of the scene with its component; what the missing scene held under it is blank.</summary>
+        static T Part<T>(string name, GameObject parent) where T : Component
+        {
+            return Player.CreatePlaceholder(name, parent.transform).AddComponent<T>();
+        }
+    }
+}

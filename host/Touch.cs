@@ -1,0 +1,150 @@
+// The Unity player's part (not game code): the touch screen and the display. The scenes' art
+// and their buttons' wiring are missing, so the screen is read back as the text of its active Text
+// components, a tap invokes a button's onClick (or a pointer-click handler), and the handlers that
+// the scenes wired to their buttons (OnClick… methods) are called by name.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Jalriren.Core;
+using Jalriren.SceneController;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Touch
+    {
+        static IEnumerable<GameObject> ActiveObjects()
+        {
+            foreach (var root in UnityEngine.StandIn.Player.Roots())
+            {
+                foreach (var go in Walk(root.transform)) yield return go;
+            }
+        }
+
+        static IEnumerable<GameObject> Walk(Transform t)
+        {
+            if (!t.gameObject.activeSelf) yield break;
+            yield return t.gameObject;
+            for (int i = 0; i < t.childCount; i++)
+            {
+                foreach (var go in Walk(t.GetChild(i))) yield return go;
+            }
+        }
+
+        static string PathOf(GameObject go)
+        {
+            var parts = new List<string>();
+            for (var t = go.transform; t != null; t = t.parent) parts.Insert(0, t.name);
+            return string.Join("/", parts);
+        }
+
+        /// <summary>The last active object (the frontmost) whose name or path ends with nameOrPath.</summary>
+        public static GameObject Find(string nameOrPath)
+        {
+            GameObject found = null;
+            foreach (var go in ActiveObjects())
+            {
+                var path = PathOf(go);
+                if (go.name == nameOrPath || path.EndsWith("/" + nameOrPath) || path == nameOrPath) found = go;
+            }
+            return found;
+        }
+
+        /// <summary>What the screen shows as text, what can be tapped or typed into, and the handlers on offer.</summary>
+        public static string Show()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene: " + SceneLoader.Instance.currentSceneName);
+            foreach (var go in ActiveObjects())
+            {
+                var text = go.GetComponents<Text>().FirstOrDefault();
+                if (text != null && !string.IsNullOrEmpty(text.text)) sb.AppendLine("  " + go.name + ": " + text.text.Replace("\n", " / "));
+                var raw = go.GetComponents<RawImage>().FirstOrDefault();
+                if (raw != null && raw.texture != null) sb.AppendLine("  " + go.name + ": [" + raw.texture.name + "]");
+                var image = go.GetComponents<Image>().FirstOrDefault();
+                if (image != null && image.sprite != null) sb.AppendLine("  " + go.name + ": [" + image.sprite.name + "]");
+                var input = go.GetComponents<InputField>().FirstOrDefault();
+                if (input != null) sb.AppendLine("  [type] " + PathOf(go) + " = " + input.text);
+                var button = go.GetComponents<Button>().FirstOrDefault();
+                if (button != null && button.interactable && button.onClick.GetListenerCount() > 0) sb.AppendLine("  [tap] " + PathOf(go));
+            }
+            foreach (var handler in Handlers()) sb.AppendLine("  [call] " + handler);
+            return sb.ToString();
+        }
+
+        static IEnumerable<MonoBehaviour> HandlerOwners()
+        {
+            foreach (var go in ActiveObjects())
+            {
+                foreach (var mb in go.GetComponents<MonoBehaviour>())
+                {
+                    if (mb is SceneControllerBase || mb is WindowBase || mb is ScreenBase || mb is MainOverlayController) yield return mb;
+                }
+            }
+        }
+
+        static IEnumerable<MethodInfo> OnClickMethods(Type type)
+        {
+            return type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(m => m.Name.StartsWith("OnClick") && m.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string) || p.ParameterType == typeof(bool)));
+        }
+
+        static IEnumerable<string> Handlers()
+        {
+            foreach (var owner in HandlerOwners())
+            {
+                foreach (var m in OnClickMethods(owner.GetType()))
+                {
+                    var args = string.Join(" ", m.GetParameters().Select(p => "<" + p.Name + ">"));
+                    yield return owner.GetType().Name + "." + m.Name + (args.Length > 0 ? " " + args : "");
+                }
+            }
+        }
+
+        public static string Tap(string nameOrPath)
+        {
+            var go = Find(nameOrPath);
+            if (go == null) return "nothing active is named " + nameOrPath;
+            var button = go.GetComponents<Button>().FirstOrDefault();
+            if (button != null)
+            {
+                if (!button.interactable) return nameOrPath + " is not interactable";
+                button.onClick.Invoke();
+                return null;
+            }
+            var handler = go.GetComponents<MonoBehaviour>().OfType<IPointerClickHandler>().FirstOrDefault();
+            if (handler == null) return nameOrPath + " takes no tap";
+            handler.OnPointerClick(new PointerEventData(EventSystem.current));
+            return null;
+        }
+
+        /// <summary>Calls Type.Method on the frontmost active owner of that type, with int, bool or string arguments.</summary>
+        public static string Call(string target, string[] args)
+        {
+            var dot = target.LastIndexOf('.');
+            if (dot < 0) return "call Type.Method [args]";
+            string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+            var owner = HandlerOwners().LastOrDefault(mb => mb.GetType().Name == typeName);
+            if (owner == null) return "no active " + typeName;
+            var method = OnClickMethods(owner.GetType()).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+            if (method == null) return typeName + " has no handler " + methodName + " taking " + args.Length + " argument(s)";
+            var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
+            method.Invoke(owner, values);
+            return null;
+        }
+
+        public static string Type(string nameOrPath, string text)
+        {
+            var go = Find(nameOrPath);
+            var input = go == null ? null : go.GetComponents<InputField>().FirstOrDefault();
+            if (input == null) return "no active input field " + nameOrPath;
+            input.text = text;
+            input.onEndEdit.Invoke(text);
+            return null;
+        }
+    }
+}

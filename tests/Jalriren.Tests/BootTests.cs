@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Text;
 using GameServer;
 using Xunit;
 
@@ -14,60 +11,11 @@ namespace Jalriren.Tests
     /// </summary>
     public class BootTests
     {
-        const string KnownPlayerUuid = "00000000-0000-4000-8000-000000000001";
-
-        sealed class Device : IDisposable
-        {
-            readonly Process _process;
-
-            public Device(StandInServer server, string uuid)
-            {
-                var host = Path.Combine(Path.GetDirectoryName(typeof(Host.FirstScene).Assembly.Location), "Host.dll");
-                var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --quiet --server " + server.Host + (uuid == null ? "" : " --uuid " + uuid))
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    UseShellExecute = false,
-                };
-                start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "jalriren-boot-" + Guid.NewGuid().ToString("N"));
-                _process = Process.Start(start);
-            }
-
-            public string Send(string line)
-            {
-                _process.StandardInput.WriteLine(line);
-                return _process.StandardOutput.ReadLine();
-            }
-
-            /// <summary>The screen once it shows what is expected, or the last one shown.</summary>
-            public string ShowWhen(params string[] expected)
-            {
-                string screen = "";
-                for (int i = 0; i < 60 && !expected.All(screen.Contains); i++)
-                {
-                    if (i > 0) _process.StandardInput.WriteLine("wait 0.5");
-                    _process.StandardInput.WriteLine("show");
-                    var sb = new StringBuilder();
-                    string line;
-                    while (!string.IsNullOrEmpty(line = _process.StandardOutput.ReadLine())) sb.AppendLine(line);
-                    screen = sb.ToString();
-                }
-                return screen;
-            }
-
-            public void Dispose()
-            {
-                _process.StandardInput.WriteLine("quit");
-                if (!_process.WaitForExit(10000)) _process.Kill();
-                _process.Dispose();
-            }
-        }
-
         [Fact]
         public void ATapOnTheTitleLogsTheKnownPlayerIntoTheirGarden()
         {
             using (var server = StandInServer.Start(0))
-            using (var device = new Device(server, KnownPlayerUuid))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 var player = server.State.Players.Values.First(p => p.Id == 1).Profile;
                 device.ShowWhen("scene: TapStart", "タップしてスタート");

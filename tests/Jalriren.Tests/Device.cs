@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GameServer;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// A device running the game through its start (host/): typed lines in, the screen read back.
+    /// </summary>
+    public sealed class Device : IDisposable
+    {
+        /// <summary>The stand-in server's known player (stubs/GameServer/data/players.json).</summary>
+        public const string KnownPlayerUuid = "00000000-0000-4000-8000-000000000001";
+
+        readonly Process _process;
+
+        public Device(StandInServer server, string uuid)
+        {
+            var host = Path.Combine(Path.GetDirectoryName(typeof(Host.FirstScene).Assembly.Location), "Host.dll");
+            var start = new ProcessStartInfo("dotnet", "\"" + host + "\" --quiet --server " + server.Host + (uuid == null ? "" : " --uuid " + uuid))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Path.GetTempPath(), "jalriren-boot-" + Guid.NewGuid().ToString("N"));
+            _process = Process.Start(start);
+        }
+
+        public string Send(string line)
+        {
+            _process.StandardInput.WriteLine(line);
+            return _process.StandardOutput.ReadLine();
+        }
+
+        /// <summary>The screen once it shows what is expected, or the last one shown.</summary>
+        public string ShowWhen(params string[] expected)
+        {
+            string screen = "";
+            for (int i = 0; i < 60 && !expected.All(screen.Contains); i++)
+            {
+                if (i > 0) _process.StandardInput.WriteLine("wait 0.5");
+                _process.StandardInput.WriteLine("show");
+                var sb = new StringBuilder();
+                string line;
+                while (!string.IsNullOrEmpty(line = _process.StandardOutput.ReadLine())) sb.AppendLine(line);
+                screen = sb.ToString();
+            }
+            return screen;
+        }
+
+        /// <summary>From the title into the garden, as a tap on the title does for a known device.</summary>
+        public string EnterGarden()
+        {
+            ShowWhen("scene: TapStart", "タップしてスタート");
+            Send("call TapStartSceneController.OnClickTapStart");
+            return ShowWhen("scene: Garden", "PlayerNameText");
+        }
+
+        public void Dispose()
+        {
+            _process.StandardInput.WriteLine("quit");
+            if (!_process.WaitForExit(10000)) _process.Kill();
+            _process.Dispose();
+        }
+    }
+}

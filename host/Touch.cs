@@ -82,7 +82,8 @@ namespace Host
             {
                 foreach (var mb in go.GetComponents<MonoBehaviour>())
                 {
-                    if (mb is SceneControllerBase || mb is WindowBase || mb is ScreenBase || mb is MainOverlayController) yield return mb;
+                    // The scenes also wired buttons to the game's other components (modules, list items).
+                    if (mb != null && mb.GetType().Assembly == typeof(App).Assembly && OnClickMethods(mb.GetType()).Any()) yield return mb;
                 }
             }
         }
@@ -122,13 +123,22 @@ namespace Host
             return null;
         }
 
-        /// <summary>Calls Type.Method on the frontmost active owner of that type, with int, bool or string arguments.</summary>
+        /// <summary>Calls Type.Method (or Type[n].Method) on the frontmost (or n-th) active owner of that type, with int, bool or string arguments.</summary>
         public static string Call(string target, string[] args)
         {
             var dot = target.LastIndexOf('.');
             if (dot < 0) return "call Type.Method [args]";
             string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-            var owner = HandlerOwners().LastOrDefault(mb => mb.GetType().Name == typeName);
+            // Type[n]: the n-th active one of that type (a list's items).
+            int index = -1, bracket = typeName.IndexOf('[');
+            if (bracket > 0 && typeName.EndsWith("]"))
+            {
+                index = int.Parse(typeName.Substring(bracket + 1, typeName.Length - bracket - 2));
+                typeName = typeName.Substring(0, bracket);
+            }
+            var owners = HandlerOwners().Where(mb => mb.GetType().Name == typeName).ToList();
+            if (index >= owners.Count) return "no active " + typeName + "[" + index + "]";
+            var owner = index >= 0 ? owners[index] : owners.LastOrDefault();
             if (owner == null) return "no active " + typeName;
             var method = OnClickMethods(owner.GetType()).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
             if (method == null) return typeName + " has no handler " + methodName + " taking " + args.Length + " argument(s)";

@@ -81,6 +81,7 @@ namespace GameServer
             _server = server;
             AddBootRoutes();
             AddHomeRoutes();
+            AddRaidRoutes();
             AddBattleRoutes();
         }
 

@@ -1,6 +1,6 @@
-// Stand-in of the game's API server, the home: garden (load, save, AP, visits), matchings, login
+// Stand-in of the game's API server, the home: garden (load, save, AP, visits), login
 // bonus, the game-start story, tutorials, quests, presents, chat, and the player's own settings
-// (GardenProxy, MatchingProxy, PlayerProxy, StoryProxy, TutorialProxy, QuestProxy, PresentBoxProxy,
+// (GardenProxy, PlayerProxy, StoryProxy, TutorialProxy, QuestProxy, PresentBoxProxy,
 // MessageProxy, UnitProxy, PartyProxy).
 using System;
 using System.Collections.Generic;
@@ -93,9 +93,6 @@ namespace GameServer
                     ["garden_objects"] = ClientGardenObjects(other),
                 };
             });
-
-            // MatchingProxy.Load: no raid rooms are open here.
-            Get("matchings", Need.Player, r => new JsonObject { ["matchings"] = new JsonArray() });
 
             // PlayerProxy.LoginBonus
             Get("players/login_bonus", Need.Player, r => new JsonArray());

@@ -1,7 +1,8 @@
 // Stand-in of the game's realtime server (Faye): Bayeux over a WebSocket at /faye. It answers
 // /meta/handshake (a clientId), /meta/connect, /meta/subscribe, /meta/unsubscribe and
 // /meta/disconnect with successful=true, and fans a publish out to every subscriber of the channel as
-// {channel, data, time}. It only relays: no battle is simulated.
+// {channel, data, time}. It relays, and hands each publish to its listeners (BattleSim reads the
+// battle commands).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -72,6 +73,9 @@ namespace GameServer
             public JsonObject HeldConnect;
             public CancellationTokenSource HeldConnectTimer;
         }
+
+        /// <summary>Each publish of a client, once relayed (the battle server reads its commands here).</summary>
+        public event Action<string, JsonNode> Published;
 
         readonly ConcurrentDictionary<string, Client> _clients = new ConcurrentDictionary<string, Client>();
         readonly ConcurrentDictionary<Connection, bool> _connections = new ConcurrentDictionary<Connection, bool>();
@@ -254,6 +258,7 @@ namespace GameServer
             {
                 var data = message["data"] == null ? null : message["data"].DeepClone();
                 deliveries.Add(() => Publish(channel, data));
+                if (Published != null) deliveries.Add(() => Published(channel, data));
             }
             return reply;
         }
@@ -344,8 +349,9 @@ namespace GameServer
                 {
                     connection.Socket.Abort();
                 }
-                catch (ObjectDisposedException)
+                catch (Exception)
                 {
+                    // The socket went with its request already (the server is stopping).
                 }
             }
             foreach (var client in _clients.Values)

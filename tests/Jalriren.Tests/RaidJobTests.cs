@@ -1,0 +1,238 @@
+using System;
+using System.Linq;
+using GameServer;
+using Xunit;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// The raid jobs driven through the start: the raid menu, a boss's details, recruiting and
+    /// joining a room (the second device is the server's player 2), a secret room and the raid
+    /// battle against the stand-in's battle server.
+    /// </summary>
+    public class RaidJobTests
+    {
+        const string SecondPlayerUuid = "00000000-0000-4000-8000-000000000002";
+
+        /// <summary>
+        /// The stand-in server, its two players wearing titles: a room's row hides itself with the
+        /// title's frame when the title is unknown, and the stand-in's blank rows have no frame.
+        /// </summary>
+        static StandInServer StartServer(out string ownerTitle, out string memberTitle)
+        {
+            var server = StandInServer.Start(0);
+            server.State.Players[1].SetInt("setting_title_code", 1);
+            server.State.Players[2].SetInt("setting_title_code", 2);
+            ownerTitle = "PlayerTitleText: " + (string)server.State.MasterRow("title_masters", 1)["name"];
+            memberTitle = "PlayerTitleText: " + (string)server.State.MasterRow("title_masters", 2)["name"];
+            return server;
+        }
+
+        /// <summary>Lets the game run a second (a window opens with a fade and takes no tap before), then sends the line.</summary>
+        static string AfterASecond(Device device, string line)
+        {
+            return device.Send("wait 1\n" + line);
+        }
+
+        static void OpenRaidMenu(Device device)
+        {
+            device.EnterGarden();
+            device.Send("call GardenSceneController.OnClickRaidButton");
+            device.ShowWhen("TodayBossButtonImage: [SelectedFrame]", "Icon: [b_0001]");
+        }
+
+        /// <summary>From the garden to a recruiting room for today's boss, with the first party.</summary>
+        static string Recruit(Device device, string ownerTitle, string secretKey = null)
+        {
+            OpenRaidMenu(device);
+            device.Send("call BossListModule.OnClickDecideButton");
+            device.ShowWhen("BossNameText: 大百足");
+            if (secretKey == null)
+            {
+                device.Send("call RaidBossRewardScreen.OnClickNextButton");
+            }
+            else
+            {
+                device.Send("call RaidBossRewardScreen.OnClickSecretRoomButton");
+                device.ShowWhen("ButtonText: 部屋を作成");
+                device.Send("type SecretRoomKeyScreenPrefab(Clone)/InputField " + secretKey);
+                device.Send("call SecretRoomKeyScreen.OnClickSubmitButton");
+            }
+            device.ShowWhen("PartyText: 壱");
+            device.Send("call PartyListItem[0].OnClickThis");
+            return device.ShowWhen(ownerTitle, "RestTimeText");
+        }
+
+        /// <summary>From the room list (or the secret room's answer) into the room with the first party.</summary>
+        static string JoinWithFirstParty(Device device, string ownerTitle, string memberTitle)
+        {
+            device.ShowWhen("PartyText: 壱");
+            device.Send("call PartyListItem[0].OnClickThis");
+            return device.ShowWhen(ownerTitle, memberTitle);
+        }
+
+        [Fact]
+        public void TheRaidMenuShowsTodaysNormalAndEventBossesAndTheRoomTab()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenRaidMenu(device);
+                Assert.Contains("HPText: 2,000", device.ShowWhen("TribeText: 蛇虫"));
+
+                device.Send("call RaidMenuScreen.OnClickNormalBossList");
+                Assert.Contains("HPText: 120", device.ShowWhen("NormalBossButtonImage: [SelectedFrame]", "TribeText: 鬼"));
+                device.Send("call RaidMenuScreen.OnClickEventBossList");
+                Assert.Contains("RANK / 8で解放", device.ShowWhen("EventBossButtonImage: [EventSelectedFrame]"));
+                device.Send("call RaidMenuScreen.OnClickRoomList");
+                Assert.Contains("RoomButtonImage: [SelectedFrame]", device.ShowWhen("RoomButtonImage: [SelectedFrame]"));
+            }
+        }
+
+        [Fact]
+        public void ABossShowsItsDescriptionLockedDifficultyAndRewards()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenRaidMenu(device);
+                device.Send("call BossListModule.OnClickDifficultySubButton 3");
+                Assert.Contains("この難度はRANK10到達で解放されます。", device.ShowWhen("RANK10到達"));
+                Assert.Equal("ok", AfterASecond(device, "tap CloseButton"));
+                device.Send("call BossListModule.OnClickDescriptionButton");
+                Assert.Contains("DescriptionText: 大百足の主が里へ", device.ShowWhen("DescriptionText"));
+                Assert.Equal("ok", AfterASecond(device, "call RaidBossDescriptionWindow.OnClickCloseButton"));
+
+                device.Send("call BossListModule.OnClickDifficultyButton 2");
+                device.Send("call BossListModule.OnClickDecideButton");
+                var rewards = device.ShowWhen("BossNameText: 大百足", "DifficulutyImage: [RaidDifficultyIcons2]", "Icon: [item_soul_002]", "Icon: [item_soul_001]");
+                Assert.Contains("Icon: [item_soul_001]", rewards);
+                Assert.Contains("ItemRatio: ~50%", rewards);
+                Assert.DoesNotContain("RANK10到達", rewards);
+                Assert.Contains("RequireNumText: 10", rewards);
+            }
+        }
+
+        [Fact]
+        public void TheHostRecruitsCallsAHelperSendsAStampAndQuits()
+        {
+            string ownerTitle, memberTitle;
+            using (var server = StartServer(out ownerTitle, out memberTitle))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Recruit(device, ownerTitle);
+                device.Send("call RecruitRoomScreen.OnClickCallNPCButton");
+                device.ShowWhen("YesButton");
+                Assert.Equal("ok", AfterASecond(device, "tap YesButton"));
+                device.ShowWhen(memberTitle);
+
+                device.Send("call StampModule.OnClickOpenStampButton 2");
+                device.ShowWhen("Image: [stamp_002]");
+                device.Send("tap StampIconPrefab(Clone)");
+                device.ShowWhen("BgImage: [StampBalloon0]");
+
+                device.Send("call RecruitRoomScreen.OnClickCancelButton");
+                Assert.Contains("MainText: 募集を中断しました。", device.ShowWhen("募集を中断しました。"));
+            }
+        }
+
+        [Fact]
+        public void ARoomPushedToTheListIsJoinedByTheSecondDevice()
+        {
+            string ownerTitle, memberTitle;
+            using (var server = StartServer(out ownerTitle, out memberTitle))
+            using (var host = new Device(server, Device.KnownPlayerUuid))
+            using (var member = new Device(server, SecondPlayerUuid))
+            {
+                OpenRaidMenu(member);
+                member.Send("call RaidMenuScreen.OnClickRoomList");
+                member.ShowWhen("RoomButtonImage: [SelectedFrame]");
+                Recruit(host, ownerTitle);
+
+                Assert.Contains(ownerTitle.Replace("Player", "Owner"), member.ShowWhen("OwnerNameText: 陰陽師はるか"));
+                member.Send("call RoomListItem.OnClick");
+                JoinWithFirstParty(member, ownerTitle, memberTitle);
+                host.ShowWhen(memberTitle);
+
+                member.Send("call JoinRoomScreen.OnClickCancelButton");
+                Assert.Contains("MainText: 部屋を抜けました", member.ShowWhen("部屋を抜けました"));
+            }
+        }
+
+        [Fact]
+        public void ASecretRoomIsFoundOnlyByItsKey()
+        {
+            string ownerTitle, memberTitle;
+            using (var server = StartServer(out ownerTitle, out memberTitle))
+            using (var host = new Device(server, Device.KnownPlayerUuid))
+            using (var member = new Device(server, SecondPlayerUuid))
+            {
+                Recruit(host, ownerTitle, "hana");
+                OpenRaidMenu(member);
+                member.Send("call RaidMenuScreen.OnClickSecretRoomButton");
+                member.ShowWhen("ButtonText: 部屋に入る");
+                member.Send("type SecretRoomKeyScreenPrefab(Clone)/InputField nope");
+                member.Send("call SecretRoomKeyScreen.OnClickSubmitButton");
+                member.ShowWhen("ErrorMessageText: あいことばに合う部屋が見つかりません。");
+
+                member.Send("type SecretRoomKeyScreenPrefab(Clone)/InputField hana");
+                member.Send("call SecretRoomKeyScreen.OnClickSubmitButton");
+                JoinWithFirstParty(member, ownerTitle, memberTitle);
+                host.ShowWhen(memberTitle);
+            }
+        }
+
+        [Fact]
+        public void TheRaidBattleIsFoughtByBothMembersToItsResult()
+        {
+            string ownerTitle, memberTitle;
+            using (var server = StartServer(out ownerTitle, out memberTitle))
+            using (var host = new Device(server, Device.KnownPlayerUuid))
+            using (var member = new Device(server, SecondPlayerUuid))
+            {
+                var owner = server.State.Players[1];
+                int ap = owner.GetInt("ap"), money = owner.GetInt("money");
+                Recruit(host, ownerTitle);
+                OpenRaidMenu(member);
+                member.Send("call RaidMenuScreen.OnClickRoomList");
+                member.ShowWhen("OwnerNameText: 陰陽師はるか");
+                member.Send("call RoomListItem.OnClick");
+                JoinWithFirstParty(member, ownerTitle, memberTitle);
+                host.ShowWhen(memberTitle);
+
+                host.Send("call RecruitRoomScreen.OnClickBattleStartButton");
+                host.ShowWhen("YesButton");
+                Assert.Equal("ok", AfterASecond(host, "tap YesButton"));
+                Assert.Contains("UnitName: 大百足", host.ShowWhen("scene: RaidBattle", "UnitName"));
+                Assert.Contains("scene: RaidBattle", member.ShowWhen("scene: RaidBattle", "UnitName: 大百足"));
+
+                Assert.Contains("AreaText: 大百足", host.ShowWhen("RewardMoneyNum: 500"));
+                Assert.Contains("AreaText: 大百足", member.ShowWhen("RewardMoneyNum: 500"));
+                Assert.Equal(ap - 10, owner.GetInt("ap"));
+                Assert.Equal(money + 500, owner.GetInt("money"));
+            }
+        }
+
+        [Fact]
+        public void TheOwnerRetiringEndsTheRaidAndPaysItsAP()
+        {
+            string ownerTitle, memberTitle;
+            using (var server = StartServer(out ownerTitle, out memberTitle))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var owner = server.State.Players[1];
+                int ap = owner.GetInt("ap"), money = owner.GetInt("money");
+                Recruit(device, ownerTitle);
+                device.Send("call RecruitRoomScreen.OnClickBattleStartButton");
+                device.ShowWhen("YesButton");
+                Assert.Equal("ok", AfterASecond(device, "tap YesButton"));
+                device.ShowWhen("scene: RaidBattle", "UnitName: 大百足");
+
+                device.Send("call RaidBattleSceneController.OnClickRaidRetireMenu");
+                device.Send("call RaidRetireMenu.OnClickRetireButton");
+                Assert.Contains("ApText: " + (ap - 10) + "／", device.ShowWhen("scene: Garden", "ApText"));
+                Assert.Equal(money, owner.GetInt("money"));
+            }
+        }
+    }
+}

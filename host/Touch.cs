@@ -42,16 +42,25 @@ namespace Host
             return string.Join("/", parts);
         }
 
-        /// <summary>The last active object (the frontmost) whose name or path ends with nameOrPath.</summary>
+        /// <summary>
+        /// The last active object (the frontmost) whose name or path ends with nameOrPath, or with
+        /// nameOrPath[n] the n-th of them (a list's rows).
+        /// </summary>
         public static GameObject Find(string nameOrPath)
         {
-            GameObject found = null;
+            int index = -1, bracket = nameOrPath.LastIndexOf('[');
+            if (bracket > 0 && nameOrPath.EndsWith("]") && int.TryParse(nameOrPath.Substring(bracket + 1, nameOrPath.Length - bracket - 2), out index))
+            {
+                nameOrPath = nameOrPath.Substring(0, bracket);
+            }
+            var found = new List<GameObject>();
             foreach (var go in ActiveObjects())
             {
                 var path = PathOf(go);
-                if (go.name == nameOrPath || path.EndsWith("/" + nameOrPath) || path == nameOrPath) found = go;
+                if (go.name == nameOrPath || path.EndsWith("/" + nameOrPath) || path == nameOrPath) found.Add(go);
             }
-            return found;
+            if (index >= 0) return index < found.Count ? found[index] : null;
+            return found.LastOrDefault();
         }
 
         /// <summary>What the screen shows as text, what can be tapped or typed into, and the handlers on offer.</summary>
@@ -137,10 +146,15 @@ namespace Host
                 typeName = typeName.Substring(0, bracket);
             }
             var owners = HandlerOwners().Where(mb => mb.GetType().Name == typeName).ToList();
+            // A scene's button may be wired to a component with no OnClick… handler (SoloBattleScene.SuspendAndOpenMenu).
+            if (owners.Count == 0) owners = ActiveObjects().SelectMany(go => go.GetComponents<MonoBehaviour>()).Where(mb => mb != null && mb.GetType().Name == typeName).ToList();
             if (index >= owners.Count) return "no active " + typeName + "[" + index + "]";
             var owner = index >= 0 ? owners[index] : owners.LastOrDefault();
             if (owner == null) return "no active " + typeName;
-            var method = OnClickMethods(owner.GetType()).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+            // Not every wired handler is named OnClick…: any public one taking such arguments.
+            var method = OnClickMethods(owner.GetType()).Concat(owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .Where(m => m.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string) || p.ParameterType == typeof(bool))))
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
             if (method == null) return typeName + " has no handler " + methodName + " taking " + args.Length + " argument(s)";
             var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
             method.Invoke(owner, values);

@@ -83,6 +83,7 @@ namespace GameServer
             AddHomeRoutes();
             AddRaidRoutes();
             AddBattleRoutes();
+            AddMapRoutes();
         }
 
         void Get(string path, Need need, Func<Request, JsonNode> handler)

@@ -1,6 +1,6 @@
 // Stand-in of the game's API server, the start of a solo battle (AreaProxy.EnterArea,
 // BattleProxy.EnemyPopSolo, BattleProxy.BattleMode) and the character regions. Battles themselves
-// run on the game's battle server, which is not stood in for: the realtime endpoint only relays.
+// run on the battle server (BattleSim), from what the start keeps in the player's Data["battle"].
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,13 +100,16 @@ namespace GameServer
                     ["limit_time"] = 0,
                     ["enemy_group_codes"] = new JsonArray(groupCodes.Select(c => (JsonNode)c).ToArray()),
                 };
+                var reward = new JsonObject { ["money"] = money, ["exp"] = exp, ["items"] = items };
                 r.Player.Data["battle"] = new JsonObject {
                     ["id"] = battleId,
                     ["area_code"] = code,
                     ["mode"] = BATTLE_MODE_BEFORE_START,
+                    ["enemy_group_codes"] = new JsonArray(groupCodes.Select(c => (JsonNode)c).ToArray()),
+                    ["reward"] = reward.DeepClone(),
                 };
                 return new JsonObject {
-                    ["reward"] = new JsonObject { ["money"] = money, ["exp"] = exp, ["items"] = items },
+                    ["reward"] = reward,
                     ["battle"] = new JsonObject {
                         ["battle"] = battle,
                         ["mode"] = BATTLE_MODE_BEFORE_START,

@@ -174,12 +174,12 @@ namespace GameServer
             body["regions"] = player.Data["regions"].DeepClone();
             body["areas"] = player.Data["areas"].DeepClone();
             body["key_rings"] = new JsonArray();
-            body["towers"] = new JsonArray();
+            body["towers"] = player.Data["towers"] == null ? new JsonArray() : player.Data["towers"].DeepClone();
             body["gachas"] = new JsonArray();
-            body["events"] = new JsonArray();
-            body["sub_stories"] = new JsonArray();
+            body["events"] = player.Data["events"] == null ? new JsonArray() : player.Data["events"].DeepClone();
+            body["sub_stories"] = player.Data["sub_stories"] == null ? new JsonArray() : player.Data["sub_stories"].DeepClone();
             body["emblems"] = new JsonArray();
-            body["blocked_players"] = new JsonArray();
+            body["blocked_players"] = player.Data["blocked_players"] == null ? new JsonArray() : player.Data["blocked_players"].DeepClone();
             body["next_challenge_quest"] = null;
             return body;
         }

@@ -1,6 +1,6 @@
 // Stand-in of the game's API server, the home: garden (load, save, AP, visits), login
-// bonus, the game-start story, tutorials, quests, presents, chat, and the player's own settings
-// (GardenProxy, PlayerProxy, StoryProxy, TutorialProxy, QuestProxy, PresentBoxProxy,
+// bonus, the game-start story, tutorials, presents, chat, and the player's own settings
+// (GardenProxy, PlayerProxy, StoryProxy, TutorialProxy, PresentBoxProxy,
 // MessageProxy, UnitProxy, PartyProxy).
 using System;
 using System.Collections.Generic;
@@ -136,10 +136,6 @@ namespace GameServer
                 return body;
             });
 
-            // QuestProxy.Load / LoadCurrentQuests: no quests are set here.
-            Get("quests", Need.Player, r => new JsonArray());
-            Get("quests/current", Need.Player, r => new JsonArray());
-
             // PresentBoxProxy
             Get("present_boxes", Need.Player, r => Array(r.Player.Presents));
             Get("present_boxes/received_list", Need.Player, r => Array(r.Player.ReceivedPresents));
@@ -250,8 +246,20 @@ namespace GameServer
                 var party = r.Player.Parties.FirstOrDefault(p => (int)p["kind"] == kind && (int)p["index"] == index);
                 if (party == null)
                 {
-                    party = new JsonObject { ["index"] = index, ["kind"] = kind };
+                    party = new JsonObject { ["index"] = index, ["kind"] = kind, ["party_units"] = new JsonArray() };
                     r.Player.Data["parties"].AsArray().Add(party);
+                }
+                // A unit is in one party of a kind: another party that held it takes in its place
+                // a unit this party let go (as PartyEditScreen does), else the slot is emptied.
+                var newIds = slots.Select(n => (int)n["unit_id"]).Where(id => id != 0).ToList();
+                var dropped = party["party_units"].AsArray().Select(n => (int)n["unit_id"]).Where(id => id != 0 && !newIds.Contains(id)).ToList();
+                foreach (var other in r.Player.Parties.Where(p => (int)p["kind"] == kind && p != party))
+                {
+                    foreach (JsonObject slot in other["party_units"].AsArray().Where(n => newIds.Contains((int)n["unit_id"])))
+                    {
+                        slot["unit_id"] = dropped.Count > 0 ? dropped[0] : 0;
+                        if (dropped.Count > 0) dropped.RemoveAt(0);
+                    }
                 }
                 party["party_units"] = slots;
                 return party.DeepClone();

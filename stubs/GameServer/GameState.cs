@@ -160,6 +160,7 @@ namespace GameServer
                 var newId = _nextUnitId++;
                 unitIds[(int)unit["id"]] = newId;
                 unit["id"] = newId;
+                unit["battle_index"] = newId;
                 unit["player_id"] = id;
             }
             foreach (JsonObject party in data["parties"].AsArray())

@@ -68,8 +68,15 @@ namespace Jalriren.VO
 		public int atb_total_msec;
 		public bool hate;
 		public bool action_inquiry;
-		public bool in_first_order_party;
-		public int party_unit_index;
+		/// <summary>出撃順が一番目のパーティ（App.core.selectedPartyVOs[0]）にいるか</summary>
+		public bool in_first_order_party { get { return App.core.selectedPartyVOs.Count > 0 && App.core.selectedPartyVOs[0].partyUnitVOs.Exists(a => a.unit_id == id); } }
+		/// <summary>出撃するパーティの中の枠の位置</summary>
+		public int party_unit_index {
+			get {
+				var partyUnitVO = App.core.selectedPartyVOs.SelectMany(a => a.partyUnitVOs).FirstOrDefault(a => a.unit_id == id);
+				return partyUnitVO == null ? 0 : partyUnitVO.unit_index;
+			}
+		}
 
 		public List<int> active_ability_codes;
 		public List<PassiveAbilityVO> passive_abilities;

@@ -34,7 +34,12 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
-        public Transform GetChild(int index) { return children[index]; }
+        public Transform GetChild(int index)
+        {
+            // A placeholder holds the children its missing prefab had: blank ones.
+            while (gameObject.placeholder && index >= children.Count) Placeholders.Child("Child" + children.Count, this);
+            return children[index];
+        }
 
         public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }
 

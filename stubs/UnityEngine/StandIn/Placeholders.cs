@@ -5,15 +5,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.StandIn
 {
     static class Placeholders
     {
-        const int MaxDepth = 4;
+        const int MaxDepth = 5;
 
-        /// <summary>How many blank elements a serialized array of references that nothing set holds:
+        /// <summary>How many blank elements a serialized array (or list) of references that nothing set holds:
         /// the game indexes such arrays by rarity, grade, party slot or day, so an empty one would
         /// fail where the scene's would not.</summary>
         const int ArrayLength = 32;
@@ -26,6 +27,29 @@ namespace UnityEngine.StandIn
         {
             return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface
                 && type != typeof(Transform) && type != typeof(RectTransform);
+        }
+
+        static readonly Dictionary<Type, Type> _made = new Dictionary<Type, Type>();
+
+        /// <summary>
+        /// The component a placeholder holds when asked for type: a generic one of the game's (a
+        /// table view's cell of its item kind) is the one class of the game that derives from it,
+        /// as the missing prefab held; anything else is the type itself.
+        /// </summary>
+        internal static Type Made(Type type)
+        {
+            if (!type.IsConstructedGenericType || IsEngineType(type)) return type;
+            lock (_made)
+            {
+                Type made;
+                if (!_made.TryGetValue(type, out made))
+                {
+                    var derived = type.Assembly.GetTypes().Where(t => !t.IsAbstract && t != type && type.IsAssignableFrom(t)).ToList();
+                    made = derived.Count == 1 ? derived[0] : type;
+                    _made[type] = made;
+                }
+                return made;
+            }
         }
 
         internal static GameObject Child(string name, Transform parent)
@@ -86,7 +110,15 @@ namespace UnityEngine.StandIn
                 for (int i = 0; i < ArrayLength; i++) array.SetValue(MakeObject(element, name + i, owner), i);
                 return array;
             }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                // A list of references is set in the scene as an array is.
+                var list = (IList)Activator.CreateInstance(type);
+                var element = type.GetGenericArguments()[0];
+                if (!typeof(Object).IsAssignableFrom(element) || element.IsAbstract) return list;
+                for (int i = 0; i < ArrayLength; i++) list.Add(MakeObject(element, name + i, owner));
+                return list;
+            }
             if (typeof(Object).IsAssignableFrom(type)) return MakeObject(type, name, owner);
             if (type.IsValueType || nesting > 3) return null;
             var plain = Activator.CreateInstance(type, true);

@@ -1,0 +1,101 @@
+using System.Threading;
+using GameServer;
+using Xunit;
+using static Jalriren.Tests.MapJobTests;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// Solo battles driven through the start: the client sends its commands over Faye and draws
+    /// what the stand-in's battle server (BattleSim) pushes, until battles/finish and the result.
+    /// </summary>
+    public class BattleJobTests
+    {
+        /// <summary>Party 壱 sets out to area 2 (鎮守の森) and the battle is drawn.</summary>
+        static void SetOut(Device device)
+        {
+            OpenPartySelect(device, 1);
+            Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
+            Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "CharaName: 桜");
+        }
+
+        [Fact]
+        public void AWonBattleShowsItsRewardAndMissionsAndOpensTheNextArea()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                SetOut(device);
+                var result = device.ShowWhen("AgainText: もう一度");
+                Assert.Contains("AreaText: はじまりの里 鎮守の森", result);
+                Assert.Contains("MissionText: 式姫が一体も倒れずに勝利する", result);
+
+                var player = server.State.Players[1];
+                Assert.Equal(3, player.GetInt("current_area_code"));
+                Assert.Equal(37, player.GetInt("ap"));
+                Assert.NotNull(Row(player, "areas", "area_code", 2)["first_mission_finished_at"]);
+                Do(device, "call BattleResultWindow.OnClickNextButton", "scene: WorldMap");
+            }
+        }
+
+        [Fact]
+        public void AWithdrawalFromTheSuspendMenuSurrendersTheBattle()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                SetOut(device);
+                Assert.Equal("ok", device.Send("call SoloBattleScene.SuspendAndOpenMenu"));
+                Assert.Equal("ok", device.Send("call SoloSuspendMenu.OnClickWithdrawButton"));
+                device.ShowWhen("scene: WorldMap");
+
+                var player = server.State.Players[1];
+                Assert.Equal(2, player.GetInt("current_area_code"));
+                Assert.Equal(10, (int)player.Data["battle"]["mode"]);
+            }
+        }
+
+        [Fact]
+        public void TheResultReportsEachUnitsDamageAndARetryFightsAgain()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                SetOut(device);
+                device.ShowWhen("AgainText: もう一度");
+                // The result's win animation has begun before the player taps.
+                Thread.Sleep(1000);
+                Assert.Contains("GiveDamageText", Do(device, "call BattleResultWindow.OnClickReportButton", "AverageGiveDamageText"));
+
+                Assert.Equal("ok", device.Send("call BattleReportWindow.OnClickClose"));
+                var player = server.State.Players[1];
+                var firstBattle = BattleId(server, player);
+                Assert.Equal("ok", device.Send("call BattleResultWindow.OnClickRetryButton"));
+                for (int i = 0; i < 100 && BattleId(server, player) == firstBattle; i++) Thread.Sleep(200);
+                Assert.Equal(firstBattle + 1, BattleId(server, player));
+                device.ShowWhen("scene: SoloBattle", "CharaName: 桜");
+            }
+        }
+
+        static int BattleId(StandInServer server, Player player)
+        {
+            lock (server.State.Sync) return (int)player.Data["battle"]["id"];
+        }
+
+        [Fact]
+        public void ASpeedRunIsFoughtAndItsBestTimeKept()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call MainOverlayController.OnClickSpeedRunButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
+                Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle");
+                device.ShowWhen("AreaText: 百鬼夜行 壱", "AgainText: もう一度");
+
+                Assert.True((int)Row(server.State.Players[1], "speed_runs", "code", 1)["best_time"] > 0);
+            }
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// The jobs of the maps, quests and titles, driven through the start as a player taps them,
+    /// against the stand-in server's data (stubs/GameServer/data).
+    /// </summary>
+    public class MapJobTests
+    {
+        internal static string Do(Device device, string line, params string[] expected)
+        {
+            Assert.Equal("ok", device.Send(line));
+            return device.ShowWhen(expected);
+        }
+
+        internal static JsonObject Row(Player player, string list, string key, int value)
+        {
+            return player.Data[list].AsArray().Select(n => n.AsObject()).First(o => (int)o[key] == value);
+        }
+
+        /// <summary>Into the garden, once it has entered (its next-challenge button is set).</summary>
+        internal static void Garden(Device device)
+        {
+            device.EnterGarden();
+            device.ShowWhen("NextChallengeButtonImage");
+        }
+
+        /// <summary>The garden's expedition button, then area 2 of the main region and its party select.</summary>
+        internal static void OpenPartySelect(Device device, int areaPoint)
+        {
+            Garden(device);
+            Do(device, "call GardenSceneController.OnClickExpeditionButton", "scene: WorldMap", "RegionNameText: はじまりの里");
+            Do(device, "call AreaPoint[" + areaPoint + "].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
+            Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+        }
+
+        [Fact]
+        public void AnAreaOfTheWorldMapShowsItsCostEnemiesAndDrops()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Assert.Contains("MapBG: [region_001]", Do(device, "call GardenSceneController.OnClickExpeditionButton", "scene: WorldMap", "RegionNameText: はじまりの里"));
+                Assert.Contains("RequiredApText: 5", Do(device, "call AreaPoint[1].OnClick", "AreaNameText: 鎮守の森", "Icon: [e_0002]", "Icon: [item_soul_001]"));
+            }
+        }
+
+        [Fact]
+        public void AnEditedPartyTakesAUnitFromTheOtherParty()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenPartySelect(device, 1);
+                Do(device, "call PartyListItem[1].OnClickEditButton", "[call] PartyEditScreen.OnClickDecideButton");
+                Assert.Equal("ok", device.Send("tap UnitFaceIconPrefab(Clone)[2]"));
+                Do(device, "call PartyEditScreen.OnClickDecideButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+
+                var parties = server.State.Players[1].Parties.Where(p => (int)p["kind"] == 0).ToList();
+                Assert.Equal(3, (int)parties[1]["party_units"][0]["unit_id"]);
+                Assert.DoesNotContain(parties[0]["party_units"].AsArray(), slot => (int)slot["unit_id"] == 3);
+            }
+        }
+
+        [Fact]
+        public void SkipTicketsFinishRunsOfAClearedAreaAtOnce()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenPartySelect(device, 0);
+                Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
+                Do(device, "call SpeedTicketModule.OnClickUseSpeedTicket", "[call] SpeedTicketUseInfoWindow.OnClickDecisionButton");
+                var reward = Do(device, "call SpeedTicketUseInfoWindow.OnClickDecisionButton", "UseSpeedTicketNum: 5", "RewardMoneyNum: 500");
+
+                Assert.Contains("GainExpText: +50", reward);
+                Assert.Equal(0, (int)server.State.Players[1].Item(201)["num"]);
+            }
+        }
+
+        [Fact]
+        public void ACharacterMapAreaCostingMoreApThanHeldSellsApForPower()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickExpeditionButton", "scene: WorldMap", "RegionNameText: はじまりの里");
+                Do(device, "call MapModule.OnClickCharAreaButton", "JobNameText: 桜");
+                Do(device, "tap CharMapsListScrollView/CellBase(Clone)", "scene: CharMap", "RegionNameText: 桜の章");
+                Do(device, "call AreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
+                Do(device, "call AreaInfoScreen.OnClickGoButton", "SelectedAreaApNumText: 50");
+                Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
+                Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "PayPowerText: 神霊石を10個使用して");
+
+                Do(device, "call BuyApWindow.OnClickYesButton", "神霊石でスタミナを回復しました", "ApText: 142／100");
+                Assert.Equal(20, server.State.Players[1].GetInt("point"));
+            }
+        }
+
+        [Fact]
+        public void AChestOfTheTowerGivesItsItems()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
+                Do(device, "call ChestItem[0].OnClick", "[call] ChestResultWindow.OnClickCloseButton", "Icon: [item_soul_001]");
+
+                var player = server.State.Players[1];
+                Assert.Empty(Row(player, "towers", "tower_code", 1)["chests"].AsArray());
+                Assert.Equal(15500, player.GetInt("money"));
+            }
+        }
+
+        [Fact]
+        public void UnitsAttackingATowerWallLowerItsHp()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call TowerAreaPoint[1].OnClick", "Value: 40/40");
+                Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon"));
+                Do(device, "call WallInfoScreen.OnClickDecideButton", "Value: 15/40", "[call] WallResultWindow.OnClickCloseButton");
+
+                Assert.Equal(15, (int)Row(server.State.Players[1], "areas", "area_code", 202)["wall_hp"]);
+            }
+        }
+
+        [Fact]
+        public void AUnitFallenInTheTowerIsRevived()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call TowerMapModule.OnClickReviveButton", "UnitIcon: [c_0_003_0001]");
+                Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon"));
+                Do(device, "call SelectReviveUnitScreen.OnClickDecideButton", "式姫を蘇生しました。");
+
+                Assert.Equal(280, (int)Row(server.State.Players[1], "towers", "tower_code", 1)["units"][0]["hp"]);
+            }
+        }
+
+        [Fact]
+        public void TheTowerRankingListsThePlayersByTheAreaReached()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                var ranking = Do(device, "call TowerMapModule.OnClickRankingButton", "[call] TowerRankingScreen.OnClickToggleButton");
+                Assert.Contains("Rank: 1位", ranking);
+                Assert.Contains("Name: 陰陽師はるか", ranking);
+                Assert.Contains("Score: 到達階層 第1坂 2", ranking);
+            }
+        }
+
+        [Fact]
+        public void TheEventBalloonLeadsToTheEventMap()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickEventButton", "SpeedrunBanner(Clone)");
+                Do(device, "tap EventListItemPrefab(Clone)/Button[0]", "scene: EventMap", "RegionNameText: 月夜の祭り");
+            }
+        }
+
+        [Fact]
+        public void ASubStoryOpensFromItsMenuOnItsMap()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickEventButton", "SubStoryBanner(Clone)");
+                Do(device, "tap SubStoryBanner(Clone)", "Title: 狐の嫁入り", "[call] SubStoryMenuScreen.OnClickGoRegionButton");
+                Do(device, "call SubStoryMenuScreen.OnClickGoRegionButton", "scene: SubStoryMap", "MapBG: [region_041]");
+            }
+        }
+
+        [Fact]
+        public void AClaimedQuestPaysItsReward()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call MainOverlayController.OnClickQuestButton", "MainText: 「鎮守の森」を攻略する", "RewardText: 1/1");
+                Assert.Contains("GetNumText: 10", Do(device, "call MainQuestItem[0].OnClickCompleteButton", "RewardTitleText: 実績報酬", "ApText: 52／100"));
+
+                Assert.Equal(3, (int)Row(server.State.Players[1], "quests", "id", 2)["status"]);
+                Assert.Equal(530, server.State.Players[1].GetInt("rank_exp"));
+            }
+        }
+
+        [Fact]
+        public void AHeldTitleIsSetFromTheProfile()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call MainOverlayController.OnClickProfileButton", "[call] ProfileWindow.OnClickTitleListButton");
+                Do(device, "call ProfileWindow.OnClickTitleListButton", "HaveTitleNum: 獲得称号数 1/3");
+                Do(device, "call TitleListWindow.OnClickDecideButton", "称号を変更しました");
+
+                Assert.Equal(1, server.State.Players[1].GetInt("setting_title_code"));
+            }
+        }
+    }
+}

@@ -81,7 +81,7 @@ namespace Host
                 var button = go.GetComponents<Button>().FirstOrDefault();
                 if (button != null && button.interactable && button.onClick.GetListenerCount() > 0) sb.AppendLine("  [tap] " + PathOf(go));
             }
-            foreach (var handler in Handlers()) sb.AppendLine("  [call] " + handler);
+            foreach (var handler in Handlers().Distinct()) sb.AppendLine("  [call] " + handler);
             return sb.ToString();
         }
 
@@ -100,7 +100,18 @@ namespace Host
         static IEnumerable<MethodInfo> OnClickMethods(Type type)
         {
             return type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => m.Name.StartsWith("OnClick") && m.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string) || p.ParameterType == typeof(bool)));
+                .Where(m => IsOnClickName(m.Name) && SimpleParameters(m));
+        }
+
+        /// <summary>The scenes' button handlers, as their code spells them (OnClick…, also OnClik… and OnCluck…).</summary>
+        static bool IsOnClickName(string name)
+        {
+            return name.StartsWith("OnClick") || name.StartsWith("OnClik") || name.StartsWith("OnCluck");
+        }
+
+        static bool SimpleParameters(MethodInfo m)
+        {
+            return m.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string) || p.ParameterType == typeof(bool));
         }
 
         static IEnumerable<string> Handlers()
@@ -165,7 +176,14 @@ namespace Host
         {
             var go = Find(nameOrPath);
             var input = go == null ? null : go.GetComponents<InputField>().FirstOrDefault();
-            if (input == null) return "no active input field " + nameOrPath;
+            if (input == null)
+            {
+                // Some screens read what was typed from the Text the input field shows it in.
+                var shown = go == null ? null : go.GetComponents<Text>().FirstOrDefault();
+                if (shown == null) return "no active input field " + nameOrPath;
+                shown.text = text;
+                return null;
+            }
             input.text = text;
             input.onEndEdit.Invoke(text);
             return null;

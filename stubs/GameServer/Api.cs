@@ -83,6 +83,7 @@ namespace GameServer
             AddHomeRoutes();
             AddRaidRoutes();
             AddBattleRoutes();
+            AddSocialRoutes();
             AddMapRoutes();
         }
 

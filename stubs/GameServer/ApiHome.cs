@@ -20,6 +20,7 @@ namespace GameServer
 
         const int ITEM_KIND_POWER = 3;
         const int ITEM_KIND_AP = 4;
+        const int ITEM_KIND_PLAYER_EXP = 5;
         const int ITEM_KIND_MONEY = 6;
         const int ITEM_KIND_GARDEN_OBJECT = 7;
 
@@ -29,8 +30,8 @@ namespace GameServer
             Get("gardens", Need.Player, r => new JsonObject {
                 ["ap"] = r.Player.Garden["ap"].DeepClone(),
                 ["garden_objects"] = ClientGardenObjects(r.Player),
-                ["next_challenge_quest"] = null,
-                ["hunting_status"] = 0,
+                ["next_challenge_quest"] = NextChallengeQuest(r.Player),
+                ["hunting_status"] = HuntingStatus(r.Player),
             });
 
             // GardenProxy.Save {garden_objects:[{item_code, inversed, position_x, position_y, position_z}]}
@@ -95,7 +96,7 @@ namespace GameServer
             });
 
             // PlayerProxy.LoginBonus
-            Get("players/login_bonus", Need.Player, r => new JsonArray());
+            Get("players/login_bonus", Need.Player, r => LoginBonuses(r.Player));
 
             // StoryProxy.LoadGameStartStory
             Get("stories/game_start_story", Need.User, r => new JsonObject { ["story"] = S.Stories["game_start_story"].DeepClone() });
@@ -176,8 +177,8 @@ namespace GameServer
                         (((int)m["player_id"] == me && (int)m["receiver_id"] == other) || ((int)m["player_id"] == other && (int)m["receiver_id"] == me)))),
                 };
             });
-            Get("messages/guild_chat_member_list", Need.Player, r => new JsonArray());
-            Get("messages/personal_chat_member_list", Need.Player, r => new JsonArray());
+            Get("messages/guild_chat_member_list", Need.Player, r => GuildChatMembers(r.Player));
+            Get("messages/personal_chat_member_list", Need.Player, r => PersonalChatMembers(r.Player));
 
             // PlayerProxy: name, settings, favourite shikihime; another player's card by display id.
             Post("players/update_name", Need.Player, r => {
@@ -299,7 +300,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Adds num of an item: money, power and AP go to the player's totals, anything else to the
+        /// Adds num of an item: money, power, AP and player exp go to the player's totals, anything else to the
         /// inventory. Returns the inventory row, or null for a total.
         /// </summary>
         JsonObject AddItem(Player player, int itemCode, int num)
@@ -316,6 +317,9 @@ namespace GameServer
                     return null;
                 case ITEM_KIND_AP:
                     player.SetInt("ap", player.GetInt("ap") + num);
+                    return null;
+                case ITEM_KIND_PLAYER_EXP:
+                    AddRankExp(player, num);
                     return null;
             }
             var item = player.Item(itemCode);

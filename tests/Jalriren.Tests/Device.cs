@@ -52,12 +52,13 @@ namespace Jalriren.Tests
             return screen;
         }
 
-        /// <summary>From the title into the garden, as a tap on the title does for a known device.</summary>
+        /// <summary>From the title into the garden, as a tap on the title does for a known device;
+        /// the garden has entered once its next-challenge button shows.</summary>
         public string EnterGarden()
         {
             ShowWhen("scene: TapStart", "タップしてスタート");
             Send("call TapStartSceneController.OnClickTapStart");
-            return ShowWhen("scene: Garden", "PlayerNameText");
+            return ShowWhen("scene: Garden", "NextChallengeButtonImage");
         }
 
         public void Dispose()

@@ -535,7 +535,7 @@ namespace Jalriren.Core {
         }
 
         private void GoGardenScene() {
-            GardenSceneController.LoadMyGarden();
+            GardenSceneController.LoadMyGarden(true);
         }
 
         public static string deviceModel

@@ -94,6 +94,18 @@ namespace Jalriren.SceneController
                     _onClickReturn();
                 }
             });
+            // チャットの新着はメニューバーの帯とチャットウィンドウ（開いていれば一覧、閉じていればバッジ）へ
+            App.proxy.fayeProxy.onReceiveChatMessage = OnReceiveChatMessage;
+        }
+
+        private void OnReceiveChatMessage(MessageVO messageVO)
+        {
+            chatWindow.OnReceiveMessage(messageVO);
+            chatWindow.SetBadge(messageVO);
+            if (!chatWindow.opened)
+            {
+                upperSmallChatArea.ReceiveMessage(messageVO);
+            }
         }
 
         /// <summary>
@@ -238,6 +250,11 @@ namespace Jalriren.SceneController
                 ScreenManager.CloseAllScreen();
                 ScreenManager.Open(screen, true, false);
             });
+        }
+
+        public void OnClickChatButton()
+        {
+            chatWindow.Open();
         }
 
         public void OnClickProfileButton()

@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// The title's account jobs, the garden and its menus, the login bonuses, presents, profile and
+    /// the pushes, driven through the start against the stand-in server.
+    /// </summary>
+    public class HomeJobTests
+    {
+        const string OwnerUuid = "00000000-0000-4000-8000-000000000002";
+
+        /// <summary>The title's tap, for a test that watches what the login brings.</summary>
+        static void TapStart(Device device)
+        {
+            device.ShowWhen("scene: TapStart", "タップしてスタート");
+            device.Send("call TapStartSceneController.OnClickTapStart");
+        }
+
+        static void Until(Device device, string line, string gone)
+        {
+            SocialJobTests.Until(device, line, gone);
+        }
+
+        [Fact]
+        public void ATwitterBackupLoginSignsNobodyIn()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, null))
+            {
+                TapStart(device);
+                device.ShowWhen("TwitterLoginButton");
+                device.Send("tap TwitterLoginButton");
+
+                Assert.Contains("Twitterでログインできませんでした。", device.ShowWhen("ログイン失敗"));
+            }
+        }
+
+        [Fact]
+        public void AHandOverCodeMovesTheAccountToANewDevice()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var user = server.State.Users.First(u => u.PlayerId == 1);
+                user.TransferCode = "a1b2c3";
+                user.TransferPassword = "12345678";
+                using (var device = new Device(server, null))
+                {
+                    device.ShowWhen("scene: TapStart", "タップしてスタート");
+                    device.Send("call TapStartSceneController.OnClickHangOverButton");
+                    device.ShowWhen("HangOverCodeInputField");
+                    device.Send("type HangOverCodeInputField a1b2c3");
+                    device.Send("type HangOverPasswordInputField 12345678");
+                    Until(device, "tap YesButton", "HangOverCodeInputField");
+                    device.ShowWhen("機種変更が完了しました。");
+                    Until(device, "tap CloseButton", "機種変更が完了しました。");
+
+                    Assert.Contains("PlayerNameText: 陰陽師はるか", device.ShowWhen("scene: Garden", "PlayerNameText"));
+                    Assert.NotEqual(Device.KnownPlayerUuid, user.Uuid);
+                }
+            }
+        }
+
+        [Fact]
+        public void EditingTheGardenPutsObjectsAwayAndSavesIt()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickStartGardenEditButton");
+                device.Send("tap HaveBuildingScrollView/CellBase(Clone)");
+                device.ShowWhen("同じ置物を全てしまいます");
+                Until(device, "tap YesButton", "同じ置物を全てしまいます");
+                device.Send("call GardenSceneController.OnClickEndGardenEditButton");
+                device.ShowWhen("PlayerNameText");
+
+                var placed = server.State.Players[1].Garden["garden_objects"].AsArray().Select(o => (int)o["item_code"]).ToList();
+                Assert.Equal(3, placed.Count);
+                Assert.DoesNotContain(7001, placed);
+            }
+        }
+
+        [Fact]
+        public void TappingTheGardenUnitsCollectsApAndShowsTheirWords()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var player = server.State.Players[1];
+                int ap = player.GetInt("ap"), gardenAp = (int)player.Garden["ap"];
+                device.EnterGarden();
+                for (int i = 0; i < 3; i++) device.Send("call GardenUnit[" + i + "].OnClick");
+                var screen = device.ShowWhen("スタミナを" + gardenAp + "くれました", "CommentText: ");
+
+                Assert.Contains("スタミナを" + gardenAp + "くれました", screen);
+                Assert.Contains("CommentText: ", screen);
+                Assert.Equal(ap + gardenAp, player.GetInt("ap"));
+            }
+        }
+
+        [Fact]
+        public void AVisitToAnotherGardenShowsItsOwner()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherGardenButton");
+
+                var screen = device.ShowWhen("DisplayIdText: ID：100000002");
+                Assert.Contains("PlayerNameText: 式神使いあおい", screen);
+                device.Send("call GardenSceneController.OnClickReturnMyGardenButton");
+                var me = server.State.Players[1];
+                Assert.Contains("ApText: " + me.GetInt("ap") + "／" + me.GetInt("max_ap"), device.ShowWhen("ApText"));
+            }
+        }
+
+        [Fact]
+        public void TheNextChallengeBalloonPaysTheAchievedQuest()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var player = server.State.Players[1];
+                var ap = player.GetInt("ap");
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickNextChallengeButton false");
+                Assert.Contains("RewardNameText: 報酬: 行動力×10", device.ShowWhen("QuestTitleText: 「鎮守の森」を攻略する"));
+                device.Send("call NextChallengeBalloon.OnClickReceiveButton");
+
+                device.ShowWhen("RewardWindow");
+                Assert.Equal(3, (int)player.Data["quests"].AsArray().Single(q => (int)q["quest_code"] == 2)["status"]);
+                Assert.Equal(ap + 10, player.GetInt("ap"));
+            }
+        }
+
+        [Fact]
+        public void ScreenshotModeHidesTheMenusAndShowsThePlayerId()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.HideAllUI");
+                var screen = device.ShowWhen("ScreenShotModeText");
+                Assert.Contains("ScreenShotModeText: ID：100000001", screen);
+                Assert.DoesNotContain("ApText", screen);
+            }
+        }
+
+        [Fact]
+        public void TheNoticesOpenInTheWebView()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickNoticeButton");
+                Assert.Contains("HeaderText: お知らせ一覧", device.ShowWhen("HeaderText"));
+            }
+        }
+
+        [Fact]
+        public void TheOtherMenuOpensTheHelpPages()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherButton");
+                device.ShowWhen("OtherWindow.OnClickHelpButton");
+                device.Send("call OtherWindow.OnClickHelpButton");
+                Assert.Contains("HeaderText: ヘルプ", device.ShowWhen("HeaderText"));
+            }
+        }
+
+        [Fact]
+        public void SettingsChangeTheGardenPartyCount()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherButton");
+                device.ShowWhen("OtherWindow.OnClickSoundButton");
+                device.Send("call OtherWindow.OnClickSoundButton");
+                device.ShowWhen("GardenPartyNumText: 5");
+                device.Send("call SettingWindow.OnClickLeftButton");
+                device.Send("call SettingWindow.OnClickWorldNewMessageIsDispButton");
+
+                var screen = device.ShowWhen("GardenPartyNumText: 4");
+                Assert.Contains("WorldNewMessageIsDispButtonText: 表示しない", screen);
+            }
+        }
+
+        [Fact]
+        public void TheGalleryEnlargesAStoryStill()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherButton");
+                device.ShowWhen("OtherWindow.OnClickGalleryButton");
+                device.Send("call OtherWindow.OnClickGalleryButton");
+                device.ShowWhen("GalleryListItem", "[still_001]");
+                device.Send("call GalleryListItem.OnClickGalleryListItem");
+                Assert.Contains("ExpandStillImage: [still_001]", device.ShowWhen("ExpandStillImage"));
+            }
+        }
+
+        [Fact]
+        public void TheItemListShowsTheEnhancementItems()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherButton");
+                device.ShowWhen("OtherWindow.OnClickItemButton");
+                device.Send("call OtherWindow.OnClickItemButton");
+                var screen = device.ShowWhen("QuentityText");
+                Assert.Contains("NameText: 鍛錬の書", screen);
+                Assert.Contains("QuentityText: ×3", screen);
+            }
+        }
+
+        [Fact]
+        public void TheDayFirstLoginPaysTheLimitedAndDailyBonusesThenTheTutorial()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var owner = server.State.Players[2];
+                owner.Data["accessed_at"] = "2019-01-01T12:00:00+09:00";
+                owner.UnlockedTutorials.Remove("202");
+                using (var device = new Device(server, OwnerUuid))
+                {
+                    TapStart(device);
+                    Assert.Contains("TitleNameText: 期間限定ログインボーナス", device.ShowWhen("LoginBonusResultWindow", "期間限定ログインボーナス"));
+                    Until(device, "call LoginBonusResultWindow.OnClickCloseButton", "TitleNameText: 期間限定ログインボーナス");
+                    device.Send("call LimitedLoginBonusScreen.OnClickCloseButton");
+                    device.ShowWhen("LoginBonusWindow", "TitleNameText: ログインボーナス");
+                    Until(device, "call LoginBonusResultWindow.OnClickCloseButton", "TitleNameText: ログインボーナス");
+
+                    var tutorial = device.ShowWhen("SerifText: ここが式神使いあおいさまの庭です。式姫たちがくつろいでいますね。");
+                    Assert.Contains("SerifText: ここが式神使いあおいさまの庭です。式姫たちがくつろいでいますね。", tutorial);
+                    Assert.Equal("{\"1\":1,\"2\":1}", owner.Data["login_bonus_days"].ToJsonString());
+                }
+            }
+        }
+
+        [Fact]
+        public void AReturningPlayerSeesTheComebackCampaign()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                server.State.Players[1].SetInt("comeback_campaign_status", 1);
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    TapStart(device);
+                    Assert.Contains("ComebackCampaignScreen.OnClickCloseButton", device.ShowWhen("ComebackCampaignScreen"));
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePresentBoxReceivesEverythingAndKeepsAHistory()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var player = server.State.Players[1];
+                var ap = player.GetInt("ap");
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickPresentBoxButton");
+                device.ShowWhen("PresentAllNum: 2");
+                device.Send("call PresentBoxWindow.OnClickReceiveAllButton");
+
+                Assert.Contains("下記の贈り物を一括で受け取りました", device.ShowWhen("RewardsWindow"));
+                Assert.Empty(player.Presents);
+                Assert.Equal(2, player.ReceivedPresents.Count);
+                Assert.Equal(ap + 10, player.GetInt("ap"));
+            }
+        }
+
+        [Fact]
+        public void TheProfileRenamesThePlayer()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call MainOverlayController.OnClickProfileButton");
+                device.ShowWhen("PlayerRank: RANK 5");
+                device.Send("type PlayerNameEdit 新しい名前");
+                device.Send("call ProfileWindow.OnClickCloseButton");
+
+                device.ShowWhen("PlayerNameText: 新しい名前");
+                Assert.Equal("新しい名前", server.State.Players[1].Name);
+            }
+        }
+
+        [Fact]
+        public void LinkingTwitterFailsWithNobodySignedIn()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickOtherButton");
+                device.ShowWhen("OtherWindow.OnClickSNSLinkButton");
+                device.Send("call OtherWindow.OnClickSNSLinkButton");
+                device.ShowWhen("TwitterText: Twitter：未連携");
+                device.Send("call SNSLinkWindow.OnClickTwitterButton");
+                Assert.Contains("Twitterとのアカウント連携に失敗しました。", device.ShowWhen("連携に失敗"));
+            }
+        }
+
+        [Fact]
+        public void ANewPlayersStoryPlaysLineByLine()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, null))
+            {
+                TapStart(device);
+                device.ShowWhen("LoginButton");
+                Until(device, "tap LoginButton", "LoginButton");
+                device.ShowWhen("SerifText: ……気がつくと、見知らぬ里に立っていた。");
+                Until(device, "call StoryPlayer.OnPointerClick", "SerifText: ……気がつくと、見知らぬ里に立っていた。");
+                Assert.Contains("SerifText: あっ、目が覚めましたか？ ここは式姫たちの暮らす里です。", device.ShowWhen("SerifText: あっ、目が覚めましたか？ ここは式姫たちの暮らす里です。"));
+            }
+        }
+
+        [Fact]
+        public void ReachingRankFifteenAsksForAReview()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var player = server.State.Players[1];
+                player.SetInt("rank", 14);
+                player.Presents.Add(JsonNode.Parse("{\"id\":50,\"attach_code\":5001,\"attach_num\":100,\"subject\":\"昇格祝い\",\"time_limit_words\":\"\",\"received_at_words\":\"\"}"));
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickPresentBoxButton");
+                    device.ShowWhen("PresentAllNum: 3");
+                    device.Send("call PresentBoxWindow.OnClickReceiveAllButton");
+                    device.ShowWhen("RewardsWindow");
+                    Until(device, "call RewardsWindow.OnClickCloseButton", "下記の贈り物を一括で受け取りました");
+                    for (int i = 0; i < 20 && !device.ShowWhen("scene:").Contains("ReviewAlertWindow"); i++) device.Send("wait 0.5\ncall RankUpModule.OnClick");
+
+                    Assert.Contains("ReviewAlertWindow", device.ShowWhen("ReviewAlertWindow"));
+                    Assert.Equal(15, player.GetInt("rank"));
+                }
+            }
+        }
+
+        [Fact]
+        public void AnotherMembersSupplyIsPushedToTheOpenHunt()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var member = server.State.Players[1].Profile;
+                member["guild_id"] = 1;
+                member["guild_name"] = "月影の社";
+                member["guild_role"] = 3;
+                server.State.Players[2].Data["items"].AsArray().Add(JsonNode.Parse("{\"id\":900,\"item_code\":1301,\"num\":5}"));
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickGuildButton");
+                    device.ShowWhen("HuntButton");
+                    device.Send("tap HuntButton");
+                    device.ShowWhen("残り10枚");
+                    SocialJobTests.Api(server, OwnerUuid, "huntings/supply", "{\"amount\":5,\"hunting_code\":1}");
+
+                    Assert.Contains("残り5枚", device.ShowWhen("残り5枚"));
+                }
+            }
+        }
+
+        [Fact]
+        public void EnteringTheWorldMapPlaysItsBgm()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var requests = new ConcurrentQueue<string>();
+                server.Log = requests.Enqueue;
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickExpeditionButton");
+                    device.ShowWhen("scene: WorldMap");
+                    Assert.Contains(requests, r => r.Contains("/gameobject/bgm/storymap01"));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,291 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// The guild (alliance) and chat jobs, driven through the start against the stand-in server:
+    /// player 1 has no guild, player 2 leads guild 1 (stubs/GameServer/data/players.json).
+    /// </summary>
+    public class SocialJobTests
+    {
+        const string OwnerUuid = "00000000-0000-4000-8000-000000000002";
+        const string ChatInput = "App/SceneLoader/MainCanvas/MainOverlay/ChatWindow/Input";
+
+        static JsonObject Profile(StandInServer server, int id)
+        {
+            return server.State.Players[id].Profile;
+        }
+
+        /// <summary>
+        /// Both players wear a title: a chat row shows its sender's title, and where there is none
+        /// it hides the title's frame, which in the stand-in's blank row is the row itself.
+        /// </summary>
+        static void WearTitles(StandInServer server)
+        {
+            Profile(server, 1)["setting_title_code"] = 1;
+            Profile(server, 2)["setting_title_code"] = 1;
+        }
+
+        /// <summary>Player 1 as a member of guild 1 from the start.</summary>
+        static void JoinGuild(StandInServer server)
+        {
+            Profile(server, 1)["guild_id"] = 1;
+            Profile(server, 1)["guild_name"] = "月影の社";
+            Profile(server, 1)["guild_role"] = 3;
+        }
+
+        [Fact]
+        public void APlayerWithoutAGuildFindsOneAndJoinsIt()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickGuildButton");
+                Assert.Contains("GuildListItem.OnClickDetailButton", device.ShowWhen("GuildListItem"));
+                device.Send("call GuildListItem[0].OnClickDetailButton");
+                device.ShowWhen("OtherGuildScreen", "月影の社");
+                device.Send("call GuildScreen.OnClickJoinButton");
+                device.ShowWhen("YesButton");
+                Until(device, "tap YesButton", "に参加します");
+
+                var screen = device.ShowWhen("月影の社に参加しました", "MyGuildScreen");
+                Assert.Contains("メンバー数：2／30", screen);
+                Assert.Equal(1, (int)Profile(server, 1)["guild_id"]);
+            }
+        }
+
+        [Fact]
+        public void APlayerFoundsAGuildWithAnIcon()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                // a guild's icon is a key ring's: one key ring and its item
+                server.State.Masters["key_ring_masters"].AsArray().Add(JsonNode.Parse("{\"code\":990001,\"name\":\"月の鈴\",\"rarity\":1}"));
+                server.State.Masters["item_masters"].AsArray().Add(JsonNode.Parse(
+                    "{\"code\":990001,\"name\":\"月の鈴\",\"kind\":1,\"kind_code\":990001,\"rarity\":1,\"image_name\":\"kr_990001\",\"so\":0}"));
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickGuildButton");
+                    device.ShowWhen("SearchGuildScreen.OnClickCreateGuildButton");
+                    device.Send("call SearchGuildScreen.OnClickCreateGuildButton");
+                    device.ShowWhen("CreateGuildScreen.OnClikGuildIcon");
+                    device.Send("call CreateGuildScreen.OnClikGuildIcon");
+                    device.ShowWhen("GuildIconListItem");
+                    device.Send("call GuildIconListItem[0].OnClick");
+                    device.Send("call GuildIconSelectScreen.OnClickDecide");
+                    device.ShowWhen("CreateGuildScreen.OnClickCreateGuildButton");
+                    device.Send("type CreateGuildScreenPrefab(Clone)/InputField 桜花の会");
+                    device.Send("call CreateGuildScreen.OnClickCreateGuildButton");
+
+                    Assert.Contains("桜花の会を作成しました", device.ShowWhen("桜花の会を作成しました"));
+                    Assert.Equal("桜花の会", (string)Profile(server, 1)["guild_name"]);
+                    Assert.Equal("texture2d/keyring_icon/kr_990001", (string)Api(server, Device.KnownPlayerUuid, "guilds/2")["icon_name"]);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheOwnerEditsTheBoardAndInvitesAPlayer()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, OwnerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickGuildButton");
+                device.ShowWhen("MyGuildScreen");
+                device.Send("type MessageInput 明日は休みです");
+                Assert.Contains("伝言板を更新しました", device.ShowWhen("伝言板を更新しました"));
+                Until(device, "tap CloseButton", "伝言板を更新しました");
+
+                device.Send("call GuildScreen.OnClickSearchPlayerButton");
+                device.ShowWhen("SearchPlayerScreen");
+                device.Send("type NameInputField はるか");
+                device.Send("call SearchPlayerScreen.OnClickSearchButton");
+                device.ShowWhen("InviteButton");
+                device.Send("tap InviteButton");
+                device.ShowWhen("YesButton");
+                Until(device, "tap YesButton", "を同盟に招待しますか");
+                device.ShowWhen("陰陽師はるかを同盟に招待しました");
+
+                Assert.Equal("明日は休みです", (string)Api(server, OwnerUuid, "guilds/1")["message"]);
+                Assert.Equal(1, (int)Api(server, Device.KnownPlayerUuid, "guilds/invitations")[0]["id"]);
+            }
+        }
+
+        [Fact]
+        public void AMemberSuppliesTheHuntUntilTheBossAppears()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                JoinGuild(server);
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickGuildButton");
+                    device.ShowWhen("HuntButton");
+                    device.Send("tap HuntButton");
+                    Assert.Contains("残り10枚", device.ShowWhen("GuildHuntSupplyModule", "残り10枚"));
+                    device.Send("call GuildHuntSupplyModule.OnCluckSupplyButton");
+
+                    var screen = device.ShowWhen("EnemyNameText: 大百足");
+                    Assert.Contains("陰陽師はるかが兵糧を10個届けました", screen);
+                    Assert.Equal(10, (int)server.State.Players[1].Item(1301)["num"]);
+                }
+            }
+        }
+
+        [Fact]
+        public void AMemberRevivesTheUnitsThatFoughtTheHunt()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                JoinGuild(server);
+                // The boss is out and player 1's unit 1 has fought it (the stand-in simulates no battle).
+                server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
+                    "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
+                    "\"seen\":{\"1\":2},\"units\":[{\"id\":900,\"unit_id\":1,\"player_id\":1}]}}");
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickGuildButton");
+                    device.ShowWhen("HuntButton");
+                    device.Send("tap HuntButton");
+                    device.ShowWhen("GuildHuntEnemyModule");
+                    device.Send("call GuildHuntScreen.OnClickRecoverButton");
+                    device.ShowWhen("SelectRecoverUnitWindow", "UnitFaceIcon");
+                    device.Send("tap UnitFaceIcon");
+                    device.Send("call SelectRecoverUnitWindow.OnClickDecideButton");
+
+                    Assert.Contains("式姫を回復しました", device.ShowWhen("式姫を回復しました"));
+                    Assert.Empty(Api(server, Device.KnownPlayerUuid, "huntings/1")["hunting"]["units"].AsArray());
+                }
+            }
+        }
+
+        [Fact]
+        public void WorldChatSendsAndReceivesMessages()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                WearTitles(server);
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call MainOverlayController.OnClickChatButton");
+                    device.Send("type " + ChatInput + " こんにちは");
+                    device.Send("call ChatWindow.OnClickSendButton");
+                    device.ShowWhen("ContentText: こんにちは");
+                    // another player's post comes in on /chat/world
+                    Api(server, OwnerUuid, "messages", "{\"message\":{\"content\":\"よろしく\",\"kind\":1}}");
+
+                    Assert.Contains("PlayerName: 式神使いあおい", device.ShowWhen("ContentText: よろしく"));
+                }
+            }
+        }
+
+        [Fact]
+        public void GuildChatListsTheMembersAndOpensAPersonalTalk()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                WearTitles(server);
+                JoinGuild(server);
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call MainOverlayController.OnClickChatButton");
+                    device.Send("call ChatWindow.OnClickGuildTab");
+                    device.Send("type " + ChatInput + " 今夜集合");
+                    device.Send("call ChatWindow.OnClickSendButton");
+                    device.ShowWhen("ContentText: 今夜集合");
+                    device.Send("call ChatWindow.OnClickGuildMemberButton");
+                    device.ShowWhen("OtherPlayerListItem");
+                    device.Send("call OtherPlayerListItem[0].OnClickLastMessage");
+                    device.Send("type " + ChatInput + " はじめまして");
+                    device.Send("call ChatWindow.OnClickSendButton");
+                    device.ShowWhen("ContentText: はじめまして");
+
+                    var personal = Api(server, OwnerUuid, "messages/personal_messages", "{\"other_player_id\":1}")["personal"].AsArray();
+                    Assert.Equal("はじめまして", (string)personal.Single()["content"]);
+                }
+            }
+        }
+
+        [Fact]
+        public void AChatFaceOpensTheProfileAndItsGarden()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                WearTitles(server);
+                Api(server, OwnerUuid, "messages", "{\"message\":{\"content\":\"庭を見てね\",\"kind\":1}}");
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call MainOverlayController.OnClickChatButton");
+                    device.ShowWhen("ContentText: 庭を見てね");
+                    device.Send("call MessageListItem.OnClickFaceIcon");
+                    device.ShowWhen("ChatProfileWindow");
+                    device.Send("call ChatProfileWindow.OnClickGardenButton");
+                    device.ShowWhen("YesButton");
+                    Until(device, "tap YesButton", "の自宅を訪問しますか");
+
+                    Assert.Contains("DisplayIdText: ID：100000002", device.ShowWhen("DisplayIdText: ID：100000002"));
+                }
+            }
+        }
+
+        [Fact]
+        public void AStampGoesOutAsAChatMessage()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                WearTitles(server);
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call MainOverlayController.OnClickChatButton");
+                    device.ShowWhen("StampModule");
+                    device.Send("call StampModule.OnClickOpenStampButton 1");
+                    device.ShowWhen("StampIconPrefab(Clone)");
+                    device.Send("tap StampIconPrefab(Clone)");
+                    device.ShowWhen("StampMessageListItem");
+
+                    var world = Api(server, OwnerUuid, "messages")["world"].AsArray();
+                    Assert.Equal("stamp_003", (string)world.Single()["stamp_name"]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends line (a tap on a window that has just come up) until what it answers is gone from
+        /// the screen: a window takes no taps while it opens.
+        /// </summary>
+        internal static void Until(Device device, string line, string gone)
+        {
+            for (int i = 0; i < 20 && device.ShowWhen("scene:").Contains(gone); i++) device.Send("wait 0.5\n" + line);
+        }
+
+        /// <summary>An API call as the player of uuid (a login, then the call); the body.</summary>
+        internal static JsonNode Api(StandInServer server, string uuid, string path, string postBody = null)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var login = client.PostAsync(server.BaseUrl + "/api/users/login.json",
+                    new System.Net.Http.StringContent("{\"uuid\":\"" + uuid + "\"}")).Result;
+                var cookie = login.Headers.GetValues("Set-Cookie").First().Split(';')[0];
+                var request = new System.Net.Http.HttpRequestMessage(postBody == null ? System.Net.Http.HttpMethod.Get : System.Net.Http.HttpMethod.Post,
+                    server.BaseUrl + "/api/" + path + ".json");
+                if (postBody != null) request.Content = new System.Net.Http.StringContent(postBody);
+                request.Headers.Add("Cookie", cookie);
+                var text = client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+                return JsonNode.Parse(text)["response"]["body"];
+            }
+        }
+    }
+}

@@ -278,6 +278,11 @@ namespace Jalriren.SceneController
             });
         }
 
+        public void OnClickShopButton()
+        {
+            ShopSceneController.Load();
+        }
+
         #endregion
 
         private void Fade(float alpha, bool noTime, Action onComplete)

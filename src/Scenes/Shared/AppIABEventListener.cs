@@ -8,9 +8,9 @@ using Scenes.Shared;
 namespace Prime31
 {
 	/// <summary>
-	/// Sits on the App's InAppBilling object and receives the billing plug-in's purchase answers.
-	/// A paid purchase of one of the listed shop entries is confirmed with the server, then the
-	/// player and the open shop window are refreshed.
+	/// Sits on the App's InAppBilling object and receives the billing plug-in's answers. Once
+	/// billing is bound the listed shop entries are queried; a paid purchase of one of them is
+	/// confirmed with the server, then the player and the open shop window are refreshed.
 	/// </summary>
 	public class AppIABEventListener : MonoBehaviour
 	{
@@ -23,14 +23,25 @@ namespace Prime31
 
 		void OnEnable ()
 		{
+				GoogleIABManager.billingSupportedEvent += BillingSupportedEvent;
 				GoogleIABManager.purchaseSucceededEvent += PurchaseSucceededEvent;
 				GoogleIABManager.purchaseFailedEvent += PurchaseFailedEvent;
 		}
 
 		void OnDisable ()
 		{
+				GoogleIABManager.billingSupportedEvent -= BillingSupportedEvent;
 				GoogleIABManager.purchaseSucceededEvent -= PurchaseSucceededEvent;
 				GoogleIABManager.purchaseFailedEvent -= PurchaseFailedEvent;
+		}
+
+		/// <summary>
+		/// Once billing is bound, the listed products are queried; the shop waits for that answer
+		/// before its first purchase.
+		/// </summary>
+		void BillingSupportedEvent ()
+		{
+				GoogleIAB.queryInventory (_powerItemVOList.Select (a => a.android_product_id).ToArray ());
 		}
 
 		void PurchaseSucceededEvent (GooglePurchase purchase)

@@ -5,7 +5,9 @@
 // payment_shops; a category's currency is its currency_item_code in shop_masters, and
 // payment_age_limits caps a month's payments by the age type the player chose. What a player has
 // bought is kept in the player's sections shop_counts, paid_shop_purchases and payments.
+// (PaymentShopProxy.BuyAP, AP for power, is with the maps in ApiMaps.cs.)
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -47,7 +49,7 @@ namespace GameServer
                 if (IntOf(item, "limit_count") != 0 && bought + num > IntOf(item, "limit_count")) throw new ApiException(STATUS_PLAYER_ERROR, "売り切れました。");
                 var currency = CurrencyOf(category);
                 var price = IntOf(item, "price") * num;
-                if (Held(r.Player, currency) < price) throw new ApiException(STATUS_PLAYER_ERROR, "足りません。");
+                if (Held(r.Player, currency) < price) throw new ApiException(STATUS_PLAYER_ERROR, (string)S.MasterRow("item_masters", currency)["name"] + "が足りません。");
 
                 Spend(r.Player, currency, price);
                 AddItem(r.Player, (int)item["item_code"], IntOf(item, "quantity") * num);
@@ -162,7 +164,7 @@ namespace GameServer
             });
         }
 
-        System.Collections.Generic.IEnumerable<JsonObject> ShopItems(int category)
+        IEnumerable<JsonObject> ShopItems(int category)
         {
             return S.MasterList("shop_items").Select(n => n.AsObject()).Where(i => IntOf(i, "shop_category_code") == category);
         }

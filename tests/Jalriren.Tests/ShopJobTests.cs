@@ -21,7 +21,7 @@ namespace Jalriren.Tests
 
         static void Give(StandInServer server, int itemCode, int num)
         {
-            Known(server).Data["items"].AsArray().Add(new JsonObject { ["id"] = 900 + itemCode % 100, ["item_code"] = itemCode, ["num"] = num });
+            Known(server).Data["items"].AsArray().Add(new JsonObject { ["id"] = server.State.NewItemId(), ["item_code"] = itemCode, ["num"] = num });
         }
 
         /// <summary>From the garden, the menu bar's shop button; the shop opens on よろず屋.</summary>
@@ -121,7 +121,7 @@ namespace Jalriren.Tests
                     Assert.Contains("購入可能数あと：0", screen);
                     Assert.Equal(50, Known(server).GetInt("paid_point"));
                     Assert.Equal(80, Known(server).GetInt("point"));
-                    Assert.Equal(new[] { "201x3", "5001x5" }, Known(server).Presents.Skip(2).Select(p => p["attach_code"] + "x" + p["attach_num"]));
+                    Assert.Equal(new[] { "201x3", "5001x5" }, Known(server).Presents.Where(p => (string)p["subject"] == "修行の包み").Select(p => p["attach_code"] + "x" + p["attach_num"]));
                 }
             }
         }

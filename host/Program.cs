@@ -2,6 +2,7 @@
 // frame loop about 30 times a second, and reads typed lines as the touch screen:
 //   show                 what the screen shows, what can be tapped or typed into, and the handlers
 //   tap <name|path>      taps a button (or a pointer-click handler) by its object's name or path
+//   press <name|path>    puts a finger down on a button and holds it; release <name|path> lifts it
 //   call <Type>.<Method> [args]   calls a handler the scene wired to a button (OnClick…)
 //   type <name|path> <text>       types into an input field
 //   wait <seconds>       lets the game run
@@ -74,8 +75,10 @@ namespace Host
                     case "show": return Touch.Show();
                     case "tap": return words.Length > 1 ? Touch.Tap(words[1]) : "tap <name|path>";
                     case "call": return words.Length > 1 ? Touch.Call(words[1], words[2..]) : "call <Type>.<Method> [args]";
+                    case "press": return words.Length > 1 ? Touch.Press(words[1], true) : "press <name|path>";
+                    case "release": return words.Length > 1 ? Touch.Press(words[1], false) : "release <name|path>";
                     case "type": return words.Length > 2 ? Touch.Type(words[1], string.Join(" ", words[2..])) : "type <name|path> <text>";
-                    default: return "commands: show, tap, call, type, wait, quit";
+                    default: return "commands: show, tap, press, release, call, type, wait, quit";
                 }
             }
             catch (Exception e)

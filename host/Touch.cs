@@ -143,6 +143,27 @@ namespace Host
             return null;
         }
 
+        /// <summary>Puts a finger down on (down) or lifts it from a pointer-down/up handler: a button held down.</summary>
+        public static string Press(string nameOrPath, bool down)
+        {
+            var go = Find(nameOrPath);
+            if (go == null) return "nothing active is named " + nameOrPath;
+            var data = new PointerEventData(EventSystem.current);
+            if (down)
+            {
+                var handler = go.GetComponents<MonoBehaviour>().OfType<IPointerDownHandler>().FirstOrDefault();
+                if (handler == null) return nameOrPath + " takes no press";
+                handler.OnPointerDown(data);
+            }
+            else
+            {
+                var handler = go.GetComponents<MonoBehaviour>().OfType<IPointerUpHandler>().FirstOrDefault();
+                if (handler == null) return nameOrPath + " takes no release";
+                handler.OnPointerUp(data);
+            }
+            return null;
+        }
+
         /// <summary>Calls Type.Method (or Type[n].Method) on the frontmost (or n-th) active owner of that type, with int, bool or string arguments.</summary>
         public static string Call(string target, string[] args)
         {

@@ -169,7 +169,7 @@ namespace GameServer
             body["badge"] = badge;
             body["configs"] = player.Configs.DeepClone();
             body["unlocked_tutorials"] = player.UnlockedTutorials.DeepClone();
-            body["avatars"] = new JsonArray();
+            body["avatars"] = player.Data["avatars"] == null ? new JsonArray() : player.Data["avatars"].DeepClone();
             body["all_parties"] = player.Data["parties"].DeepClone();
             body["regions"] = player.Data["regions"].DeepClone();
             body["areas"] = player.Data["areas"].DeepClone();

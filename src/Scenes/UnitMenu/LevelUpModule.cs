@@ -240,8 +240,9 @@ namespace Scenes.UnitMenu
 			tweenConfigExp.floatProp("Value", diffExp);
 			Go.to(_tmpExp, 0.1f, tweenConfigExp);
 
-			// The cast truncates the fractional money from per-frame deltaTime steps.
-			_onReleased(_unitVO, (int) diffV);
+			// The money for whole levels, summed from per-frame deltaTime steps, is rounded to
+			// the whole amount it stands for.
+			_onReleased(_unitVO, Mathf.RoundToInt(diffV));
 		}
 
 		private float UseMoneyPerSec()

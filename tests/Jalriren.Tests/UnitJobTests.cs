@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using Xunit;
+
+namespace Jalriren.Tests
+{
+    /// <summary>
+    /// The unit menu's jobs, driven through the start against the stand-in server: player 1's units
+    /// 桜 (Lv5, the player's rank), 楓 (Lv4) and 椿 (Lv3) (stubs/GameServer/data/players.json).
+    /// The garden opens the unit menu from its next challenge when that is an enhancement quest.
+    /// </summary>
+    public class UnitJobTests
+    {
+        static JsonObject Unit(StandInServer server, int id)
+        {
+            return server.State.Players[1].Unit(id);
+        }
+
+        static int ItemNum(StandInServer server, int itemCode)
+        {
+            return (int)server.State.Players[1].Item(itemCode)["num"];
+        }
+
+        /// <summary>
+        /// From the garden into the unit menu by the next challenge, the enhancement quest of
+        /// masters.json; the menu opens on the list's first unit, 桜.
+        /// </summary>
+        static void OpenUnitMenu(StandInServer server, Device device)
+        {
+            server.State.Players[1].Data["quests"] = JsonNode.Parse("[{\"id\":6,\"quest_code\":6,\"status\":1,\"kind_amount\":0}]");
+            device.EnterGarden();
+            device.Send("call GardenSceneController.OnClickNextChallengeButton false");
+            device.ShowWhen("QuestTitleText: 式姫を強化する");
+            device.Send("call NextChallengeBalloon.OnClickChallengeButton");
+            device.ShowWhen("scene: UnitMenu", "NameText: 桜", "PowerValue: 50");
+        }
+
+        /// <summary>The list in ascending level puts 椿 first; a tap on it shows 椿.</summary>
+        static string PickTsubaki(Device device)
+        {
+            device.Send("call UnitMenuSceneController.OnClickSortAcsendingButton");
+            device.ShowWhen("UnitIcon: [c_0_003_0001]");
+            device.Send("tap CellBase(Clone)/UnitFaceIcon");
+            return device.ShowWhen("NameText: 椿", "PowerValue: 30");
+        }
+
+        [Fact]
+        public void ThePlayerPicksAUnitFromTheListAndMarksItFavorite()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                Assert.Contains("FavoriteButtonImage: [UnfavoriteSprite]", PickTsubaki(device));
+                device.Send("call UnitMenuSceneController.OnClickFavoriteButton");
+
+                Assert.Contains("NameText: 椿", device.ShowWhen("FavoriteButtonImage: [FavoriteSprite]"));
+                Assert.True((bool)Unit(server, 3)["favorited"]);
+            }
+        }
+
+        /// <summary>
+        /// Holding the button spends gold into levels up to the player's rank: 椿 needs 100 to Lv4
+        /// and 400 more to Lv5, and the whole 500 reaches the server.
+        /// </summary>
+        [Fact]
+        public void HoldingTheLevelUpButtonSpendsGoldIntoLevels()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                PickTsubaki(device);
+                device.Send("call UnitMenuSceneController.OnClickLevelUpButton");
+                device.ShowWhen("LevelUpScreenPrefab(Clone)", "LevelText: Lv3");
+                device.Send("press LevelUpModule/ShadingButton");
+                device.ShowWhen("LevelText: Lv5", "MoneyText: 14,500");
+                device.Send("release LevelUpModule/ShadingButton");
+
+                var screen = device.ShowWhen("LevelUpAnimationScreen", "Num0: [NumSprites5]");
+                Assert.Contains("Num0: [NumSprites3]", screen);
+                Assert.Equal(5, (int)Unit(server, 3)["job_level"]);
+                Assert.Equal(0, (int)Unit(server, 3)["exp"]);
+                Assert.Equal(320, (int)Unit(server, 3)["max_hp"]);
+                Assert.Equal(14500, server.State.Players[1].GetInt("money"));
+            }
+        }
+
+        [Fact]
+        public void EnhancementSpendsTheMaterialsAndRaisesThePower()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                device.Send("call UnitMenuSceneController.OnClickEnhancementButton");
+                var screen = device.ShowWhen("Name: 鍛錬の書", "NeedNum: 2");
+                Assert.Contains("HaveNum: 3", screen);
+                device.Send("call EnhancementScreen.OnClickEnhancementButton");
+                device.ShowWhen("AfterSoulGradeLevel: 2");
+                device.Send("call EnhanceInfoWindow.OnClickDecisionButton");
+                // the player skips the animation with a tap
+                Until(device, "tap CanvasModal", "EnhanceInfoWindow");
+
+                screen = device.ShowWhen("BeforePowerText: 50", "AfterPowerText: 60");
+                Assert.Contains("NowEnhancementLevelText: 2", screen);
+                Assert.Equal(1, (int)Unit(server, 1)["enhancement_level"]);
+                Assert.Equal(60, (int)Unit(server, 1)["power"]);
+                Assert.Equal(1, ItemNum(server, 9991));
+            }
+        }
+
+        [Fact]
+        public void EvolvingSpendsTheSoulsForAStar()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                Assert.Contains("EvolveNum: 10/10", PickTsubaki(device));
+                device.Send("call UnitMenuSceneController.OnClikEvolveButton");
+                var screen = device.ShowWhen("ItemName: 椿の型紙");
+                Assert.Contains("AfterRarity: 4", screen);
+                device.Send("call EvolveScreen.OnClickDecide");
+
+                Assert.Contains("EvolveNum: 0/10", device.ShowWhen("EvolveAnimationScreen"));
+                Assert.Equal(4, (int)Unit(server, 3)["rarity"]);
+                Assert.Equal(0, ItemNum(server, 103));
+            }
+        }
+
+        /// <summary>桜 sets 一閃, 燕返し, 鼓舞; the player swaps 鼓舞 (CT 12) for 居合 (CT 15).</summary>
+        [Fact]
+        public void ThePlayerSwapsASkill()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                device.Send("call UnitMenuSceneController.OnClickSelectSkillButton");
+                device.ShowWhen("SkillSelectScreenPrefab(Clone)", "TitleText: 一閃 Lv.1");
+                device.Send("call SelectableSkillListItem[2].OnClickButton");
+                device.Send("call SelectableSkillListItem[3].OnClickButton");
+                device.Send("call SkillSelectScreen.OnClickDecideButton");
+                device.ShowWhen("scene: UnitMenu");
+                device.Send("call UnitMenuSceneController.OnClickSkillButton");
+
+                var screen = device.ShowWhen("CTValue: 15");
+                Assert.DoesNotContain("CTValue: 12", screen);
+                Assert.Equal(new[] { 1101, 1102, 1104 }, Unit(server, 1)["active_ability_codes"].AsArray().Select(n => (int)n));
+            }
+        }
+
+        [Fact]
+        public void ThePlayerDressesAUnitInACostumeAndGivesItADropBonus()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                device.Send("call UnitMenuSceneController.OnClickAvatarButton");
+                device.ShowWhen("AvatarNameText: 通常衣装", "StarText: 1");
+                // the second of the list (the first is the unit's own look)
+                device.Send("tap AvatarListItemPrefab(Clone)/Button[1]");
+                device.Send("call AvatarModule.OnClickEquipButton");
+                device.ShowWhen("AvatarNameText: 桜・晴れ着", "UnitIcon: [c_0_004_0001]");
+                device.Send("call AvatarModule.OnClickAddBonusButton");
+                device.ShowWhen("宝運の札の所持数: 1→0");
+                device.Send("call AddAvatarBonusWindow.OnClickDecideButton");
+                device.ShowWhen("桜・晴れ着に宝運を付与しました。");
+                Until(device, "tap CloseButton", "宝運を付与しました");
+
+                Assert.Contains("AvatarDate: あと", device.ShowWhen("AvatarDate"));
+                var unit = Unit(server, 1);
+                Assert.Equal(1, (int)unit["avatar_id"]);
+                Assert.Equal(4, (int)unit["appearance_code"]);
+                Assert.Equal(1, (int)unit["drop_bonus_level"]);
+                Assert.Equal(0, ItemNum(server, 1701));
+                Assert.Equal(4, server.State.Players[1].GetInt("favorite_appearance_code"));
+            }
+        }
+
+        static void Until(Device device, string line, string gone)
+        {
+            SocialJobTests.Until(device, line, gone);
+        }
+    }
+}

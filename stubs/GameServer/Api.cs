@@ -86,6 +86,7 @@ namespace GameServer
             AddSocialRoutes();
             AddMapRoutes();
             AddShopRoutes();
+            AddUnitRoutes();
         }
 
         void Get(string path, Need need, Func<Request, JsonNode> handler)

@@ -173,12 +173,12 @@ namespace GameServer
             body["all_parties"] = player.Data["parties"].DeepClone();
             body["regions"] = player.Data["regions"].DeepClone();
             body["areas"] = player.Data["areas"].DeepClone();
-            body["key_rings"] = new JsonArray();
+            body["key_rings"] = player.Data["key_rings"] == null ? new JsonArray() : player.Data["key_rings"].DeepClone();
             body["towers"] = player.Data["towers"] == null ? new JsonArray() : player.Data["towers"].DeepClone();
             body["gachas"] = new JsonArray();
             body["events"] = player.Data["events"] == null ? new JsonArray() : player.Data["events"].DeepClone();
             body["sub_stories"] = player.Data["sub_stories"] == null ? new JsonArray() : player.Data["sub_stories"].DeepClone();
-            body["emblems"] = new JsonArray();
+            body["emblems"] = player.Data["emblems"] == null ? new JsonArray() : player.Data["emblems"].DeepClone();
             body["blocked_players"] = player.Data["blocked_players"] == null ? new JsonArray() : player.Data["blocked_players"].DeepClone();
             body["next_challenge_quest"] = null;
             return body;

@@ -68,9 +68,9 @@ namespace Jalriren.Tests
             Assert.Equal(1, a.closed);
             Assert.Null(ScreenManager.GetPreScreen(1));
 
-            // Not back to the previous screen: Return from it closes every screen.
+            // Not back to the previous screen, and holding the back button: Return from it closes every screen.
             var f = NewScreen("F");
-            ScreenManager.Open(f, isBackToPreScreen: false);
+            ScreenManager.Open(f, addBackScreenManager: true, isBackToPreScreen: false);
             ScreenManager.Return();
             Assert.Equal(1, f.returned);
             Assert.Equal(1, e.closed);

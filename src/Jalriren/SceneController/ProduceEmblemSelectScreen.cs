@@ -56,7 +56,7 @@ namespace Jalriren.SceneController {
 			var list = new List<int>();
 			// The first emblem starts selected, matching the detail panel.
 			list.Add(_emblemVOs.First().emblem_code);
-			_emblemListScrollView.Initialize(_emblemVOs, this.OnClickEmblemItem, true, list);
+			_emblemListScrollView.Initialize(_emblemVOs, this.OnClickEmblemItem, true, list, EmblemListScrollView.ShadowState.none, true);
 
 			bool set = _emblemListScrollView.FindSelectedEmblem().master.hasShikihime;
 			_decideButton.interactable = set;

@@ -62,7 +62,7 @@ namespace Jalriren.SceneController
         /// 画面を今の画面の上に開く。履歴にある画面を開いた時は、その上の画面を戻るとして閉じてその画面まで戻る。
         /// </summary>
         /// <param name="addBackScreenManager">オーバーレイの戻るボタンをこの画面の onReturnClick にする。false なら画面が開いている間は戻るボタンを出さない</param>
-        /// <param name="isBackToPreScreen">この画面から Return した時に前の画面に戻る。false なら全ての画面を閉じる</param>
+        /// <param name="isBackToPreScreen">この画面から Return した時に前の画面に戻る。false で戻るボタンをこの画面にしたなら全ての画面を閉じる</param>
         /// <param name="withModal">画面の Modal のタップで、tapModalToClose なら onReturnClick を呼ぶ</param>
         /// <param name="isSaveAsPrevScreen">今の画面を前の画面として（隠して）履歴に残す。false なら閉じる</param>
         public static void Open(ScreenBase screen, bool addBackScreenManager = false, bool isBackToPreScreen = true, bool withModal = true, bool isSaveAsPrevScreen = true)
@@ -120,7 +120,7 @@ namespace Jalriren.SceneController
         }
 
         /// <summary>
-        /// 今の画面を閉じて一つ前の画面を表示する。isBackToPreScreen を false で開いた画面からは全ての画面を閉じる。
+        /// 今の画面を閉じて一つ前の画面を表示する。isBackToPreScreen を false、addBackScreenManager を true で開いた画面からは全ての画面を閉じる。
         /// </summary>
         public static void Return()
         {
@@ -131,7 +131,7 @@ namespace Jalriren.SceneController
             }
             _entries.Remove(entry);
             entry.screen.CloseByReturn();
-            if (!entry.isBackToPreScreen)
+            if (!entry.isBackToPreScreen && entry.addBackScreenManager)
             {
                 CloseAllScreen();
             }

@@ -17,6 +17,9 @@ namespace UnityEngine
         /// <summary>A blank object the stand-in made for a scene part or reference that nothing set:
         /// it answers a component or child that the code asks of it with a blank one.</summary>
         internal bool placeholder;
+        /// <summary>The placeholder this one is a copy of (a table's blank cell template): a component
+        /// that the copy makes before it is placed looks for its controller above the template.</summary>
+        internal GameObject placeholderOrigin;
         /// <summary>A prefab asset: outside every scene, so its components sleep until a copy is made.</summary>
         internal bool prefabAsset;
         internal bool dontDestroyOnLoad;

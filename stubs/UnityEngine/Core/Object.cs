@@ -153,6 +153,7 @@ namespace UnityEngine
         {
             var clone = new GameObject(original.name, false);
             clone.placeholder = original.placeholder;
+            if (original.placeholder) clone.placeholderOrigin = original;
             clone.prefabAsset = false;
             clone.SetActiveSilently(original.activeSelf);
             map[original] = clone;

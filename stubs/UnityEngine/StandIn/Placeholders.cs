@@ -136,12 +136,19 @@ namespace UnityEngine.StandIn
                 {
                     // A reference to a controller above this object is most likely that controller.
                     var above = owner.transform.parent;
+                    if (above == null && owner.gameObject.placeholderOrigin != null) above = owner.gameObject.placeholderOrigin.transform.parent;
                     while (above != null)
                     {
                         var c = above.gameObject.components.Find(x => type.IsInstanceOfType(x));
                         if (c != null) return c;
                         above = above.parent;
                     }
+                }
+                // A spawner's "parent transform" (CreateKeyRing, CreateEmblem) is where it stands: what it
+                // spawns there outlives the spawner, which destroys itself.
+                if ((type == typeof(Transform) || type == typeof(RectTransform)) && name == "ParentTransform" && owner.transform.parent != null)
+                {
+                    return owner.transform.parent;
                 }
                 // A game's manager or module is found by its class name elsewhere (FindDeep("BattleUIManager")).
                 var go = MakeGameObject(IsEngineType(type) || IsPrefabName(name) ? name : type.Name, owner);

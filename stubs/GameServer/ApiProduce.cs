@@ -1,9 +1,10 @@
 // Stand-in of the game's API server, the key rings (dolls) and emblems a player owns and what the
 // unit menu and the produce menu do with them: equip and unequip, compose, sell, expand the storage,
 // favorites, and emblem production (KeyRingProxy, EmblemProxy).
-// A player's key rings and emblems are the "key_rings" and "emblems" sections of players.json; a
-// key ring's exp is its total, its level follows from key_ring_level_masters (required_quantity per
-// level), and an emblem's exp is its total against emblem_rank_masters (required_exp to leave a rank).
+// A player's key rings and emblems are the "key_rings" and "emblems" sections of its data, which the
+// login sends with the player. A key ring's exp is its total, and its level follows from
+// key_ring_level_masters (required_quantity per level); an emblem's exp is its total too, against
+// emblem_rank_masters (required_exp to leave a rank).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -87,6 +87,7 @@ namespace GameServer
             AddMapRoutes();
             AddShopRoutes();
             AddUnitRoutes();
+            AddProduceRoutes();
         }
 
         void Get(string path, Need need, Func<Request, JsonNode> handler)

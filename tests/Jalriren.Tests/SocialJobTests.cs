@@ -64,10 +64,6 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                // a guild's icon is a key ring's: one key ring and its item
-                server.State.Masters["key_ring_masters"].AsArray().Add(JsonNode.Parse("{\"code\":990001,\"name\":\"月の鈴\",\"rarity\":1}"));
-                server.State.Masters["item_masters"].AsArray().Add(JsonNode.Parse(
-                    "{\"code\":990001,\"name\":\"月の鈴\",\"kind\":1,\"kind_code\":990001,\"rarity\":1,\"image_name\":\"kr_990001\",\"so\":0}"));
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();
@@ -85,7 +81,7 @@ namespace Jalriren.Tests
 
                     Assert.Contains("桜花の会を作成しました", device.ShowWhen("桜花の会を作成しました"));
                     Assert.Equal("桜花の会", (string)Profile(server, 1)["guild_name"]);
-                    Assert.Equal("texture2d/keyring_icon/kr_990001", (string)Api(server, Device.KnownPlayerUuid, "guilds/2")["icon_name"]);
+                    Assert.Equal("texture2d/keyring_icon/kr_8001", (string)Api(server, Device.KnownPlayerUuid, "guilds/2")["icon_name"]);
                 }
             }
         }

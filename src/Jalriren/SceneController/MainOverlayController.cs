@@ -283,6 +283,16 @@ namespace Jalriren.SceneController
             ShopSceneController.Load();
         }
 
+        public void OnClickUnitMenuButton()
+        {
+            UnitMenuSceneController.Load();
+        }
+
+        public void OnClickProduceButton()
+        {
+            ProduceMenuSceneController.Load();
+        }
+
         #endregion
 
         private void Fade(float alpha, bool noTime, Action onComplete)

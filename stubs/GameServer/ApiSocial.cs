@@ -20,6 +20,9 @@ namespace GameServer
         const int GUILD_POLICY_PRIVATE = 1;
         const int GUILD_MAX_MEMBERS = 30;
 
+        /// <summary>The parties a hunt is fought with (PartyVO.KINDS.HUNTING).</summary>
+        const int PARTY_KIND_HUNTING = 3;
+
         const int HUNTING_SUPPLYING = 1;
         const int HUNTING_HUNTING = 2;
 
@@ -326,7 +329,7 @@ namespace GameServer
                     throw new ApiException(STATUS_PLAYER_ERROR, "現在ボスは出現していません。");
                 }
                 var indexes = (r.Body["party_indexes"] as JsonArray ?? new JsonArray()).Select(n => (int)n).ToList();
-                var unitIds = r.Player.Parties.Where(p => (int)p["kind"] == 0 && indexes.Contains((int)p["index"]))
+                var unitIds = r.Player.Parties.Where(p => (int)p["kind"] == PARTY_KIND_HUNTING && indexes.Contains((int)p["index"]))
                     .SelectMany(p => p["party_units"].AsArray().Select(s => (int)s["unit_id"])).Where(id => id != 0).Distinct().ToList();
                 if (unitIds.Count == 0) throw new ApiException(STATUS_PLAYER_ERROR, "パーティを選んでください。");
                 var used = hunting["units"].AsArray();

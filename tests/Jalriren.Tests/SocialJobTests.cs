@@ -165,6 +165,34 @@ namespace Jalriren.Tests
         }
 
         [Fact]
+        public void AMemberFightsTheBossWithTheHuntingParty()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                JoinGuild(server);
+                server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
+                    "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
+                    "\"seen\":{\"1\":2},\"units\":[]}}");
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickGuildButton");
+                    device.ShowWhen("HuntButton");
+                    device.Send("tap HuntButton");
+                    device.ShowWhen("GuildHuntEnemyModule");
+                    device.Send("call GuildHuntEnemyModule.OnClickBattleStart");
+                    device.ShowWhen("PartySelectScreen", "PartyListItem.OnClickThis");
+                    device.Send("call PartyListItem[0].OnClickThis");
+                    device.Send("call PartySelectScreen.OnClickGoExpeditionButton");
+
+                    Assert.Contains("CharaName: 椿", device.ShowWhen("scene: SoloBattle", "CharaName: 椿"));
+                    var fought = Api(server, Device.KnownPlayerUuid, "huntings/1")["hunting"]["units"].AsArray();
+                    Assert.Equal(new[] { 1, 2, 3 }, fought.Select(u => (int)u["unit_id"]).OrderBy(id => id));
+                }
+            }
+        }
+
+        [Fact]
         public void WorldChatSendsAndReceivesMessages()
         {
             using (var server = StandInServer.Start(0))

@@ -38,6 +38,22 @@ namespace Jalriren.Tests
             Profile(server, 1)["guild_role"] = 3;
         }
 
+        /// <summary>Player 1, a member of guild 1, at the hunt's boss, which these units have fought.</summary>
+        static Device OpenHuntBoss(StandInServer server, string fought)
+        {
+            JoinGuild(server);
+            server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
+                "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
+                "\"seen\":{\"1\":2},\"units\":" + fought + "}}");
+            var device = new Device(server, Device.KnownPlayerUuid);
+            device.EnterGarden();
+            device.Send("call GardenSceneController.OnClickGuildButton");
+            device.ShowWhen("HuntButton");
+            device.Send("tap HuntButton");
+            device.ShowWhen("GuildHuntEnemyModule");
+            return device;
+        }
+
         [Fact]
         public void APlayerWithoutAGuildFindsOneAndJoinsIt()
         {
@@ -141,18 +157,9 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                JoinGuild(server);
-                // The boss is out and player 1's unit 1 has fought it (the stand-in simulates no battle).
-                server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
-                    "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
-                    "\"seen\":{\"1\":2},\"units\":[{\"id\":900,\"unit_id\":1,\"player_id\":1}]}}");
-                using (var device = new Device(server, Device.KnownPlayerUuid))
+                // player 1's unit 1 has fought the boss (the stand-in simulates no battle)
+                using (var device = OpenHuntBoss(server, "[{\"id\":900,\"unit_id\":1,\"player_id\":1}]"))
                 {
-                    device.EnterGarden();
-                    device.Send("call GardenSceneController.OnClickGuildButton");
-                    device.ShowWhen("HuntButton");
-                    device.Send("tap HuntButton");
-                    device.ShowWhen("GuildHuntEnemyModule");
                     device.Send("call GuildHuntScreen.OnClickRecoverButton");
                     device.ShowWhen("SelectRecoverUnitWindow", "UnitFaceIcon");
                     device.Send("tap UnitFaceIcon");
@@ -169,17 +176,8 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                JoinGuild(server);
-                server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
-                    "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
-                    "\"seen\":{\"1\":2},\"units\":[]}}");
-                using (var device = new Device(server, Device.KnownPlayerUuid))
+                using (var device = OpenHuntBoss(server, "[]"))
                 {
-                    device.EnterGarden();
-                    device.Send("call GardenSceneController.OnClickGuildButton");
-                    device.ShowWhen("HuntButton");
-                    device.Send("tap HuntButton");
-                    device.ShowWhen("GuildHuntEnemyModule");
                     device.Send("call GuildHuntEnemyModule.OnClickBattleStart");
                     device.ShowWhen("PartySelectScreen", "PartyListItem.OnClickThis");
                     device.Send("call PartyListItem[0].OnClickThis");

@@ -85,6 +85,7 @@ namespace GameServer
             AddBattleRoutes();
             AddSocialRoutes();
             AddMapRoutes();
+            AddGachaRoutes();
         }
 
         void Get(string path, Need need, Func<Request, JsonNode> handler)

@@ -73,7 +73,7 @@ namespace Scenes.Gacha
 		{
 			_shikihimeMasterVO = shikihimeMasterVO;
 			_jobMasterVO = jobMasterVO;
-			this._jobAttributeMasterVO = App.core.jobAttributeMasters [jobMasterVO.job_attribute_code] [1];
+			this._jobAttributeMasterVO = App.core.jobAttributeMasters [jobMasterVO.base_job_attribute_code] [1];
 			this._enhancementMasterVO = App.core.enhancementMasterDic.Values.Where (a => a.shikihime_code == shikihimeMasterVO.code).FirstOrDefault ();
 
 			_nameText.text = shikihimeMasterVO.name;

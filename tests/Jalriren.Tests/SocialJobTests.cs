@@ -64,8 +64,8 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                // a guild's icon is a key ring's: one key ring and its item
-                server.State.Masters["key_ring_masters"].AsArray().Add(JsonNode.Parse("{\"code\":990001,\"name\":\"月の鈴\",\"rarity\":1}"));
+                // a guild's icon is a key ring's: one key ring, first in the list, and its item
+                server.State.Masters["key_ring_masters"].AsArray().Insert(0, JsonNode.Parse("{\"code\":990001,\"name\":\"月の鈴\",\"rarity\":1}"));
                 server.State.Masters["item_masters"].AsArray().Add(JsonNode.Parse(
                     "{\"code\":990001,\"name\":\"月の鈴\",\"kind\":1,\"kind_code\":990001,\"rarity\":1,\"image_name\":\"kr_990001\",\"so\":0}"));
                 using (var device = new Device(server, Device.KnownPlayerUuid))

@@ -88,6 +88,7 @@ namespace GameServer
             AddShopRoutes();
             AddUnitRoutes();
             AddProduceRoutes();
+            AddGachaRoutes();
         }
 
         void Get(string path, Need need, Func<Request, JsonNode> handler)

@@ -175,7 +175,7 @@ namespace GameServer
             body["areas"] = player.Data["areas"].DeepClone();
             body["key_rings"] = player.Data["key_rings"] == null ? new JsonArray() : player.Data["key_rings"].DeepClone();
             body["towers"] = player.Data["towers"] == null ? new JsonArray() : player.Data["towers"].DeepClone();
-            body["gachas"] = new JsonArray();
+            body["gachas"] = player.Data["gachas"] == null ? new JsonArray() : player.Data["gachas"].DeepClone();
             body["events"] = player.Data["events"] == null ? new JsonArray() : player.Data["events"].DeepClone();
             body["sub_stories"] = player.Data["sub_stories"] == null ? new JsonArray() : player.Data["sub_stories"].DeepClone();
             body["emblems"] = player.Data["emblems"] == null ? new JsonArray() : player.Data["emblems"].DeepClone();

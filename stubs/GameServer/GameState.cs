@@ -188,6 +188,11 @@ namespace GameServer
             return _nextItemId++;
         }
 
+        public int NewUnitId()
+        {
+            return _nextUnitId++;
+        }
+
         public int NewBattleId()
         {
             return _nextBattleId++;

@@ -293,6 +293,11 @@ namespace Jalriren.SceneController
             ProduceMenuSceneController.Load();
         }
 
+        public void OnClickGachaButton()
+        {
+            GachaMenuSceneController.Load();
+        }
+
         #endregion
 
         private void Fade(float alpha, bool noTime, Action onComplete)

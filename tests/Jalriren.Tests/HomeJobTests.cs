@@ -270,7 +270,7 @@ namespace Jalriren.Tests
         }
 
         [Fact]
-        public void ThePresentBoxReceivesEverythingAndKeepsAHistory()
+        public void ThePresentBoxReceivesOneThenTheRestAndKeepsAHistory()
         {
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
@@ -279,13 +279,16 @@ namespace Jalriren.Tests
                 var ap = player.GetInt("ap");
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickPresentBoxButton");
-                device.ShowWhen("PresentAllNum: 2");
+                device.ShowWhen("PresentAllNum: 2", "PresentListItem.OnClickReceiveButton");
+                device.Send("call PresentListItem[0].OnClickReceiveButton");
+                Assert.Contains("GetNumText: 10", device.ShowWhen("PresentAllNum: 1", "RewardTitleText: 贈り物"));
+                Assert.Equal(ap + 10, player.GetInt("ap"));
+                device.Send("call RewardWindow.OnClickCloseButton");
                 device.Send("call PresentBoxWindow.OnClickReceiveAllButton");
 
                 Assert.Contains("下記の贈り物を一括で受け取りました", device.ShowWhen("RewardsWindow"));
                 Assert.Empty(player.Presents);
                 Assert.Equal(2, player.ReceivedPresents.Count);
-                Assert.Equal(ap + 10, player.GetInt("ap"));
             }
         }
 

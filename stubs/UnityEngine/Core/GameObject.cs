@@ -103,7 +103,7 @@ namespace UnityEngine
             {
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             }
-            if (placeholder && Placeholders.CanMake(type)) return AddComponent(Placeholders.Made(type), true);
+            if (placeholder && Placeholders.CanMake(type)) return AddComponent(Placeholders.Made(type, this), true);
             return null;
         }
 
@@ -121,7 +121,7 @@ namespace UnityEngine
             var found = FindInChildren<T>(this, includeInactive);
             if (found != null) return found;
             // The part sat on a child of the missing prefab: a blank child holds it.
-            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)Placeholders.Child(typeof(T).Name, _transform).AddComponent(Placeholders.Made(typeof(T)), true);
+            if (placeholder && Placeholders.CanMake(typeof(T))) return (T)(object)Placeholders.Child(typeof(T).Name, _transform).AddComponent(Placeholders.Made(typeof(T), this), true);
             return default(T);
         }
 

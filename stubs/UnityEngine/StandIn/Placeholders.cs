@@ -29,27 +29,36 @@ namespace UnityEngine.StandIn
                 && type != typeof(Transform) && type != typeof(RectTransform);
         }
 
-        static readonly Dictionary<Type, Type> _made = new Dictionary<Type, Type>();
+        static readonly Dictionary<Type, List<Type>> _made = new Dictionary<Type, List<Type>>();
 
         /// <summary>
         /// The component a placeholder holds when asked for type: a generic one of the game's (a
-        /// table view's cell of its item kind) is the one class of the game that derives from it,
-        /// as the missing prefab held; anything else is the type itself.
+        /// table view's cell of its item kind) is the class of the game that derives from it, as the
+        /// missing prefab held; anything else is the type itself. Where several derive from it (a
+        /// list's cells of two kinds), it is the one whose name, less "ListItem", the objects above
+        /// the placeholder carry (the longest such), else the shortest-named.
         /// </summary>
-        internal static Type Made(Type type)
+        internal static Type Made(Type type, GameObject where)
         {
             if (!type.IsConstructedGenericType || IsEngineType(type)) return type;
+            List<Type> derived;
             lock (_made)
             {
-                Type made;
-                if (!_made.TryGetValue(type, out made))
+                if (!_made.TryGetValue(type, out derived))
                 {
-                    var derived = type.Assembly.GetTypes().Where(t => !t.IsAbstract && t != type && type.IsAssignableFrom(t)).ToList();
-                    made = derived.Count == 1 ? derived[0] : type;
-                    _made[type] = made;
+                    derived = type.Assembly.GetTypes().Where(t => !t.IsAbstract && t != type && type.IsAssignableFrom(t)).ToList();
+                    _made[type] = derived;
                 }
-                return made;
             }
+            if (derived.Count == 0) return type;
+            var names = new List<string>();
+            for (var t = where.transform.parent ?? (where.placeholderOrigin == null ? null : where.placeholderOrigin.transform.parent); t != null; t = t.parent) names.Add(t.name);
+            return derived.OrderByDescending(d => names.Any(n => n.Contains(Stem(d))) ? Stem(d).Length : -1).ThenBy(d => d.Name.Length).First();
+        }
+
+        static string Stem(Type cell)
+        {
+            return cell.Name.Replace("ListItem", "");
         }
 
         internal static GameObject Child(string name, Transform parent)

@@ -14,33 +14,11 @@ using System.Threading;
 
 namespace GameServer
 {
-    class BattleSim
+    class BattleSim : BattleSimBase
     {
-        const int UNIT_TYPE_PLAYER = 1;
-        const int UNIT_TYPE_ENEMY = 2;
-        /// <summary>BattleVO.TYPE_PLUS / TYPE_MINUS: how a value changes a unit.</summary>
-        const int TYPE_PLUS = 1;
-        const int TYPE_MINUS = 2;
-        const int PLAYER_ATB_MSEC = 2500;
-        const int TICK_MSEC = 100;
         /// <summary>BattleVO.BATTLE_MODE_*: the mode a battle start stores and battles/battle_mode answers.</summary>
         public const int BATTLE_MODE_IN_BATTLE = 1;
         public const int BATTLE_MODE_FINISHED = 10;
-
-        internal class Unit
-        {
-            public int Type;
-            public int Id;
-            public int BattleIndex;
-            public int PartyIndex;
-            public string Name;
-            public int Hp, MaxHp, Mp, MaxMp;
-            public int Offence, Defence;
-            public int AtbTotal;
-            public int UntilNextTurn;
-            public int Pos;
-            public bool Alive { get { return Hp > 0; } }
-        }
 
         public class Battle
         {
@@ -62,14 +40,10 @@ namespace GameServer
             public IEnumerable<KeyValuePair<int, int>> UnitsLeft { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => new KeyValuePair<int, int>(u.Id, u.Hp)); } }
         }
 
-        readonly StandInServer _server;
         readonly Dictionary<int, Battle> _battles = new Dictionary<int, Battle>();
 
-        GameState S { get { return _server.State; } }
-
-        public BattleSim(StandInServer server)
+        public BattleSim(StandInServer server) : base(server)
         {
-            _server = server;
         }
 
         /// <summary>
@@ -92,49 +66,14 @@ namespace GameServer
                 {
                     var unit = player.Unit((int)slot["unit_id"]);
                     if (unit == null) continue;
-                    battle.Units.Add(new Unit {
-                        Type = UNIT_TYPE_PLAYER,
-                        Id = (int)unit["id"],
-                        BattleIndex = unit["battle_index"] == null ? (int)unit["id"] : (int)unit["battle_index"],
-                        PartyIndex = partyIndex,
-                        Name = (string)unit["name"],
-                        Hp = IntOf(unit, "max_hp", 100),
-                        MaxHp = IntOf(unit, "max_hp", 100),
-                        Mp = IntOf(unit, "max_mp", 0),
-                        MaxMp = IntOf(unit, "max_mp", 0),
-                        Offence = IntOf(unit, "total_physical_offence", 10),
-                        Defence = IntOf(unit, "total_physical_defence", 0),
-                        AtbTotal = PLAYER_ATB_MSEC,
-                        UntilNextTurn = PLAYER_ATB_MSEC,
-                    });
+                    battle.Units.Add(PlayerUnit(unit, partyIndex));
                 }
                 partyIndex++;
             }
             var groupIndex = 0;
             foreach (var groupCode in enemyGroupCodes)
             {
-                var group = S.MasterRow("enemy_group_masters", groupCode);
-                var speed = IntOf(group, "base_speed_msec", 3000);
-                var level = enemyLevel > 0 ? enemyLevel : IntOf(group, "level", 1);
-                var unitIndex = 1;
-                foreach (var code in group["enemy_unit_codes"].AsArray().Select(n => (int)n))
-                {
-                    var master = S.MasterRow("enemy_unit_masters", code);
-                    var power = master["attacks"].AsObject().Select(a => IntOf(a.Value.AsObject(), "power", 10)).DefaultIfEmpty(10).Max();
-                    battle.Units.Add(new Unit {
-                        Type = UNIT_TYPE_ENEMY,
-                        Id = code,
-                        BattleIndex = unitIndex + groupIndex * 10,
-                        Name = (string)master["name"],
-                        Hp = IntOf(master, "max_hp", 100),
-                        MaxHp = IntOf(master, "max_hp", 100),
-                        Offence = power + level * 5,
-                        AtbTotal = speed,
-                        UntilNextTurn = speed + IntOf(group, "init_delay_msec", 0),
-                        Pos = battle.Units.Count(u => u.Type == UNIT_TYPE_ENEMY) + 1,
-                    });
-                    unitIndex++;
-                }
+                battle.Units.AddRange(EnemyUnits(groupCode, enemyLevel, groupIndex * 10, battle.Units.Count(u => u.Type == UNIT_TYPE_ENEMY)));
                 groupIndex++;
             }
             battle.TargetIndex = battle.Units.Where(u => u.Type == UNIT_TYPE_ENEMY).Select(u => u.BattleIndex).FirstOrDefault();
@@ -275,13 +214,13 @@ namespace GameServer
                     break;
                 case "ability_enemy":
                     // enemy_index 0: every enemy standing.
-                    var ability = AbilityName(Int(command, "ability_code"));
+                    var ability = MasterName("active_ability_masters", Int(command, "ability_code"));
                     Act(battle, Own(battle, Int(command, "battle_index")), "ability", ability, Int(command, "enemy_index") == 0 ? null : Enemy(battle, Int(command, "enemy_index")), 2, pushes);
                     break;
                 case "ability_player":
                 case "battle_item":
                     Recover(battle, Own(battle, Int(command, "battle_index")), Int(command, "target_index"), Str(command, "command_type") == "battle_item" ? "item" : "ability",
-                        Str(command, "command_type") == "battle_item" ? ItemName(Int(command, "item_code")) : AbilityName(Int(command, "ability_code")), pushes);
+                        Str(command, "command_type") == "battle_item" ? MasterName("item_masters", Int(command, "item_code")) : MasterName("active_ability_masters", Int(command, "ability_code")), pushes);
                     break;
                 case "force_win":
                     foreach (var enemy in battle.Units.Where(u => u.Type == UNIT_TYPE_ENEMY)) enemy.Hp = 0;
@@ -405,41 +344,9 @@ namespace GameServer
                 });
         }
 
-        static JsonObject UnitJson(Unit unit)
-        {
-            return new JsonObject {
-                ["unit_type"] = unit.Type,
-                ["id"] = unit.Id,
-                ["battle_index"] = unit.BattleIndex,
-                ["party_index"] = unit.PartyIndex,
-                ["real_hp"] = unit.Hp,
-                ["max_hp"] = unit.MaxHp,
-                ["real_mp"] = unit.Mp,
-                ["max_mp"] = unit.MaxMp,
-                ["real_barrier_hp"] = 0,
-                ["max_barrier_hp"] = 0,
-                ["sp"] = 0,
-                ["until_next_turn"] = Math.Max(0, unit.UntilNextTurn),
-                ["atb_total_msec"] = unit.AtbTotal,
-                ["pos"] = unit.Type == UNIT_TYPE_ENEMY ? unit.Pos : 0,
-                ["buffs"] = new JsonArray(),
-                ["ability_info"] = new JsonArray(),
-            };
-        }
-
-        static KeyValuePair<string, JsonObject> Info(string channel, string infoType, JsonNode info)
-        {
-            return new KeyValuePair<string, JsonObject>(channel, new JsonObject { ["info_type"] = infoType, ["info"] = info });
-        }
-
         static string BattleCh(Battle battle)
         {
             return "/battle/" + battle.Id + "/info";
-        }
-
-        void Push(List<KeyValuePair<string, JsonObject>> pushes)
-        {
-            foreach (var push in pushes) _server.Realtime.Publish(push.Key, push.Value);
         }
 
         static Unit Own(Battle battle, int battleIndex)
@@ -454,18 +361,6 @@ namespace GameServer
             return enemies.FirstOrDefault(u => u.BattleIndex == battleIndex) ?? enemies.FirstOrDefault();
         }
 
-        string AbilityName(int code)
-        {
-            var master = S.MasterRow("active_ability_masters", code);
-            return master == null || master["name"] == null ? "" : (string)master["name"];
-        }
-
-        string ItemName(int code)
-        {
-            var master = S.MasterRow("item_masters", code);
-            return master == null ? "" : (string)master["name"];
-        }
-
         static void Count(Dictionary<int, int> sums, Dictionary<int, int> counts, int unitId, int value)
         {
             int sum, count;
@@ -473,31 +368,6 @@ namespace GameServer
             counts.TryGetValue(unitId, out count);
             sums[unitId] = sum + value;
             counts[unitId] = count + 1;
-        }
-
-        static int IntOf(JsonObject row, string key, int fallback)
-        {
-            return row == null || row[key] == null ? fallback : (int)row[key];
-        }
-
-        static int Int(JsonObject message, string key)
-        {
-            var value = message[key];
-            if (value == null) return 0;
-            int parsed;
-            return int.TryParse(value.ToString(), out parsed) ? parsed : 0;
-        }
-
-        static bool Bool(JsonObject message, string key)
-        {
-            var value = message[key];
-            return value != null && (value.ToString() == "true" || value.ToString() == "True" || value.ToString() == "1");
-        }
-
-        static string Str(JsonObject message, string key)
-        {
-            var value = message[key];
-            return value == null ? null : value.ToString();
         }
     }
 }

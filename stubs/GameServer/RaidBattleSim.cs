@@ -14,34 +14,13 @@ using System.Threading;
 
 namespace GameServer
 {
-    class RaidBattleSim
+    class RaidBattleSim : BattleSimBase
     {
-        const int UNIT_TYPE_PLAYER = 1;
-        const int UNIT_TYPE_ENEMY = 2;
-        /// <summary>BattleVO.TYPE_PLUS / TYPE_MINUS: how a value changes a unit.</summary>
-        const int TYPE_PLUS = 1;
-        const int TYPE_MINUS = 2;
-        const int PLAYER_ATB_MSEC = 2500;
-        const int TICK_MSEC = 100;
 
         /// <summary>RAID_MODE: what battles/battle_mode answers for a raid.</summary>
         public const int RAID_MODE_STARTED = 0;
         public const int RAID_MODE_ENTERED = 1;
         public const int RAID_MODE_COMPLETED = 2;
-
-        internal class Unit
-        {
-            public int Type;
-            public int Id;
-            public int BattleIndex;
-            public string Name;
-            public int Hp, MaxHp, Mp, MaxMp;
-            public int Offence, Defence;
-            public int AtbTotal;
-            public int UntilNextTurn;
-            public int Pos;
-            public bool Alive { get { return Hp > 0; } }
-        }
 
         /// <summary>A member's party: party_index is its place (1 for the owner, then the members in order).</summary>
         public class Party
@@ -75,14 +54,10 @@ namespace GameServer
             }
         }
 
-        readonly StandInServer _server;
         readonly Dictionary<int, Battle> _battles = new Dictionary<int, Battle>();
 
-        GameState S { get { return _server.State; } }
-
-        public RaidBattleSim(StandInServer server)
+        public RaidBattleSim(StandInServer server) : base(server)
         {
-            _server = server;
         }
 
         /// <summary>
@@ -102,42 +77,11 @@ namespace GameServer
                 };
                 foreach (var unit in member.Item3)
                 {
-                    party.Units.Add(new Unit {
-                        Type = UNIT_TYPE_PLAYER,
-                        Id = (int)unit["id"],
-                        BattleIndex = unit["battle_index"] == null ? (int)unit["id"] : (int)unit["battle_index"],
-                        Name = (string)unit["name"],
-                        Hp = IntOf(unit, "max_hp", 100),
-                        MaxHp = IntOf(unit, "max_hp", 100),
-                        Mp = IntOf(unit, "max_mp", 0),
-                        MaxMp = IntOf(unit, "max_mp", 0),
-                        Offence = IntOf(unit, "total_physical_offence", 10),
-                        Defence = IntOf(unit, "total_physical_defence", 0),
-                        AtbTotal = PLAYER_ATB_MSEC,
-                        UntilNextTurn = PLAYER_ATB_MSEC,
-                    });
+                    party.Units.Add(PlayerUnit(unit, 0));
                 }
                 battle.Parties.Add(party);
             }
-            var group = S.MasterRow("enemy_group_masters", groupCode);
-            var speed = IntOf(group, "base_speed_msec", 3000);
-            foreach (var code in group["enemy_unit_codes"].AsArray().Select(n => (int)n))
-            {
-                var master = S.MasterRow("enemy_unit_masters", code);
-                var power = master["attacks"].AsObject().Select(a => IntOf(a.Value.AsObject(), "power", 10)).DefaultIfEmpty(10).Max();
-                battle.Enemies.Add(new Unit {
-                    Type = UNIT_TYPE_ENEMY,
-                    Id = code,
-                    BattleIndex = battle.Enemies.Count + 1,
-                    Name = (string)master["name"],
-                    Hp = IntOf(master, "max_hp", 100),
-                    MaxHp = IntOf(master, "max_hp", 100),
-                    Offence = power + IntOf(group, "level", 1) * 5,
-                    AtbTotal = speed,
-                    UntilNextTurn = speed + IntOf(group, "init_delay_msec", 0),
-                    Pos = battle.Enemies.Count + 1,
-                });
-            }
+            battle.Enemies.AddRange(EnemyUnits(groupCode, 0, 0, 0));
             foreach (var party in battle.Parties) party.TargetIndex = battle.Enemies[0].BattleIndex;
             Close(battleId);
             _battles[battleId] = battle;
@@ -387,45 +331,14 @@ namespace GameServer
             return details;
         }
 
-        static JsonObject UnitJson(Unit unit)
-        {
-            return new JsonObject {
-                ["unit_type"] = unit.Type,
-                ["id"] = unit.Id,
-                ["battle_index"] = unit.BattleIndex,
-                ["real_hp"] = unit.Hp,
-                ["max_hp"] = unit.MaxHp,
-                ["real_mp"] = unit.Mp,
-                ["max_mp"] = unit.MaxMp,
-                ["real_barrier_hp"] = 0,
-                ["max_barrier_hp"] = 0,
-                ["sp"] = 0,
-                ["until_next_turn"] = Math.Max(0, unit.UntilNextTurn),
-                ["atb_total_msec"] = unit.AtbTotal,
-                ["pos"] = unit.Type == UNIT_TYPE_ENEMY ? unit.Pos : 0,
-                ["buffs"] = new JsonArray(),
-                ["ability_info"] = new JsonArray(),
-            };
-        }
-
         static IEnumerable<Unit> Units(Battle battle)
         {
             return battle.Parties.SelectMany(p => p.Units).Concat(battle.Enemies);
         }
 
-        static KeyValuePair<string, JsonObject> Info(string channel, string infoType, JsonNode info)
-        {
-            return new KeyValuePair<string, JsonObject>(channel, new JsonObject { ["info_type"] = infoType, ["info"] = info });
-        }
-
         static string BattleCh(Battle battle)
         {
             return "/battle/" + battle.Id + "/info";
-        }
-
-        void Push(List<KeyValuePair<string, JsonObject>> pushes)
-        {
-            foreach (var push in pushes) _server.Realtime.Publish(push.Key, push.Value);
         }
 
         static Unit Own(Party party, int battleIndex)
@@ -438,37 +351,6 @@ namespace GameServer
         {
             var enemies = battle.Enemies.Where(u => u.Alive).ToList();
             return enemies.FirstOrDefault(u => u.BattleIndex == battleIndex) ?? enemies.FirstOrDefault();
-        }
-
-        string MasterName(string key, int code)
-        {
-            var master = S.MasterRow(key, code);
-            return master == null || master["name"] == null ? "" : (string)master["name"];
-        }
-
-        static int IntOf(JsonObject row, string key, int fallback)
-        {
-            return row == null || row[key] == null ? fallback : (int)row[key];
-        }
-
-        static int Int(JsonObject message, string key)
-        {
-            var value = message[key];
-            if (value == null) return 0;
-            int parsed;
-            return int.TryParse(value.ToString(), out parsed) ? parsed : 0;
-        }
-
-        static bool Bool(JsonObject message, string key)
-        {
-            var value = message[key];
-            return value != null && (value.ToString() == "true" || value.ToString() == "True" || value.ToString() == "1");
-        }
-
-        static string Str(JsonObject message, string key)
-        {
-            var value = message[key];
-            return value == null ? null : value.ToString();
         }
     }
 }

@@ -55,13 +55,7 @@ namespace GameServer
                     var picks = S.MasterList("enemy_group_pick_masters").Select(n => n.AsObject())
                         .Where(p => (int)p["pick_kind"] == pickKind).ToList();
                     if (picks.Count == 0) continue;
-                    var roll = _random.Next(Math.Max(1, picks.Sum(p => (int)p["weight"])));
-                    var picked = picks.Last();
-                    foreach (var pick in picks)
-                    {
-                        roll -= (int)pick["weight"];
-                        if (roll < 0) { picked = pick; break; }
-                    }
+                    var picked = PickByWeight(picks) ?? picks.Last();
                     groupCodes.Add((int)picked["enemy_group_code"]);
                 }
                 if (groupCodes.Count == 0) throw new ApiException(STATUS_PLAYER_ERROR, "このエリアには敵がいません。");

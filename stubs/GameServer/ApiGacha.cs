@@ -26,8 +26,6 @@ namespace GameServer
         const int FREE_INTERVAL = 10;
         const int TEN_SHOT = 10;
 
-        readonly Random _gachaRandom = new Random();
-
         void AddGachaRoutes()
         {
             // GachaProxy.UpdateGachaInfos: the player's record of every gacha drawn.
@@ -162,14 +160,9 @@ namespace GameServer
 
         JsonObject PickPrize(JsonArray table)
         {
-            var prizes = table.Select(n => n.AsObject()).Where(p => IntOf(p, "weight") > 0).ToList();
-            var roll = _gachaRandom.Next(prizes.Sum(p => IntOf(p, "weight")));
-            foreach (var prize in prizes)
-            {
-                roll -= IntOf(prize, "weight");
-                if (roll < 0) return prize;
-            }
-            throw new ApiException(STATUS_PLAYER_ERROR, "この召喚は準備中です。");
+            var prize = PickByWeight(table.Select(n => n.AsObject()));
+            if (prize == null) throw new ApiException(STATUS_PLAYER_ERROR, "この召喚は準備中です。");
+            return prize;
         }
 
         /// <summary>Gives the prize and answers it as the client's reward (GachaProxy.BuildGachaResultRewardVO).</summary>

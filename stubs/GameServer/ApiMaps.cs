@@ -534,6 +534,14 @@ namespace GameServer
             return row == null || row[key] == null ? fallback : (int)row[key];
         }
 
+        /// <summary>A row picked at random by its "weight"; null when no row has any.</summary>
+        JsonObject PickByWeight(IEnumerable<JsonObject> rows)
+        {
+            var weighted = rows.Where(row => IntOf(row, "weight") > 0).ToList();
+            var roll = _random.Next(weighted.Sum(row => IntOf(row, "weight")));
+            return weighted.FirstOrDefault(row => (roll -= IntOf(row, "weight")) < 0);
+        }
+
         // ---- towers (TowerProxy), rankings (RankingProxy)
 
         void AddTowerRoutes()

@@ -21,8 +21,6 @@ namespace GameServer
         /// <summary>An emblem of this shikihime_code is only composing material (EmblemMasterVO).</summary>
         const int EMBLEM_COMPOSING_ONLY = 999;
 
-        readonly Random _produceRandom = new Random();
-
         void AddProduceRoutes()
         {
             // KeyRingProxy.EquipKeyRing {unit_id, position}: the ring goes to that slot of the
@@ -82,8 +80,7 @@ namespace GameServer
                     .Where(c => IntOf(c, "key_ring_code") == (int)master["code"]).ToList();
                 for (int i = IntOf(ring, "level"); i < level && composing.Count > 0; i++)
                 {
-                    var pick = _produceRandom.Next(composing.Sum(c => IntOf(c, "weight")));
-                    var picked = composing.First(c => (pick -= IntOf(c, "weight")) < 0);
+                    var picked = PickByWeight(composing);
                     abilities.Add(IntOf(picked, "passive_ability_code"));
                 }
                 ring["level"] = level;

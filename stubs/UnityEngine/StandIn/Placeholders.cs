@@ -51,9 +51,18 @@ namespace UnityEngine.StandIn
                 }
             }
             if (derived.Count == 0) return type;
+            if (derived.Count == 1) return derived[0];
             var names = new List<string>();
-            for (var t = where.transform.parent ?? (where.placeholderOrigin == null ? null : where.placeholderOrigin.transform.parent); t != null; t = t.parent) names.Add(t.name);
+            for (var t = Above(where); t != null; t = t.parent) names.Add(t.name);
             return derived.OrderByDescending(d => names.Any(n => n.Contains(Stem(d))) ? Stem(d).Length : -1).ThenBy(d => d.Name.Length).First();
+        }
+
+        /// <summary>What stands above an object; for a copy of a table's blank cell template not yet
+        /// placed, what stands above the template.</summary>
+        static Transform Above(GameObject go)
+        {
+            if (go.transform.parent == null && go.placeholderOrigin != null) return go.placeholderOrigin.transform.parent;
+            return go.transform.parent;
         }
 
         static string Stem(Type cell)
@@ -144,8 +153,7 @@ namespace UnityEngine.StandIn
                 if (!IsEngineType(type))
                 {
                     // A reference to a controller above this object is most likely that controller.
-                    var above = owner.transform.parent;
-                    if (above == null && owner.gameObject.placeholderOrigin != null) above = owner.gameObject.placeholderOrigin.transform.parent;
+                    var above = Above(owner.gameObject);
                     while (above != null)
                     {
                         var c = above.gameObject.components.Find(x => type.IsInstanceOfType(x));

@@ -48,11 +48,7 @@ namespace Host
         /// </summary>
         public static GameObject Find(string nameOrPath)
         {
-            int index = -1, bracket = nameOrPath.LastIndexOf('[');
-            if (bracket > 0 && nameOrPath.EndsWith("]") && int.TryParse(nameOrPath.Substring(bracket + 1, nameOrPath.Length - bracket - 2), out index))
-            {
-                nameOrPath = nameOrPath.Substring(0, bracket);
-            }
+            var index = Indexed(ref nameOrPath);
             var found = new List<GameObject>();
             foreach (var go in ActiveObjects())
             {
@@ -61,6 +57,15 @@ namespace Host
             }
             if (index >= 0) return index < found.Count ? found[index] : null;
             return found.LastOrDefault();
+        }
+
+        /// <summary>The n of "name[n]", with name left; -1 where there is none.</summary>
+        static int Indexed(ref string name)
+        {
+            int index, bracket = name.LastIndexOf('[');
+            if (bracket <= 0 || !name.EndsWith("]") || !int.TryParse(name.Substring(bracket + 1, name.Length - bracket - 2), out index)) return -1;
+            name = name.Substring(0, bracket);
+            return index;
         }
 
         /// <summary>What the screen shows as text, what can be tapped or typed into, and the handlers on offer.</summary>
@@ -171,12 +176,7 @@ namespace Host
             if (dot < 0) return "call Type.Method [args]";
             string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
             // Type[n]: the n-th active one of that type (a list's items).
-            int index = -1, bracket = typeName.IndexOf('[');
-            if (bracket > 0 && typeName.EndsWith("]"))
-            {
-                index = int.Parse(typeName.Substring(bracket + 1, typeName.Length - bracket - 2));
-                typeName = typeName.Substring(0, bracket);
-            }
+            var index = Indexed(ref typeName);
             var owners = HandlerOwners().Where(mb => mb.GetType().Name == typeName).ToList();
             // A scene's button may be wired to a component with no OnClick… handler (SoloBattleScene.SuspendAndOpenMenu).
             if (owners.Count == 0) owners = ActiveObjects().SelectMany(go => go.GetComponents<MonoBehaviour>()).Where(mb => mb != null && mb.GetType().Name == typeName).ToList();
@@ -184,8 +184,7 @@ namespace Host
             var owner = index >= 0 ? owners[index] : owners.LastOrDefault();
             if (owner == null) return "no active " + typeName;
             // Not every wired handler is named OnClick…: any public one taking such arguments.
-            var method = OnClickMethods(owner.GetType()).Concat(owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .Where(m => m.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string) || p.ParameterType == typeof(bool))))
+            var method = OnClickMethods(owner.GetType()).Concat(owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(SimpleParameters))
                 .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
             if (method == null) return typeName + " has no handler " + methodName + " taking " + args.Length + " argument(s)";
             var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();

@@ -138,24 +138,12 @@ namespace GameServer
 
         void Pay(Player player, int currencyCode, int price)
         {
-            var currency = S.MasterRow("item_masters", currencyCode);
-            var shortage = new ApiException(STATUS_PLAYER_ERROR, (currency == null ? "通貨" : (string)currency["name"]) + "が不足しています");
-            switch (IntOf(currency, "kind"))
+            if (Held(player, currencyCode) < price)
             {
-                case ITEM_KIND_MONEY:
-                    if (player.GetInt("money") < price) throw shortage;
-                    player.SetInt("money", player.GetInt("money") - price);
-                    break;
-                case ITEM_KIND_POWER:
-                    if (player.GetInt("point") < price) throw shortage;
-                    SpendPoint(player, price);
-                    break;
-                default:
-                    var item = player.Item(currencyCode);
-                    if (item == null || (int)item["num"] < price) throw shortage;
-                    item["num"] = (int)item["num"] - price;
-                    break;
+                var currency = S.MasterRow("item_masters", currencyCode);
+                throw new ApiException(STATUS_PLAYER_ERROR, (currency == null ? "通貨" : (string)currency["name"]) + "が不足しています");
             }
+            Spend(player, currencyCode, price);
         }
 
         JsonObject PickPrize(JsonArray table)

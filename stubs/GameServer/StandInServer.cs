@@ -63,6 +63,8 @@ namespace GameServer
 
             var server = new StandInServer(app) { State = state };
             server.Realtime = new Realtime();
+            // A realtime publish is a request too: its channel and what it carried.
+            server.Realtime.Published += (channel, data) => server.WriteLog("PUBLISH " + channel + " " + (data == null ? "" : data.ToJsonString()));
             var api = new Api(server);
             var assets = new Assets(server);
 

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using GameServer;
 using Xunit;
@@ -80,6 +82,32 @@ namespace Jalriren.Tests
         static int BattleId(StandInServer server, Player player)
         {
             lock (server.State.Sync) return (int)player.Data["battle"]["id"];
+        }
+
+        [Fact]
+        public void DoubleSpeedAndAutoAreSentAndKeptForTheNextBattle()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var requests = new ConcurrentQueue<string>();
+                server.Log = requests.Enqueue;
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    SetOut(device);
+                    Assert.Equal("ok", device.Send("call BattleUIManager.OnClickSpeedButton"));
+                    Assert.Equal("ok", device.Send("call BattleUIManager.OnClickAutoButton"));
+                    device.ShowWhen("AgainText: もう一度");
+                    Assert.Contains(requests, r => r.Contains("\"command_type\":\"battle_speed\"") && r.Contains("\"speed2x\":true"));
+                    Assert.Contains(requests, r => r.Contains("\"command_type\":\"set_ai\""));
+
+                    Thread.Sleep(1000);
+                    Assert.Equal("ok", device.Send("call BattleResultWindow.OnClickRetryButton"));
+                    device.ShowWhen("scene: SoloBattle", "CharaName: 桜");
+                    for (int i = 0; i < 50 && requests.Count(r => r.Contains("\"command_type\":\"set_ai\"")) < 2; i++) Thread.Sleep(200);
+                    Assert.Equal(2, requests.Count(r => r.Contains("\"command_type\":\"set_ai\"")));
+                    Assert.Contains(requests, r => r.Contains("\"command_type\":\"start\"") && r.Contains("\"speed2x\":true"));
+                }
+            }
         }
 
         [Fact]

@@ -76,6 +76,11 @@ namespace Jalriren.Battle.UI
 			bossHPGauge.SetHide();
 			battleTimer.StartTimer(App.core.currentBattleVO.limit_time);
 			autoRepeatGO.SetActive(App.core.currentBattleVO.repeatNum > 0);
+			// オートは前のバトルの設定を引き継ぐ
+			if (BattleAuto.Instance.is_auto)
+			{
+				App.core.currentBattle.SetAICmd(true);
+			}
 		}
 
 		void Update()
@@ -161,6 +166,29 @@ namespace Jalriren.Battle.UI
 		public void ShowSkillWord(string a_word, int a_ability_kind, GameObject a_effect)
 		{
 			skillWord.ShowAndFadeOut(a_word, a_ability_kind, a_effect, false);
+		}
+
+		/// <summary>
+		/// 倍速ボタン：倍速を切り替えて保存し、サーバーにも知らせる
+		/// </summary>
+		public void OnClickSpeedButton()
+		{
+			BattleSpeed speed = BattleSpeed.Instance;
+			speed.is_speedx2 = !speed.is_speedx2;
+			speed.Save();
+			Time.timeScale = speed.is_speedx2 ? 2f : 1f;
+			App.core.currentBattle.BattleSpeedCmd(speed.is_speedx2);
+		}
+
+		/// <summary>
+		/// オートボタン：自分のユニットの行動をサーバーのAIに任せるかを切り替えて保存する
+		/// </summary>
+		public void OnClickAutoButton()
+		{
+			BattleAuto auto = BattleAuto.Instance;
+			auto.is_auto = !auto.is_auto;
+			auto.Save();
+			App.core.currentBattle.SetAICmd(auto.is_auto);
 		}
 
 		/// <summary>

@@ -1,12 +1,15 @@
-// The Unity player's part (not game code): the build's scene list and the first scene's
-// persistent objects, which the missing "Initialize" scene held and the game finds by name.
+// The Unity player's part (not game code): the build's scene list, the first scene's
+// persistent objects, which the missing "Initialize" scene held and the game finds by name, and
+// the garden scene's main camera, through which the game reads its floor.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Jalriren.Core;
 using Jalriren.SceneController;
 using Scenes.Shared;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
@@ -41,6 +44,11 @@ namespace Host
         public static App Create()
         {
             foreach (var pair in scenes) Player.scenes[pair.Key] = pair.Value;
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                // The loaded scene is the newest root of its name (an earlier garden may stand cached).
+                if (scene.name == "Garden") GardenCamera(Player.Roots().Last(root => root.name == scene.name).transform);
+            };
 
             // The objects wake together once the hierarchy stands, as a loaded scene's do.
             var appGO = new GameObject("App");
@@ -83,6 +91,23 @@ namespace Host
             appGO.SetActive(true);
             Player.LoadScene(InitializeSceneController.SCENE_NAME);
             return app;
+        }
+
+        /// <summary>
+        /// The garden scene's main camera. The garden's pictures are drawn in a 2:1 isometric view
+        /// (a tile is 64×32 pixels, times 1.13: GardenObjectVO.texPixel), so the camera looks down
+        /// 30° onto the floor from 45° to its side, orthographic, a tile's diagonal 64 × 1.13 pixels
+        /// across, centred on the middle of the garden's main setting area (GardenManager.AbleToSetArea).
+        /// </summary>
+        static void GardenCamera(Transform scene)
+        {
+            var go = Player.CreatePlaceholder("Main Camera", scene);
+            go.tag = "MainCamera";
+            var camera = go.AddComponent<Camera>();
+            float pixelsPerUnit = 64f * 1.13f / Mathf.Sqrt(2f);
+            camera.orthographicSize = Screen.height / (2f * pixelsPerUnit);
+            go.transform.rotation = Quaternion.Euler(30f, 45f, 0f);
+            go.transform.position = new Vector3(0f, 0f, 5f) - go.transform.forward * 50f;
         }
 
         /// <summary>A plain object that holds others (the game finds nothing in it but what it put there).</summary>

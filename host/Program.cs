@@ -3,6 +3,7 @@
 //   show                 what the screen shows, what can be tapped or typed into, and the handlers
 //   tap <name|path>      taps a button (or a pointer-click handler) by its object's name or path
 //   press <name|path>    puts a finger down on a button and holds it; release <name|path> lifts it
+//   drag <name|path> <dx> <dy>    moves a finger dx, dy pixels over it: begin-drag, drag, end-drag
 //   call <Type>.<Method> [args]   calls a handler the scene wired to a button (OnClick…)
 //   type <name|path> <text>       types into an input field
 //   wait <seconds>       lets the game run
@@ -12,6 +13,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using Jalriren.Core;
 using UnityEngine.StandIn;
@@ -78,7 +80,8 @@ namespace Host
                     case "press": return words.Length > 1 ? Touch.Press(words[1], true) : "press <name|path>";
                     case "release": return words.Length > 1 ? Touch.Press(words[1], false) : "release <name|path>";
                     case "type": return words.Length > 2 ? Touch.Type(words[1], string.Join(" ", words[2..])) : "type <name|path> <text>";
-                    default: return "commands: show, tap, press, release, call, type, wait, quit";
+                    case "drag": return words.Length > 3 ? Touch.Drag(words[1], float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)) : "drag <name|path> <dx> <dy>";
+                    default: return "commands: show, tap, press, release, drag, call, type, wait, quit";
                 }
             }
             catch (Exception e)

@@ -1,7 +1,9 @@
 // The Unity player's part (not game code): the touch screen and the display. The scenes' art
 // and their buttons' wiring are missing, so the screen is read back as the text of its active Text
-// components, a tap invokes a button's onClick (or a pointer-click handler), and the handlers that
-// the scenes wired to their buttons (OnClick… methods) are called by name.
+// components, a tap invokes a button's onClick (or a pointer-click handler), a drag sends a moving
+// finger's begin-drag, drag and end-drag, and the handlers that the scenes wired to their buttons
+// (OnClick… methods) are called by name. A finger touches an object at its place on the screen:
+// the UI's world is the screen's pixels, centred on the screen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,8 +23,34 @@ namespace Host
         {
             foreach (var root in UnityEngine.StandIn.Player.Roots())
             {
+                if (!Drawn(root)) continue;
                 foreach (var go in Walk(root.transform)) yield return go;
             }
+        }
+
+        /// <summary>
+        /// Whether the screen shows what a root object holds. Unity draws UI, and a touch reaches it,
+        /// only under a Canvas; a copy that the game left at the root (a window built before it
+        /// opens) is not on the screen unless it carries its own. The stand-in holds neither the
+        /// first scene's canvases nor the loaded scene's, so App's objects and the loaded scene count
+        /// as drawn.
+        /// </summary>
+        static bool Drawn(GameObject root)
+        {
+            return root.GetComponents<App>().Length > 0 || root.GetComponents<Canvas>().Length > 0
+                || root.name == UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        }
+
+        /// <summary>Where an object is on the screen, in pixels from the bottom left.</summary>
+        static Vector2 ScreenPoint(GameObject go)
+        {
+            var p = go.transform.position;
+            return new Vector2(Screen.width / 2f + p.x, Screen.height / 2f + p.y);
+        }
+
+        static PointerEventData FingerOn(GameObject go)
+        {
+            return new PointerEventData(EventSystem.current) { position = ScreenPoint(go) };
         }
 
         static IEnumerable<GameObject> Walk(Transform t)
@@ -85,6 +113,10 @@ namespace Host
                 if (input != null) sb.AppendLine("  [type] " + PathOf(go) + " = " + input.text);
                 var button = go.GetComponents<Button>().FirstOrDefault();
                 if (button != null && button.interactable && button.onClick.GetListenerCount() > 0) sb.AppendLine("  [tap] " + PathOf(go));
+                var toggle = go.GetComponents<Toggle>().FirstOrDefault();
+                if (toggle != null && toggle.interactable) sb.AppendLine("  [tap] " + PathOf(go) + " = " + (toggle.isOn ? "on" : "off"));
+                // What the game itself lets a finger drag (not every scroll view of the engine's).
+                if (go.GetComponents<MonoBehaviour>().Any(mb => mb is IDragHandler && mb.GetType().Assembly == typeof(App).Assembly)) sb.AppendLine("  [drag] " + PathOf(go));
             }
             foreach (var handler in Handlers().Distinct()) sb.AppendLine("  [call] " + handler);
             return sb.ToString();
@@ -144,7 +176,7 @@ namespace Host
             }
             var handler = go.GetComponents<MonoBehaviour>().OfType<IPointerClickHandler>().FirstOrDefault();
             if (handler == null) return nameOrPath + " takes no tap";
-            handler.OnPointerClick(new PointerEventData(EventSystem.current));
+            handler.OnPointerClick(FingerOn(go));
             return null;
         }
 
@@ -153,7 +185,7 @@ namespace Host
         {
             var go = Find(nameOrPath);
             if (go == null) return "nothing active is named " + nameOrPath;
-            var data = new PointerEventData(EventSystem.current);
+            var data = FingerOn(go);
             if (down)
             {
                 var handler = go.GetComponents<MonoBehaviour>().OfType<IPointerDownHandler>().FirstOrDefault();
@@ -166,6 +198,33 @@ namespace Host
                 if (handler == null) return nameOrPath + " takes no release";
                 handler.OnPointerUp(data);
             }
+            return null;
+        }
+
+        /// <summary>
+        /// A finger put on the object that moves dx, dy pixels and lifts: begin-drag, a drag event for
+        /// every step of at most 10 pixels, and end-drag, sent to the object or, as Unity's event
+        /// system does, to the nearest object above it that takes a drag. The finger going down and
+        /// up is press and release (a garden object in edit is picked up by a held press).
+        /// </summary>
+        public static string Drag(string nameOrPath, float dx, float dy)
+        {
+            var go = Find(nameOrPath);
+            if (go == null) return "nothing active is named " + nameOrPath;
+            var target = go.transform;
+            while (target != null && !target.gameObject.GetComponents<MonoBehaviour>().OfType<IDragHandler>().Any()) target = target.parent;
+            if (target == null) return nameOrPath + " takes no drag";
+            var handlers = target.gameObject.GetComponents<MonoBehaviour>();
+            var data = FingerOn(go);
+            var start = data.position;
+            foreach (var h in handlers.OfType<IBeginDragHandler>()) h.OnBeginDrag(data);
+            int steps = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(dx * dx + dy * dy) / 10f));
+            for (int i = 1; i <= steps; i++)
+            {
+                data.position = start + new Vector2(dx, dy) * ((float)i / steps);
+                foreach (var h in handlers.OfType<IDragHandler>()) h.OnDrag(data);
+            }
+            foreach (var h in handlers.OfType<IEndDragHandler>()) h.OnEndDrag(data);
             return null;
         }
 

@@ -7,16 +7,28 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        /// <summary>The first enabled camera; a scene with none answers with a blank one, as its
-        /// missing scene would have held its own.</summary>
+        const string MainCameraTag = "MainCamera";
+        static Camera _main;
+
+        /// <summary>The first enabled camera tagged MainCamera, as Unity's (kept until it is no
+        /// longer one); a scene with none answers with a blank one, as its missing scene would have
+        /// held its own.</summary>
         public static Camera main
         {
             get
             {
-                var camera = Object.FindObjectOfType<Camera>();
-                if (camera != null) return camera;
+                if (_main != null && _main.isActiveAndEnabled && _main.tag == MainCameraTag) return _main;
+                _main = null;
+                foreach (var go in StandIn.Player.SceneObjects())
+                {
+                    if (!go.activeInHierarchy || go.tag != MainCameraTag) continue;
+                    foreach (var c in go.GetComponents<Camera>()) if (c.enabled) return _main = c;
+                }
                 var scene = GameObject.Find(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-                return scene == null ? null : StandIn.Placeholders.Child("Main Camera", scene.transform).AddComponent<Camera>();
+                if (scene == null) return null;
+                var blank = StandIn.Placeholders.Child("Main Camera", scene.transform);
+                blank.tag = MainCameraTag;
+                return _main = blank.AddComponent<Camera>();
             }
         }
         public static Camera[] allCameras
@@ -32,21 +44,30 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
+        /// <summary>No perspective lens here: every camera is orthographic. Half the height of the
+        /// view in world units; a blank camera's shows one world unit to a pixel.</summary>
+        public float orthographicSize { get; set; } = Screen.height / 2f;
+
+        float PixelsPerUnit { get { return orthographicSize > 0f ? Screen.height / (2f * orthographicSize) : 1f; } }
+
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
-            return new Vector3(position.x / Screen.width + 0.5f, position.y / Screen.height + 0.5f, position.z);
+            var screen = WorldToScreenPoint(position);
+            return new Vector3(screen.x / Screen.width, screen.y / Screen.height, screen.z);
         }
-        /// <summary>No lens here: an orthographic view along the camera's facing, one world unit to a pixel, centred on the screen.</summary>
+        /// <summary>An orthographic view along the camera's facing, centred on the screen; z is the
+        /// distance in front of the camera in world units.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            return new Vector3(local.x + Screen.width / 2f, local.y + Screen.height / 2f, local.z);
+            return new Vector3(local.x * PixelsPerUnit + Screen.width / 2f, local.y * PixelsPerUnit + Screen.height / 2f, local.z);
         }
+        /// <summary>The ray from the camera's plane at that screen point, along the camera's facing.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
             var rotation = transform.rotation;
-            var origin = transform.position + rotation * new Vector3(position.x - Screen.width / 2f, position.y - Screen.height / 2f, 0f);
-            return new Ray(origin, rotation * Vector3.forward);
+            var offset = new Vector3((position.x - Screen.width / 2f) / PixelsPerUnit, (position.y - Screen.height / 2f) / PixelsPerUnit, 0f);
+            return new Ray(transform.position + rotation * offset, rotation * Vector3.forward);
         }
     }
 
@@ -110,14 +131,43 @@ namespace UnityEngine
         public bool flipY { get; set; }
     }
 
+    /// <summary>No particles here, only the clock of the system: it plays from the moment its
+    /// object is active (Unity's play-on-awake) and on Play(), its time runs with the frames (scaled
+    /// game time), and it stops once its duration has passed (it does not loop).</summary>
     public sealed class ParticleSystem : Component
     {
+        /// <summary>Seconds one play lasts: Unity's default duration of a new particle system.</summary>
+        const float Duration = 5f;
+
         bool _playing;
+        bool _wasActive;
+
         public bool isPlaying { get { return _playing; } }
         public bool isStopped { get { return !_playing; } }
         public float time { get; set; }
-        public void Play() { _playing = true; }
+
+        /// <summary>Plays from the start, or goes on playing if it already plays.</summary>
+        public void Play()
+        {
+            if (_playing) return;
+            _playing = true;
+            time = 0f;
+        }
+
         public void Stop() { _playing = false; }
+
+        /// <summary>Called by the player loop each frame and when its object's active state changes:
+        /// an object that becomes active plays (play-on-awake); one that goes inactive stops.</summary>
+        internal void Step(float deltaTime)
+        {
+            bool active = !destroyed && gameObject.activeInHierarchy;
+            if (active && !_wasActive) { _playing = false; Play(); }
+            else if (!active && _wasActive) Stop();
+            _wasActive = active;
+            if (!_playing || deltaTime <= 0f) return;
+            time = Math.Min(time + deltaTime, Duration);
+            if (time >= Duration) _playing = false;
+        }
     }
 
     public struct AnimatorStateInfo
@@ -184,10 +234,12 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        /// <summary>No screen here: a screen point maps onto the rect as if the rect filled the screen's centre.</summary>
+        /// <summary>The UI's world is the screen's pixels, centred on the screen (the point the
+        /// host's touches give for an object): a screen point maps into the rect's own space.</summary>
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            localPoint = new Vector2(screenPoint.x - Screen.width / 2f, screenPoint.y - Screen.height / 2f) - rect.anchoredPosition;
+            var local = rect.InverseTransformPoint(new Vector3(screenPoint.x - Screen.width / 2f, screenPoint.y - Screen.height / 2f, 0f));
+            localPoint = new Vector2(local.x, local.y);
             return true;
         }
     }

@@ -74,7 +74,7 @@ namespace Jalriren.Tests
             {
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickStartGardenEditButton");
-                device.Send("tap HaveBuildingScrollView/CellBase(Clone)");
+                device.Send("tap HaveBuildingScrollView/CellBase(Clone)[0]");
                 device.ShowWhen("同じ置物を全てしまいます");
                 Until(device, "tap YesButton", "同じ置物を全てしまいます");
                 device.Send("call GardenSceneController.OnClickEndGardenEditButton");
@@ -83,6 +83,57 @@ namespace Jalriren.Tests
                 var placed = server.State.Players[1].Garden["garden_objects"].AsArray().Select(o => (int)o["item_code"]).ToList();
                 Assert.Equal(3, placed.Count);
                 Assert.DoesNotContain(7001, placed);
+            }
+        }
+
+        static JsonObject[] FlowerBeds(StandInServer server)
+        {
+            return server.State.Players[1].Garden["garden_objects"].AsArray().Select(o => o.AsObject()).Where(o => (int)o["item_code"] == 7003).ToArray();
+        }
+
+        /// <summary>
+        /// An owned 花畑 (one of two placed) is tapped from the edit window: it lands on the garden's
+        /// floor under the finger and is saved. Then it is picked up by a held press and dragged
+        /// 72 pixels down the screen, two tiles nearer the camera along both floor axes; it is saved
+        /// there and shows again after a reload.
+        /// </summary>
+        [Fact]
+        public void AGardenObjectIsPlacedMovedAndKeptAfterAReload()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    device.Send("call GardenSceneController.OnClickStartGardenEditButton");
+                    var names = device.ShowWhen("NameText: 花畑").Split('\n').Where(l => l.Contains("NameText: ")).ToList();
+                    device.Send("tap HaveBuildingScrollView/CellBase(Clone)[" + names.FindIndex(l => l.Contains("花畑")) + "]");
+                    device.ShowWhen("BuildingButtonGroup/PutAway");
+                    Assert.DoesNotContain("置物の設置に失敗しました", device.ShowWhen("scene:"));
+                    device.Send("call GardenSceneController.OnClickEndGardenEditButton");
+                    device.ShowWhen("PlayerNameText");
+                    Assert.Equal(2, FlowerBeds(server).Length);
+
+                    // The garden draws carpets first, the farther (greater z) first: the new bed is
+                    // the second unless it landed behind the first.
+                    var placed = FlowerBeds(server)[1];
+                    int x = (int)placed["position_x"], z = (int)placed["position_z"];
+                    var bed = "ContentSubGO/BuildingPrefab(Clone)[" + (z < (int)FlowerBeds(server)[0]["position_z"] ? 1 : 0) + "]";
+                    device.Send("call GardenSceneController.OnClickStartGardenEditButton");
+                    device.Send("press " + bed);
+                    Assert.Equal("ok", device.Send("wait 1\ndrag " + bed + " 0 -72"));
+                    device.Send("release " + bed);
+                    device.Send("call GardenSceneController.OnClickEndGardenEditButton");
+                    device.ShowWhen("PlayerNameText");
+                    Assert.Equal(new[] { x - 20, z - 20 }, new[] { (int)FlowerBeds(server)[1]["position_x"], (int)FlowerBeds(server)[1]["position_z"] });
+                }
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    int shown = 0;
+                    for (int i = 0; i < 10 && shown < 2; i++) shown = device.ShowWhen("scene: Garden").Split("Image: [go_1002201]").Length - 1;
+                    Assert.Equal(2, shown);
+                }
             }
         }
 

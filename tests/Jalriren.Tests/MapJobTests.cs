@@ -128,7 +128,7 @@ namespace Jalriren.Tests
                 Garden(device);
                 Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
                 Do(device, "call TowerAreaPoint[1].OnClick", "Value: 40/40");
-                Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon"));
+                Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon[0]"));
                 Do(device, "call WallInfoScreen.OnClickDecideButton", "Value: 15/40", "[call] WallResultWindow.OnClickCloseButton");
 
                 Assert.Equal(15, (int)Row(server.State.Players[1], "areas", "area_code", 202)["wall_hp"]);

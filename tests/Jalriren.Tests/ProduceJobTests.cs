@@ -132,6 +132,18 @@ namespace Jalriren.Tests
                     Assert.Equal(2, (int)ring["level"]);
                     Assert.Equal(2, ring["passive_ability_codes"].AsArray().Count);
                     Assert.Equal(1, player.Data["key_rings"].AsArray().Count(k => (int)k["key_ring_code"] == 8003));
+
+                    // The lists refresh once the compose's particle has played a while: a second
+                    // compose on the same screen takes the other material doll.
+                    SocialJobTests.Until(device, "call ProduceResultWindow.OnClickCloseButton", "ProduceResultWindow");
+                    device.Send("call ProduceMaterialScreen.OnClickMaterialIcon");
+                    device.ShowWhen("ProduceSelectMaterialScreen.OnClickDecideButton", "TutorialKeyRing");
+                    device.Send("tap TutorialKeyRing");
+                    device.Send("call ProduceSelectMaterialScreen.OnClickDecideButton");
+                    device.ShowWhen("ProduceMaterialScreen.OnClickDecideButton");
+                    device.Send("call ProduceMaterialScreen.OnClickDecideButton");
+                    Assert.Contains("獲得経験値:1exp", device.ShowWhen("木彫りの人形を合成しました。"));
+                    Assert.Equal(0, player.Data["key_rings"].AsArray().Count(k => (int)k["key_ring_code"] == 8003));
                 }
             }
         }
@@ -146,7 +158,7 @@ namespace Jalriren.Tests
                 {
                     device.Send("call ProduceMenuSceneController.OnClickSellButton");
                     device.ShowWhen("SellScreenPrefab(Clone)/KeyRingsListScrollView/CellBase(Clone)");
-                    device.Send("tap CellBase(Clone)");
+                    device.Send("tap CellBase(Clone)[0]");
                     device.ShowWhen("SellNumText: 1");
                     device.Send("call ProduceSellScreen.OnClickSellButton");
                     device.ShowWhen("ProduceSellConfirmWindow.OnClickDecideButton");

@@ -130,6 +130,43 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>
+        /// The owner sets the recruit board by its toggles (a tap turns one on and its row turns the
+        /// others off), then dissolves the guild through two yes/no windows, the second of which is
+        /// built before the first opens.
+        /// </summary>
+        [Fact]
+        public void TheOwnerSetsTheBoardByItsTogglesThenDissolvesTheGuild()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, OwnerUuid))
+            {
+                device.EnterGarden();
+                device.Send("call GardenSceneController.OnClickGuildButton");
+                device.ShowWhen("MyGuildScreen", "GuildScreen.OnClickStatusWindow");
+                device.Send("call GuildScreen.OnClickStatusWindow");
+                device.ShowWhen("GuildStatusWindow.OnClickDecideButton");
+                // the window's rows of toggles: recruit target, active status, active time
+                device.Send("tap Toggles2[0]");
+                device.Send("tap Toggles0[1]");
+                device.Send("tap Toggles1[2]");
+                device.Send("call GuildStatusWindow.OnClickDecideButton");
+                device.ShowWhen("募集板を更新しました。");
+                var guild = Api(server, OwnerUuid, "guilds/1");
+                Assert.Equal(new[] { 2, 0, 1 }, new[] { (int)guild["recruit_target"], (int)guild["active_status"], (int)guild["active_time"] });
+                Until(device, "tap CloseButton", "募集板を更新しました。");
+
+                device.Send("call GuildScreen.OnClickDeactivateButton");
+                device.ShowWhen("月影の社を解散します");
+                Until(device, "tap YesButton", "月影の社を解散します");
+                device.ShowWhen("本当によろしいですか");
+                Until(device, "tap YesButton", "本当によろしいですか");
+
+                Assert.Contains("月影の社を解散しました", device.ShowWhen("月影の社を解散しました"));
+                Assert.Equal(0, (int)Profile(server, 2)["guild_id"]);
+            }
+        }
+
         [Fact]
         public void AMemberSuppliesTheHuntUntilTheBossAppears()
         {

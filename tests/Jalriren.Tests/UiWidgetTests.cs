@@ -71,6 +71,27 @@ namespace Jalriren.Tests
             Assert.All(reused, c => Assert.Equal(-104f * c.DataIndex, c.Top.y));
         }
 
+        /// <summary>The host's drag line moves a finger over the object: a swipe tells its direction by where the drag ends.</summary>
+        [Fact]
+        public void ADragOverABannerSwipesItLeftOrRight()
+        {
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<Canvas>();
+            var banner = new GameObject("Banner");
+            banner.transform.SetParent(canvas.transform, false);
+            var swipe = banner.AddComponent<Swipe>();
+            int left = 0, right = 0;
+            swipe.onSwipeLeft = () => left++;
+            swipe.onSwipeRight = () => right++;
+            Player.Frame();
+
+            Assert.Null(Host.Touch.Drag("Banner", -100f, 0f));
+            Assert.Null(Host.Touch.Drag("Canvas/Banner", 30f, 40f));
+            Assert.Null(Host.Touch.Drag("Banner", 120f, -10f));
+            Assert.Equal(1, left);
+            Assert.Equal(1, right);
+        }
+
         [Fact]
         public void SortWindowsOrderBySavedTypeAndDirection()
         {

@@ -42,10 +42,11 @@ namespace Jalriren.Tests
         {
             device.Send("call UnitMenuSceneController.OnClickSortAcsendingButton");
             device.ShowWhen("UnitIcon: [c_0_003_0001]");
-            device.Send("tap CellBase(Clone)/UnitFaceIcon");
+            device.Send("tap CellBase(Clone)/UnitFaceIcon[0]");
             return device.ShowWhen("NameText: 椿", "PowerValue: 30");
         }
 
+        /// <summary>The list shows all three units, as a phone's screen does; the third, then the second is picked.</summary>
         [Fact]
         public void ThePlayerPicksAUnitFromTheListAndMarksItFavorite()
         {
@@ -53,11 +54,15 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 OpenUnitMenu(server, device);
-                Assert.Contains("FavoriteButtonImage: [UnfavoriteSprite]", PickTsubaki(device));
+                PickTsubaki(device);
+                device.Send("tap CellBase(Clone)/UnitFaceIcon[2]");
+                device.ShowWhen("NameText: 桜", "PowerValue: 50");
+                device.Send("tap CellBase(Clone)/UnitFaceIcon[1]");
+                Assert.Contains("FavoriteButtonImage: [UnfavoriteSprite]", device.ShowWhen("NameText: 楓", "PowerValue: 40"));
                 device.Send("call UnitMenuSceneController.OnClickFavoriteButton");
 
-                Assert.Contains("NameText: 椿", device.ShowWhen("FavoriteButtonImage: [FavoriteSprite]"));
-                Assert.True((bool)Unit(server, 3)["favorited"]);
+                Assert.Contains("NameText: 楓", device.ShowWhen("FavoriteButtonImage: [FavoriteSprite]"));
+                Assert.True((bool)Unit(server, 2)["favorited"]);
             }
         }
 

@@ -14,9 +14,21 @@ namespace UnityEngine
         readonly RectTransform _transform;
         bool _activeSelf = true;
 
+        bool _placeholder;
+
         /// <summary>A blank object the stand-in made for a scene part or reference that nothing set:
-        /// it answers a component or child that the code asks of it with a blank one.</summary>
-        internal bool placeholder;
+        /// it answers a component or child that the code asks of it with a blank one. Its rect is
+        /// the screen's, as large as a phone shows a part that the scene laid out (a list's view
+        /// shows its rows); Unity's 100×100 is the rect of an object made in code.</summary>
+        internal bool placeholder
+        {
+            get { return _placeholder; }
+            set
+            {
+                if (value && !_placeholder) _transform.sizeDelta = new Vector2(Screen.width, Screen.height);
+                _placeholder = value;
+            }
+        }
         /// <summary>The placeholder this one is a copy of (a table's blank cell template): a component
         /// that the copy makes before it is placed looks for its controller above the template.</summary>
         internal GameObject placeholderOrigin;
@@ -74,6 +86,7 @@ namespace UnityEngine
             c._gameObject = this;
             components.Add(c);
             if (c is MonoBehaviour mb) Player.Register(mb);
+            else if (c is ParticleSystem ps) Player.Register(ps);
         }
 
         internal void ActivateTree() { Player.UpdateActiveState(this); }

@@ -21,6 +21,7 @@ namespace UnityEngine.StandIn
 
         static readonly List<GameObject> _roots = new List<GameObject>();
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
+        static readonly List<ParticleSystem> _particles = new List<ParticleSystem>();
         static readonly List<KeyValuePair<Object, float>> _destroys = new List<KeyValuePair<Object, float>>();
         static readonly List<Invocation> _invokes = new List<Invocation>();
         static readonly List<KeyValuePair<string, AsyncOperation>> _sceneLoads = new List<KeyValuePair<string, AsyncOperation>>();
@@ -59,6 +60,8 @@ namespace UnityEngine.StandIn
 
         internal static void Register(MonoBehaviour mb) { _behaviours.Add(mb); }
 
+        internal static void Register(ParticleSystem ps) { _particles.Add(ps); }
+
         /// <summary>Runs one frame of deltaTime seconds of game time (scaled by Time.timeScale).</summary>
         public static void Frame(float deltaTime = 1f / 60f)
         {
@@ -86,6 +89,9 @@ namespace UnityEngine.StandIn
                     if (co.done) mb.coroutines.Remove(co);
                 }
             }
+            // The particle systems run between the scripts' Update and LateUpdate, as Unity's do.
+            _particles.RemoveAll(ps => ps.destroyed);
+            foreach (var ps in _particles.ToArray()) ps.Step(Time.deltaTime);
             foreach (var mb in _behaviours.ToArray())
             {
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
@@ -113,6 +119,7 @@ namespace UnityEngine.StandIn
             foreach (var go in _roots.ToArray()) DestroyNow(go);
             _roots.Clear();
             _behaviours.Clear();
+            _particles.Clear();
             _destroys.Clear();
             _invokes.Clear();
             _sceneLoads.Clear();
@@ -173,13 +180,14 @@ namespace UnityEngine.StandIn
         {
             foreach (var c in go.components.ToArray())
             {
-                if (c is MonoBehaviour mb) UpdateActiveState(mb);
+                UpdateActiveState(c);
             }
             foreach (Transform child in go.transform) UpdateActiveState(child.gameObject);
         }
 
         internal static void UpdateActiveState(Component c)
         {
+            if (c is ParticleSystem ps) ps.Step(0f);
             var mb = c as MonoBehaviour;
             if (mb == null || mb.destroyed) return;
             var go = mb.gameObject;

@@ -20,7 +20,8 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
-    public class Toggle : Selectable
+    /// <summary>A tap flips it, as Unity's Toggle does (an inactive or non-interactable one takes no tap).</summary>
+    public class Toggle : Selectable, IPointerClickHandler
     {
         public class ToggleEvent : UnityEvent<bool> { }
         bool _isOn;
@@ -34,6 +35,12 @@ namespace UnityEngine.UI
                 _isOn = value;
                 onValueChanged.Invoke(value);
             }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsActive() || !interactable) return;
+            isOn = !isOn;
         }
     }
 

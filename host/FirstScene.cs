@@ -34,6 +34,7 @@ namespace Host
             { "Produce", typeof(ProduceMenuSceneController) },
             { "SoloBattle", typeof(SoloBattleScene) },
             { "RaidBattle", typeof(RaidBattleSceneController) },
+            { SoundTestSceneController.SCENE_NAME, typeof(SoundTestSceneController) },
         };
 
         /// <summary>Makes App and the objects under it that the game looks up by name, then loads
@@ -66,7 +67,12 @@ namespace Host
             Player.CreatePlaceholder("CutInLayer", sceneLoaderGO.transform);
             sceneLoaderGO.AddComponent<SceneLoader>();
 
-            Part<StoryManager>("StoryManager", appGO);
+            // No story plays at the start: the scene held both story players asleep (a story is
+            // taken to be playing while one is active).
+            foreach (var player in Part<StoryManager>("StoryManager", appGO).GetComponentsInChildren<Jalriren.UI.Story.StoryPlayer>(true))
+            {
+                player.gameObject.SetActive(false);
+            }
             Part<RateBoxManager>("RateBoxManager", appGO);
             Part<BadgeManager>("BadgeManager", appGO);
             Part<Shared.WebViewManager>("WebViewManager", appGO);

@@ -242,9 +242,9 @@ namespace GameServer
 
         // ---- helpers shared by the route files
 
-        static string Now()
+        string Now()
         {
-            return DateTimeOffset.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz");
+            return S.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz");
         }
 
         static int Int(JsonObject body, string key, int fallback = 0)

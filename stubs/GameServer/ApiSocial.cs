@@ -603,7 +603,7 @@ namespace GameServer
         /// </summary>
         JsonArray LoginBonuses(Player player)
         {
-            var now = DateTimeOffset.Now;
+            var now = S.Now;
             var offset = S.Masters["offset_hours_to_reset_login_bonus"] == null ? 0 : (int)S.Masters["offset_hours_to_reset_login_bonus"];
             var reset = new DateTimeOffset(now.Date, now.Offset).AddHours(offset);
             if (now < reset) reset = reset.AddDays(-1);

@@ -36,6 +36,12 @@ namespace GameServer
         /// <summary>stories.json: the game-start story and the tutorials by kind.</summary>
         public JsonObject Stories { get; private set; }
 
+        /// <summary>How far the server's clock (the time login hands out, the accesses, the login
+        /// bonuses' day) runs ahead of this machine's; a test moves it to just before a reset hour.</summary>
+        public TimeSpan ClockShift;
+
+        public DateTimeOffset Now { get { return DateTimeOffset.Now + ClockShift; } }
+
         public readonly List<User> Users = new List<User>();
         public readonly Dictionary<int, Player> Players = new Dictionary<int, Player>();
         readonly Dictionary<string, int> _sessions = new Dictionary<string, int>();

@@ -81,8 +81,16 @@ namespace GameServer
         readonly ConcurrentDictionary<Connection, bool> _connections = new ConcurrentDictionary<Connection, bool>();
         readonly object _sync = new object();
 
+        /// <summary>Refuses connections while set (StandInServer.RealtimeDown).</summary>
+        public volatile bool Down;
+
         public async Task Handle(HttpContext context)
         {
+            if (Down)
+            {
+                context.Response.StatusCode = 503;
+                return;
+            }
             if (!context.WebSockets.IsWebSocketRequest)
             {
                 context.Response.StatusCode = 400;

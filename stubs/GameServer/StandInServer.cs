@@ -40,6 +40,18 @@ namespace GameServer
 
         internal Realtime Realtime { get; private set; }
 
+        /// <summary>While true the realtime endpoint is down (a dropped connection): its sockets are
+        /// closed and new ones refused, while the API still answers.</summary>
+        public bool RealtimeDown
+        {
+            get { return Realtime.Down; }
+            set
+            {
+                Realtime.Down = value;
+                if (value) Realtime.CloseAll();
+            }
+        }
+
         StandInServer(WebApplication app)
         {
             _app = app;

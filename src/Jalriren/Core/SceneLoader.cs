@@ -556,7 +556,12 @@ namespace Jalriren.Core
                     newController =>
                     {
                         // The garden acts as the root: entering it empties the back stack, so a
-                        // back press from the garden never goes to an older scene.
+                        // back press from the garden never goes to an older scene. A title has
+                        // nothing to go back to, so entering it empties the stack as well.
+                        if (newController.displayType == SceneControllerBase.DisplayType.Title)
+                        {
+                            returnActionDic.Clear();
+                        }
                         if (currentSceneName == nameof(SceneNameConfig.Garden))
                         {
                             returnActionDic.Clear();

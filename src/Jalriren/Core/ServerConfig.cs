@@ -52,9 +52,16 @@ namespace Jalriren.Core {
 		/// <summary>time を受け取った時の Time.realtimeSinceStartup</summary>
 		public float realtimeSinceStartup { get; private set; }
 
+		/// <summary>この機械の接続先: 環境変数 JALRIREN_SERVER、無ければ 127.0.0.1（既定のポート）</summary>
+		public static string defaultServer {
+			get {
+				var server = Environment.GetEnvironmentVariable(SERVER_ENV);
+				return string.IsNullOrEmpty(server) ? DEFAULT_HOST : server;
+			}
+		}
+
 		private ServerConfig() {
-			var server = Environment.GetEnvironmentVariable(SERVER_ENV);
-			SetHosts(string.IsNullOrEmpty(server) ? DEFAULT_HOST : server);
+			SetHosts(defaultServer);
 			assetsVersion = string.Empty;
 		}
 

@@ -202,6 +202,11 @@ namespace Jalriren.Core
         /// </summary>
         private void SkipAction()
         {
+            // A story still asking for its input (the game-start story's name) skips up to it only.
+            if (GetCurrentShowPlayer().SkipToInput())
+            {
+                return;
+            }
             this.FadeIn();
             if (this.onSkipButtonClick != null)
             {

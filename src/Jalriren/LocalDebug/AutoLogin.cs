@@ -57,8 +57,8 @@ namespace Jalriren.LocalDebug
 
         public void OnClickSutoLocalLogin()
         {
-            // Same as OnClickLogin, but with a fixed local address instead of the typed one.
-            _app.BattleDebugLoginStart(int.Parse(_inputField.text), "192.168.15.33");
+            // Same as OnClickLogin, but with this machine's server (ServerConfig's default) instead of the typed one.
+            _app.BattleDebugLoginStart(int.Parse(_inputField.text), ServerConfig.defaultServer);
         }
     }
 }

@@ -37,6 +37,8 @@ namespace Jalriren.SceneController
         protected override void Awake()
         {
             base.Awake();
+            // タイトルにメニューバーは出さない（ゲームから戻された時も）
+            onBeforeEnter += () => SceneLoader.Instance.QuitOverlay(true);
             onEnterComplete += GetAccessPoint;
         }
 
@@ -62,6 +64,8 @@ namespace Jalriren.SceneController
         {
             if (!_isReady)
             {
+                // アクセスポイントに繋がらなかった時は、タップでもう一度問い合わせる
+                GetAccessPoint();
                 return;
             }
             if (SavableSingleton<LoginID>.Instance.CanLogin())
@@ -100,9 +104,12 @@ namespace Jalriren.SceneController
             WindowManager.OpenWithModal(window);
         }
 
+        /// <summary>
+        /// タイトルに戻った後（MasterVO が消えている）も、マスターから読み直してログインする。
+        /// </summary>
         private void Login()
         {
-            App.Instance.UuidLoginStart(App.Instance.OnInitializeComplete);
+            App.Instance.FirstDownload().Done(i => App.Instance.UuidLoginStart(App.Instance.OnInitializeComplete));
         }
 
         private void TwitterLogin()

@@ -134,6 +134,27 @@ namespace Jalriren.UI.Story
         }
 
         /// <summary>
+        /// スキップ。まだ答えていない入力（ゲーム開始のストーリーの名前）があれば、そこまで飛ばして
+        /// true を返す（入力は飛ばせない）。無ければ false（ストーリーを終える）。
+        /// </summary>
+        public bool SkipToInput()
+        {
+            int index = _storyVO == null ? -1 : _storyVO.sceneVOs.FindIndex(_currentSceneIndex, sceneVO => sceneVO.command == SceneVO.COMMAND_INPUT);
+            if (index < 0 || (index == _currentSceneIndex && !_inputGO.activeSelf))
+            {
+                return false;
+            }
+            if (index > _currentSceneIndex)
+            {
+                StopAllCoroutines();
+                _currentSpeakCoroutine = null;
+                ClearChoices();
+                ShowScene(index);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// 表示中の背景を外す（背景のアセットバンドルを解放する前に呼ぶ）
         /// </summary>
         public void DisposePrevBackGround()

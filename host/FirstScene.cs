@@ -1,4 +1,5 @@
-// The Unity player's part (not game code): the build's scene list and the first scene's
+// The Unity player's part (not game code): the build's scene list, what its scenes held where the
+// code counts on it (counts, inactive parts, parts inside others), and the first scene's
 // persistent objects, which the missing "Initialize" scene held and the game finds by name.
 using System;
 using System.Collections.Generic;
@@ -36,11 +37,44 @@ namespace Host
             { "RaidBattle", typeof(RaidBattleSceneController) },
         };
 
+        /// <summary>
+        /// What the build's scenes and prefabs held where the code counts on it (see Player.counts):
+        /// the elements of an array, or the children of a part whose children are a list's items.
+        /// </summary>
+        public static readonly Dictionary<string, int> counts = new Dictionary<string, int>
+        {
+            // one button for each kind of title
+            { "TitleFilterWindow._filterKindButtonList", Enum.GetValues(typeof(TitleFilter.TitleKinds)).Length },
+            // a bingo card of 3×3 cells
+            { "BingoScreen._bingoCells", 9 },
+            // the three lines of text that are stamped in one after another
+            { "SuperAvatarGetTexts._textParents", 3 },
+            // one button for each raid difficulty
+            { "RaidFilterScreen._difficultyList", Enum.GetValues(typeof(Jalriren.VO.RaidMasterVO.Difficulty)).Length },
+        };
+
+        /// <summary>The parts that the build's prefabs saved inactive where the code counts on it (see Player.inactive).</summary>
+        public static readonly string[] inactive =
+        {
+            // the skip tickets' panel, shown only for an area where they apply
+            "PartySelectScreen._speedTicketInfo",
+        };
+
+        /// <summary>The parts that the build's prefabs held inside another part (see Player.within).</summary>
+        public static readonly Dictionary<string, string> within = new Dictionary<string, string>
+        {
+            // the skip tickets' module, set up only where its panel is shown
+            { "PartySelectScreen._speedTicketModule", "_speedTicketInfo" },
+        };
+
         /// <summary>Makes App and the objects under it that the game looks up by name, then loads
         /// the first scene, whose controller goes on to the title.</summary>
         public static App Create()
         {
             foreach (var pair in scenes) Player.scenes[pair.Key] = pair.Value;
+            foreach (var pair in counts) Player.counts[pair.Key] = pair.Value;
+            foreach (var part in inactive) Player.inactive.Add(part);
+            foreach (var pair in within) Player.within[pair.Key] = pair.Value;
 
             // The objects wake together once the hierarchy stands, as a loaded scene's do.
             var appGO = new GameObject("App");

@@ -19,6 +19,9 @@ namespace Jalriren.Tests
 
                 var screen = device.ShowWhen("BingoScreen", "TitleText: 鎮守の森を踏破");
                 Assert.Contains("CountText: 3/3", screen);
+                // the completed line is stamped, then its reward is shown
+                Assert.Contains("NumText: 10", device.ShowWhen("RewardTitleText: ビンゴ報酬確認"));
+                Assert.Empty(device.Exceptions());
                 var bingo = SocialJobTests.Api(server, Device.KnownPlayerUuid, "bingos")["bingos"][0];
                 Assert.NotNull(bingo["top_row_reward_received_at"]);
                 Assert.Null(bingo["center_row_reward_received_at"]);

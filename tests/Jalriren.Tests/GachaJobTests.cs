@@ -90,6 +90,24 @@ namespace Jalriren.Tests
                     Assert.Equal(new[] { 10, 0, 10 }, new[] { player.GetInt("point"), player.GetInt("free_point"), player.GetInt("paid_point") });
                     var record = (JsonObject)player.Data["gachas"][0];
                     Assert.Equal(new[] { 1, 2 }, new[] { (int)record["free_count"], (int)record["count"] });
+                    // the menu opens, and its list is rebuilt as each reveal closes, without a fault
+                    Assert.Empty(device.Exceptions());
+                }
+            }
+        }
+
+        /// <summary>The summon tutorial picks gacha 7 first, which the stand-in's masters do not hold:
+        /// the menu falls back to its first gacha.</summary>
+        [Fact]
+        public void TheMenuOpensOnItsFirstGachaDuringTheTutorial()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                server.State.Players[1].UnlockedTutorials.Remove("107");
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    Assert.Contains("Count: 残り1回", OpenGachaMenu(device));
+                    Assert.Empty(device.Exceptions());
                 }
             }
         }

@@ -59,11 +59,14 @@ namespace Jalriren.Tests
                 OpenPartySelect(device, 1);
                 Do(device, "call PartyListItem[1].OnClickEditButton", "[call] PartyEditScreen.OnClickDecideButton");
                 Assert.Equal("ok", device.Send("tap UnitFaceIconPrefab(Clone)[2]"));
-                Do(device, "call PartyEditScreen.OnClickDecideButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                var screen = Do(device, "call PartyEditScreen.OnClickDecideButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
 
                 var parties = server.State.Players[1].Parties.Where(p => (int)p["kind"] == 0).ToList();
                 Assert.Equal(3, (int)parties[1]["party_units"][0]["unit_id"]);
                 Assert.DoesNotContain(parties[0]["party_units"].AsArray(), slot => (int)slot["unit_id"] == 3);
+                // the skip tickets do not apply to this area: their panel stays hidden
+                Assert.DoesNotContain("SpeedTicketModule", screen);
+                Assert.Empty(device.Exceptions());
             }
         }
 
@@ -218,6 +221,26 @@ namespace Jalriren.Tests
                 Do(device, "call TitleListWindow.OnClickDecideButton", "称号を変更しました");
 
                 Assert.Equal(1, server.State.Players[1].GetInt("setting_title_code"));
+            }
+        }
+
+        [Fact]
+        public void TheTitleListIsFilteredByKind()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call MainOverlayController.OnClickProfileButton", "[call] ProfileWindow.OnClickTitleListButton");
+                Do(device, "call ProfileWindow.OnClickTitleListButton", "TitleNameText: 里の守り手", "TitleNameText: 桜の友");
+                // one button for each of the eight kinds of title; the first is the plain titles'
+                var filter = Do(device, "call TitleListWindow.OnClickFilterButon", "FilterKindButtonList7");
+                Assert.DoesNotContain("FilterKindButtonList8", filter);
+                Assert.Equal("ok", device.Send("tap FilterKindButtonList0"));
+                var list = Do(device, "call TitleFilterWindow.OnClickDecideButton", "TitleNameText: 桜の友");
+
+                Assert.DoesNotContain("TitleNameText: 里の守り手", list);
+                Assert.Empty(device.Exceptions());
             }
         }
     }

@@ -14,10 +14,7 @@ namespace Jalriren.Tests
     {
         const string SecondPlayerUuid = "00000000-0000-4000-8000-000000000002";
 
-        /// <summary>
-        /// The stand-in server, its two players wearing titles: a room's row hides itself with the
-        /// title's frame when the title is unknown, and the stand-in's blank rows have no frame.
-        /// </summary>
+        /// <summary>The stand-in server, its two players wearing titles (a member's row shows it).</summary>
         static StandInServer StartServer(out string ownerTitle, out string memberTitle)
         {
             var server = StandInServer.Start(0);
@@ -79,6 +76,7 @@ namespace Jalriren.Tests
             {
                 OpenRaidMenu(device);
                 Assert.Contains("HPText: 2,000", device.ShowWhen("TribeText: 蛇虫"));
+                Assert.Contains("EnemyPartsPrefab(Clone): [b_0001]", device.ShowWhen("EnemyPartsPrefab(Clone)"));
 
                 device.Send("call RaidMenuScreen.OnClickNormalBossList");
                 Assert.Contains("HPText: 120", device.ShowWhen("NormalBossButtonImage: [SelectedFrame]", "TribeText: 鬼"));
@@ -86,6 +84,32 @@ namespace Jalriren.Tests
                 Assert.Contains("RANK / 8で解放", device.ShowWhen("EventBossButtonImage: [EventSelectedFrame]"));
                 device.Send("call RaidMenuScreen.OnClickRoomList");
                 Assert.Contains("RoomButtonImage: [SelectedFrame]", device.ShowWhen("RoomButtonImage: [SelectedFrame]"));
+                Assert.Empty(device.Exceptions());
+            }
+        }
+
+        [Fact]
+        public void TheRoomFilterKeepsOneDifficultyAndOneBoss()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenRaidMenu(device);
+                device.Send("call RaidMenuScreen.OnClickRoomList");
+                device.ShowWhen("RoomButtonImage: [SelectedFrame]");
+                device.Send("call RaidMenuScreen.OnClickFilterButton");
+                // one button for each of the six difficulties
+                Assert.Contains("DifficultyList/Child5", device.ShowWhen("DifficultyList/Child0", "BossFilterListItem.OnClick"));
+                device.Send("call RaidFilterScreen.OnClickAllReleaseButton");
+                Assert.Equal("ok", device.Send("tap DifficultyList/Child1"));
+                device.Send("call BossFilterListItem[0].OnClick");
+                device.Send("call RaidFilterScreen.OnClose");
+
+                var screen = device.Wait(2);
+                Assert.Contains("RoomButtonImage: [SelectedFrame]", screen);
+                Assert.DoesNotContain("以下のものが選択されていません", screen);
+                Assert.DoesNotContain("RaidFilterScreen.OnClose", screen);
+                Assert.Empty(device.Exceptions());
             }
         }
 
@@ -136,26 +160,28 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>The players wear no title (the shipped data): a row hides only the title's frame.</summary>
         [Fact]
         public void ARoomPushedToTheListIsJoinedByTheSecondDevice()
         {
-            string ownerTitle, memberTitle;
-            using (var server = StartServer(out ownerTitle, out memberTitle))
+            const string owner = "PlayerNameText: 陰陽師はるか", member2 = "PlayerNameText: 式神使いあおい";
+            using (var server = StandInServer.Start(0))
             using (var host = new Device(server, Device.KnownPlayerUuid))
             using (var member = new Device(server, SecondPlayerUuid))
             {
                 OpenRaidMenu(member);
                 member.Send("call RaidMenuScreen.OnClickRoomList");
                 member.ShowWhen("RoomButtonImage: [SelectedFrame]");
-                Recruit(host, ownerTitle);
+                Recruit(host, owner);
 
-                Assert.Contains(ownerTitle.Replace("Player", "Owner"), member.ShowWhen("OwnerNameText: 陰陽師はるか"));
+                Assert.Contains("RoomListItem.OnClick", member.ShowWhen("OwnerNameText: 陰陽師はるか"));
                 member.Send("call RoomListItem.OnClick");
-                JoinWithFirstParty(member, ownerTitle, memberTitle);
-                host.ShowWhen(memberTitle);
+                JoinWithFirstParty(member, owner, member2);
+                host.ShowWhen(member2);
 
                 member.Send("call JoinRoomScreen.OnClickCancelButton");
                 Assert.Contains("MainText: 部屋を抜けました", member.ShowWhen("部屋を抜けました"));
+                Assert.Empty(host.Exceptions().Concat(member.Exceptions()));
             }
         }
 

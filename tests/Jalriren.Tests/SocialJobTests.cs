@@ -20,16 +20,6 @@ namespace Jalriren.Tests
             return server.State.Players[id].Profile;
         }
 
-        /// <summary>
-        /// Both players wear a title: a chat row shows its sender's title, and where there is none
-        /// it hides the title's frame, which in the stand-in's blank row is the row itself.
-        /// </summary>
-        static void WearTitles(StandInServer server)
-        {
-            Profile(server, 1)["setting_title_code"] = 1;
-            Profile(server, 2)["setting_title_code"] = 1;
-        }
-
         /// <summary>Player 1 as a member of guild 1 from the start.</summary>
         static void JoinGuild(StandInServer server)
         {
@@ -98,6 +88,10 @@ namespace Jalriren.Tests
                     Assert.Contains("桜花の会を作成しました", device.ShowWhen("桜花の会を作成しました"));
                     Assert.Equal("桜花の会", (string)Profile(server, 1)["guild_name"]);
                     Assert.Equal("texture2d/keyring_icon/kr_8001", (string)Api(server, Device.KnownPlayerUuid, "guilds/2")["icon_name"]);
+                    // closing the confirmation opens the new guild's screen
+                    Until(device, "tap CloseButton", "桜花の会を作成しました");
+                    Assert.Contains("MemberCountText: メンバー数：1／30", device.ShowWhen("MyGuildScreen", "GuildNameHeaderText: 桜花の会"));
+                    Assert.Empty(device.Exceptions());
                 }
             }
         }
@@ -148,6 +142,9 @@ namespace Jalriren.Tests
                     var screen = device.ShowWhen("EnemyNameText: 大百足");
                     Assert.Contains("陰陽師はるかが兵糧を10個届けました", screen);
                     Assert.Equal(10, (int)server.State.Players[1].Item(1301)["num"]);
+                    // the boss's entrance plays to its end, and the boss's chip shows
+                    Assert.Contains("EnemyPartsPrefab(Clone): [b_0001]", device.Wait(6));
+                    Assert.Empty(device.Exceptions());
                 }
             }
         }
@@ -190,12 +187,12 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>The players wear no title (the shipped data): a chat line hides only the title's frame.</summary>
         [Fact]
         public void WorldChatSendsAndReceivesMessages()
         {
             using (var server = StandInServer.Start(0))
             {
-                WearTitles(server);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();
@@ -207,6 +204,7 @@ namespace Jalriren.Tests
                     Api(server, OwnerUuid, "messages", "{\"message\":{\"content\":\"よろしく\",\"kind\":1}}");
 
                     Assert.Contains("PlayerName: 式神使いあおい", device.ShowWhen("ContentText: よろしく"));
+                    Assert.Empty(device.Exceptions());
                 }
             }
         }
@@ -216,7 +214,6 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                WearTitles(server);
                 JoinGuild(server);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
@@ -235,6 +232,7 @@ namespace Jalriren.Tests
 
                     var personal = Api(server, OwnerUuid, "messages/personal_messages", "{\"other_player_id\":1}")["personal"].AsArray();
                     Assert.Equal("はじめまして", (string)personal.Single()["content"]);
+                    Assert.Empty(device.Exceptions());
                 }
             }
         }
@@ -244,7 +242,6 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                WearTitles(server);
                 Api(server, OwnerUuid, "messages", "{\"message\":{\"content\":\"庭を見てね\",\"kind\":1}}");
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
@@ -267,7 +264,6 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                WearTitles(server);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();

@@ -85,7 +85,8 @@ namespace Scenes.Gacha
 
         private void Update()
         {
-            if (_gachaMasterVO.isFree)
+            // Dispose runs before the item is destroyed at the end of the frame.
+            if (_gachaMasterVO != null && _gachaMasterVO.isFree)
             {
                 UpdateFreeBadge();
             }

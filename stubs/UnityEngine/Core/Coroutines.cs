@@ -51,6 +51,8 @@ namespace UnityEngine
         internal readonly IEnumerator root;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         Func<bool> _waiting;
+        /// <summary>The load that the routine waits for, if it waits for one.</summary>
+        internal AsyncOperation waitingFor;
         internal bool done;
         internal string methodName;
 
@@ -67,6 +69,7 @@ namespace UnityEngine
         internal void Step()
         {
             _waiting = null;
+            waitingFor = null;
             while (!done)
             {
                 var top = _stack.Peek();
@@ -110,6 +113,7 @@ namespace UnityEngine
                 {
                     if (op.isDone) continue;
                     _waiting = () => !op.isDone;
+                    waitingFor = op;
                     return;
                 }
                 if (current is CustomYieldInstruction custom)

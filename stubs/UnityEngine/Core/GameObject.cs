@@ -90,6 +90,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
             if (blank && c is MonoBehaviour mb) Player.Call(mb, "Reset");
+            if (blank) Placeholders.FillRenderer(c);
             Placeholders.Fill(c);
             Player.UpdateActiveState(c);
             return c;
@@ -143,6 +144,8 @@ namespace UnityEngine
         {
             var list = new List<T>();
             CollectInChildren(this, includeInactive, list);
+            // The parts sat on children of the missing prefab: a blank child holds one.
+            if (list.Count == 0 && placeholder && Placeholders.CanMake(typeof(T))) list.Add(GetComponentInChildren<T>(includeInactive));
             return list.ToArray();
         }
 

@@ -1,5 +1,5 @@
 // Stand-in of UnityEngine.Object: names, Unity's "destroyed equals null", Instantiate, Destroy
-// and DontDestroyOnLoad, as the game calls them.
+// and DontDestroyOnLoad, as the game calls them; MissingReferenceException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,6 +117,12 @@ namespace UnityEngine
         }
 
         internal virtual void OnDestroyedByEngine() { destroyed = true; }
+    }
+
+    /// <summary>What Unity throws where the code reaches through a destroyed object.</summary>
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     /// <summary>Copies components and serialized fields the way Instantiate does.</summary>

@@ -36,6 +36,7 @@ namespace UnityEngine
 
         public Transform GetChild(int index)
         {
+            if (destroyed) throw new MissingReferenceException("The object of type 'Transform' has been destroyed but you are still trying to access it.");
             // A placeholder holds the children its missing prefab had: blank ones.
             while (gameObject.placeholder && index >= children.Count) Placeholders.Child("Child" + children.Count, this);
             return children[index];

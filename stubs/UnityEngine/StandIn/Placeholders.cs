@@ -1,7 +1,10 @@
 // The stand-in's blank placeholders (not a Unity type). The game's scenes and prefabs are not
 // here, so a serialized reference that nothing set gets a blank object of its type before Awake,
-// as a loaded scene would have set it: a child object for a scene part, a sleeping prefab asset
-// for a field named as a prefab, a blank asset for a sprite, texture, material or clip.
+// as a loaded scene would have set it: a child object for a scene part (in a frame of its own where
+// the code shows or hides the part's parent), a sleeping prefab asset for a field named as a prefab
+// or one that the code only copies, a blank asset for a sprite, texture, material or clip; an array
+// holds the scene's count of them, and a part is inactive or inside another part, where the build
+// says so (Player.counts, Player.inactive, Player.within).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,9 +17,9 @@ namespace UnityEngine.StandIn
     {
         const int MaxDepth = 5;
 
-        /// <summary>How many blank elements a serialized array (or list) of references that nothing set holds:
-        /// the game indexes such arrays by rarity, grade, party slot or day, so an empty one would
-        /// fail where the scene's would not.</summary>
+        /// <summary>How many blank elements a serialized array (or list) of references that nothing set holds
+        /// where the build gives no count (Player.counts): the game indexes such arrays by rarity,
+        /// grade, party slot or day, so an empty one would fail where the scene's would not.</summary>
         const int ArrayLength = 32;
         [ThreadStatic] static int _depth;
 
@@ -91,6 +94,17 @@ namespace UnityEngine.StandIn
             return n.Length == 0 ? fieldName : char.ToUpperInvariant(n[0]) + n.Substring(1);
         }
 
+        /// <summary>A renderer that a prefab held shows something: a blank sprite renderer a blank sprite,
+        /// named after the prefab (a boss chip's parts are copied from its renderers' sprites).</summary>
+        internal static void FillRenderer(Component blank)
+        {
+            if (blank is SpriteRenderer renderer && renderer.sprite == null)
+            {
+                renderer.sprite = Sprite.Create(null, new Rect(0f, 0f, 100f, 100f), new Vector2(50f, 50f));
+                renderer.sprite.name = blank.transform.root.name;
+            }
+        }
+
         /// <summary>Gives the serialized fields of a new component that nothing set a blank value.</summary>
         internal static void Fill(Component owner)
         {
@@ -112,20 +126,39 @@ namespace UnityEngine.StandIn
             foreach (var f in Cloner.SerializedFields(target.GetType()))
             {
                 if (f.GetValue(target) != null) continue;
-                var value = Make(f.FieldType, ObjectName(f.Name), owner, nesting);
+                var value = Make(f, ObjectName(f.Name), owner, nesting);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        static object Make(Type type, string name, Component owner, int nesting)
+        static string Key(FieldInfo field) { return field.DeclaringType.Name + "." + field.Name; }
+
+        /// <summary>The scene's count for a field where the build gives one.</summary>
+        static int? Count(FieldInfo field)
         {
+            int count;
+            return Player.counts.TryGetValue(Key(field), out count) ? count : (int?)null;
+        }
+
+        /// <summary>The part that the build says this part stood in, where it says so.</summary>
+        static Transform Within(FieldInfo field, Component owner)
+        {
+            string other;
+            if (!Player.within.TryGetValue(Key(field), out other)) return null;
+            var value = field.DeclaringType.GetField(other, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+            return value is GameObject go ? go.transform : value is Component c ? c.transform : null;
+        }
+
+        static object Make(FieldInfo field, string name, Component owner, int nesting)
+        {
+            var type = field.FieldType;
             if (type == typeof(string)) return "";
             if (type.IsArray)
             {
                 var element = type.GetElementType();
                 if (!typeof(Object).IsAssignableFrom(element) || element.IsAbstract) return Array.CreateInstance(element, 0);
-                var array = Array.CreateInstance(element, ArrayLength);
-                for (int i = 0; i < ArrayLength; i++) array.SetValue(MakeObject(element, name + i, owner), i);
+                var array = Array.CreateInstance(element, Count(field) ?? ArrayLength);
+                for (int i = 0; i < array.Length; i++) array.SetValue(MakeObject(element, name + i, owner, null), i);
                 return array;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -134,20 +167,22 @@ namespace UnityEngine.StandIn
                 var list = (IList)Activator.CreateInstance(type);
                 var element = type.GetGenericArguments()[0];
                 if (!typeof(Object).IsAssignableFrom(element) || element.IsAbstract) return list;
-                for (int i = 0; i < ArrayLength; i++) list.Add(MakeObject(element, name + i, owner));
+                int count = Count(field) ?? ArrayLength;
+                for (int i = 0; i < count; i++) list.Add(MakeObject(element, name + i, owner, null));
                 return list;
             }
-            if (typeof(Object).IsAssignableFrom(type)) return MakeObject(type, name, owner);
+            if (typeof(Object).IsAssignableFrom(type)) return MakeObject(type, name, owner, field);
             if (type.IsValueType || nesting > 3) return null;
             var plain = Activator.CreateInstance(type, true);
             FillObject(plain, owner, nesting + 1);
             return plain;
         }
 
-        static Object MakeObject(Type type, string name, Component owner)
+        /// <summary>A blank object of type for a reference (field: the field, where it is a single reference).</summary>
+        static Object MakeObject(Type type, string name, Component owner, FieldInfo field)
         {
             if (type.IsAbstract || type.IsInterface) return null;
-            if (type == typeof(GameObject)) return MakeGameObject(name, owner);
+            if (type == typeof(GameObject)) return MakeGameObject(name, owner, IsPrefab(name, field), field);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (!IsEngineType(type))
@@ -168,7 +203,8 @@ namespace UnityEngine.StandIn
                     return owner.transform.parent;
                 }
                 // A game's manager or module is found by its class name elsewhere (FindDeep("BattleUIManager")).
-                var go = MakeGameObject(IsEngineType(type) || IsPrefabName(name) ? name : type.Name, owner);
+                var prefab = IsPrefab(name, field);
+                var go = MakeGameObject(IsEngineType(type) || prefab ? name : type.Name, owner, prefab, field);
                 if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
                 return go.AddComponent(type, true);
             }
@@ -187,10 +223,26 @@ namespace UnityEngine.StandIn
             return prefab;
         }
 
-        static GameObject MakeGameObject(string name, Component owner)
+        /// <summary>A reference is a prefab asset where its field is named as one, or where the code does
+        /// nothing with it but copy it (a screen's window, a list's item, an effect), whatever it is called.</summary>
+        static bool IsPrefab(string name, FieldInfo field)
         {
-            if (IsPrefabName(name)) return Prefab(name);
-            return Child(name, owner.transform);
+            return IsPrefabName(name) || (field != null && CodeUse.IsCloned(field));
+        }
+
+        static GameObject MakeGameObject(string name, Component owner, bool prefab, FieldInfo field)
+        {
+            if (prefab) return Prefab(name);
+            if (field == null) return Child(name, owner.transform);
+            // A part whose parent the code shows or hides (a title's frame in a row) sat in a frame of
+            // its own, not right under the row.
+            var parent = Within(field, owner) ?? owner.transform;
+            var part = CodeUse.IsFramed(field) ? Child(name, Child(name + "Frame", parent).transform) : Child(name, parent);
+            // A part whose children the code walks as the items of a list holds the scene's count of them.
+            var count = Count(field);
+            if (count > 0) part.transform.GetChild(count.Value - 1);
+            if (Player.inactive.Contains(Key(field))) part.SetActive(false);
+            return part;
         }
     }
 }

@@ -16,6 +16,22 @@ namespace UnityEngine.StandIn
         /// scene list would give it. A loaded scene is a blank root object named after the scene.</summary>
         public static readonly Dictionary<string, Type> scenes = new Dictionary<string, Type>();
 
+        /// <summary>What the build's scenes and prefabs held where the code counts on it, by "Class._field":
+        /// how many elements a serialized array or list of references held (a card's cells, a filter's
+        /// buttons), or how many children a single part held (the items of a list built from them).
+        /// An array not named here holds 32 blank elements, and a part no children until asked.</summary>
+        public static readonly Dictionary<string, int> counts = new Dictionary<string, int>();
+
+        /// <summary>The parts that the build's scenes and prefabs saved inactive where the code counts on
+        /// it, by "Class._field" (a panel that the code shows where it applies); a blank part not
+        /// named here is active.</summary>
+        public static readonly HashSet<string> inactive = new HashSet<string>();
+
+        /// <summary>The parts that the build's scenes and prefabs held inside another part of the same
+        /// object where the code counts on it: "Class._field" to the other part's field (a module
+        /// inside the panel that shows it); a blank part not named here stands right under its owner.</summary>
+        public static readonly Dictionary<string, string> within = new Dictionary<string, string>();
+
         /// <summary>Every exception that the game's code threw into the engine (Unity logs them and goes on).</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
@@ -166,6 +182,23 @@ namespace UnityEngine.StandIn
                 }
                 load.Value.done = true;
                 SceneManager.RaiseSceneLoaded(SceneManager.activeScene, LoadSceneMode.Single);
+                ResumeWaitingFor(load.Value);
+            }
+        }
+
+        /// <summary>A routine that waits for a load goes on as the load completes: after the new
+        /// scene's Awake and OnEnable, before its Start and first Update.</summary>
+        static void ResumeWaitingFor(AsyncOperation op)
+        {
+            foreach (var mb in _behaviours.ToArray())
+            {
+                if (mb.destroyed) continue;
+                foreach (var co in mb.coroutines.ToArray())
+                {
+                    if (co.waitingFor != op || co.done) continue;
+                    co.Step();
+                    if (co.done) mb.coroutines.Remove(co);
+                }
             }
         }
 

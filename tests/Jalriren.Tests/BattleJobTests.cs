@@ -32,7 +32,7 @@ namespace Jalriren.Tests
                 Assert.Contains("AreaText: はじまりの里 鎮守の森", result);
                 Assert.Contains("MissionText: 式姫が一体も倒れずに勝利する", result);
 
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 Assert.Equal(3, player.GetInt("current_area_code"));
                 Assert.Equal(37, player.GetInt("ap"));
                 Assert.NotNull(Row(player, "areas", "area_code", 2)["first_mission_finished_at"]);
@@ -51,7 +51,7 @@ namespace Jalriren.Tests
                 Assert.Equal("ok", device.Send("call SoloSuspendMenu.OnClickWithdrawButton"));
                 device.ShowWhen("scene: WorldMap");
 
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 Assert.Equal(2, player.GetInt("current_area_code"));
                 Assert.Equal(10, (int)player.Data["battle"]["mode"]);
             }
@@ -70,7 +70,7 @@ namespace Jalriren.Tests
                 Assert.Contains("GiveDamageText", Do(device, "call BattleResultWindow.OnClickReportButton", "AverageGiveDamageText"));
 
                 Assert.Equal("ok", device.Send("call BattleReportWindow.OnClickClose"));
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 var firstBattle = BattleId(server, player);
                 Assert.Equal("ok", device.Send("call BattleResultWindow.OnClickRetryButton"));
                 for (int i = 0; i < 100 && BattleId(server, player) == firstBattle; i++) Thread.Sleep(200);
@@ -122,7 +122,7 @@ namespace Jalriren.Tests
                 Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle");
                 device.ShowWhen("AreaText: 百鬼夜行 壱", "AgainText: もう一度");
 
-                Assert.True((int)Row(server.State.Players[1], "speed_runs", "code", 1)["best_time"] > 0);
+                Assert.True((int)Row(server.State.Players[Device.KnownPlayerId], "speed_runs", "code", 1)["best_time"] > 0);
             }
         }
     }

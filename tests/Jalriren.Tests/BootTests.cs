@@ -22,14 +22,14 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var player = server.State.Players.Values.First(p => p.Id == 1).Profile;
+                var player = server.State.Players.Values.First(p => p.Id == Device.KnownPlayerId).Profile;
                 device.ShowWhen("scene: TapStart", "タップしてスタート");
                 Assert.Equal("ok", device.Send("call TapStartSceneController.OnClickTapStart"));
 
                 var garden = device.ShowWhen("scene: Garden", "NextChallengeButtonImage");
                 Assert.Contains("PlayerNameText: " + (string)player["name"], garden);
                 Assert.Contains("ApText: " + (int)player["ap"] + "／" + (int)player["max_ap"], garden);
-                foreach (var placed in server.State.Players[1].Garden["garden_objects"].AsArray())
+                foreach (var placed in server.State.Players[Device.KnownPlayerId].Garden["garden_objects"].AsArray())
                 {
                     Assert.Contains((string)server.State.MasterRow("item_masters", (int)placed["item_code"])["image_name"], garden);
                 }

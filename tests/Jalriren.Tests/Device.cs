@@ -17,6 +17,9 @@ namespace Jalriren.Tests
         /// <summary>The stand-in server's known player (stubs/GameServer/data/players.json).</summary>
         public const string KnownPlayerUuid = "00000000-0000-4000-8000-000000000001";
 
+        /// <summary>The known player's id, and that of the second known player (uuid …0002), who leads guild 1.</summary>
+        public const int KnownPlayerId = 101, OwnerPlayerId = 102;
+
         readonly Process _process;
         readonly List<string> _exceptions = new List<string>();
 

@@ -13,7 +13,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var ap = server.State.Players[1].GetInt("ap");
+                var ap = server.State.Players[Device.KnownPlayerId].GetInt("ap");
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickBingoButton");
 
@@ -25,7 +25,7 @@ namespace Jalriren.Tests
                 var bingo = SocialJobTests.Api(server, Device.KnownPlayerUuid, "bingos")["bingos"][0];
                 Assert.NotNull(bingo["top_row_reward_received_at"]);
                 Assert.Null(bingo["center_row_reward_received_at"]);
-                Assert.Equal(ap + 10, server.State.Players[1].GetInt("ap"));
+                Assert.Equal(ap + 10, server.State.Players[Device.KnownPlayerId].GetInt("ap"));
             }
         }
     }

@@ -67,7 +67,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 player.SetInt("paid_point", 30);
                 player.SetInt("point", 60);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
@@ -103,7 +103,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                server.State.Players[1].UnlockedTutorials.Remove("107");
+                server.State.Players[Device.KnownPlayerId].UnlockedTutorials.Remove("107");
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     Assert.Contains("Count: 残り1回", OpenGachaMenu(device));
@@ -154,7 +154,7 @@ namespace Jalriren.Tests
                     Assert.Contains("NameText: 菫", device.ShowWhen("SerifText: はじめまして、陰陽師はるかさま。菫と申します。"));
                     TapThroughReveal(device);
 
-                    var player = server.State.Players[1];
+                    var player = server.State.Players[Device.KnownPlayerId];
                     Assert.Equal("菫", (string)player.Units.Last()["name"]);
                     Assert.Equal(2101, (int)player.Data["avatars"].AsArray().Last()["avatar_code"]);
                 }

@@ -46,7 +46,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var user = server.State.Users.First(u => u.PlayerId == 1);
+                var user = server.State.Users.First(u => u.PlayerId == Device.KnownPlayerId);
                 user.TransferCode = "a1b2c3";
                 user.TransferPassword = "12345678";
                 using (var device = new Device(server, null))
@@ -80,7 +80,7 @@ namespace Jalriren.Tests
                 device.Send("call GardenSceneController.OnClickEndGardenEditButton");
                 device.ShowWhen("PlayerNameText");
 
-                var placed = server.State.Players[1].Garden["garden_objects"].AsArray().Select(o => (int)o["item_code"]).ToList();
+                var placed = server.State.Players[Device.KnownPlayerId].Garden["garden_objects"].AsArray().Select(o => (int)o["item_code"]).ToList();
                 Assert.Equal(3, placed.Count);
                 Assert.DoesNotContain(7001, placed);
             }
@@ -88,7 +88,7 @@ namespace Jalriren.Tests
 
         static JsonObject[] FlowerBeds(StandInServer server)
         {
-            return server.State.Players[1].Garden["garden_objects"].AsArray().Select(o => o.AsObject()).Where(o => (int)o["item_code"] == 7003).ToArray();
+            return server.State.Players[Device.KnownPlayerId].Garden["garden_objects"].AsArray().Select(o => o.AsObject()).Where(o => (int)o["item_code"] == 7003).ToArray();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 int ap = player.GetInt("ap"), gardenAp = (int)player.Garden["ap"];
                 device.EnterGarden();
                 for (int i = 0; i < 3; i++) device.Send("call GardenUnit[" + i + "].OnClick");
@@ -167,7 +167,7 @@ namespace Jalriren.Tests
                 var screen = device.ShowWhen("DisplayIdText: ID：100000002");
                 Assert.Contains("PlayerNameText: 式神使いあおい", screen);
                 device.Send("call GardenSceneController.OnClickReturnMyGardenButton");
-                var me = server.State.Players[1];
+                var me = server.State.Players[Device.KnownPlayerId];
                 Assert.Contains("ApText: " + me.GetInt("ap") + "／" + me.GetInt("max_ap"), device.ShowWhen("ApText"));
             }
         }
@@ -178,7 +178,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 var ap = player.GetInt("ap");
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickNextChallengeButton false");
@@ -287,7 +287,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var owner = server.State.Players[2];
+                var owner = server.State.Players[Device.OwnerPlayerId];
                 owner.Data["accessed_at"] = "2019-01-01T12:00:00+09:00";
                 owner.UnlockedTutorials.Remove("202");
                 using (var device = new Device(server, OwnerUuid))
@@ -311,7 +311,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                server.State.Players[1].SetInt("comeback_campaign_status", 1);
+                server.State.Players[Device.KnownPlayerId].SetInt("comeback_campaign_status", 1);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     TapStart(device);
@@ -326,7 +326,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 var ap = player.GetInt("ap");
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickPresentBoxButton");
@@ -356,7 +356,7 @@ namespace Jalriren.Tests
                 device.Send("call ProfileWindow.OnClickCloseButton");
 
                 device.ShowWhen("PlayerNameText: 新しい名前");
-                Assert.Equal("新しい名前", server.State.Players[1].Name);
+                Assert.Equal("新しい名前", server.State.Players[Device.KnownPlayerId].Name);
             }
         }
 
@@ -396,7 +396,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 player.SetInt("rank", 14);
                 player.Presents.Add(JsonNode.Parse("{\"id\":50,\"attach_code\":5001,\"attach_num\":100,\"subject\":\"昇格祝い\",\"time_limit_words\":\"\",\"received_at_words\":\"\"}"));
                 using (var device = new Device(server, Device.KnownPlayerUuid))
@@ -420,11 +420,11 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var member = server.State.Players[1].Profile;
+                var member = server.State.Players[Device.KnownPlayerId].Profile;
                 member["guild_id"] = 1;
                 member["guild_name"] = "月影の社";
                 member["guild_role"] = 3;
-                server.State.Players[2].Data["items"].AsArray().Add(JsonNode.Parse("{\"id\":900,\"item_code\":1301,\"num\":5}"));
+                server.State.Players[Device.OwnerPlayerId].Data["items"].AsArray().Add(JsonNode.Parse("{\"id\":900,\"item_code\":1301,\"num\":5}"));
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();

@@ -61,7 +61,7 @@ namespace Jalriren.Tests
                 Assert.Equal("ok", device.Send("tap UnitFaceIconPrefab(Clone)[2]"));
                 var screen = Do(device, "call PartyEditScreen.OnClickDecideButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
 
-                var parties = server.State.Players[1].Parties.Where(p => (int)p["kind"] == 0).ToList();
+                var parties = server.State.Players[Device.KnownPlayerId].Parties.Where(p => (int)p["kind"] == 0).ToList();
                 Assert.Equal(3, (int)parties[1]["party_units"][0]["unit_id"]);
                 Assert.DoesNotContain(parties[0]["party_units"].AsArray(), slot => (int)slot["unit_id"] == 3);
                 // the skip tickets do not apply to this area: their panel stays hidden
@@ -82,7 +82,7 @@ namespace Jalriren.Tests
                 var reward = Do(device, "call SpeedTicketUseInfoWindow.OnClickDecisionButton", "UseSpeedTicketNum: 5", "RewardMoneyNum: 500");
 
                 Assert.Contains("GainExpText: +50", reward);
-                Assert.Equal(0, (int)server.State.Players[1].Item(201)["num"]);
+                Assert.Equal(0, (int)server.State.Players[Device.KnownPlayerId].Item(201)["num"]);
             }
         }
 
@@ -102,7 +102,7 @@ namespace Jalriren.Tests
                 Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "PayPowerText: 神霊石を10個使用して");
 
                 Do(device, "call BuyApWindow.OnClickYesButton", "神霊石でスタミナを回復しました", "ApText: 142／100");
-                Assert.Equal(20, server.State.Players[1].GetInt("point"));
+                Assert.Equal(20, server.State.Players[Device.KnownPlayerId].GetInt("point"));
             }
         }
 
@@ -116,7 +116,7 @@ namespace Jalriren.Tests
                 Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
                 Do(device, "call ChestItem[0].OnClick", "[call] ChestResultWindow.OnClickCloseButton", "Icon: [item_soul_001]");
 
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 Assert.Empty(Row(player, "towers", "tower_code", 1)["chests"].AsArray());
                 Assert.Equal(15500, player.GetInt("money"));
             }
@@ -134,7 +134,7 @@ namespace Jalriren.Tests
                 Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon[0]"));
                 Do(device, "call WallInfoScreen.OnClickDecideButton", "Value: 15/40", "[call] WallResultWindow.OnClickCloseButton");
 
-                Assert.Equal(15, (int)Row(server.State.Players[1], "areas", "area_code", 202)["wall_hp"]);
+                Assert.Equal(15, (int)Row(server.State.Players[Device.KnownPlayerId], "areas", "area_code", 202)["wall_hp"]);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Jalriren.Tests
                 Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon"));
                 Do(device, "call SelectReviveUnitScreen.OnClickDecideButton", "式姫を蘇生しました。");
 
-                Assert.Equal(280, (int)Row(server.State.Players[1], "towers", "tower_code", 1)["units"][0]["hp"]);
+                Assert.Equal(280, (int)Row(server.State.Players[Device.KnownPlayerId], "towers", "tower_code", 1)["units"][0]["hp"]);
             }
         }
 
@@ -204,8 +204,8 @@ namespace Jalriren.Tests
                 Do(device, "call MainOverlayController.OnClickQuestButton", "MainText: 「鎮守の森」を攻略する", "RewardText: 1/1");
                 Assert.Contains("GetNumText: 10", Do(device, "call MainQuestItem[0].OnClickCompleteButton", "RewardTitleText: 実績報酬", "ApText: 52／100"));
 
-                Assert.Equal(3, (int)Row(server.State.Players[1], "quests", "id", 2)["status"]);
-                Assert.Equal(530, server.State.Players[1].GetInt("rank_exp"));
+                Assert.Equal(3, (int)Row(server.State.Players[Device.KnownPlayerId], "quests", "id", 2)["status"]);
+                Assert.Equal(530, server.State.Players[Device.KnownPlayerId].GetInt("rank_exp"));
             }
         }
 
@@ -220,7 +220,7 @@ namespace Jalriren.Tests
                 Do(device, "call ProfileWindow.OnClickTitleListButton", "HaveTitleNum: 獲得称号数 1/3");
                 Do(device, "call TitleListWindow.OnClickDecideButton", "称号を変更しました");
 
-                Assert.Equal(1, server.State.Players[1].GetInt("setting_title_code"));
+                Assert.Equal(1, server.State.Players[Device.KnownPlayerId].GetInt("setting_title_code"));
             }
         }
 

@@ -30,7 +30,7 @@ namespace Jalriren.Tests
         {
             AddRows(server, "quest_masters", "[{\"code\":990,\"name\":\"次の挑戦\",\"kind\":" + questKind + ",\"kind_code\":0,\"kind_amount\":1," +
                 "\"category\":0,\"position\":0,\"shikihime_code\":0,\"reward_item_code\":1,\"reward_item_amount\":100,\"beginning_at\":null,\"end_at\":null}]");
-            server.State.Players[1].Data["quests"] = JsonNode.Parse("[{\"id\":990,\"quest_code\":990,\"status\":1,\"kind_amount\":0}]");
+            server.State.Players[Device.KnownPlayerId].Data["quests"] = JsonNode.Parse("[{\"id\":990,\"quest_code\":990,\"status\":1,\"kind_amount\":0}]");
             var device = new Device(server, Device.KnownPlayerUuid);
             device.EnterGarden();
             device.Send("call GardenSceneController.OnClickNextChallengeButton false");
@@ -50,7 +50,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
                 {
                     device.Send("call UnitMenuSceneController.OnClickEmblemButton");
@@ -74,7 +74,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
                 {
                     device.Send("call UnitMenuSceneController.OnClickKeyRingsButton");
@@ -112,7 +112,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
                 {
                     device.Send("call ProduceMenuSceneController.OnClickProduceButton");
@@ -153,7 +153,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
                 {
                     device.Send("call ProduceMenuSceneController.OnClickSellButton");
@@ -177,7 +177,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 // emblems are made once area 250 is cleared
                 player.SetInt("current_area_code", 250);
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
@@ -201,7 +201,7 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                var player = server.State.Players[1];
+                var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
                 {
                     device.Send("call ProduceMenuSceneController.OnClickComposeEmblemButton");

@@ -7,7 +7,7 @@ namespace Jalriren.Tests
 {
     /// <summary>
     /// The raid jobs driven through the start: the raid menu, a boss's details, recruiting and
-    /// joining a room (the second device is the server's player 2), a secret room and the raid
+    /// joining a room (the second device is the server's player 102), a secret room and the raid
     /// battle against the stand-in's battle server.
     /// </summary>
     public class RaidJobTests
@@ -18,8 +18,8 @@ namespace Jalriren.Tests
         static StandInServer StartServer(out string ownerTitle, out string memberTitle)
         {
             var server = StandInServer.Start(0);
-            server.State.Players[1].SetInt("setting_title_code", 1);
-            server.State.Players[2].SetInt("setting_title_code", 2);
+            server.State.Players[Device.KnownPlayerId].SetInt("setting_title_code", 1);
+            server.State.Players[Device.OwnerPlayerId].SetInt("setting_title_code", 2);
             ownerTitle = "PlayerTitleText: " + (string)server.State.MasterRow("title_masters", 1)["name"];
             memberTitle = "PlayerTitleText: " + (string)server.State.MasterRow("title_masters", 2)["name"];
             return server;
@@ -216,7 +216,7 @@ namespace Jalriren.Tests
             using (var host = new Device(server, Device.KnownPlayerUuid))
             using (var member = new Device(server, SecondPlayerUuid))
             {
-                var owner = server.State.Players[1];
+                var owner = server.State.Players[Device.KnownPlayerId];
                 int ap = owner.GetInt("ap"), money = owner.GetInt("money");
                 Recruit(host, ownerTitle);
                 OpenRaidMenu(member);
@@ -246,7 +246,7 @@ namespace Jalriren.Tests
             using (var server = StartServer(out ownerTitle, out memberTitle))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                var owner = server.State.Players[1];
+                var owner = server.State.Players[Device.KnownPlayerId];
                 int ap = owner.GetInt("ap"), money = owner.GetInt("money");
                 Recruit(device, ownerTitle);
                 device.Send("call RecruitRoomScreen.OnClickBattleStartButton");

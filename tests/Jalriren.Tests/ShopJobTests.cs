@@ -15,7 +15,7 @@ namespace Jalriren.Tests
     {
         static Player Known(StandInServer server)
         {
-            return server.State.Players[1];
+            return server.State.Players[Device.KnownPlayerId];
         }
 
         static void Give(StandInServer server, int itemCode, int num)

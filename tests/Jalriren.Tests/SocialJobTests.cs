@@ -8,7 +8,7 @@ namespace Jalriren.Tests
 {
     /// <summary>
     /// The guild (alliance) and chat jobs, driven through the start against the stand-in server:
-    /// player 1 has no guild, player 2 leads guild 1 (stubs/GameServer/data/players.json).
+    /// player 101 has no guild, player 102 leads guild 1 (stubs/GameServer/data/players.json).
     /// </summary>
     public class SocialJobTests
     {
@@ -23,16 +23,16 @@ namespace Jalriren.Tests
         /// <summary>Player 1 as a member of guild 1 from the start.</summary>
         static void JoinGuild(StandInServer server)
         {
-            Profile(server, 1)["guild_id"] = 1;
-            Profile(server, 1)["guild_name"] = "月影の社";
-            Profile(server, 1)["guild_role"] = 3;
+            Profile(server, Device.KnownPlayerId)["guild_id"] = 1;
+            Profile(server, Device.KnownPlayerId)["guild_name"] = "月影の社";
+            Profile(server, Device.KnownPlayerId)["guild_role"] = 3;
         }
 
         /// <summary>Player 1, a member of guild 1, at the hunt's boss, which these units have fought.</summary>
         static Device OpenHuntBoss(StandInServer server, string fought)
         {
             JoinGuild(server);
-            server.State.Players[2].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
+            server.State.Players[Device.OwnerPlayerId].Data["guild"]["huntings"] = JsonNode.Parse("{\"1\":{\"hunting_code\":1,\"hunting_group_code\":1," +
                 "\"status\":2,\"item_num\":10,\"enemy_hp\":600,\"enemy_barrier_hp\":0,\"messages\":[],\"last_revived_at\":null," +
                 "\"seen\":{\"1\":2},\"units\":" + fought + "}}");
             var device = new Device(server, Device.KnownPlayerUuid);
@@ -61,7 +61,7 @@ namespace Jalriren.Tests
 
                 var screen = device.ShowWhen("月影の社に参加しました", "MyGuildScreen");
                 Assert.Contains("メンバー数：2／30", screen);
-                Assert.Equal(1, (int)Profile(server, 1)["guild_id"]);
+                Assert.Equal(1, (int)Profile(server, Device.KnownPlayerId)["guild_id"]);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Jalriren.Tests
                     device.Send("call CreateGuildScreen.OnClickCreateGuildButton");
 
                     Assert.Contains("桜花の会を作成しました", device.ShowWhen("桜花の会を作成しました"));
-                    Assert.Equal("桜花の会", (string)Profile(server, 1)["guild_name"]);
+                    Assert.Equal("桜花の会", (string)Profile(server, Device.KnownPlayerId)["guild_name"]);
                     Assert.Equal("texture2d/keyring_icon/kr_8001", (string)Api(server, Device.KnownPlayerUuid, "guilds/2")["icon_name"]);
                     // closing the confirmation opens the new guild's screen
                     Until(device, "tap CloseButton", "桜花の会を作成しました");
@@ -157,7 +157,7 @@ namespace Jalriren.Tests
                 Until(device, "tap YesButton", "本当によろしいですか");
 
                 Assert.Contains("月影の社を解散しました", device.ShowWhen("月影の社を解散しました"));
-                Assert.Equal(0, (int)Profile(server, 2)["guild_id"]);
+                Assert.Equal(0, (int)Profile(server, Device.OwnerPlayerId)["guild_id"]);
             }
         }
 
@@ -178,7 +178,7 @@ namespace Jalriren.Tests
 
                     var screen = device.ShowWhen("EnemyNameText: 大百足");
                     Assert.Contains("陰陽師はるかが兵糧を10個届けました", screen);
-                    Assert.Equal(10, (int)server.State.Players[1].Item(1301)["num"]);
+                    Assert.Equal(10, (int)server.State.Players[Device.KnownPlayerId].Item(1301)["num"]);
                     // the boss's entrance plays to its end, and the boss's chip shows
                     Assert.Contains("EnemyPartsPrefab(Clone): [b_0001]", device.Wait(6));
                     Assert.Empty(device.Exceptions());
@@ -191,8 +191,8 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                // player 1's unit 1 has fought the boss (the stand-in simulates no battle)
-                using (var device = OpenHuntBoss(server, "[{\"id\":900,\"unit_id\":1,\"player_id\":1}]"))
+                // player 101's unit 1 has fought the boss (the stand-in simulates no battle)
+                using (var device = OpenHuntBoss(server, "[{\"id\":900,\"unit_id\":1,\"player_id\":101}]"))
                 {
                     device.Send("call GuildHuntScreen.OnClickRecoverButton");
                     device.ShowWhen("SelectRecoverUnitWindow", "UnitFaceIcon");
@@ -267,7 +267,7 @@ namespace Jalriren.Tests
                     device.Send("call ChatWindow.OnClickSendButton");
                     device.ShowWhen("ContentText: はじめまして");
 
-                    var personal = Api(server, OwnerUuid, "messages/personal_messages", "{\"other_player_id\":1}")["personal"].AsArray();
+                    var personal = Api(server, OwnerUuid, "messages/personal_messages", "{\"other_player_id\":101}")["personal"].AsArray();
                     Assert.Equal("はじめまして", (string)personal.Single()["content"]);
                     Assert.Empty(device.Exceptions());
                 }

@@ -7,7 +7,7 @@ using Xunit;
 namespace Jalriren.Tests
 {
     /// <summary>
-    /// The unit menu's jobs, driven through the start against the stand-in server: player 1's units
+    /// The unit menu's jobs, driven through the start against the stand-in server: player 101's units
     /// 桜 (Lv5, the player's rank), 楓 (Lv4) and 椿 (Lv3) (stubs/GameServer/data/players.json).
     /// The garden opens the unit menu from its next challenge when that is an enhancement quest.
     /// </summary>
@@ -15,12 +15,12 @@ namespace Jalriren.Tests
     {
         static JsonObject Unit(StandInServer server, int id)
         {
-            return server.State.Players[1].Unit(id);
+            return server.State.Players[Device.KnownPlayerId].Unit(id);
         }
 
         static int ItemNum(StandInServer server, int itemCode)
         {
-            return (int)server.State.Players[1].Item(itemCode)["num"];
+            return (int)server.State.Players[Device.KnownPlayerId].Item(itemCode)["num"];
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Jalriren.Tests
         /// </summary>
         static void OpenUnitMenu(StandInServer server, Device device)
         {
-            server.State.Players[1].Data["quests"] = JsonNode.Parse("[{\"id\":6,\"quest_code\":6,\"status\":1,\"kind_amount\":0}]");
+            server.State.Players[Device.KnownPlayerId].Data["quests"] = JsonNode.Parse("[{\"id\":6,\"quest_code\":6,\"status\":1,\"kind_amount\":0}]");
             device.EnterGarden();
             device.Send("call GardenSceneController.OnClickNextChallengeButton false");
             device.ShowWhen("QuestTitleText: 式姫を強化する");
@@ -89,7 +89,7 @@ namespace Jalriren.Tests
                 Assert.Equal(5, (int)Unit(server, 3)["job_level"]);
                 Assert.Equal(0, (int)Unit(server, 3)["exp"]);
                 Assert.Equal(320, (int)Unit(server, 3)["max_hp"]);
-                Assert.Equal(14500, server.State.Players[1].GetInt("money"));
+                Assert.Equal(14500, server.State.Players[Device.KnownPlayerId].GetInt("money"));
             }
         }
 
@@ -183,7 +183,7 @@ namespace Jalriren.Tests
                 Assert.Equal(4, (int)unit["appearance_code"]);
                 Assert.Equal(1, (int)unit["drop_bonus_level"]);
                 Assert.Equal(0, ItemNum(server, 1701));
-                Assert.Equal(4, server.State.Players[1].GetInt("favorite_appearance_code"));
+                Assert.Equal(4, server.State.Players[Device.KnownPlayerId].GetInt("favorite_appearance_code"));
             }
         }
 

@@ -201,13 +201,16 @@ namespace GameServer
                 ["id"] = id, ["player_id"] = player.Id, ["name"] = (string)shikihime["name"], ["shikihime_code"] = shikihimeCode,
                 ["appearance_code"] = IntOf(shikihime, "appearance_code"), ["rarity"] = rarity, ["job_code"] = IntOf(job, "code"), ["job_level"] = 1,
                 ["job_kind"] = IntOf(job, "kind"), ["attribute_kind"] = IntOf(job, "attribute_kind"), ["exp"] = 0,
-                ["max_level"] = levels.Select(a => IntOf(a, "level")).DefaultIfEmpty(1).Max(), ["power"] = IntOf(status, "power"),
+                ["max_level"] = levels.Select(a => IntOf(a, "level")).DefaultIfEmpty(1).Max(),
                 ["enhancement_id"] = 0, ["enhancement_code"] = IntOf(enhancement, "code"), ["enhancement_level"] = 0, ["required_soul_num_to_evolve"] = 10,
                 ["max_key_ring_count"] = 3, ["drop_bonus_level"] = 0, ["avatar_id"] = 0, ["favorited"] = false,
-                ["max_hp"] = IntOf(status, "hp"), ["max_mp"] = IntOf(status, "mp"), ["real_hp"] = IntOf(status, "hp"), ["real_mp"] = IntOf(status, "mp"),
-                ["total_physical_offence"] = IntOf(status, "physical_offence"), ["total_physical_defence"] = IntOf(status, "physical_defence"),
                 ["active_ability_codes"] = job["active_ability_codes"]?.DeepClone() ?? new JsonArray(), ["passive_abilities"] = new JsonArray(), ["battle_index"] = id,
             };
+            // its stats are its job's row for level 1, as a level up takes them (ApiUnits.cs)
+            foreach (var pair in UNIT_STAT_KEYS)
+            {
+                foreach (var key in pair.Value) unit[key] = IntOf(status, pair.Key);
+            }
             player.Data["units"].AsArray().Add(unit);
             return unit;
         }

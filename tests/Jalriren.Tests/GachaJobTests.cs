@@ -68,15 +68,13 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             {
                 var player = server.State.Players[Device.KnownPlayerId];
-                player.SetInt("paid_point", 30);
-                player.SetInt("point", 60);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     Assert.Contains("Count: 残り1回", OpenGachaMenu(device));
                     Draw(device, "OnClickSingleGachaButton", "式姫召喚を行います。");
                     TapThroughReveal(device);
                     Assert.Contains("Time: 終了しました", device.ShowWhen("本日の無料召喚は", "Time: 終了しました"));
-                    Assert.Equal(60, player.GetInt("point"));
+                    Assert.Equal(130, player.GetInt("point"));
 
                     var before = Prizes(player);
                     Draw(device, "OnClickChainGachaButton", "式姫召喚を10回行います。");
@@ -87,7 +85,7 @@ namespace Jalriren.Tests
 
                     Assert.Equal(10, drawn.Sum());
                     Assert.Equal(drawn, Rows(list));
-                    Assert.Equal(new[] { 10, 0, 10 }, new[] { player.GetInt("point"), player.GetInt("free_point"), player.GetInt("paid_point") });
+                    Assert.Equal(new[] { 80, 0, 80 }, new[] { player.GetInt("point"), player.GetInt("free_point"), player.GetInt("paid_point") });
                     var record = (JsonObject)player.Data["gachas"][0];
                     Assert.Equal(new[] { 1, 2 }, new[] { (int)record["free_count"], (int)record["count"] });
                     // the menu opens, and its list is rebuilt as each reveal closes, without a fault
@@ -155,7 +153,11 @@ namespace Jalriren.Tests
                     TapThroughReveal(device);
 
                     var player = server.State.Players[Device.KnownPlayerId];
-                    Assert.Equal("菫", (string)player.Units.Last()["name"]);
+                    var sumire = player.Units.Last();
+                    Assert.Equal("菫", (string)sumire["name"]);
+                    // her stats are her job's at Lv1
+                    Assert.Equal(new[] { 300, 33, 43, 63, 53, 32, 32 }, new[] { "max_hp", "total_physical_offence", "total_physical_defence",
+                        "total_magical_offence", "total_magical_defence", "total_mind", "total_agility" }.Select(key => (int)sumire[key]));
                     Assert.Equal(2101, (int)player.Data["avatars"].AsArray().Last()["avatar_code"]);
                 }
             }

@@ -330,16 +330,16 @@ namespace Jalriren.Tests
                 var ap = player.GetInt("ap");
                 device.EnterGarden();
                 device.Send("call GardenSceneController.OnClickPresentBoxButton");
-                device.ShowWhen("PresentAllNum: 2", "PresentListItem.OnClickReceiveButton");
+                device.ShowWhen("PresentAllNum: 3", "PresentListItem.OnClickReceiveButton");
                 device.Send("call PresentListItem[0].OnClickReceiveButton");
-                Assert.Contains("GetNumText: 10", device.ShowWhen("PresentAllNum: 1", "RewardTitleText: 贈り物"));
+                Assert.Contains("GetNumText: 10", device.ShowWhen("PresentAllNum: 2", "RewardTitleText: 贈り物"));
                 Assert.Equal(ap + 10, player.GetInt("ap"));
                 device.Send("call RewardWindow.OnClickCloseButton");
                 device.Send("call PresentBoxWindow.OnClickReceiveAllButton");
 
                 Assert.Contains("下記の贈り物を一括で受け取りました", device.ShowWhen("RewardsWindow"));
                 Assert.Empty(player.Presents);
-                Assert.Equal(2, player.ReceivedPresents.Count);
+                Assert.Equal(3, player.ReceivedPresents.Count);
             }
         }
 
@@ -391,14 +391,13 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>The present 昇格のお祝い (1000 player exp) takes rank 5 past 15.</summary>
         [Fact]
         public void ReachingRankFifteenAsksForAReview()
         {
             using (var server = StandInServer.Start(0))
             {
                 var player = server.State.Players[Device.KnownPlayerId];
-                player.SetInt("rank", 14);
-                player.Presents.Add(JsonNode.Parse("{\"id\":50,\"attach_code\":5001,\"attach_num\":100,\"subject\":\"昇格祝い\",\"time_limit_words\":\"\",\"received_at_words\":\"\"}"));
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();

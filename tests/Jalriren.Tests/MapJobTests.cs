@@ -102,7 +102,7 @@ namespace Jalriren.Tests
                 Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "PayPowerText: 神霊石を10個使用して");
 
                 Do(device, "call BuyApWindow.OnClickYesButton", "神霊石でスタミナを回復しました", "ApText: 142／100");
-                Assert.Equal(20, server.State.Players[Device.KnownPlayerId].GetInt("point"));
+                Assert.Equal(120, server.State.Players[Device.KnownPlayerId].GetInt("point"));
             }
         }
 

@@ -178,7 +178,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             {
                 var player = server.State.Players[Device.KnownPlayerId];
-                // emblems are made once area 250 is cleared
+                // emblems are made once the main story has reached area 250 (妖の社, after 森の奥)
                 player.SetInt("current_area_code", 250);
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
                 {
@@ -204,6 +204,10 @@ namespace Jalriren.Tests
                 var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_KEYRING, "Produce"))
                 {
+                    // the player's story is at area 2: making emblems is still locked
+                    device.Send("call ProduceMenuSceneController.OnClickProduceEmblemButton");
+                    Assert.Contains("妖の森 妖の社", device.ShowWhen("記章生成機能は"));
+                    SocialJobTests.Until(device, "tap CloseButton", "記章生成機能は");
                     device.Send("call ProduceMenuSceneController.OnClickComposeEmblemButton");
                     device.ShowWhen("ComposeEmblemSelectScreen.OnClickDecideButton");
                     device.Send("call ComposeEmblemSelectScreen.OnClickDecideButton");

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.Json.Nodes;
 using GameServer;
 using Xunit;
 
@@ -10,6 +9,8 @@ namespace Jalriren.Tests
     /// the menu bar opens (よろず屋, paid in money, and 魂玉交換所, paid in soul balls), its gold coin
     /// and type paper exchanges, the paid-power packs, the help window's jumps and the payment shop
     /// (stubs/GameServer/data/masters.json: shop_masters, shop_items, paid_shops, payment_shops).
+    /// Player 101 holds gold coins, 桜's type paper (桜 is at the highest rarity) and paid power
+    /// (stubs/GameServer/data/players.json).
     /// </summary>
     public class ShopJobTests
     {
@@ -18,16 +19,13 @@ namespace Jalriren.Tests
             return server.State.Players[Device.KnownPlayerId];
         }
 
-        static void Give(StandInServer server, int itemCode, int num)
-        {
-            Known(server).Data["items"].AsArray().Add(new JsonObject { ["id"] = server.State.NewItemId(), ["item_code"] = itemCode, ["num"] = num });
-        }
-
-        /// <summary>From the garden, the menu bar's shop button; the shop opens on よろず屋.</summary>
+        /// <summary>From the garden, the menu bar's shop button; the shop opens on よろず屋, and the
+        /// player leaves the gold coins that it offers to exchange.</summary>
         static string Shop(Device device)
         {
             device.EnterGarden();
-            return MapJobTests.Do(device, "call MainOverlayController.OnClickShopButton", "scene: Shop", "ShopTitleText: よろず屋");
+            MapJobTests.Do(device, "call MainOverlayController.OnClickShopButton", "scene: Shop", "ShopTitleText: よろず屋", "ExchangeGoldNum: 2,300");
+            return MapJobTests.Do(device, "call ExchangeGoldWindow.OnClickCancelButton", "ShopTitleText: よろず屋");
         }
 
         /// <summary>The screen once the connecting modal is gone; the player taps it while it stays.</summary>
@@ -67,39 +65,36 @@ namespace Jalriren.Tests
         public void GoldCoinsHeldAreExchangedForMoneyOnEnteringTheShop()
         {
             using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                Give(server, 1401, 2);
-                Give(server, 1501, 3);
-                using (var device = new Device(server, Device.KnownPlayerUuid))
-                {
-                    device.EnterGarden();
-                    MapJobTests.Do(device, "call MainOverlayController.OnClickShopButton", "ExchangeGoldNum: 2,300");
-                    var screen = MapJobTests.Do(device, "call ExchangeGoldWindow.OnClickExchangeButton", "CurrencyItemNum: 17,300");
+                device.EnterGarden();
+                MapJobTests.Do(device, "call MainOverlayController.OnClickShopButton", "ExchangeGoldNum: 2,300");
+                var screen = MapJobTests.Do(device, "call ExchangeGoldWindow.OnClickExchangeButton", "CurrencyItemNum: 17,300");
 
-                    Assert.Contains("CurrencyItemNum: 17,300", screen);
-                    Assert.Equal(17300, Known(server).GetInt("money"));
-                    Assert.Equal(0, (int)Known(server).Item(1401)["num"] + (int)Known(server).Item(1501)["num"]);
-                }
+                Assert.Contains("CurrencyItemNum: 17,300", screen);
+                Assert.Equal(17300, Known(server).GetInt("money"));
+                Assert.Equal(0, (int)Known(server).Item(1401)["num"] + (int)Known(server).Item(1501)["num"]);
             }
         }
 
+        /// <summary>The soul balls that the surplus type paper becomes buy 反魂香 in 魂玉交換所.</summary>
         [Fact]
-        public void SurplusTypePaperOfAShikihimeAtFullRarityBecomesSoulBalls()
+        public void SurplusTypePaperOfAShikihimeAtFullRarityBecomesSoulBallsThatBuy()
         {
             using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                Known(server).Unit(1)["rarity"] = 5;
-                Give(server, 12001, 4);
-                using (var device = new Device(server, Device.KnownPlayerUuid))
-                {
-                    Shop(device);
-                    MapJobTests.Do(device, "tap ShopButton[1]", "ExchageKatagamiNum: 4");
-                    var screen = MapJobTests.Do(device, "call ExchangeKatagamiWindow.OnClickExchangeButton", "ShopTitleText: 魂玉交換所", "CurrencyItemNum: 4");
+                Shop(device);
+                MapJobTests.Do(device, "tap ShopButton[1]", "ExchageKatagamiNum: 4");
+                var screen = MapJobTests.Do(device, "call ExchangeKatagamiWindow.OnClickExchangeButton", "ShopTitleText: 魂玉交換所", "CurrencyItemNum: 4");
+                Assert.Contains("CurrencyItemNum: 4", screen);
+                Assert.Equal(0, (int)Known(server).Item(12001)["num"]);
+                MapJobTests.Do(device, "tap ItemButton[0]", "ItemTitleName: 反魂香", "HaveCurrencyNum: 4");
+                MapJobTests.Do(device, "call BuyConfirmationWindow.OnClickBuyButton", "反魂香×1を1個購入しました");
 
-                    Assert.Contains("CurrencyItemNum: 4", screen);
-                    Assert.Equal(4, (int)Known(server).Item(1601)["num"]);
-                    Assert.Equal(0, (int)Known(server).Item(12001)["num"]);
-                }
+                Assert.Contains("CurrencyItemNum: 1", device.ShowWhen("CurrencyItemNum: 1"));
+                Assert.Equal(1, (int)Known(server).Item(1601)["num"]);
+                Assert.Equal(1, (int)Known(server).Item(202)["num"]);
             }
         }
 
@@ -107,21 +102,17 @@ namespace Jalriren.Tests
         public void APaidPowerPackIsPaidWithPaidPowerAndSentToThePresentBox()
         {
             using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                Known(server).SetInt("paid_point", 100);
-                Known(server).SetInt("point", 130);
-                using (var device = new Device(server, Device.KnownPlayerUuid))
-                {
-                    Shop(device);
-                    MapJobTests.Do(device, "call ShopModule.OnClickPaidPowerShop", "TitleText: 修行の包み", "購入可能数あと：1");
-                    MapJobTests.Do(device, "tap ItemPackPrefab(Clone)", "修行の包みを購入しますか？");
-                    var screen = MapJobTests.Do(device, "call PurchasePackConfirmWindow.OnClickDecideButton", "修行の包みを購入しました。", "購入可能数あと：0");
+                Shop(device);
+                MapJobTests.Do(device, "call ShopModule.OnClickPaidPowerShop", "TitleText: 修行の包み", "購入可能数あと：1");
+                MapJobTests.Do(device, "tap ItemPackPrefab(Clone)", "修行の包みを購入しますか？");
+                var screen = MapJobTests.Do(device, "call PurchasePackConfirmWindow.OnClickDecideButton", "修行の包みを購入しました。", "購入可能数あと：0");
 
-                    Assert.Contains("購入可能数あと：0", screen);
-                    Assert.Equal(50, Known(server).GetInt("paid_point"));
-                    Assert.Equal(80, Known(server).GetInt("point"));
-                    Assert.Equal(new[] { "201x3", "5001x5" }, Known(server).Presents.Where(p => (string)p["subject"] == "修行の包み").Select(p => p["attach_code"] + "x" + p["attach_num"]));
-                }
+                Assert.Contains("購入可能数あと：0", screen);
+                Assert.Equal(50, Known(server).GetInt("paid_point"));
+                Assert.Equal(80, Known(server).GetInt("point"));
+                Assert.Equal(new[] { "201x3", "5001x5" }, Known(server).Presents.Where(p => (string)p["subject"] == "修行の包み").Select(p => p["attach_code"] + "x" + p["attach_num"]));
             }
         }
 
@@ -132,9 +123,10 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 Shop(device);
-                var screen = MapJobTests.Do(device, "call ShopModule.OnClickShopHelp", "ButtonText: 探索へ", "ButtonText: 神霊石屋へ");
+                var screen = MapJobTests.Do(device, "call ShopModule.OnClickShopHelp", "ButtonText: 探索へ", "ButtonText: 百鬼夜行へ");
+                Assert.Equal(9, screen.Split('\n').Count(line => line.Contains("ItemNameText: ")));
                 Assert.Contains("HaveNumText: 15,000", screen);
-                Assert.Contains("HaveNumText: 30", screen);
+                Assert.Contains("HaveNumText: 130", screen);
 
                 Assert.Contains("scene: WorldMap", MapJobTests.Do(device, "tap ShopHelpListItemPrefab(Clone)/Button[0]", "scene: WorldMap"));
             }
@@ -166,8 +158,8 @@ namespace Jalriren.Tests
 
                 Assert.DoesNotContain("通信中", screen);
                 Assert.Contains("PaymentShopBuyWindowPrefab", screen);
-                Assert.Equal(30, Known(server).GetInt("point"));
-                Assert.Equal(0, Known(server).GetInt("paid_point"));
+                Assert.Equal(130, Known(server).GetInt("point"));
+                Assert.Equal(100, Known(server).GetInt("paid_point"));
                 Assert.Empty(Known(server).Data["payments"].AsArray());
             }
         }

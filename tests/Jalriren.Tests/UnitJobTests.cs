@@ -58,7 +58,10 @@ namespace Jalriren.Tests
                 device.Send("tap CellBase(Clone)/UnitFaceIcon[2]");
                 device.ShowWhen("NameText: 桜", "PowerValue: 50");
                 device.Send("tap CellBase(Clone)/UnitFaceIcon[1]");
-                Assert.Contains("FavoriteButtonImage: [UnfavoriteSprite]", device.ShowWhen("NameText: 楓", "PowerValue: 40"));
+                var screen = device.ShowWhen("NameText: 楓", "PowerValue: 40");
+                Assert.Contains("FavoriteButtonImage: [UnfavoriteSprite]", screen);
+                Assert.Contains("MagicAtk: 37", screen);
+                Assert.Contains("Agility: 53", screen);
                 device.Send("call UnitMenuSceneController.OnClickFavoriteButton");
 
                 Assert.Contains("NameText: 楓", device.ShowWhen("FavoriteButtonImage: [FavoriteSprite]"));
@@ -93,8 +96,12 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>
+        /// 鍛錬の書 take 桜 to level 1; then, with too few left, 御霊強化の札 (kind_code 2) takes her
+        /// straight to level 2.
+        /// </summary>
         [Fact]
-        public void EnhancementSpendsTheMaterialsAndRaisesThePower()
+        public void EnhancementSpendsTheMaterialsOrATicketAndRaisesThePower()
         {
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
@@ -113,6 +120,18 @@ namespace Jalriren.Tests
                 Assert.Contains("NowEnhancementLevelText: 2", screen);
                 Assert.Equal(1, (int)Unit(server, 1)["enhancement_level"]);
                 Assert.Equal(60, (int)Unit(server, 1)["power"]);
+                Assert.Equal(1, ItemNum(server, 9991));
+
+                device.Send("call EnhanceResultWindow.OnclickCloseButton");
+                device.Send("call EnhancementScreen.OnClickEnhancementButton");
+                // the ticket, the one way left, is picked
+                device.ShowWhen("NameText: 御霊強化の札", "PosessionNumText: 1個", "AfterSoulGradeLevel: 3");
+                device.Send("call EnhanceInfoWindow.OnClickDecisionButton");
+                Until(device, "tap CanvasModal", "EnhanceInfoWindow");
+
+                Assert.Contains("AfterPowerText: 70", device.ShowWhen("BeforePowerText: 60", "AfterPowerText: 70"));
+                Assert.Equal(2, (int)Unit(server, 1)["enhancement_level"]);
+                Assert.Equal(0, ItemNum(server, 1801));
                 Assert.Equal(1, ItemNum(server, 9991));
             }
         }

@@ -7,7 +7,7 @@ namespace Jalriren.Tests
 {
     /// <summary>
     /// The key ring (doll) and emblem jobs of the unit menu and the produce menu, driven through the
-    /// start against the stand-in server. Player 1 has a doll to strengthen and two material dolls,
+    /// start against the stand-in server. Player 101 has a doll to strengthen and two material dolls,
     /// a 桜の記章 and two 修練の記章 (composing material), and the ore that emblems are made of
     /// (stubs/GameServer/data/players.json); the garden's next challenge leads to the menus, as the player reaches them.
     /// </summary>

@@ -20,7 +20,7 @@ namespace Jalriren.Tests
             return server.State.Players[id].Profile;
         }
 
-        /// <summary>Player 1 as a member of guild 1 from the start.</summary>
+        /// <summary>Player 101 as a member of guild 1 from the start.</summary>
         static void JoinGuild(StandInServer server)
         {
             Profile(server, Device.KnownPlayerId)["guild_id"] = 1;
@@ -28,7 +28,7 @@ namespace Jalriren.Tests
             Profile(server, Device.KnownPlayerId)["guild_role"] = 3;
         }
 
-        /// <summary>Player 1, a member of guild 1, at the hunt's boss, which these units have fought.</summary>
+        /// <summary>Player 101, a member of guild 1, at the hunt's boss, which these units have fought.</summary>
         static Device OpenHuntBoss(StandInServer server, string fought)
         {
             JoinGuild(server);

@@ -61,9 +61,10 @@ namespace GameServer
                 return new JsonObject { ["garden_objects"] = ClientGardenObjects(r.Player) };
             });
 
-            // GardenProxy.ReceiveGardenAp: the garden's AP goes to the player.
+            // GardenProxy.ReceiveGardenAp: the garden's AP goes to the player up to their max_ap;
+            // what is over it is lost (the client tells of it when the player's AP did not rise).
             Post("gardens/receive_garden_ap", Need.Player, r => {
-                var gardenAp = (int)r.Player.Garden["ap"];
+                var gardenAp = Math.Max(0, Math.Min((int)r.Player.Garden["ap"], r.Player.GetInt("max_ap") - r.Player.GetInt("ap")));
                 r.Player.SetInt("ap", r.Player.GetInt("ap") + gardenAp);
                 r.Player.Garden["ap"] = 0;
                 return new JsonObject { ["ap"] = r.Player.GetInt("ap"), ["received_ap"] = gardenAp };

@@ -233,6 +233,7 @@ namespace GameServer
                 TowerAfterBattle(player, area, battle, won, body);
                 body["area"] = progress == null ? new JsonObject { ["area_code"] = code } : progress.DeepClone();
             }
+            if (started["hunting_code"] != null) HuntAfterBattle(player, started, battle);
             var speedRun = started["speed_run_code"] == null ? null : Stored(player, "speed_runs").Select(n => n.AsObject()).FirstOrDefault(sr => (int)sr["code"] == (int)started["speed_run_code"]);
             if (speedRun != null && won && (IntOf(speedRun, "best_time") == 0 || battle.ElapsedMsec < IntOf(speedRun, "best_time")))
             {
@@ -588,14 +589,17 @@ namespace GameServer
                 return progress.DeepClone();
             });
 
-            // TowerProxy.OpenChest {tower_chest_id}: the chest's contents go to the inventory.
+            // TowerProxy.OpenChest {tower_chest_id}: the contents of a chest of the tower and the
+            // area that dropped it (masters.json tower_chest_items) go to the inventory.
             Post("towers/open_chest", Need.Player, r => {
                 var id = Int(r.Body, "tower_chest_id");
                 var tower = Stored(r.Player, "towers").Select(n => n.AsObject()).FirstOrDefault(t => Find(t["chests"].AsArray(), "id", id) != null);
                 if (tower == null) throw new ApiException(STATUS_PLAYER_ERROR, "宝箱は開封済みです。");
-                tower["chests"].AsArray().Remove(Find(tower["chests"].AsArray(), "id", id));
+                var chest = Find(tower["chests"].AsArray(), "id", id);
+                tower["chests"].AsArray().Remove(chest);
                 var items = new JsonArray();
-                foreach (var content in S.MasterList("tower_chest_items").Select(n => n.AsObject()))
+                foreach (var content in S.MasterList("tower_chest_items").Select(n => n.AsObject())
+                    .Where(c => IntOf(c, "tower_code") == IntOf(tower, "tower_code") && IntOf(c, "area_code") == IntOf(chest, "area_code")))
                 {
                     var row = AddItem(r.Player, IntOf(content, "item_code"), IntOf(content, "num", 1));
                     items.Add(new JsonObject { ["id"] = row == null ? 0 : (int)row["id"], ["item_code"] = IntOf(content, "item_code"), ["num"] = IntOf(content, "num", 1) });
@@ -709,8 +713,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// After a tower battle the units keep the HP they ended with; a win there drops a chest
-        /// (answered as tower_chest, opened on the map).
+        /// After a tower battle the units keep the HP and MP they ended with; a win there drops a
+        /// chest of that area (answered as tower_chest, opened on the map).
         /// </summary>
         void TowerAfterBattle(Player player, JsonObject area, BattleSim.Battle battle, bool won, JsonObject body)
         {
@@ -719,19 +723,20 @@ namespace GameServer
             var tower = Tower(player, IntOf(region, "tower_code"));
             foreach (var left in battle.UnitsLeft)
             {
-                var towerUnit = Find(tower["units"].AsArray(), "unit_id", left.Key);
+                var towerUnit = Find(tower["units"].AsArray(), "unit_id", left.Item1);
                 if (towerUnit == null)
                 {
-                    towerUnit = new JsonObject { ["id"] = tower["units"].AsArray().Select(n => IntOf(n.AsObject(), "id")).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = left.Key };
+                    towerUnit = new JsonObject { ["id"] = tower["units"].AsArray().Select(n => IntOf(n.AsObject(), "id")).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = left.Item1 };
                     tower["units"].AsArray().Add(towerUnit);
                 }
-                towerUnit["hp"] = left.Value;
-                towerUnit["mp"] = IntOf(player.Unit(left.Key), "max_mp");
+                towerUnit["hp"] = left.Item2;
+                towerUnit["mp"] = left.Item3;
             }
             if (!won) return;
             var chest = new JsonObject {
                 ["id"] = Stored(player, "towers").SelectMany(t => t["chests"].AsArray()).Select(n => IntOf(n.AsObject(), "id")).DefaultIfEmpty(0).Max() + 1,
                 ["dropped_at"] = Now(),
+                ["area_code"] = (int)area["code"],
             };
             tower["chests"].AsArray().Add(chest);
             body["tower_chest"] = chest.DeepClone();
@@ -799,7 +804,7 @@ namespace GameServer
                     ["battle"] = new JsonObject {
                         ["battle"] = new JsonObject {
                             ["id"] = battleId, ["owner_id"] = r.Player.Id, ["status"] = 0, ["kind"] = 0, ["solo"] = true,
-                            ["join_permission"] = 0, ["image_name"] = "", ["limit_time"] = 0,
+                            ["join_permission"] = 0, ["image_name"] = master["image_name"] == null ? "" : master["image_name"].DeepClone(), ["limit_time"] = 0,
                             ["enemy_group_codes"] = new JsonArray(groups.Select(c => (JsonNode)c).ToArray()),
                         },
                         ["mode"] = BATTLE_MODE_BEFORE_START,

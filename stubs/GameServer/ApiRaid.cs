@@ -308,7 +308,7 @@ namespace GameServer
                         ["solo"] = false,
                         ["join_permission"] = 0,
                         ["area_code"] = 0,
-                        ["image_name"] = "",
+                        ["image_name"] = room.Raid["image_name"] == null ? "" : room.Raid["image_name"].DeepClone(),
                         ["limit_time"] = 0,
                         ["enemy_group_codes"] = new JsonArray(groupCode),
                     },
@@ -334,9 +334,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Ends the player's part in a raid battle: the owner pays the raid's AP (or item) whatever
-        /// the outcome; a win brings the reward the player's start carried (money, items, the
-        /// units' exp). The owner's surrender loses the battle for everyone in it.
+        /// Ends the player's part in a raid battle: the result reads the battle's time, the enemies
+        /// defeated and what each unit did; the owner pays the raid's AP (or item) whatever the
+        /// outcome; a win brings the reward the player's start carried (money, items, the units'
+        /// exp). The owner's surrender loses the battle for everyone in it.
         /// </summary>
         JsonObject FinishRaidBattle(Player player, bool surrender)
         {
@@ -353,8 +354,10 @@ namespace GameServer
                 ["ap"] = 0,
                 ["required_item_code"] = 0,
                 ["required_item_num"] = 0,
+                ["defeat_count"] = battle == null ? 0 : battle.DefeatCount,
+                ["total_time"] = battle == null ? 0 : battle.ElapsedMsec,
                 ["reward"] = null,
-                ["achievement"] = null,
+                ["achievement"] = battle == null ? null : BattleSimBase.Achievement(battle),
                 ["area"] = null,
             };
             var raid = S.MasterRow("rails_masters", (int)started["raid_code"]);

@@ -25,6 +25,7 @@ namespace GameServer
 
         const int HUNTING_SUPPLYING = 1;
         const int HUNTING_HUNTING = 2;
+        const int HUNTING_HUNTED = 3;
 
         /// <summary>The item that revives a hunt's units at once (HuntingMasterVO.RECOVER_ITEM_CODE).</summary>
         const int HUNTING_RECOVER_ITEM_CODE = 120;
@@ -318,7 +319,8 @@ namespace GameServer
             });
 
             // BattleProxy.Hunt {party_indexes, hunting_code}: a fight with the boss, as a solo
-            // battle of the hunt's enemy group; the units that go stay used until revived.
+            // battle of the hunt's enemy group (BattleSim) with the HP the boss has left, and the
+            // group's reward; the units that go stay used until revived.
             Post("huntings/hunt", Need.Player, r => {
                 var guild = MyGuild(r);
                 var master = S.MasterRow("hunting_masters", Int(r.Body, "hunting_code"));
@@ -341,15 +343,22 @@ namespace GameServer
                 AddHuntingMessage(guild, hunting, r.Player.Name + "が出撃しました");
 
                 var groupCode = (int)master["enemy_group_code"];
-                var group = S.MasterRow("enemy_group_masters", groupCode);
+                var reward = AreaReward(new List<int> { groupCode });
                 var battleId = S.NewBattleId();
-                r.Player.Data["battle"] = new JsonObject { ["id"] = battleId, ["hunting_code"] = (int)master["code"], ["mode"] = 0 };
+                r.Player.Data["entered"] = new JsonObject {
+                    ["party_kind"] = PARTY_KIND_HUNTING,
+                    ["party_indexes"] = new JsonArray(indexes.Select(i => (JsonNode)i).ToArray()),
+                };
+                r.Player.Data["battle"] = new JsonObject {
+                    ["id"] = battleId,
+                    ["hunting_code"] = (int)master["code"],
+                    ["mode"] = 0,
+                    ["enemy_group_codes"] = new JsonArray(groupCode),
+                    ["enemy_hp"] = (int)hunting["enemy_hp"],
+                    ["reward"] = reward.DeepClone(),
+                };
                 return new JsonObject {
-                    ["reward"] = new JsonObject {
-                        ["money"] = group == null || group["money"] == null ? 0 : (int)group["money"],
-                        ["exp"] = group == null || group["exp"] == null ? 0 : (int)group["exp"],
-                        ["items"] = new JsonArray(),
-                    },
+                    ["reward"] = reward,
                     ["battle"] = new JsonObject {
                         ["battle"] = new JsonObject {
                             ["id"] = battleId,
@@ -548,6 +557,36 @@ namespace GameServer
             };
             huntings[key] = hunting;
             return hunting;
+        }
+
+        /// <summary>
+        /// After a hunt's battle (battles/finish) the boss's HP goes down by the damage the player's
+        /// units gave, told to the guild; at none the boss is hunted.
+        /// </summary>
+        void HuntAfterBattle(Player player, JsonObject started, BattleSim.Battle battle)
+        {
+            var master = S.MasterRow("hunting_masters", (int)started["hunting_code"]);
+            var guild = Guilds.FirstOrDefault(g => (int)g["id"] == player.GetInt("guild_id"));
+            if (master == null || guild == null || battle == null) return;
+            var hunting = Hunting(guild, (int)master["group_code"]);
+            if ((int)hunting["hunting_code"] != (int)master["code"] || (int)hunting["status"] != HUNTING_HUNTING) return;
+            hunting["enemy_hp"] = Math.Max(0, (int)hunting["enemy_hp"] - battle.Give.Values.Sum());
+            var channel = "/guilds/" + (int)guild["id"];
+            _server.Realtime.Publish(channel, new JsonObject {
+                ["command_type"] = "update_hunting_enemy",
+                ["hunting_group_code"] = (int)hunting["hunting_group_code"],
+                ["operator_id"] = player.Id,
+                ["enemy_hp"] = (int)hunting["enemy_hp"],
+                ["enemy_barrier_hp"] = (int)hunting["enemy_barrier_hp"],
+            });
+            if ((int)hunting["enemy_hp"] > 0) return;
+            hunting["status"] = HUNTING_HUNTED;
+            AddHuntingMessage(guild, hunting, "ボスを討伐しました");
+            _server.Realtime.Publish(channel, new JsonObject {
+                ["command_type"] = "update_hunging_status",
+                ["hunting_group_code"] = (int)hunting["hunting_group_code"],
+                ["operator_id"] = player.Id,
+            });
         }
 
         /// <summary>The status of the player's guild's normal hunt, as the garden shows it (0: none).</summary>

@@ -3,9 +3,9 @@
 // player_ids, mode, sally/wait answers and battle_finished on the player's battle channel; action,
 // battle_result on /battle/{id}/info. Each unit's turn comes round on its own timer (atb_total_msec);
 // the player's units strike the target the player chose (else the first enemy standing), the
-// enemies strike the first player's unit standing; a command or an ability acts at once. The battle
-// is won when the enemies' HP is gone and lost when the player's is, and battles/finish reads the
-// outcome back.
+// enemies strike the first player's unit standing; a command or an ability (for its MP) acts at once.
+// The battle is won when the enemies' HP is gone and lost when the player's is, and battles/finish
+// reads the outcome back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,24 +20,20 @@ namespace GameServer
         public const int BATTLE_MODE_IN_BATTLE = 1;
         public const int BATTLE_MODE_FINISHED = 10;
 
-        public class Battle
+        public class Battle : Record
         {
             public int Id;
             public Player Player;
             internal List<Unit> Units = new List<Unit>();
             public bool Started, Paused, Speed2x, Ai, Over, Won;
             public int TargetIndex;
-            public int ElapsedMsec;
-            public readonly Dictionary<int, int> Give = new Dictionary<int, int>(), GiveCount = new Dictionary<int, int>();
-            public readonly Dictionary<int, int> Take = new Dictionary<int, int>(), TakeCount = new Dictionary<int, int>();
-            public readonly Dictionary<int, int> Heal = new Dictionary<int, int>(), HealCount = new Dictionary<int, int>();
             internal Timer Timer;
 
-            public int DefeatCount { get { return Units.Count(u => u.Type == UNIT_TYPE_ENEMY && !u.Alive); } }
+            internal override IEnumerable<Unit> EnemyUnits { get { return Units.Where(u => u.Type == UNIT_TYPE_ENEMY); } }
             public bool NoneFell { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).All(u => u.Alive); } }
             public IEnumerable<int> UnitIds { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => u.Id); } }
-            /// <summary>Each player's unit (by unit id) with the HP it has left.</summary>
-            public IEnumerable<KeyValuePair<int, int>> UnitsLeft { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => new KeyValuePair<int, int>(u.Id, u.Hp)); } }
+            /// <summary>Each player's unit (by unit id) with the HP and MP it has left.</summary>
+            public IEnumerable<Tuple<int, int, int>> UnitsLeft { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => Tuple.Create(u.Id, u.Hp, u.Mp)); } }
         }
 
         readonly Dictionary<int, Battle> _battles = new Dictionary<int, Battle>();
@@ -95,7 +91,10 @@ namespace GameServer
                 // A raid's battle is RaidBattleSim's.
                 if (started["raid_code"] != null || (int)started["mode"] == BATTLE_MODE_FINISHED || started["enemy_group_codes"] == null) return null;
                 var battle = Open(battleId, player, started["enemy_group_codes"].AsArray().Select(n => (int)n).ToList());
-                // In a tower the units fight on with the HP they kept there.
+                // A guild hunt's boss fights with the HP it has left.
+                var boss = battle.Units.FirstOrDefault(u => u.Type == UNIT_TYPE_ENEMY);
+                if (started["enemy_hp"] != null && boss != null) boss.Hp = Math.Min(boss.MaxHp, (int)started["enemy_hp"]);
+                // In a tower the units fight on with the HP and MP they kept there.
                 var area = started["area_code"] == null ? null : S.MasterRow("area_masters", (int)started["area_code"]);
                 var region = area == null ? null : S.MasterRow("region_masters", (int)area["region_code"]);
                 var tower = region == null || region["tower_code"] == null || player.Data["towers"] == null ? null
@@ -103,7 +102,9 @@ namespace GameServer
                 foreach (JsonObject towerUnit in tower == null ? new JsonArray() : tower["units"].AsArray())
                 {
                     var unit = battle.Units.FirstOrDefault(u => u.Type == UNIT_TYPE_PLAYER && u.Id == (int)towerUnit["unit_id"]);
-                    if (unit != null) unit.Hp = Math.Min(unit.MaxHp, (int)towerUnit["hp"]);
+                    if (unit == null) continue;
+                    unit.Hp = Math.Min(unit.MaxHp, (int)towerUnit["hp"]);
+                    unit.Mp = Math.Min(unit.MaxMp, IntOf(towerUnit, "mp", unit.MaxMp));
                 }
                 return battle;
             }
@@ -124,23 +125,6 @@ namespace GameServer
             if (battle.Timer != null) battle.Timer.Dispose();
             battle.Over = true;
             _battles.Remove(battleId);
-        }
-
-        /// <summary>What a finished battle's result reads (battles/finish): the damage each unit gave, took and healed.</summary>
-        public static JsonObject Achievement(Battle battle)
-        {
-            return new JsonObject {
-                ["give"] = Dict(battle.Give), ["give-count"] = Dict(battle.GiveCount),
-                ["take"] = Dict(battle.Take), ["take-count"] = Dict(battle.TakeCount),
-                ["heal"] = Dict(battle.Heal), ["heal-count"] = Dict(battle.HealCount),
-            };
-        }
-
-        static JsonObject Dict(Dictionary<int, int> values)
-        {
-            var obj = new JsonObject();
-            foreach (var pair in values) obj[pair.Key.ToString()] = pair.Value;
-            return obj;
         }
 
         /// <summary>A publish seen by the realtime endpoint: a command of one of the battles.</summary>
@@ -215,12 +199,14 @@ namespace GameServer
                 case "ability_enemy":
                     // enemy_index 0: every enemy standing.
                     var ability = MasterName("active_ability_masters", Int(command, "ability_code"));
-                    Act(battle, Own(battle, Int(command, "battle_index")), "ability", ability, Int(command, "enemy_index") == 0 ? null : Enemy(battle, Int(command, "enemy_index")), 2, pushes);
+                    Act(battle, Own(battle, Int(command, "battle_index")), "ability", ability, Int(command, "enemy_index") == 0 ? null : Enemy(battle, Int(command, "enemy_index")), 2, pushes,
+                        Int(command, "ability_code"));
                     break;
                 case "ability_player":
                 case "battle_item":
                     Recover(battle, Own(battle, Int(command, "battle_index")), Int(command, "target_index"), Str(command, "command_type") == "battle_item" ? "item" : "ability",
-                        Str(command, "command_type") == "battle_item" ? MasterName("item_masters", Int(command, "item_code")) : MasterName("active_ability_masters", Int(command, "ability_code")), pushes);
+                        Str(command, "command_type") == "battle_item" ? MasterName("item_masters", Int(command, "item_code")) : MasterName("active_ability_masters", Int(command, "ability_code")), pushes,
+                        Str(command, "command_type") == "battle_item" ? 0 : Int(command, "ability_code"));
                     break;
                 case "force_win":
                     foreach (var enemy in battle.Units.Where(u => u.Type == UNIT_TYPE_ENEMY)) enemy.Hp = 0;
@@ -258,16 +244,17 @@ namespace GameServer
 
         /// <summary>
         /// An attack or an ability of actor on target (null: every foe standing); the strength is
-        /// the actor's offence times power less half the target's defence, at least 1.
+        /// the actor's offence times power less half the target's defence, at least 1. An ability
+        /// costs its MP.
         /// </summary>
-        void Act(Battle battle, Unit actor, string action, string name, Unit target, int power, List<KeyValuePair<string, JsonObject>> pushes)
+        void Act(Battle battle, Unit actor, string action, string name, Unit target, int power, List<KeyValuePair<string, JsonObject>> pushes, int abilityCode = 0)
         {
             if (battle.Over || !battle.Started || actor == null || !actor.Alive) return;
             var foeType = actor.Type == UNIT_TYPE_PLAYER ? UNIT_TYPE_ENEMY : UNIT_TYPE_PLAYER;
             if (target != null && !target.Alive) target = null;
             var targets = target != null ? new List<Unit> { target } : battle.Units.Where(u => u.Type == foeType && u.Alive).ToList();
             if (action == "attack" && target == null) targets = targets.Take(1).ToList();
-            if (targets.Count == 0) return;
+            if (targets.Count == 0 || !PayMp(actor, abilityCode, battle.Player.PlayerBattleCh, pushes)) return;
 
             var targetJsons = new JsonArray();
             foreach (var t in targets)
@@ -290,10 +277,10 @@ namespace GameServer
             if (battle.Units.Where(u => u.Type == foeType).All(u => !u.Alive)) End(battle, pushes);
         }
 
-        /// <summary>A recovery by actor (an ability or an item) of one of the player's units (target_index 0: all of them).</summary>
-        void Recover(Battle battle, Unit actor, int targetIndex, string action, string name, List<KeyValuePair<string, JsonObject>> pushes)
+        /// <summary>A recovery by actor (an ability, for its MP, or an item) of one of the player's units (target_index 0: all of them).</summary>
+        void Recover(Battle battle, Unit actor, int targetIndex, string action, string name, List<KeyValuePair<string, JsonObject>> pushes, int abilityCode)
         {
-            if (battle.Over || !battle.Started || actor == null || !actor.Alive) return;
+            if (battle.Over || !battle.Started || actor == null || !actor.Alive || !PayMp(actor, abilityCode, battle.Player.PlayerBattleCh, pushes)) return;
             var targets = battle.Units.Where(u => u.Type == UNIT_TYPE_PLAYER && u.Alive && (targetIndex == 0 || u.BattleIndex == targetIndex)).ToList();
             var targetJsons = new JsonArray();
             foreach (var t in targets)
@@ -359,15 +346,6 @@ namespace GameServer
         {
             var enemies = battle.Units.Where(u => u.Type == UNIT_TYPE_ENEMY && u.Alive).ToList();
             return enemies.FirstOrDefault(u => u.BattleIndex == battleIndex) ?? enemies.FirstOrDefault();
-        }
-
-        static void Count(Dictionary<int, int> sums, Dictionary<int, int> counts, int unitId, int value)
-        {
-            int sum, count;
-            sums.TryGetValue(unitId, out sum);
-            counts.TryGetValue(unitId, out count);
-            sums[unitId] = sum + value;
-            counts[unitId] = count + 1;
         }
     }
 }

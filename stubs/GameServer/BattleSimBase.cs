@@ -33,6 +33,22 @@ namespace GameServer
             public bool Alive { get { return Hp > 0; } }
         }
 
+        /// <summary>
+        /// What a battle keeps for its result (battles/finish): its clock, the enemies it has, and
+        /// the damage each unit gave, took and healed.
+        /// </summary>
+        public abstract class Record
+        {
+            public int ElapsedMsec;
+            public readonly Dictionary<int, int> Give = new Dictionary<int, int>(), GiveCount = new Dictionary<int, int>();
+            public readonly Dictionary<int, int> Take = new Dictionary<int, int>(), TakeCount = new Dictionary<int, int>();
+            public readonly Dictionary<int, int> Heal = new Dictionary<int, int>(), HealCount = new Dictionary<int, int>();
+
+            internal abstract IEnumerable<Unit> EnemyUnits { get; }
+
+            public int DefeatCount { get { return EnemyUnits.Count(u => !u.Alive); } }
+        }
+
         protected readonly StandInServer _server;
 
         protected GameState S { get { return _server.State; } }
@@ -90,6 +106,49 @@ namespace GameServer
                 });
             }
             return units;
+        }
+
+        /// <summary>What a finished battle's result reads (battles/finish): the damage each unit gave, took and healed.</summary>
+        public static JsonObject Achievement(Record battle)
+        {
+            return new JsonObject {
+                ["give"] = Dict(battle.Give), ["give-count"] = Dict(battle.GiveCount),
+                ["take"] = Dict(battle.Take), ["take-count"] = Dict(battle.TakeCount),
+                ["heal"] = Dict(battle.Heal), ["heal-count"] = Dict(battle.HealCount),
+            };
+        }
+
+        static JsonObject Dict(Dictionary<int, int> values)
+        {
+            var obj = new JsonObject();
+            foreach (var pair in values) obj[pair.Key.ToString()] = pair.Value;
+            return obj;
+        }
+
+        /// <summary>Damage (or healing) of a unit counted into a battle's record.</summary>
+        protected static void Count(Dictionary<int, int> sums, Dictionary<int, int> counts, int unitId, int value)
+        {
+            int sum, count;
+            sums.TryGetValue(unitId, out sum);
+            counts.TryGetValue(unitId, out count);
+            sums[unitId] = sum + value;
+            counts[unitId] = count + 1;
+        }
+
+        /// <summary>
+        /// An ability's MP (active_ability_masters mp, the cost the client's ActiveAbilityVO reads)
+        /// paid by its actor; an actor short of it is refused on its player's channel (failed).
+        /// </summary>
+        protected bool PayMp(Unit actor, int abilityCode, string playerCh, List<KeyValuePair<string, JsonObject>> pushes)
+        {
+            var mp = IntOf(S.MasterRow("active_ability_masters", abilityCode), "mp", 0);
+            if (actor.Mp >= mp)
+            {
+                actor.Mp -= mp;
+                return true;
+            }
+            pushes.Add(Info(playerCh, "failed", new JsonObject { ["actor"] = UnitJson(actor), ["rejected_cmd"] = "ability", ["message"] = "MPが足りません。" }));
+            return false;
         }
 
         internal static JsonObject UnitJson(Unit unit)

@@ -4,8 +4,9 @@
 // answers and battle_finished on the player's battle channel; action and battle_result on
 // /battle/{id}/info; battle_started on the room's channel once the owner starts. Each unit's turn
 // comes round on its own timer: a party's units strike the target its player chose, a ghost's and
-// the enemies' strike the first foe standing; a command or an ability acts at once. A member's party
-// fights once the member has joined (battles/match_join); the owner's and the ghosts' from the start.
+// the enemies' strike the first foe standing; a command or an ability (for its MP) acts at once. A
+// member's party fights once the member has joined (battles/match_join); the owner's and the ghosts'
+// from the start.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace GameServer
             internal List<Unit> Units = new List<Unit>();
         }
 
-        public class Battle
+        public class Battle : Record
         {
             public int Id;
             public int OwnerId;
@@ -52,6 +53,8 @@ namespace GameServer
             {
                 get { return Parties.Where(p => p.Joined).SelectMany(p => p.Units); }
             }
+
+            internal override IEnumerable<Unit> EnemyUnits { get { return Enemies; } }
         }
 
         readonly Dictionary<int, Battle> _battles = new Dictionary<int, Battle>();
@@ -187,13 +190,14 @@ namespace GameServer
                 case "ability_enemy":
                     // enemy_index 0: every enemy standing.
                     Act(battle, Own(party, Int(command, "battle_index")), "ability", MasterName("active_ability_masters", Int(command, "ability_code")),
-                        Int(command, "enemy_index") == 0 ? null : Enemy(battle, Int(command, "enemy_index")), 2, pushes);
+                        Int(command, "enemy_index") == 0 ? null : Enemy(battle, Int(command, "enemy_index")), 2, pushes, Int(command, "ability_code"));
                     break;
                 case "ability_player":
                 case "battle_item":
                     var item = Str(command, "command_type") == "battle_item";
                     Recover(battle, Own(party, Int(command, "battle_index")), Int(command, "target_index"), item ? "item" : "ability",
-                        item ? MasterName("item_masters", Int(command, "item_code")) : MasterName("active_ability_masters", Int(command, "ability_code")), pushes);
+                        item ? MasterName("item_masters", Int(command, "item_code")) : MasterName("active_ability_masters", Int(command, "ability_code")), pushes,
+                        item ? 0 : Int(command, "ability_code"));
                     break;
                 case "force_win":
                     if (party.Player.Id != battle.OwnerId) break;
@@ -211,6 +215,7 @@ namespace GameServer
             {
                 if (battle.Over || battle.Paused) return;
                 var step = battle.Speed2x ? TICK_MSEC * 2 : TICK_MSEC;
+                battle.ElapsedMsec += step;
                 foreach (var party in battle.Parties.Where(p => p.Joined))
                 {
                     foreach (var unit in party.Units.Where(u => u.Alive))
@@ -230,22 +235,25 @@ namespace GameServer
 
         /// <summary>
         /// An attack or an ability of actor on target (null: every foe standing); the strength is
-        /// the actor's offence times power less half the target's defence, at least 1.
+        /// the actor's offence times power less half the target's defence, at least 1. An ability
+        /// costs its MP.
         /// </summary>
-        void Act(Battle battle, Unit actor, string action, string name, Unit target, int power, List<KeyValuePair<string, JsonObject>> pushes)
+        void Act(Battle battle, Unit actor, string action, string name, Unit target, int power, List<KeyValuePair<string, JsonObject>> pushes, int abilityCode = 0)
         {
             if (battle.Over || !battle.Started || actor == null || !actor.Alive) return;
             var foes = actor.Type == UNIT_TYPE_PLAYER ? battle.Enemies : battle.Fighters.ToList();
             if (target != null && !target.Alive) target = null;
             var targets = target != null ? new List<Unit> { target } : foes.Where(u => u.Alive).ToList();
             if (action == "attack" && target == null) targets = targets.Take(1).ToList();
-            if (targets.Count == 0) return;
+            if (targets.Count == 0 || (abilityCode != 0 && !PayMp(actor, abilityCode, PlayerCh(battle, actor), pushes))) return;
 
             var targetJsons = new JsonArray();
             foreach (var t in targets)
             {
                 var damage = Math.Min(t.Hp, Math.Max(1, actor.Offence * power - t.Defence / 2));
                 t.Hp -= damage;
+                Count(actor.Type == UNIT_TYPE_PLAYER ? battle.Give : battle.Take, actor.Type == UNIT_TYPE_PLAYER ? battle.GiveCount : battle.TakeCount,
+                    actor.Type == UNIT_TYPE_PLAYER ? actor.Id : t.Id, damage);
                 var json = UnitJson(t);
                 json["effect_info"] = new JsonObject { ["hp_value"] = new JsonArray(damage), ["hp_type"] = TYPE_MINUS, ["name"] = name };
                 targetJsons.Add(json);
@@ -259,16 +267,17 @@ namespace GameServer
             if (foes.All(u => !u.Alive)) End(battle, actor.Type == UNIT_TYPE_PLAYER, pushes);
         }
 
-        /// <summary>A recovery by actor (an ability or an item) of one of its party's units (target_index 0: all of them).</summary>
-        void Recover(Battle battle, Unit actor, int targetIndex, string action, string name, List<KeyValuePair<string, JsonObject>> pushes)
+        /// <summary>A recovery by actor (an ability, for its MP, or an item) of one of its party's units (target_index 0: all of them).</summary>
+        void Recover(Battle battle, Unit actor, int targetIndex, string action, string name, List<KeyValuePair<string, JsonObject>> pushes, int abilityCode)
         {
-            if (battle.Over || !battle.Started || actor == null || !actor.Alive) return;
+            if (battle.Over || !battle.Started || actor == null || !actor.Alive || !PayMp(actor, abilityCode, PlayerCh(battle, actor), pushes)) return;
             var targets = battle.Fighters.Where(u => u.Alive && (targetIndex == 0 || u.BattleIndex == targetIndex)).ToList();
             var targetJsons = new JsonArray();
             foreach (var t in targets)
             {
                 var heal = Math.Min(t.MaxHp / 4 + 1, t.MaxHp - t.Hp);
                 t.Hp += heal;
+                Count(battle.Heal, battle.HealCount, actor.Id, heal);
                 var json = UnitJson(t);
                 json["effect_info"] = new JsonObject { ["hp_value"] = new JsonArray(heal), ["hp_type"] = TYPE_PLUS, ["name"] = name };
                 targetJsons.Add(json);
@@ -339,6 +348,12 @@ namespace GameServer
         static string BattleCh(Battle battle)
         {
             return "/battle/" + battle.Id + "/info";
+        }
+
+        /// <summary>The battle channel of the player whose party the unit is in.</summary>
+        static string PlayerCh(Battle battle, Unit unit)
+        {
+            return battle.Parties.First(p => p.Units.Contains(unit)).Player.PlayerBattleCh;
         }
 
         static Unit Own(Party party, int battleIndex)

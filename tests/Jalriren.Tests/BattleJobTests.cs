@@ -79,6 +79,21 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>桜's first skill (一閃, 10 MP in the masters) is paid from her 65 MP.</summary>
+        [Fact]
+        public void ASkillCostsItsMp()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                SetOut(device);
+                Assert.Contains("MpText: 65", device.ShowWhen("Mp: 10"));
+                Assert.Equal("ok", device.Send("press PrefabActionButton(Clone)[0]"));
+                Assert.Equal("ok", device.Send("release PrefabActionButton(Clone)[0]"));
+                Assert.Contains("MpText: 55", device.ShowWhen("MpText: 55"));
+            }
+        }
+
         static int BattleId(StandInServer server, Player player)
         {
             lock (server.State.Sync) return (int)player.Data["battle"]["id"];
@@ -119,7 +134,7 @@ namespace Jalriren.Tests
                 Garden(device);
                 Do(device, "call MainOverlayController.OnClickSpeedRunButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
                 Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
-                Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle");
+                Assert.Contains("FieldImage: [field_002]", Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "FieldImage: [field_002]"));
                 device.ShowWhen("AreaText: 百鬼夜行 壱", "AgainText: もう一度");
 
                 Assert.True((int)Row(server.State.Players[Device.KnownPlayerId], "speed_runs", "code", 1)["best_time"] > 0);

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
 using GameServer;
 using Xunit;
 
@@ -26,6 +29,34 @@ namespace Jalriren.Tests
                 Assert.NotNull(bingo["top_row_reward_received_at"]);
                 Assert.Null(bingo["center_row_reward_received_at"]);
                 Assert.Equal(ap + 10, server.State.Players[Device.KnownPlayerId].GetInt("ap"));
+            }
+        }
+
+        /// <summary>After ten visits to other gardens Tanabata's shadow stands in the player's own; it leads to its area.</summary>
+        [Fact]
+        public void TheTanabataShadowLeadsToItsGardenArea()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var requests = new ConcurrentQueue<string>();
+                server.Log = requests.Enqueue;
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.EnterGarden();
+                    for (int visit = 1; visit <= 10; visit++)
+                    {
+                        device.Send("call GardenSceneController.OnClickOtherGardenButton");
+                        for (int i = 0; i < 50 && requests.Count(r => r.Contains("other_garden_info")) < visit; i++) Thread.Sleep(200);
+                        device.ShowWhen("scene: Garden", "DisplayIdText: ID：100000002");
+                    }
+                    device.Send("call GardenSceneController.OnClickReturnMyGardenButton");
+                    for (int i = 0; i < 50 && requests.Count(r => r.Contains("GET /api/gardens.json")) < 2; i++) Thread.Sleep(200);
+                    device.ShowWhen("scene: Garden", "NextChallengeButtonImage");
+
+                    device.Send("call TanabataEventManager.OnClickShadow");
+                    Assert.Contains("RegionNameText: 七夕の庭", device.ShowWhen("RegionNameText: 七夕の庭", "AreaNameText"));
+                    Assert.Empty(device.Exceptions());
+                }
             }
         }
     }

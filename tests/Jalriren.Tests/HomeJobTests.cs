@@ -156,6 +156,23 @@ namespace Jalriren.Tests
         }
 
         [Fact]
+        public void ApCollectedAtTheMaximumIsLost()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var player = server.State.Players[Device.KnownPlayerId];
+                player.SetInt("ap", player.GetInt("max_ap"));
+                device.EnterGarden();
+                for (int i = 0; i < 3; i++) device.Send("call GardenUnit[" + i + "].OnClick");
+
+                Assert.Contains("上限値なので受け取れませんでした", device.ShowWhen("上限値なので受け取れませんでした"));
+                Assert.Equal(player.GetInt("max_ap"), player.GetInt("ap"));
+                Assert.Equal(0, (int)player.Garden["ap"]);
+            }
+        }
+
+        [Fact]
         public void AVisitToAnotherGardenShowsItsOwner()
         {
             using (var server = StandInServer.Start(0))

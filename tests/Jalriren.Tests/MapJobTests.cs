@@ -122,6 +122,31 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>Party 弐 fights on with the HP and MP 桜 kept in the tower; the win drops a chest of the area.</summary>
+        [Fact]
+        public void ATowerBattleStartsAtTheHpKeptThereAndDropsAChestOfTheArea()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var tower = Row(server.State.Players[Device.KnownPlayerId], "towers", "tower_code", 1);
+                tower["units"].AsArray().Add(JsonNode.Parse("{\"id\":2,\"unit_id\":1,\"hp\":150,\"mp\":10}"));
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
+                Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                Assert.Equal("ok", device.Send("call PartyListItem[1].OnClickThis"));
+                Assert.Contains("MpText: 10", Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "HpText: 150"));
+                device.ShowWhen("AgainText: もう一度");
+
+                lock (server.State.Sync)
+                {
+                    Assert.Equal(201, (int)tower["chests"].AsArray().Last()["area_code"]);
+                    Assert.InRange((int)tower["units"].AsArray().Single(u => (int)u["unit_id"] == 1)["hp"], 1, 150);
+                }
+            }
+        }
+
         [Fact]
         public void UnitsAttackingATowerWallLowerItsHp()
         {

@@ -229,13 +229,28 @@ namespace Jalriren.Tests
                 host.Send("call RecruitRoomScreen.OnClickBattleStartButton");
                 host.ShowWhen("YesButton");
                 Assert.Equal("ok", AfterASecond(host, "tap YesButton"));
-                Assert.Contains("UnitName: 大百足", host.ShowWhen("scene: RaidBattle", "UnitName"));
+                Assert.Contains("FieldImage: [field_003]", host.ShowWhen("scene: RaidBattle", "UnitName: 大百足", "FieldImage: [field_003]"));
                 Assert.Contains("scene: RaidBattle", member.ShowWhen("scene: RaidBattle", "UnitName: 大百足"));
 
-                Assert.Contains("AreaText: 大百足", host.ShowWhen("RewardMoneyNum: 500"));
+                var result = host.ShowWhen("RewardMoneyNum: 500");
+                Assert.Contains("AreaText: 大百足", result);
+                Assert.DoesNotContain("TimerText: 00:00", result);
                 Assert.Contains("AreaText: 大百足", member.ShowWhen("RewardMoneyNum: 500"));
                 Assert.Equal(ap - 10, owner.GetInt("ap"));
                 Assert.Equal(money + 500, owner.GetInt("money"));
+
+                // the report shows what each member's units did, and the host reports the member
+                host.Send("call BattleResultWindow.OnClickReportButton");
+                Assert.Contains("GiveDamageText", host.ShowWhen("UserName: 式神使いあおい", "ReportPartyListItem.OnClickReportProblemButton"));
+                host.Send("call ReportPartyListItem[1].OnClickReportProblemButton");
+                host.ShowWhen("ReportProblemWindow.OnClickReasonButton");
+                host.Send("call ReportProblemWindow.OnClickReasonButton 0");
+                host.Send("call ReportProblemWindow.OnClickReportButton");
+                host.ShowWhen("ConfirmReportedWindow.OnClickClose");
+                var block = owner.Data["blocked_players"].AsArray().Single();
+                Assert.Equal(Device.OwnerPlayerId, (int)block["recipient_id"]);
+                Assert.Equal(1, (int)block["reason"]);
+                Assert.Empty(host.Exceptions());
             }
         }
 

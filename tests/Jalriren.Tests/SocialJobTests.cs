@@ -220,6 +220,13 @@ namespace Jalriren.Tests
                     Assert.Contains("CharaName: 椿", device.ShowWhen("scene: SoloBattle", "CharaName: 椿"));
                     var fought = Api(server, Device.KnownPlayerUuid, "huntings/1")["hunting"]["units"].AsArray();
                     Assert.Equal(new[] { 1, 2, 3 }, fought.Select(u => (int)u["unit_id"]).OrderBy(id => id));
+
+                    // the boss (600 HP left) falls: the hunt is done, and the group's reward is paid
+                    Assert.Contains("RewardMoneyNum: 400", device.ShowWhen("AreaText: 大百足", "RewardMoneyNum"));
+                    var hunting = Api(server, Device.KnownPlayerUuid, "huntings/1")["hunting"];
+                    Assert.Equal(0, (int)hunting["enemy_hp"]);
+                    Assert.Equal(3, (int)hunting["status"]);
+                    Assert.Contains(hunting["messages"].AsArray(), m => (string)m["content"] == "ボスを討伐しました");
                 }
             }
         }

@@ -116,7 +116,8 @@ namespace GameServer
         Route Match(string method, string path, Dictionary<string, string> args)
         {
             var segments = path.Split('/');
-            foreach (var route in _routes)
+            // A literal segment wins over a parameter: parties/recommend before parties/{index}.
+            foreach (var route in _routes.OrderBy(r => r.Segments.Count(s => s.StartsWith("{"))))
             {
                 if (route.Method != method || route.Segments.Length != segments.Length) continue;
                 args.Clear();

@@ -126,6 +126,9 @@ namespace GameServer
             };
         }
 
+        /// <summary>Days away after which a login is a comeback (PlayerVO.comeback_campaign_status 1).</summary>
+        const int COMEBACK_DAYS = 14;
+
         JsonObject Login(Request r, User user)
         {
             r.SetCookie = S.NewSession(user);
@@ -138,9 +141,12 @@ namespace GameServer
             if (player != null)
             {
                 body["client_id"] = user.ClientId;
-                // The previous access is what the client reads as last_accessed_at.
-                player.Data["last_accessed_at"] = player.Data["accessed_at"] == null ? Now() : player.Data["accessed_at"].DeepClone();
+                // The previous access is what the client reads as last_accessed_at (none for a new
+                // player); after COMEBACK_DAYS away the player comes back to the comeback campaign.
+                var last = player.Data["accessed_at"];
+                player.Data["last_accessed_at"] = last == null ? null : last.DeepClone();
                 player.Data["accessed_at"] = Now();
+                player.SetInt("comeback_campaign_status", last != null && S.Now - DateTimeOffset.Parse((string)last) >= TimeSpan.FromDays(COMEBACK_DAYS) ? 1 : 0);
             }
             return body;
         }

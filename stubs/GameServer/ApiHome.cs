@@ -337,6 +337,7 @@ namespace GameServer
             AddItem(player, (int)present["attach_code"], present["attach_num"] == null ? 1 : (int)present["attach_num"]);
             player.Presents.Remove(present);
             present["received_at"] = Now();
+            present["received_at_words"] = S.Now.ToString("yyyy/MM/dd HH:mm") + " 受け取り";
             player.ReceivedPresents.Add(present);
         }
 
@@ -378,6 +379,8 @@ namespace GameServer
             {
                 Player receiver;
                 if (S.Players.TryGetValue((int)message["receiver_id"], out receiver)) channel = receiver.PlayerPrivateChatCh;
+                // The sender's open talk shows their own line too.
+                if (receiver != player) _server.Realtime.Publish(player.PlayerPrivateChatCh, message.DeepClone());
             }
             if (channel != null) _server.Realtime.Publish(channel, message.DeepClone());
             return message;

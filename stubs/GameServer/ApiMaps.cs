@@ -478,7 +478,7 @@ namespace GameServer
         JsonObject QuestClaimBody(Player player)
         {
             var body = RankBody(player);
-            body["next_challenge_quest"] = null;
+            body["next_challenge_quest"] = NextChallengeQuest(player);
             return body;
         }
 

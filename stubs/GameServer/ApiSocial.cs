@@ -597,7 +597,7 @@ namespace GameServer
         /// <summary>
         /// The login bonuses due: with the first call after the day's reset hour (game info
         /// offset_hours_to_reset_login_bonus) since the player last received one, or since their
-        /// previous access, each running bonus pays its next day's item. The day the client reads
+        /// previous access (a new player has none: at once), each running bonus pays its next day's item. The day the client reads
         /// is one past the days received: a seven-day bonus wraps (its 7th day comes as 1), a
         /// limited one stops at its last day.
         /// </summary>

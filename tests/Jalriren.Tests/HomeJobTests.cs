@@ -185,9 +185,15 @@ namespace Jalriren.Tests
                 Assert.Contains("RewardNameText: 報酬: 行動力×10", device.ShowWhen("QuestTitleText: 「鎮守の森」を攻略する"));
                 device.Send("call NextChallengeBalloon.OnClickReceiveButton");
 
-                device.ShowWhen("RewardWindow");
+                // The window shows the claimed quest's reward, the balloon the next quest, an area's.
+                var screen = device.ShowWhen("RewardWindow", "QuestTitleText: 「里の入り口」を3回攻略する");
+                Assert.Contains("NameText: 行動力", screen);
                 Assert.Equal(3, (int)player.Data["quests"].AsArray().Single(q => (int)q["quest_code"] == 2)["status"]);
                 Assert.Equal(ap + 10, player.GetInt("ap"));
+                device.Send("call RewardWindow.OnClickCloseButton");
+                device.Send("call NextChallengeBalloon.OnClickChallengeButton");
+                Assert.Contains("RegionNameText: はじまりの里", device.ShowWhen("scene: WorldMap", "RegionNameText"));
+                Assert.Empty(device.Exceptions());
             }
         }
 
@@ -283,14 +289,13 @@ namespace Jalriren.Tests
         }
 
         [Fact]
-        public void TheDayFirstLoginPaysTheLimitedAndDailyBonusesThenTheTutorial()
+        public void ANewPlayersFirstLoginPaysTheLimitedAndDailyBonusesThenTheTutorial()
         {
+            const string uuid = "00000000-0000-4000-8000-000000000099";
             using (var server = StandInServer.Start(0))
             {
-                var owner = server.State.Players[Device.OwnerPlayerId];
-                owner.Data["accessed_at"] = "2019-01-01T12:00:00+09:00";
-                owner.UnlockedTutorials.Remove("202");
-                using (var device = new Device(server, OwnerUuid))
+                var player = server.State.CreatePlayer(server.State.FindOrAddUser(uuid), "はるか", 1);
+                using (var device = new Device(server, uuid))
                 {
                     TapStart(device);
                     Assert.Contains("TitleNameText: 期間限定ログインボーナス", device.ShowWhen("LoginBonusResultWindow", "期間限定ログインボーナス"));
@@ -299,9 +304,9 @@ namespace Jalriren.Tests
                     device.ShowWhen("LoginBonusWindow", "TitleNameText: ログインボーナス");
                     Until(device, "call LoginBonusResultWindow.OnClickCloseButton", "TitleNameText: ログインボーナス");
 
-                    var tutorial = device.ShowWhen("SerifText: ここが式神使いあおいさまの庭です。式姫たちがくつろいでいますね。");
-                    Assert.Contains("SerifText: ここが式神使いあおいさまの庭です。式姫たちがくつろいでいますね。", tutorial);
-                    Assert.Equal("{\"1\":1,\"2\":1}", owner.Data["login_bonus_days"].ToJsonString());
+                    var tutorial = device.ShowWhen("SerifText: ここがはるかさまの庭です。式姫たちがくつろいでいますね。");
+                    Assert.Contains("SerifText: ここがはるかさまの庭です。式姫たちがくつろいでいますね。", tutorial);
+                    Assert.Equal("{\"1\":1,\"2\":1}", player.Data["login_bonus_days"].ToJsonString());
                 }
             }
         }
@@ -311,12 +316,17 @@ namespace Jalriren.Tests
         {
             using (var server = StandInServer.Start(0))
             {
-                server.State.Players[Device.KnownPlayerId].SetInt("comeback_campaign_status", 1);
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     TapStart(device);
                     Assert.Contains("ComebackCampaignScreen.OnClickCloseButton", device.ShowWhen("ComebackCampaignScreen"));
+                    // Then the login bonuses due after the absence.
+                    device.Send("call ComebackCampaignScreen.OnClickCloseButton");
+                    Assert.Contains("TitleNameText: 期間限定ログインボーナス", device.ShowWhen("LoginBonusResultWindow", "期間限定ログインボーナス"));
                 }
+                // The next login is no comeback, and nothing is due until the next reset.
+                Assert.Equal(0, (int)SocialJobTests.Api(server, Device.KnownPlayerUuid, "players")["comeback_campaign_status"]);
+                Assert.Empty(SocialJobTests.Api(server, Device.KnownPlayerUuid, "players/login_bonus").AsArray());
             }
         }
 
@@ -340,6 +350,9 @@ namespace Jalriren.Tests
                 Assert.Contains("下記の贈り物を一括で受け取りました", device.ShowWhen("RewardsWindow"));
                 Assert.Empty(player.Presents);
                 Assert.Equal(2, player.ReceivedPresents.Count);
+                device.Send("call RewardsWindow.OnClickCloseButton");
+                device.Send("call PresentBoxWindow.OnClickReceivePresentHistoryButton");
+                Assert.Contains("ReceivedTimeText: " + server.State.Now.ToString("yyyy/MM/dd"), device.ShowWhen("ReceivedTimeText"));
             }
         }
 

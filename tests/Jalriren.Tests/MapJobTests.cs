@@ -71,6 +71,23 @@ namespace Jalriren.Tests
         }
 
         [Fact]
+        public void TheRecommendedPartyTakesTheStrongestUnits()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                var party = server.State.Players[Device.KnownPlayerId].Parties.First(p => (int)p["kind"] == 0);
+                party["party_units"] = JsonNode.Parse("[{\"unit_id\":3,\"unit_index\":0},{\"unit_id\":0,\"unit_index\":1},{\"unit_id\":0,\"unit_index\":2}]");
+                OpenPartySelect(device, 1);
+                Do(device, "call PartySelectScreen.OnClickRecommendPartyButton", "YesButton");
+                SocialJobTests.Until(device, "tap YesButton", "おまかせ編成を行ってもよろしいですか");
+
+                Assert.Contains("TotalPowerText: 120", device.ShowWhen("TotalPowerText: 120"));
+                Assert.Equal(new[] { 1, 2, 3 }, party["party_units"].AsArray().Select(s => (int)s["unit_id"]));
+            }
+        }
+
+        [Fact]
         public void SkipTicketsFinishRunsOfAClearedAreaAtOnce()
         {
             using (var server = StandInServer.Start(0))
@@ -118,7 +135,7 @@ namespace Jalriren.Tests
 
                 var player = server.State.Players[Device.KnownPlayerId];
                 Assert.Empty(Row(player, "towers", "tower_code", 1)["chests"].AsArray());
-                Assert.Equal(15500, player.GetInt("money"));
+                Assert.Equal(15500 + 1500, player.GetInt("money")); // 1500: the first login's bonuses
             }
         }
 

@@ -235,7 +235,7 @@ namespace Jalriren.Tests
                 Assert.Contains("AreaText: 大百足", host.ShowWhen("RewardMoneyNum: 500"));
                 Assert.Contains("AreaText: 大百足", member.ShowWhen("RewardMoneyNum: 500"));
                 Assert.Equal(ap - 10, owner.GetInt("ap"));
-                Assert.Equal(money + 500, owner.GetInt("money"));
+                Assert.Equal(money + 1500 + 500, owner.GetInt("money")); // 1500: the first login's bonuses
             }
         }
 
@@ -257,7 +257,7 @@ namespace Jalriren.Tests
                 device.Send("call RaidBattleSceneController.OnClickRaidRetireMenu");
                 device.Send("call RaidRetireMenu.OnClickRetireButton");
                 Assert.Contains("ApText: " + (ap - 10) + "／", device.ShowWhen("scene: Garden", "ApText"));
-                Assert.Equal(money, owner.GetInt("money"));
+                Assert.Equal(money + 1500, owner.GetInt("money")); // 1500: the first login's bonuses
             }
         }
     }

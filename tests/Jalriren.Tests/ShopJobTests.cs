@@ -56,7 +56,7 @@ namespace Jalriren.Tests
                 var screen = device.ShowWhen("StockText: 0回", "CurrencyItemNum: 12,000");
                 Assert.Contains("StockText: 0回", screen);
                 Assert.Contains("CurrencyItemNum: 12,000", screen);
-                Assert.Equal(12000, Known(server).GetInt("money"));
+                Assert.Equal(12000 + 1500, Known(server).GetInt("money")); // 1500: the login bonuses, shown once their windows open
                 Assert.Equal(8, (int)Known(server).Item(201)["num"]);
                 // the sold-out row no longer takes a tap
                 Assert.Single(screen.Split('\n'), line => line.Contains("[tap]") && line.EndsWith("/ItemButton"));
@@ -77,7 +77,7 @@ namespace Jalriren.Tests
                     var screen = MapJobTests.Do(device, "call ExchangeGoldWindow.OnClickExchangeButton", "CurrencyItemNum: 17,300");
 
                     Assert.Contains("CurrencyItemNum: 17,300", screen);
-                    Assert.Equal(17300, Known(server).GetInt("money"));
+                    Assert.Equal(17300 + 1500, Known(server).GetInt("money")); // 1500: the login bonuses, shown once their windows open
                     Assert.Equal(0, (int)Known(server).Item(1401)["num"] + (int)Known(server).Item(1501)["num"]);
                 }
             }

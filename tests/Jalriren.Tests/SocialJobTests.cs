@@ -265,7 +265,7 @@ namespace Jalriren.Tests
                     device.Send("call OtherPlayerListItem[0].OnClickLastMessage");
                     device.Send("type " + ChatInput + " はじめまして");
                     device.Send("call ChatWindow.OnClickSendButton");
-                    device.ShowWhen("ContentText: はじめまして");
+                    Assert.Contains("ContentText: はじめまして", device.ShowWhen("ContentText: はじめまして"));
 
                     var personal = Api(server, OwnerUuid, "messages/personal_messages", "{\"other_player_id\":101}")["personal"].AsArray();
                     Assert.Equal("はじめまして", (string)personal.Single()["content"]);

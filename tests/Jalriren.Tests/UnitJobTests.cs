@@ -89,7 +89,7 @@ namespace Jalriren.Tests
                 Assert.Equal(5, (int)Unit(server, 3)["job_level"]);
                 Assert.Equal(0, (int)Unit(server, 3)["exp"]);
                 Assert.Equal(320, (int)Unit(server, 3)["max_hp"]);
-                Assert.Equal(14500, server.State.Players[Device.KnownPlayerId].GetInt("money"));
+                Assert.Equal(14500 + 1500, server.State.Players[Device.KnownPlayerId].GetInt("money")); // 1500: the login bonuses, shown once their windows open
             }
         }
 

@@ -187,20 +187,19 @@ namespace Jalriren.SceneController
 
         public void OnClickReceiveButton()
         {
+            var claimedQuestVO = _questVO;
             App.proxy.questProxy.Complete(_questVO, (isRankUped) =>
             {
                 VoiceMasterVO.LoadVoice(13, 0, 2, (voice) =>
                 {
                     SoundManager.Instance.PlayVoice(voice.voice_path);
-                    // Runs before reading _questVO below; if a next quest exists, _questVO now
-                    // points to it, so the reward window shows that quest rather than the one just
-                    // claimed.
+                    // The balloon moves on to the next quest; the reward window shows the claimed one.
                     SetNextQuest();
 
-                    ItemMasterVO itemVO = App.core.itemMasters.First(item => item.Value.code == _questVO.master.reward_item_code).Value;
+                    ItemMasterVO itemVO = App.core.itemMasters.First(item => item.Value.code == claimedQuestVO.master.reward_item_code).Value;
 
                     RewardWindow rewardWindow = Instantiate(_questRewardWindowPrefab).GetComponent<RewardWindow>();
-                    rewardWindow.Initialize(_questVO.master, () =>
+                    rewardWindow.Initialize(claimedQuestVO.master, () =>
                     {
                         if (isRankUped)
                         {

@@ -32,6 +32,9 @@ namespace UnityEngine
         /// <summary>The placeholder this one is a copy of (a table's blank cell template): a component
         /// that the copy makes before it is placed looks for its controller above the template.</summary>
         internal GameObject placeholderOrigin;
+        /// <summary>The name of the field that a placeholder named after its class stands for
+        /// (ReceivedPresentScrollView for a PresentBoxScrollView).</summary>
+        internal string placeholderField;
         /// <summary>A prefab asset: outside every scene, so its components sleep until a copy is made.</summary>
         internal bool prefabAsset;
         internal bool dontDestroyOnLoad;

@@ -39,7 +39,8 @@ namespace UnityEngine.StandIn
         /// table view's cell of its item kind) is the class of the game that derives from it, as the
         /// missing prefab held; anything else is the type itself. Where several derive from it (a
         /// list's cells of two kinds), it is the one whose name, less "ListItem", the objects above
-        /// the placeholder carry (the longest such), else the shortest-named.
+        /// the placeholder carry in their names or their fields' (the longest such), else the
+        /// shortest-named.
         /// </summary>
         internal static Type Made(Type type, GameObject where)
         {
@@ -56,7 +57,7 @@ namespace UnityEngine.StandIn
             if (derived.Count == 0) return type;
             if (derived.Count == 1) return derived[0];
             var names = new List<string>();
-            for (var t = Above(where); t != null; t = t.parent) names.Add(t.name);
+            for (var t = Above(where); t != null; t = t.parent) names.Add(t.name + " " + t.gameObject.placeholderField);
             return derived.OrderByDescending(d => names.Any(n => n.Contains(Stem(d))) ? Stem(d).Length : -1).ThenBy(d => d.Name.Length).First();
         }
 
@@ -205,6 +206,7 @@ namespace UnityEngine.StandIn
                 // A game's manager or module is found by its class name elsewhere (FindDeep("BattleUIManager")).
                 var prefab = IsPrefab(name, field);
                 var go = MakeGameObject(IsEngineType(type) || prefab ? name : type.Name, owner, prefab, field);
+                go.placeholderField = name;
                 if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
                 return go.AddComponent(type, true);
             }

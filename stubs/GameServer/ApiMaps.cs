@@ -723,14 +723,14 @@ namespace GameServer
             var tower = Tower(player, IntOf(region, "tower_code"));
             foreach (var left in battle.UnitsLeft)
             {
-                var towerUnit = Find(tower["units"].AsArray(), "unit_id", left.Item1);
+                var towerUnit = Find(tower["units"].AsArray(), "unit_id", left.Id);
                 if (towerUnit == null)
                 {
-                    towerUnit = new JsonObject { ["id"] = tower["units"].AsArray().Select(n => IntOf(n.AsObject(), "id")).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = left.Item1 };
+                    towerUnit = new JsonObject { ["id"] = tower["units"].AsArray().Select(n => IntOf(n.AsObject(), "id")).DefaultIfEmpty(0).Max() + 1, ["unit_id"] = left.Id };
                     tower["units"].AsArray().Add(towerUnit);
                 }
-                towerUnit["hp"] = left.Item2;
-                towerUnit["mp"] = left.Item3;
+                towerUnit["hp"] = left.Hp;
+                towerUnit["mp"] = left.Mp;
             }
             if (!won) return;
             var chest = new JsonObject {

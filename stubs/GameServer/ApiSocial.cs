@@ -271,16 +271,7 @@ namespace GameServer
                 });
                 var itemName = (string)S.MasterRow("item_masters", (int)master["required_item_code"])["name"];
                 AddHuntingMessage(guild, hunting, r.Player.Name + "が" + itemName + "を" + amount + "個届けました");
-                if ((int)hunting["item_num"] >= required)
-                {
-                    hunting["status"] = HUNTING_HUNTING;
-                    AddHuntingMessage(guild, hunting, "ボスが現れました");
-                    _server.Realtime.Publish(channel, new JsonObject {
-                        ["command_type"] = "update_hunging_status",
-                        ["hunting_group_code"] = groupCode,
-                        ["operator_id"] = r.Player.Id,
-                    });
-                }
+                if ((int)hunting["item_num"] >= required) SetHuntingStatus(guild, hunting, HUNTING_HUNTING, "ボスが現れました", r.Player);
                 return HuntingJson(hunting);
             });
 
@@ -571,21 +562,25 @@ namespace GameServer
             var hunting = Hunting(guild, (int)master["group_code"]);
             if ((int)hunting["hunting_code"] != (int)master["code"] || (int)hunting["status"] != HUNTING_HUNTING) return;
             hunting["enemy_hp"] = Math.Max(0, (int)hunting["enemy_hp"] - battle.Give.Values.Sum());
-            var channel = "/guilds/" + (int)guild["id"];
-            _server.Realtime.Publish(channel, new JsonObject {
+            _server.Realtime.Publish("/guilds/" + (int)guild["id"], new JsonObject {
                 ["command_type"] = "update_hunting_enemy",
                 ["hunting_group_code"] = (int)hunting["hunting_group_code"],
                 ["operator_id"] = player.Id,
                 ["enemy_hp"] = (int)hunting["enemy_hp"],
                 ["enemy_barrier_hp"] = (int)hunting["enemy_barrier_hp"],
             });
-            if ((int)hunting["enemy_hp"] > 0) return;
-            hunting["status"] = HUNTING_HUNTED;
-            AddHuntingMessage(guild, hunting, "ボスを討伐しました");
-            _server.Realtime.Publish(channel, new JsonObject {
+            if ((int)hunting["enemy_hp"] == 0) SetHuntingStatus(guild, hunting, HUNTING_HUNTED, "ボスを討伐しました", player);
+        }
+
+        /// <summary>The hunt moves on to status, with its message, told to the guild.</summary>
+        void SetHuntingStatus(JsonObject guild, JsonObject hunting, int status, string message, Player by)
+        {
+            hunting["status"] = status;
+            AddHuntingMessage(guild, hunting, message);
+            _server.Realtime.Publish("/guilds/" + (int)guild["id"], new JsonObject {
                 ["command_type"] = "update_hunging_status",
                 ["hunting_group_code"] = (int)hunting["hunting_group_code"],
-                ["operator_id"] = player.Id,
+                ["operator_id"] = by.Id,
             });
         }
 

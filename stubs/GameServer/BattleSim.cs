@@ -32,8 +32,8 @@ namespace GameServer
             internal override IEnumerable<Unit> EnemyUnits { get { return Units.Where(u => u.Type == UNIT_TYPE_ENEMY); } }
             public bool NoneFell { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).All(u => u.Alive); } }
             public IEnumerable<int> UnitIds { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => u.Id); } }
-            /// <summary>Each player's unit (by unit id) with the HP and MP it has left.</summary>
-            public IEnumerable<Tuple<int, int, int>> UnitsLeft { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER).Select(u => Tuple.Create(u.Id, u.Hp, u.Mp)); } }
+            /// <summary>The player's units, with the HP and MP they have left.</summary>
+            internal IEnumerable<Unit> UnitsLeft { get { return Units.Where(u => u.Type == UNIT_TYPE_PLAYER); } }
         }
 
         readonly Dictionary<int, Battle> _battles = new Dictionary<int, Battle>();

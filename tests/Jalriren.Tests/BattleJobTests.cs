@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
@@ -118,9 +119,10 @@ namespace Jalriren.Tests
                     Thread.Sleep(1000);
                     Assert.Equal("ok", device.Send("call BattleResultWindow.OnClickRetryButton"));
                     device.ShowWhen("scene: SoloBattle", "CharaName: 桜");
-                    for (int i = 0; i < 50 && requests.Count(r => r.Contains("\"command_type\":\"set_ai\"")) < 2; i++) Thread.Sleep(200);
+                    Func<string, bool> spedStart = r => r.Contains("\"command_type\":\"start\"") && r.Contains("\"speed2x\":true");
+                    for (int i = 0; i < 50 && !requests.Any(spedStart); i++) Thread.Sleep(200);
                     Assert.Equal(2, requests.Count(r => r.Contains("\"command_type\":\"set_ai\"")));
-                    Assert.Contains(requests, r => r.Contains("\"command_type\":\"start\"") && r.Contains("\"speed2x\":true"));
+                    Assert.Contains(requests, r => spedStart(r));
                 }
             }
         }

@@ -336,7 +336,9 @@ namespace Jalriren.Tests
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     TapStart(device);
-                    Assert.Contains("ComebackCampaignScreen.OnClickCloseButton", device.ShowWhen("ComebackCampaignScreen"));
+                    var screen = device.ShowWhen("ComebackCampaignScreen");
+                    Assert.Contains("ComebackCampaignScreen.OnClickCloseButton", screen);
+                    Assert.Contains("BgImage: [lb_comeback_001]", screen);
                     // Then the login bonuses due after the absence.
                     device.Send("call ComebackCampaignScreen.OnClickCloseButton");
                     Assert.Contains("TitleNameText: 期間限定ログインボーナス", device.ShowWhen("LoginBonusResultWindow", "期間限定ログインボーナス"));

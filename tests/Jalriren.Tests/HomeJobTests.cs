@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using GameServer;
 using Xunit;
 
@@ -482,6 +483,7 @@ namespace Jalriren.Tests
                     device.EnterGarden();
                     device.Send("call GardenSceneController.OnClickExpeditionButton");
                     device.ShowWhen("scene: WorldMap");
+                    for (int i = 0; i < 50 && !requests.Any(r => r.Contains("/gameobject/bgm/storymap01")); i++) Thread.Sleep(200);
                     Assert.Contains(requests, r => r.Contains("/gameobject/bgm/storymap01"));
                 }
             }

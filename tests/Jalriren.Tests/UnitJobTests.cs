@@ -143,7 +143,12 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 OpenUnitMenu(server, device);
-                Assert.Contains("EvolveNum: 10/10", PickTsubaki(device));
+                PickTsubaki(device);
+                // 御霊強化の札 (1801, kind_code 2) is no 型紙 of 楓 (shikihime 2)
+                device.Send("tap CellBase(Clone)/UnitFaceIcon[1]");
+                Assert.Contains("EvolveNum: 0/10", device.ShowWhen("NameText: 楓", "PowerValue: 40"));
+                device.Send("tap CellBase(Clone)/UnitFaceIcon[0]");
+                Assert.Contains("EvolveNum: 10/10", device.ShowWhen("NameText: 椿", "PowerValue: 30"));
                 device.Send("call UnitMenuSceneController.OnClikEvolveButton");
                 var screen = device.ShowWhen("ItemName: 椿の型紙");
                 Assert.Contains("AfterRarity: 4", screen);

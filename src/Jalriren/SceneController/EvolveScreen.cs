@@ -79,7 +79,7 @@ namespace Jalriren.SceneController
 
 
 			// Owning no matching item counts as zero souls.
-			var findedItemVO = App.core.items.FirstOrDefault(vo => vo.master.kind_code == unitVO.shikihime_code);
+			var findedItemVO = App.core.items.FirstOrDefault(vo => vo.master.kind == (int)ItemMasterVO.ITEM_KIND.SHIKIHIME_SOUL && vo.master.kind_code == unitVO.shikihime_code);
 
 			int haveItemVONum = 0;
 

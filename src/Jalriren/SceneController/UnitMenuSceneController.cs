@@ -555,7 +555,7 @@ namespace Jalriren.SceneController
 			// 型紙枚数の更新
 			if (_unitVO.rarity < 5)
 			{
-				var item = App.core.items.FirstOrDefault(vo => vo.master.kind_code == _unitVO.shikihime_code);
+				var item = App.core.items.FirstOrDefault(vo => vo.master.kind == (int)ItemMasterVO.ITEM_KIND.SHIKIHIME_SOUL && vo.master.kind_code == _unitVO.shikihime_code);
 				var count = 0;
 				if (item != null)
 				{
@@ -656,7 +656,7 @@ namespace Jalriren.SceneController
 
 		void OnClikEvolveButton()
 		{
-			var item = App.core.items.FirstOrDefault(vo => vo.master.kind_code == _unitVO.shikihime_code);
+			var item = App.core.items.FirstOrDefault(vo => vo.master.kind == (int)ItemMasterVO.ITEM_KIND.SHIKIHIME_SOUL && vo.master.kind_code == _unitVO.shikihime_code);
 			int num = 0;
 			if (item != null)
 			{

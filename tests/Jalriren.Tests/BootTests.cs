@@ -164,9 +164,11 @@ namespace Jalriren.Tests
                 device.Send("tap LoginButton");
                 device.ShowWhen("scene: PlayerCreate", "SerifText: ……気がつくと");
 
-                // The game-start story skips without asking, up to its name step.
+                // The game-start story skips without asking, up to the step that asks the name.
                 Assert.Equal("ok", device.Send("tap SkipButtonGO"));
-                Assert.DoesNotContain("YesNoWindow", device.ShowWhen("scene: PlayerCreate"));
+                var screen = device.ShowWhen("scene: PlayerCreate", "SerifText: よろしければ、あなたのお名前を教えてください。");
+                Assert.Contains("SerifText: よろしければ、あなたのお名前を教えてください。", screen);
+                Assert.DoesNotContain("YesNoWindow", screen);
                 Assert.Equal("ok", device.Send("type InputField はるか"));
                 Assert.Equal("ok", device.Send("call StoryPlayer.OnClickInputDecideButton"));
                 device.ShowWhen("SerifText: はるかさま、ですね。");

@@ -134,8 +134,8 @@ namespace Jalriren.UI.Story
         }
 
         /// <summary>
-        /// スキップ。まだ答えていない入力（ゲーム開始のストーリーの名前）があれば、そこまで飛ばして
-        /// true を返す（入力は飛ばせない）。無ければ false（ストーリーを終える）。
+        /// スキップ。まだ答えていない入力（ゲーム開始のストーリーの名前）があれば、それを尋ねるシーン（入力の前）まで
+        /// 飛ばして入力を出し、true を返す（入力は飛ばせない）。無ければ false（ストーリーを終える）。
         /// </summary>
         public bool SkipToInput()
         {
@@ -149,6 +149,8 @@ namespace Jalriren.UI.Story
                 StopAllCoroutines();
                 _currentSpeakCoroutine = null;
                 ClearChoices();
+                ShowScene(index - 1);
+                StopSpeaking();
                 ShowScene(index);
             }
             return true;

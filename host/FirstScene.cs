@@ -69,6 +69,8 @@ namespace Host
         {
             // the skip tickets' module, set up only where its panel is shown
             { "PartySelectScreen._speedTicketModule", "_speedTicketInfo" },
+            // a chat list's rows, shown and hidden with the list (ChatWindow.InactiveAllList)
+            { "ChatListBase.contentRT", "listGO" },
         };
 
         /// <summary>Makes App and the objects under it that the game looks up by name, then loads

@@ -259,6 +259,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             {
                 JoinGuild(server);
+                Api(server, OwnerUuid, "messages", "{\"message\":{\"content\":\"よろしく\",\"kind\":1}}");
                 using (var device = new Device(server, Device.KnownPlayerUuid))
                 {
                     device.EnterGarden();
@@ -266,7 +267,8 @@ namespace Jalriren.Tests
                     device.Send("call ChatWindow.OnClickGuildTab");
                     device.Send("type " + ChatInput + " 今夜集合");
                     device.Send("call ChatWindow.OnClickSendButton");
-                    device.ShowWhen("ContentText: 今夜集合");
+                    // the world tab's line stays in its hidden list
+                    Assert.DoesNotContain("ContentText: よろしく", device.ShowWhen("ContentText: 今夜集合"));
                     device.Send("call ChatWindow.OnClickGuildMemberButton");
                     device.ShowWhen("OtherPlayerListItem");
                     device.Send("call OtherPlayerListItem[0].OnClickLastMessage");

@@ -71,6 +71,8 @@ namespace Host
             { "PartySelectScreen._speedTicketModule", "_speedTicketInfo" },
             // a chat list's rows, shown and hidden with the list (ChatWindow.InactiveAllList)
             { "ChatListBase.contentRT", "listGO" },
+            // the story's name field, shown with its input step
+            { "StoryPlayer._inputField", "_inputGO" },
         };
 
         /// <summary>Makes App and the objects under it that the game looks up by name, then loads

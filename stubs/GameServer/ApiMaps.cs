@@ -76,12 +76,18 @@ namespace GameServer
             });
 
             // PartyProxy.Recommend {kind, kind_code}: the player's strongest units, three to a
-            // party, as parties of that kind from index 0.
+            // party, as parties of that kind from index 0, as many as the area (the speed run, the
+            // hunt) of kind_code takes; in the tower (kind_code its current area) the units fallen
+            // there stay out.
             Post("parties/recommend", Need.Player, r => {
                 var kind = Int(r.Body, "kind");
-                var units = r.Player.Units.OrderByDescending(u => IntOf(u, "power")).ToList();
+                var code = Int(r.Body, "kind_code");
+                var master = S.MasterRow(kind == PARTY_KIND_SPEED_RUN ? "speed_run_masters" : kind == PARTY_KIND_HUNTING ? "hunting_masters" : "area_masters", code);
+                var tower = kind == PARTY_KIND_TOWER ? Find(Stored(r.Player, "towers"), "current_area_code", code) : null;
+                var units = r.Player.Units.Where(u => tower == null || IntOf(Find(tower["units"].AsArray(), "unit_id", (int)u["id"]), "hp", 1) > 0)
+                    .OrderByDescending(u => IntOf(u, "power")).ToList();
                 var parties = new JsonArray();
-                for (int index = 0; index * 3 < units.Count; index++)
+                for (int index = 0; index * 3 < units.Count && index < IntOf(master, "party_num", 1); index++)
                 {
                     var slots = new JsonArray();
                     for (int slot = 0; slot < 3; slot++)
@@ -96,9 +102,10 @@ namespace GameServer
                     parties.Add(party);
                 }
                 // A unit recommended here leaves the other parties of the kind.
+                var recommended = units.Take(parties.Count * 3).Select(u => (int)u["id"]).ToList();
                 foreach (var other in r.Player.Parties.Where(p => (int)p["kind"] == kind && (int)p["index"] >= parties.Count))
                 {
-                    foreach (JsonObject slot in other["party_units"].AsArray()) slot["unit_id"] = 0;
+                    foreach (JsonObject slot in other["party_units"].AsArray().Where(s => recommended.Contains((int)s["unit_id"]))) slot["unit_id"] = 0;
                 }
                 return parties;
             });
@@ -816,6 +823,6 @@ namespace GameServer
             });
         }
 
-        const int PARTY_KIND_SPEED_RUN = 2;
+        const int PARTY_KIND_TOWER = 1, PARTY_KIND_SPEED_RUN = 2;
     }
 }

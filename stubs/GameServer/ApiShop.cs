@@ -229,14 +229,17 @@ namespace GameServer
         /// <summary>Each of a pack's items becomes a present, named after the pack.</summary>
         static void SendPackItems(Player player, JsonObject pack)
         {
-            foreach (JsonObject item in pack["pack_items"].AsArray())
-            {
-                var id = player.Presents.Concat(player.ReceivedPresents).Select(p => (int)p["id"]).DefaultIfEmpty(0).Max() + 1;
-                player.Presents.Add(new JsonObject {
-                    ["id"] = id, ["attach_code"] = (int)item["item_code"], ["attach_num"] = (int)item["quantity"],
-                    ["subject"] = (string)pack["name"], ["time_limit_words"] = "", ["received_at_words"] = "",
-                });
-            }
+            foreach (JsonObject item in pack["pack_items"].AsArray()) AddPresent(player, (int)item["item_code"], (int)item["quantity"], (string)pack["name"]);
+        }
+
+        /// <summary>num of the item, as a present in the player's box.</summary>
+        static void AddPresent(Player player, int itemCode, int num, string subject)
+        {
+            var id = player.Presents.Concat(player.ReceivedPresents).Select(p => (int)p["id"]).DefaultIfEmpty(0).Max() + 1;
+            player.Presents.Add(new JsonObject {
+                ["id"] = id, ["attach_code"] = itemCode, ["attach_num"] = num,
+                ["subject"] = subject, ["time_limit_words"] = "", ["received_at_words"] = "",
+            });
         }
     }
 }

@@ -334,6 +334,8 @@ namespace GameServer
                 AddHuntingMessage(guild, hunting, r.Player.Name + "が出撃しました");
 
                 var groupCode = (int)master["enemy_group_code"];
+                // The field is that of the first area where the hunt appears.
+                var area = S.MasterRow("area_masters", master["area_codes"].AsArray().Select(n => (int)n).FirstOrDefault());
                 var reward = AreaReward(new List<int> { groupCode });
                 var battleId = S.NewBattleId();
                 r.Player.Data["entered"] = new JsonObject {
@@ -359,7 +361,7 @@ namespace GameServer
                             ["solo"] = true,
                             ["join_permission"] = 0,
                             ["area_code"] = 0,
-                            ["image_name"] = "",
+                            ["image_name"] = area == null || area["image_name"] == null ? "" : area["image_name"].DeepClone(),
                             ["limit_time"] = 0,
                             ["enemy_group_codes"] = new JsonArray(groupCode),
                         },
@@ -371,8 +373,9 @@ namespace GameServer
                 };
             });
             // BingoProxy.LoadBingos / LoadRewards [?bingo_code=]: the running bingos with their
-            // cells; the lines the card has completed pay out once, on the load of that card (the
-            // first card when none is named), and its completed cells count as seen after it.
+            // cells; the rewards of the lines the card has completed go to the present box once, on
+            // the load of that card (the first card when none is named), and its completed cells
+            // count as seen after it.
             Get("bingos", Need.Player, r => {
                 var now = DateTimeOffset.Now;
                 var masters = S.MasterList("bingo_masters").Select(n => n.AsObject()).Where(m => InPeriod(m, now)).OrderBy(m => (int)m["code"]).ToList();
@@ -733,7 +736,7 @@ namespace GameServer
                 var itemCode = master[prefix + "reward_item_code"] == null ? 0 : (int)master[prefix + "reward_item_code"];
                 var amount = master[prefix + "reward_item_amount"] == null ? 0 : (int)master[prefix + "reward_item_amount"];
                 if (itemCode == 0) continue;
-                AddItem(player, itemCode, amount);
+                AddPresent(player, itemCode, amount, (string)master["title"]);
                 rewards.Add(new JsonObject { ["item_code"] = itemCode, ["amount"] = amount, ["all_completed_reward"] = line.Length == 0 });
             }
             foreach (JsonObject cell in bingo["cells"].AsArray())

@@ -28,7 +28,9 @@ namespace Jalriren.Tests
                 var bingo = SocialJobTests.Api(server, Device.KnownPlayerUuid, "bingos")["bingos"][0];
                 Assert.NotNull(bingo["top_row_reward_received_at"]);
                 Assert.Null(bingo["center_row_reward_received_at"]);
-                Assert.Equal(ap + 10, server.State.Players[Device.KnownPlayerId].GetInt("ap"));
+                // the reward waits in the present box
+                Assert.Equal(ap, server.State.Players[Device.KnownPlayerId].GetInt("ap"));
+                Assert.Equal(3, (int)SocialJobTests.Api(server, Device.KnownPlayerUuid, "present_boxes").AsArray().Last()["attach_code"]);
             }
         }
 

@@ -87,6 +87,27 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>Unit 3 has fallen in the tower: the recommended party 壱 leaves it out and sets out.</summary>
+        [Fact]
+        public void TheRecommendedTowerPartyLeavesOutTheFallenUnit()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                Garden(device);
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
+                Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                Do(device, "call PartySelectScreen.OnClickRecommendPartyButton", "YesButton");
+                SocialJobTests.Until(device, "tap YesButton", "おまかせ編成を行ってもよろしいですか");
+                device.ShowWhen("TotalPowerText: 90\n  PartyText: 弐"); // party 壱: units 1 and 2
+                Assert.Equal("ok", device.Send("call PartyListItem[0].OnClickThis"));
+
+                Assert.Contains("HpText: 330", Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "HpText: 400"));
+                Assert.Empty(device.Exceptions());
+            }
+        }
+
         [Fact]
         public void SkipTicketsFinishRunsOfAClearedAreaAtOnce()
         {

@@ -217,7 +217,9 @@ namespace Jalriren.Tests
                     device.Send("call PartyListItem[0].OnClickThis");
                     device.Send("call PartySelectScreen.OnClickGoExpeditionButton");
 
-                    Assert.Contains("CharaName: 椿", device.ShowWhen("scene: SoloBattle", "CharaName: 椿"));
+                    var battle = device.ShowWhen("scene: SoloBattle", "CharaName: 椿", "FieldImage: [field_001]");
+                    Assert.Contains("CharaName: 椿", battle);
+                    Assert.Contains("FieldImage: [field_001]", battle); // the field of 荒れ寺, where the hunt appears
                     var fought = Api(server, Device.KnownPlayerUuid, "huntings/1")["hunting"]["units"].AsArray();
                     Assert.Equal(new[] { 1, 2, 3 }, fought.Select(u => (int)u["unit_id"]).OrderBy(id => id));
 

@@ -691,8 +691,7 @@ namespace Scenes.WorldMap {
                 return false;
 
             var frames = _createdSelectedFrame.Keys;
-            // Tower parties are looked up among MAIN kind parties.
-            var partyVOs = App.core.partyVOs.Where(a => a.kind == (int)PartyVO.KINDS.MAIN && frames.Contains(a.index));
+            var partyVOs = App.core.partyVOs.Where(a => a.kind == (int)PartyVO.KINDS.TOWER && frames.Contains(a.index));
             List<int> unitIds = partyVOs.SelectMany(a => a.unitIds).ToList();
             return towerVO.isIncludeDeadUnit(unitIds);
         }

@@ -180,7 +180,7 @@ namespace Jalriren.Tests
                     Assert.Contains("陰陽師はるかが兵糧を10個届けました", screen);
                     Assert.Equal(10, (int)server.State.Players[Device.KnownPlayerId].Item(1301)["num"]);
                     // the boss's entrance plays to its end, and the boss's chip shows
-                    Assert.Contains("EnemyPartsPrefab(Clone): [b_0001]", device.Wait(6));
+                    Assert.Contains("EnemyPartsPrefab(Clone): [b_0001]", device.ShowWhen("EnemyPartsPrefab(Clone): [b_0001]"));
                     Assert.Empty(device.Exceptions());
                 }
             }

@@ -26,7 +26,7 @@ namespace Jalriren.Tests
                 device.ShowWhen("scene: TapStart", "タップしてスタート");
                 Assert.Equal("ok", device.Send("call TapStartSceneController.OnClickTapStart"));
 
-                var garden = device.ShowWhen("scene: Garden", "NextChallengeButtonImage");
+                var garden = device.ShowWhen("scene: Garden", "NextChallengeButtonImage", "PlayerNameText: " + (string)player["name"]);
                 Assert.Contains("PlayerNameText: " + (string)player["name"], garden);
                 Assert.Contains("ApText: " + (int)player["ap"] + "／" + (int)player["max_ap"], garden);
                 foreach (var placed in server.State.Players[Device.KnownPlayerId].Garden["garden_objects"].AsArray())

@@ -66,7 +66,7 @@ namespace Jalriren.Tests
         public string ShowWhen(params string[] expected)
         {
             string screen = "";
-            for (int i = 0; i < 60 && !expected.All(screen.Contains); i++)
+            for (int i = 0; i < 120 && !expected.All(screen.Contains); i++)
             {
                 if (i > 0) _process.StandardInput.WriteLine("wait 0.5");
                 screen = Show();

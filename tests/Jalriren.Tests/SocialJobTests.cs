@@ -103,6 +103,8 @@ namespace Jalriren.Tests
             using (var device = new Device(server, OwnerUuid))
             {
                 device.EnterGarden();
+                // the login's limited bonus screen opens first; a screen opened before it would close
+                device.ShowWhen("LimitedLoginBonusScreen");
                 device.Send("call GardenSceneController.OnClickGuildButton");
                 device.ShowWhen("MyGuildScreen");
                 device.Send("type MessageInput 明日は休みです");
@@ -136,6 +138,7 @@ namespace Jalriren.Tests
             using (var device = new Device(server, OwnerUuid))
             {
                 device.EnterGarden();
+                device.ShowWhen("LimitedLoginBonusScreen");
                 device.Send("call GardenSceneController.OnClickGuildButton");
                 device.ShowWhen("MyGuildScreen", "GuildScreen.OnClickStatusWindow");
                 device.Send("call GuildScreen.OnClickStatusWindow");

@@ -38,6 +38,15 @@ namespace Jalriren.Tests
             Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
         }
 
+        /// <summary>The garden's tower button, then the tower's first area point and its party select.</summary>
+        static void OpenTowerPartySelect(Device device)
+        {
+            Garden(device);
+            Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+            Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
+            Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+        }
+
         [Fact]
         public void AnAreaOfTheWorldMapShowsItsCostEnemiesAndDrops()
         {
@@ -94,10 +103,7 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                Garden(device);
-                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
-                Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
-                Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                OpenTowerPartySelect(device);
                 Do(device, "call PartySelectScreen.OnClickRecommendPartyButton", "YesButton");
                 SocialJobTests.Until(device, "tap YesButton", "おまかせ編成を行ってもよろしいですか");
                 device.ShowWhen("TotalPowerText: 90\n  PartyText: 弐"); // party 壱: units 1 and 2
@@ -169,10 +175,7 @@ namespace Jalriren.Tests
             {
                 var tower = Row(server.State.Players[Device.KnownPlayerId], "towers", "tower_code", 1);
                 tower["units"].AsArray().Add(JsonNode.Parse("{\"id\":2,\"unit_id\":1,\"hp\":150,\"mp\":10}"));
-                Garden(device);
-                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
-                Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
-                Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
+                OpenTowerPartySelect(device);
                 Assert.Equal("ok", device.Send("call PartyListItem[1].OnClickThis"));
                 Assert.Contains("MpText: 10", Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "HpText: 150"));
                 device.ShowWhen("AgainText: もう一度");

@@ -58,6 +58,7 @@ namespace Jalriren.Battle
             }
             else if(buff.count > 0f)
             {
+                text.enabled = true;
                 text.text = buff.count.ToString();
             }
             else

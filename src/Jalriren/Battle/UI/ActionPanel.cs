@@ -102,8 +102,8 @@ namespace Jalriren.Battle.UI
 				return;
 			}
 
-			// Only one ailment indicator is chosen per frame in this priority; stun also turns on
-			// the berserker object, and silence shows only when no stronger ailment applies.
+			// Only one ailment indicator is chosen per frame in this priority, and silence shows
+			// only when no stronger ailment applies.
 			if (a_unitVO.hasBerserker)
 			{
 				SetActiveGO(berserkerGO, true);
@@ -114,7 +114,7 @@ namespace Jalriren.Battle.UI
 			}
 			else if (a_unitVO.hasStun)
 			{
-				SetActiveGO(berserkerGO, true);
+				SetActiveGO(berserkerGO, false);
 				SetSilenceActive(false);
 				SetActiveGO(stunGO, true);
 				SetActiveGO(frozenGO, false);

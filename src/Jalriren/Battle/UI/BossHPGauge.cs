@@ -27,6 +27,13 @@ namespace Jalriren.Battle.UI
         [SerializeField] private GameObject content;
         [SerializeField] private RawImage icon;
 
+        private Material redMaterial;
+
+        private void OnDestroy()
+        {
+            if (redMaterial != null) Destroy(redMaterial);
+        }
+
         /// <summary>
         /// ボスリソース読み込み
         /// </summary>
@@ -111,9 +118,9 @@ namespace Jalriren.Battle.UI
                         // If the shader is not found, the current material is left as it is.
                         if (shader != null)
                         {
-                            // A new material is made on every update while HP is low.
-                            Material tr = new Material(shader);
-                            hp.material = tr;
+                            // The red material is made once and reused while HP is low.
+                            if (redMaterial == null) redMaterial = new Material(shader);
+                            hp.material = redMaterial;
                         }
                     }
                     else

@@ -53,6 +53,7 @@ namespace Jalriren.Battle.UI
 
 		const int s_NameLimitLength = 7 ;
 		GoTween skillNameMoveTween ;
+		Material _redHpMaterial ;
 		public void SetSlotNo( int i )
 		{
 			Debug .unityLogger .Log ( "Face.SetSlotNo:" + i ) ;
@@ -209,9 +210,10 @@ namespace Jalriren.Battle.UI
 					Shader shader = Shader.Find ( "Custom/Red" ) ;
 					if ( shader != null )
 					{
-						// A new Material is built on every frame spent under the threshold.
-						Material mat = new Material ( shader ) ;
-						hpGauge .material = mat ;
+						// The red Material is built once and reused on later frames under the threshold.
+						if ( _redHpMaterial == null )
+							_redHpMaterial = new Material ( shader ) ;
+						hpGauge .material = _redHpMaterial ;
 					}
 				}
 				else

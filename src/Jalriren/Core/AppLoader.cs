@@ -155,7 +155,7 @@ namespace Jalriren.Core
                     YesNoWindow.Build(
                         "タイムアウト",
                         "サーバーからの応答がありません\nタイムアウトが発生しました",
-                        () => PostJSON(url, msg, callback, errorCallback, retry: true, showTips: false),
+                        () => PostJSON(url, msg, callback, errorCallback, retry: true, host: host, showTips: false),
                         // 放置ならgarden移行させる
                         () => GardenSceneController.LoadMyGarden(),
                         "リトライ",

@@ -28,7 +28,11 @@ namespace Jalriren.Core {
 					
 					if (loadStr != string.Empty) {
 						Debug.unityLogger.Log("load: " + loadStr);
-						jsonStr = Decrypt(loadStr);
+						try {
+							jsonStr = Decrypt(loadStr);
+						} catch (Exception) {
+							jsonStr = string.Empty;
+						}
 					}
 
 					if (jsonStr.Length > 0) {

@@ -456,13 +456,19 @@ namespace Jalriren.Core
             // appears at most once and going back to a scene does not leave a loop.
             if (returnActionDic.Keys.Contains(newSceneName))
             {
+                int removedNewIndex = returnActionDic[newSceneName].index;
                 returnActionDic.Remove(newSceneName);
+                returnActionDic.Where(a => a.Value.index > removedNewIndex)
+                    .ForEach(entry => entry.Value.index--);
             }
             // Because the current scene's entry is always removed just above, the ContainsKey
             // branch below never matches, and a new entry is always added with index Count + 1.
             if(returnActionDic.Keys.Contains(currentController.name))
             {
+                int removedCurrentIndex = returnActionDic[currentController.name].index;
                 returnActionDic.Remove(currentController.name);
+                returnActionDic.Where(a => a.Value.index > removedCurrentIndex)
+                    .ForEach(entry => entry.Value.index--);
             }
             if (returnAction != null)
             {

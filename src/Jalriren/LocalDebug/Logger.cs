@@ -94,14 +94,20 @@ namespace Jalriren.LocalDebug {
     private void PrintAllLog() {
 			ScrollToBottom();
 
-			if (_logQueue.Count < 1)
+			Log[] logs;
+			lock (_logQueue) {
+				logs = _logQueue.ToArray();
+				_logQueue.Clear();
+			}
+
+			if (logs.Length < 1)
 				return;
 
 			var sb = new StringBuilder(_text.text);
 
 			Log log = null;
-			while (_logQueue.Count > 0) {
-				log = _logQueue.Dequeue();
+			for (var i = 0; i < logs.Length; i++) {
+				log = logs[i];
 				sb.Append(log.decoratedCondition + "\n");
 				if (log.type == LogType.Exception)
 					sb.Append(log.stackTrace);
@@ -124,9 +130,11 @@ namespace Jalriren.LocalDebug {
 
 		private bool OmitLog() {
 			var omitted = false;
-			while (_logQueue.Count > 100) {
-				_logQueue.Dequeue();
-				omitted = true;
+			lock (_logQueue) {
+				while (_logQueue.Count > 100) {
+					_logQueue.Dequeue();
+					omitted = true;
+				}
 			}
 			return omitted;
 		}

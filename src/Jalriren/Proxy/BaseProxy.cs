@@ -335,7 +335,7 @@ namespace Jalriren.Proxy {
 			if (json.Keys.Contains ("reward") && json ["reward"] != null) {
 				vo.reward = BuildBattleRewardVO (json ["reward"]);
 			}
-			if (json["achievement"] != null) {
+			if (json.Keys.Contains ("achievement") && json["achievement"] != null) {
 				vo.achievementVO = BuildAchievementVO(json["achievement"]);
 			}
 			if (json.Keys.Contains ("area") && json ["area"] != null) {

@@ -241,6 +241,16 @@ namespace Jalriren.Proxy
                             }
                         }
                     }
+
+                    //２つ目のアバター景品
+                    if (rewardVO.secondAvatarVO != null)
+                    {
+                        var ownedSecondAvatar = App.core.playerVO.avatars.FirstOrDefault(avatar => avatar.master.appearance_code == rewardVO.secondAvatarVO.appearance_code);
+                        if (ownedSecondAvatar == null)
+                        {
+                            App.core.playerVO.avatars.Add(rewardVO.secondAvatarVO);
+                        }
+                    }
                 }
             }
         }

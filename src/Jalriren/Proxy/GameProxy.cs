@@ -447,10 +447,9 @@ namespace Jalriren.Proxy
 				var vo = new EventMasterVO ();
 				json2vo (vo, masters [i]);
 
-                // Only the key is checked here, not null, so a JSON null time reaches the string
-                // cast.
-                if (masters[i].Keys.Contains("beginning_at")) vo.beginning_at_str = (string)masters[i]["beginning_at"];
-                if (masters[i].Keys.Contains("end_at")) vo.end_at_str = (string)masters[i]["end_at"];
+                // Both the key and null are checked, so a JSON null time leaves the string unset.
+                if (masters[i].Keys.Contains("beginning_at") && masters[i]["beginning_at"] != null) vo.beginning_at_str = (string)masters[i]["beginning_at"];
+                if (masters[i].Keys.Contains("end_at") && masters[i]["end_at"] != null) vo.end_at_str = (string)masters[i]["end_at"];
                 vos.Add (vo);
 			}
 

@@ -162,9 +162,8 @@ namespace Jalriren.Proxy
 			HuntingMessageVO vo = new HuntingMessageVO ();
 			json2vo (vo, json);
 			
-			// Only the key is checked, so a present but null published_at reaches DateTime.Parse
-			// and throws there.
-			if (json.Keys.Contains ("published_at"))
+			// published_at is parsed only when the key is present and its value is not null.
+			if (json.Keys.Contains ("published_at") && json ["published_at"] != null)
 			{
 				vo.published_at = System.DateTime.Parse (json["published_at"].ToString());
 			}

@@ -283,9 +283,9 @@ namespace Jalriren.Proxy
                 }                
             }
 
-            // Unlike the other sections, blocked players are appended without clearing first, so
-            // repeated loads can add duplicates.
+            // Like the other sections, blocked players are cleared before being rebuilt.
             if (keys.Contains("blocked_players") && json["blocked_players"] != null) {
+                vo.blocked_players.Clear();
                 for (int i = 0; i < json["blocked_players"].Count; i++) {
                     var blockVO = BuildVO<BlockVO>(json["blocked_players"][i]);
                     vo.blocked_players.Add(blockVO);

@@ -344,13 +344,21 @@ namespace Jalriren.SceneController
 			}
 			else if (!_receivedBingoCodeList.Exists(code => code == _currentBingoVO.bingo_code))
 			{
-				App.proxy.bingoProxy.LoadRewards(_currentBingoVO.bingo_code, (itemVOs , badge) => {
-					_currentBingoVO.notifyNextBadge = badge;
+				var bingoVO = _currentBingoVO;
+				App.proxy.bingoProxy.LoadRewards(bingoVO.bingo_code, (itemVOs , badge) => {
+					bingoVO.notifyNextBadge = badge;
 					SetNextBadge();
-					_receivedBingoCodeList.Add(_currentBingoVO.bingo_code);
+					_receivedBingoCodeList.Add(bingoVO.bingo_code);
 					// This replaces the item list, so the windows show only this card's rewards.
 					_receivedItemVOs = itemVOs;
-					AfterReceivedRewards();
+					if (bingoVO == _currentBingoVO)
+					{
+						AfterReceivedRewards();
+					}
+					else if (_receivedItemVOs != null && _receivedItemVOs.Count != 0)
+					{
+						OpenRewardWindow();
+					}
 				});
 			}
 			else
@@ -372,6 +380,10 @@ namespace Jalriren.SceneController
 					animationCells.ForEach(cell => cell.InactivateBeforeAnimation(App.Now));
 					animationCells.ForEach(cell => StartStampAnimation(cell.gameObject));
 				}));
+			}
+			else
+			{
+				_stampAnimationState = ANIMATION_STATE.END;
 			}
 			/* アイテム処理 */
 			if (_receivedItemVOs.Count != 0)
@@ -466,8 +478,8 @@ namespace Jalriren.SceneController
 
 		private IEnumerator RewardWindowCoroutine()
 		{
-			// The state is set to END only by a finished stamp chain, so with items but no stamped
-			// cells this loop keeps waiting.
+			// The state is set to END by a finished stamp chain, or at once when no cell needs a
+			// stamp.
 			while (_stampAnimationState != ANIMATION_STATE.END)
 			{
 				yield return null;

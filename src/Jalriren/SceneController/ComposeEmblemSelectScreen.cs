@@ -76,7 +76,7 @@ namespace Jalriren.SceneController
             _emblemListScrollView.Initialize(emblemVOs, OnClickEmblemItem, selected: emblemIds, shadowState: EmblemListScrollView.ShadowState.set);
 
             // 詳細画面を更新する
-            _emblemDetailModule.SetData(emblemVOs[0]);
+            _emblemDetailModule.SetData(emblemVOs.FirstOrDefault(vo => emblemIds.Contains(vo.id)) ?? emblemVOs[0]);
         }
 
         public void OnClickEmblemItem(EmblemListItem emblemListItem)

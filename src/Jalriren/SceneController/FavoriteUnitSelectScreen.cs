@@ -65,11 +65,11 @@ namespace Jalriren.SceneController
             // もう一度再検索する必要がある
             var unitVO = _unitVOs.FirstOrDefault(a => a.appearance_code == Core.App.core.playerVO.favorite_appearance_code);
             // If the favourite is filtered out, the first unit is used; an empty filtered list
-            // throws at _unitVOs[0].
+            // leaves no unit selected.
             if (unitVO != null)
             {
                 OnClickUnitsListItem(unitVO);
-            }else
+            }else if (_unitVOs.Count > 0)
             {
                 OnClickUnitsListItem(_unitVOs[0]);
             }
@@ -145,6 +145,7 @@ namespace Jalriren.SceneController
 
         public void OnClickDecide()
         {
+            if (_unitVO == null) return;
             // Closes only after the server confirms, so the overlay icon reflects the saved
             // favourite.
             Core.App.proxy.playerProxy.UpdateFavoriteUnit(_unitVO.appearance_code, () =>

@@ -102,9 +102,16 @@ namespace Jalriren.SceneController {
 
 		// 生成元素材リストのセット
 		private void SetMaterialInfo() {
-			// Rows are built once; later calls reuse them in place, one unit row first unless the
-			// emblem is composing-only.
-			if (_emblemMaterialListItemList == null) {
+			// Rows are built once and rebuilt only when the row count changes; otherwise later calls
+			// reuse them in place, one unit row first unless the emblem is composing-only.
+			int expectedCount = _currentEmblemProductMasterVO.required_item_masters.Count()
+				+ (_currentEmblemProductMasterVO.emblemMasterVO.isComposingOnly == false ? 1 : 0);
+			if (_emblemMaterialListItemList == null || _emblemMaterialListItemList.Count != expectedCount) {
+				if (_emblemMaterialListItemList != null) {
+					foreach (var listItem in _emblemMaterialListItemList) {
+						Destroy(listItem.gameObject);
+					}
+				}
 				CreateMaterialListItem();
 			} else {
 				int i = 0;

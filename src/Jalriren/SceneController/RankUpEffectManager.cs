@@ -123,8 +123,8 @@ namespace Jalriren.SceneController
             _chain.append(ribonMainIn);
             _chain.append(mainContentF);
 
-            // Runs on natural completion and also when a tap forces complete, but a tap path only
-            // reaches here while running, so the voice and info are started once per route.
+            // Runs on natural completion only; a tap removes it before forcing complete and starts
+            // the voice and info itself, so they are started once per route.
             _chain.setOnCompleteHandler( (t) => {
                 _rankupSE.PlaySE();
 
@@ -180,7 +180,9 @@ namespace Jalriren.SceneController
                         // State is set before complete so a second tap cannot re-enter this
                         // branch.
                         _rankUpModule.state = RankUpModule.STATE.POPNUM;
+                        _chain.setOnCompleteHandler(null);
                         _chain.complete();
+                        _chain.destroy();
                         _rankupSE.PlaySE();
 
 

@@ -201,7 +201,7 @@ namespace Jalriren.UI
 		/// </summary>
 		void UpdateVisibleRect()
 		{
-			visibleRect.x = -CachedScrollRect.content.anchoredPosition.x + visibleRectPadding.left;
+			visibleRect.x = -CachedScrollRect.content.anchoredPosition.x - visibleRectPadding.left;
 			visibleRect.y = -CachedScrollRect.content.anchoredPosition.y + visibleRectPadding.top;
 			visibleRect.width = CachedRectTransform.rect.width + visibleRectPadding.left + visibleRectPadding.right;
 			visibleRect.height = CachedRectTransform.rect.height + visibleRectPadding.top + visibleRectPadding.bottom;
@@ -248,7 +248,7 @@ namespace Jalriren.UI
 						break;
 					}
 
-					top = bottom + new Vector2(0f, spacingHeight);
+					top = bottom + new Vector2(0f, -spacingHeight);
 				}
 
 				FillVisibleRectWithVerticalCells();
@@ -334,7 +334,7 @@ namespace Jalriren.UI
 						break;
 					}
 
-					left = right + new Vector2(-spacingWidth, 0f);
+					left = right + new Vector2(spacingWidth, 0f);
 				}
 
 				FillVisibleRectWithHorizontalCells();
@@ -400,38 +400,23 @@ namespace Jalriren.UI
 			if (cells.Count < 1) {
 				var top = new Vector2(padding.left, -padding.top);
 
-				var left = new Vector2(padding.left, -padding.top);    //Left代入用変数
-
 				int gridCount = 0;
 
 				for (int i = 0; i < tableData.Count; i++) {
 					var height = CellHeightAtIndex(i);
 					var bottom = top + new Vector2(0f, -height);
 
-					var width = CellWidthAtIndex(gridCount);
-					var right = left + new Vector2(width, 0f);
-					left = right + new Vector2(spacingWidth, 0f);
 					// ビジブルの範囲に入っている場合(上か下かどっちか)
 					if ((top.y <= visibleRect.y && top.y >= visibleRect.y - visibleRect.height)
 						|| (bottom.y <= visibleRect.y && bottom.y >= visibleRect.y - visibleRect.height)) {
 						var cell = CreateCellForIndex(i * constraintCount + gridCount);
-						if(i == 0){
-							cell.Top = new Vector2(padding.left, -padding.top);
-							cell.Left = new Vector2(padding.left, -padding.top);
-						}else{
-							if((i + 1) % constraintCount == 0){
-								cell.Top = new Vector2(padding.left, top.y - (height + spacingHeight));
-								cell.Left = new Vector2(padding.left, top.y - (height + spacingHeight));
-							}else{
-								cell.Top = new Vector2(right.x + spacingWidth, top.y);
-								cell.Left = new Vector2(right.x + spacingWidth, top.y);
-							}
-						}
+						cell.Top = new Vector2(padding.left, top.y);
+						cell.Left = new Vector2(padding.left, top.y);
 
 						break;
 					}
 
-					top = bottom + new Vector2(0f, spacingHeight);
+					top = bottom + new Vector2(0f, -spacingHeight);
 				}
 				// An argument of 1 skips the first column because the created cell already fills
 				// it.

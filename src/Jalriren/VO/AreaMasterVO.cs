@@ -245,9 +245,8 @@ namespace Jalriren.VO {
           case ((int)RegionMasterVO.KIND.UNIT):
             // ステージを解放するのに必須の職業コードを満たしているか
             UnitVO unit = App.core.unitVOs.FirstOrDefault(vo => vo.shikihime_code == region.required_shikihime_code);
-            // Throws if the player owns no unit of the required kind, since FirstOrDefault then
-            // gives null.
-            if (required_job_code > unit.job_code) {
+            // A player who owns no unit of the required kind does not meet the condition.
+            if (unit == null || required_job_code > unit.job_code) {
               required_unit_rarity = required_rarity;
             }
             break;

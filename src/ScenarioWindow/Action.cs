@@ -271,7 +271,12 @@ namespace ScenarioWindow
 		protected override void Run()
 		{
 			if (opt == WaitOption.Seconds) {
-				StartTimer(waitTime);
+				if (waitTime > 0.0f) {
+					StartTimer(waitTime);
+				}
+				else {
+					Done();
+				}
 			}
 		}
 

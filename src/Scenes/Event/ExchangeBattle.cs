@@ -156,7 +156,7 @@ namespace Scenes.Event
 
             // 達成報酬専用ボタン
 
-            if (num > reward.borderNum && !isEndReward)
+            if (num >= reward.borderNum && !isEndReward)
             {
                 _shotButton.interactable = true;
             }

@@ -181,6 +181,7 @@ namespace Scenes.Event
             if (SavableSingleton<GardenAreaStatus>.Instance.otherGardenUserID != otherPlayerID)
             {
                 _otherPlayerID = otherPlayerID;
+                _otherGardenAreaCode = 0;
                 // Each new visit raises the chance by 30 points: 10, 40, 70, then 100 on the
                 // fourth miss. It resets to 10 after a hit.
                 SavableSingleton<GardenAreaStatus>.Instance.otherGardenPopShadowRatio += 30;

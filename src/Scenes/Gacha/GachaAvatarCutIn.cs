@@ -154,8 +154,7 @@ namespace Scenes.Gacha
             CanvasGroup nameCanvasGroup = nameGO.GetComponent<CanvasGroup>();
             CanvasGroup avatarNameCanvasGroup = avatarNameGO.GetComponent<CanvasGroup>();
             CanvasGroup faceSceneCanvasGroup = faceSceneGO.GetComponent<CanvasGroup>();
-            // The shadow object may be absent; every shadow step except the stopper face tween
-            // checks for null.
+            // The shadow object may be absent; every shadow step checks for null.
             CanvasGroup faceSceneShadowCanvasGroup = (faceSceneShadowGO != null) ? faceSceneShadowGO.GetComponent<CanvasGroup>() : null;
             nameCanvasGroup.alpha = 0;
             avatarNameCanvasGroup.alpha = 0;
@@ -214,14 +213,17 @@ namespace Scenes.Gacha
             // the normal cut-in slides the face alone from 200 to the left.
             if (_isStopper)
             {
-                // Uses faceSceneShadowGO without a null check, unlike the alpha setup above.
-                _faceTween.insert(0f, new GoTween(faceSceneShadowGO.transform,
+                // The shadow steps are skipped when the prefab has no shadow child.
+                if (faceSceneShadowGO != null)
+                {
+                    _faceTween.insert(0f, new GoTween(faceSceneShadowGO.transform,
                                         0.4f,
                                         _faceSceneTweenConfig.setIsFrom()))
-                .insert(0f, new GoTween(faceSceneShadowCanvasGroup,
+                    .insert(0f, new GoTween(faceSceneShadowCanvasGroup,
                                         0.4f,
-                                        _fadeInTweenConfig))
-                .insert(0.2f, new GoTween(faceSceneGO.transform,
+                                        _fadeInTweenConfig));
+                }
+                _faceTween.insert(0.2f, new GoTween(faceSceneGO.transform,
                                         0.4f,
                                         _faceSceneTweenConfig.setIsFrom()))
                 .insert(0.2f, new GoTween(faceSceneCanvasGroup,

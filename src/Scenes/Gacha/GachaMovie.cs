@@ -82,6 +82,8 @@ namespace Scenes.Gacha
 		private List<GameObject> _katagamiGOs = new List<GameObject>();
 
 		private List<StoryVO> _storyVOs = new List<StoryVO>();
+		private bool _storyLoadDone = false;
+		private int _storyLoadId = 0;
 
 		/// <summary>
 		/// Seek position the video jumps back to when it ends, and the position every skip seeks
@@ -418,10 +420,13 @@ namespace Scenes.Gacha
 		{
 			// Stories load one at a time and are added in prize order, so _storyVOs follows
 			// rewardList order with the bonus prize's story last.
+			int loadId = ++_storyLoadId;
+			_storyVOs.Clear();
 			foreach (UnitVO vo in _resultVO.rewardList.Where(a => a.unitVO != null).Select(a => a.unitVO))
 			{
 				bool isLoad = false;
 				App.proxy.storyProxy.StoryScenes(vo.shikihime_master.first_story_code, (StoryVO story) => {
+					if (loadId != _storyLoadId) return;
 					_storyVOs.Add(story);
 					isLoad = true;
 				});
@@ -435,6 +440,7 @@ namespace Scenes.Gacha
 			{
 				bool isLoad = false;
 				App.proxy.storyProxy.StoryScenes(_resultVO.gachaStopperReward.unitVO.shikihime_master.first_story_code, (StoryVO story) => {
+					if (loadId != _storyLoadId) return;
 					_storyVOs.Add(story);
 					isLoad = true;
 				});
@@ -443,6 +449,7 @@ namespace Scenes.Gacha
 
 			// Asset bundles load only after every story is known, because the paths come from all
 			// of their scenes.
+			_storyLoadDone = true;
 			SetStory(_storyVOs);
 		}
 
@@ -876,9 +883,13 @@ namespace Scenes.Gacha
 				a.destroy();
 			});
 			_tweens.Clear();
-			// Every running coroutine stops here, story loading included; _storyVOs keeps only the
-			// stories loaded so far and asset bundle loading may never start.
+			// Every running coroutine stops here; unfinished story loading starts again from the
+			// beginning so the stories and asset bundles are still loaded.
 			StopAllCoroutines();
+			if (!_storyLoadDone)
+			{
+				StartCoroutine(GetUnitStoryVOs());
+			}
 
 			ClearKatagami();
 			ClearRewardIcons();

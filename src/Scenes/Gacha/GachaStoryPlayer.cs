@@ -82,7 +82,7 @@ namespace Scenes.Gacha
 
 		bool isLastScene {
 			get {
-				return _currentSceneIndex == currentStoryVO.sceneVOs.Count - 1;
+				return _currentSceneIndex >= currentStoryVO.sceneVOs.Count - 1;
 			}
 		}
 

@@ -50,7 +50,10 @@ namespace Scenes.Gacha
       }
 
       //——　先頭要素を表示
-      SetDesctiption(0);
+      if (_abilityList.Count > 0)
+      {
+        SetDesctiption(0);
+      }
     }
 
     /// <summary>

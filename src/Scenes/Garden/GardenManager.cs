@@ -570,7 +570,7 @@ namespace Scenes.Garden
                 {
                     for (int k = -i + 1; k <= i - 1; k++)
                     {
-                        if (j != Mathf.Abs(-i + 1) && k != Mathf.Abs(-i + 1))
+                        if (Mathf.Abs(j) != i - 1 && Mathf.Abs(k) != i - 1)
                         {
                             continue;
                         }

@@ -315,7 +315,7 @@ namespace Scenes.Garden {
                     LookAtCC3d();
                     // Cheering stops early once the other unit is over 3 units away.
                     if (DistanceSqr() > 3.0f * 3.0f) {
-                        this._agent.updatePosition = true;
+                        EnableUpdatePosition(true);
                         nextState = AIState.Walk;
                     } else {
                         this._delay -= Time.deltaTime;

@@ -249,6 +249,7 @@ namespace Scenes.Guild
 		/// </summary>
 		public void StateChange(HuntingVO huntingVO, HuntingVO.STATUS beforeState)
 		{
+			_huntingVO = huntingVO;
 			switch (beforeState)
 			{
 				case HuntingVO.STATUS.SUPPLYING:

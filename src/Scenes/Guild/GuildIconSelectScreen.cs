@@ -34,6 +34,9 @@ namespace Scenes.Guild
 			} else if (screen is GuildScreen) {
 				var gs = screen as GuildScreen;
 				var guildId = App.core.playerVO.guild_id;
+				if (selectedMaster == null) {
+					return;
+				}
 				// The local guild data and screen are only updated after the server call succeeds;
 				// selectedMaster is dereferenced here, so a selection is required.
 				App.proxy.guildProxy.UpdateIconImage (guildId, selectedMaster.asset_bundle_keyring_icon_path, () => {

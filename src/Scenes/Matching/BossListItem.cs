@@ -41,6 +41,7 @@ namespace Scenes.Matching
             if (raidMasterVO.kind == (int)BattleVO.RaidKind.RAID_BOSS)
             {
                 _jobKindIcon.texture = GetBossKindIcon(raidMasterVO.job_kind);
+                _jobKindIcon.gameObject.SetActive(true);
                 _notPlayableGO.SetActive(!raidMasterVO.playable);
             }
             else

@@ -296,7 +296,7 @@ namespace Scenes.Matching
 				selectedDifficulty = 6;
 			}else{
 				difficultyButtonList.ForEach(a => {
-					a.gameObject.SetActive(true);
+					a.gameObject.SetActive(!_isEvent || (a != _veryHardButton && a != _superHardButton));
 				});
 				
 				difficultyButtonList[5].gameObject.SetActive(false);

@@ -148,8 +148,10 @@ namespace Scenes.Matching
 			RaidMasterVO.Difficulty difficulty = RaidMasterVO.Difficulty.EASY)
 		{
 			_raidMasterVOs = raidMasterVOs;
-			// Called again by UpdateTodayRaid with the same menu, so the early return in
-			// SwitchShowBossType skips rebuilding the boss list with the new data.
+			// Called again by UpdateTodayRaid with the same menu, so the current menu is cleared
+			// first to let SwitchShowBossType rebuild the list with the new data.
+			if (menu == _currentMenu)
+				_currentMenu = default(Menu);
 			SwitchShowBossType(menu, code, difficulty);
 			// Each call subscribes again; the previous room-exists subscription is overwritten
 			// without being disposed.

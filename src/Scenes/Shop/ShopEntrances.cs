@@ -205,7 +205,8 @@ namespace Scenes.Shop
                 App.proxy.shopProxy.Load(category.code, (shopItemVOs) =>
                 {
                     // shopItemの表示
-                    _viewShopItems(shopItemVOs, category);
+                    if (_currentCategoryCode == category.code)
+                        _viewShopItems(shopItemVOs, category);
                     var itemCache = new ItemCache();
                     itemCache.cacheTime = App.Now;
                     itemCache.shopItemVOs = shopItemVOs;
@@ -228,7 +229,8 @@ namespace Scenes.Shop
                         App.proxy.shopProxy.Load(category.code, (shopItemVOs) =>
                         {
                             // shopItemの表示
-                            _viewShopItems(shopItemVOs, category);
+                            if (_currentCategoryCode == category.code)
+                                _viewShopItems(shopItemVOs, category);
                             _shopItemsCache[category.code].cacheTime = App.Now;
                             _shopItemsCache[category.code].shopItemVOs = shopItemVOs;
                         });

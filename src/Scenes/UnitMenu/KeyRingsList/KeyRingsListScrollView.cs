@@ -192,7 +192,7 @@ namespace Scenes.UnitMenu.KeyRingsList
             listItem.GetComponent<Button>().onClick.AddListener(
                 () => 
                 {
-                    _onClick(listItem);
+                    _onClick?.Invoke(listItem);
                 });
             _keyRingsItemList.Add(listItem);
         }

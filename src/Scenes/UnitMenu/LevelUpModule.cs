@@ -75,6 +75,10 @@ namespace Scenes.UnitMenu
 			// zero right after each level-up.
 			_tmpExp.Subscribe(value =>
 			{
+				if (!App.core.nextJobExpMasters[_unitVO.exp_code].ContainsKey(_unitVO.job_level + _levelUpCnt))
+				{
+					return;
+				}
 				_gauge.fillAmount = value / App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt];
 			});
 
@@ -125,11 +129,12 @@ namespace Scenes.UnitMenu
 					tmpUseMoney = App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value;
 					levelUp = true;
 				}
-				// This clamp runs after the level-up clamp and can shrink the step, yet levelUp
-				// stays true.
+				// This clamp runs after the level-up clamp and can shrink the step, so levelUp
+				// is re-evaluated against the shrunken step.
 				if (App.core.playerVO.money - (_totalUseMoney.Value + tmpUseMoney ) <= 0)
 				{
 					tmpUseMoney = App.core.playerVO.money - _totalUseMoney.Value;
+					levelUp = tmpUseMoney >= App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value;
 				}
 
 				if (levelUp)

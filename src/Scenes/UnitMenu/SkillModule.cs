@@ -39,11 +39,19 @@ namespace Scenes.UnitMenu
 			// One slot per ability, so there must be at least as many _skillGOs as abilities.
 			foreach (var skill in unitVO.active_abilities)
 			{
+				_skillGOs[index].SetActive(true);
 				SetSkillListItem(_skillGOs[index], skill.master);
 				index++;
 			}
-			// Index 0 is read even when the list is empty, which would throw.
-			SetDesctiption(0);
+			for (var i = index; i < _skillGOs.Length; i++)
+			{
+				_skillGOs[i].SetActive(false);
+			}
+			// Index 0 is read only when the list has at least one ability.
+			if (index > 0)
+			{
+				SetDesctiption(0);
+			}
 		}
 
 		public void SetDesctiption(int index)

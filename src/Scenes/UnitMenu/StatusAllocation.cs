@@ -93,6 +93,10 @@ namespace Scenes.UnitMenu
 				// Zero gains are recognised by their exact text and hidden. count advances only
 				// for shown stats, so with timeLag 0.1 the third non-zero stat starts at 0.2 s,
 				// with no gaps.
+				if (_statusText[_statusValues[i]] == null)
+				{
+					continue;
+				}
 				if (_statusText[_statusValues[i]].text == "+0" || _statusText[_statusValues[i]].text == "+0%")
 				{
 					_statusText[_statusValues[i]].enabled = false;

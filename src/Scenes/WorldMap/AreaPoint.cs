@@ -119,7 +119,7 @@ namespace Scenes.WorldMap {
 				return;
 			}
 
-			if (master.kind == 1 || master.kind == 6) {
+			if ((master.kind == 1 || master.kind == 6) && MasterVO.Instance.MissionMasterDic.ContainsKey(master.mission_code)) {
 
 				MissionMasterVO missionMaster = MasterVO.Instance.MissionMasterDic[master.mission_code];
 

@@ -60,7 +60,7 @@ namespace Scenes.WorldMap
 		public void UpdateCharMapList(UnitVO requiredUnitVO = null, Action<RegionVO> onClickCharMapList = null)
 		{
 			RegionSortWindow.SetSortText(_sortText, _ascendingText);
-			var regions	= _unitFilter.GetFilteredList(App.core.playerVO.charRegions);			
+			var regions	= _unitFilter != null ? _unitFilter.GetFilteredList(App.core.playerVO.charRegions) : App.core.playerVO.charRegions;
 			if (onClickCharMapList != null)
 			{
 				// The caller's handler runs before the screen closes itself.

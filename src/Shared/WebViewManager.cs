@@ -72,6 +72,7 @@ namespace Shared
             //	画面に表示しているキャラ名を表示
             this.headerText.text = headerText;
             //	WebViewを開く
+            _webViewReady = false;
             webView.Load(url);
             //	通信中ﾒｯｾｰｼﾞ
             App.sceneLoader.ShowHTTPConnectionModal(" 通信中");
@@ -85,6 +86,11 @@ namespace Shared
             // Dispose follows, so the next Show builds a new web view with fresh insets.
             webView.Hide(false, UniWebViewTransitionEdge.None, 0.4f);
             headerGO.SetActive(false);
+            //通信ウィンドウ非表示（読み込み中のみ）
+            if (!_webViewReady)
+            {
+                App.sceneLoader.HideHTTPConnectionModal();
+            }
             Dispose();
         }
 
@@ -123,6 +129,7 @@ namespace Shared
 			// header and page appear only on success.
 			webView.OnLoadComplete += (view, success, errorMessage) =>
 			{
+				_webViewReady = true;
 				//通信ウィンドウ非表示
 				App.sceneLoader.HideHTTPConnectionModal();
 	            if (success) {

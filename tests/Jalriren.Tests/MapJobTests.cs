@@ -42,7 +42,7 @@ namespace Jalriren.Tests
         static void OpenTowerPartySelect(Device device)
         {
             Garden(device);
-            Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+            Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
             Do(device, "call TowerAreaPoint[0].OnClick", "[call] AreaInfoScreen.OnClickGoButton");
             Do(device, "call AreaInfoScreen.OnClickGoButton", "[call] PartySelectScreen.OnClickGoExpeditionButton");
         }
@@ -195,7 +195,7 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 Garden(device);
-                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
                 Do(device, "call TowerAreaPoint[1].OnClick", "Value: 40/40");
                 Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon[0]"));
                 Do(device, "call WallInfoScreen.OnClickDecideButton", "Value: 15/40", "[call] WallResultWindow.OnClickCloseButton");
@@ -211,7 +211,7 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 Garden(device);
-                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
                 Do(device, "call TowerMapModule.OnClickReviveButton", "UnitIcon: [c_0_003_0001]");
                 Assert.Equal("ok", device.Send("tap UnitsListScrollView/CellBase(Clone)/UnitFaceIcon"));
                 Do(device, "call SelectReviveUnitScreen.OnClickDecideButton", "式姫を蘇生しました。");
@@ -227,7 +227,7 @@ namespace Jalriren.Tests
             using (var device = new Device(server, Device.KnownPlayerUuid))
             {
                 Garden(device);
-                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap");
+                Do(device, "call GardenSceneController.OnClickTowerButton", "scene: TowerMap", "RegionNameText: 鬼ヶ島 一層");
                 var ranking = Do(device, "call TowerMapModule.OnClickRankingButton", "[call] TowerRankingScreen.OnClickToggleButton");
                 Assert.Contains("Rank: 1位", ranking);
                 Assert.Contains("Name: 陰陽師はるか", ranking);

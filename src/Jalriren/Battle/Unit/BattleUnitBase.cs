@@ -95,6 +95,7 @@ namespace Jalriren.Battle.Unit
 
 		protected Image _hpGauge;
 		protected Image _mpGauge;
+		private Material _nearDeathMaterial;
 		
 		protected GameObject _targetCursorGO;
 		
@@ -1131,12 +1132,12 @@ namespace Jalriren.Battle.Unit
 		protected void StartNearDeath()
 		{
 			if( _hpGauge != null ){
-				// A new material is created on every call while near death. When the shader is not
+				// The material is created once and reused while near death. When the shader is not
 				// found, the gauge keeps its current material.
 				var shader = Shader.Find("Custom/Red");
 				if( shader != null ){
-					var material = new Material(shader);
-					_hpGauge.material = material;
+					if( _nearDeathMaterial == null ) _nearDeathMaterial = new Material(shader);
+					_hpGauge.material = _nearDeathMaterial;
 				}
 			}
 		}

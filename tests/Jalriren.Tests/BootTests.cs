@@ -210,6 +210,25 @@ namespace Jalriren.Tests
         }
 
         [Fact]
+        public void TheReturnButtonGoesBackToTheSceneLeftLast()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                device.EnterGarden();
+                // The shop and the unit menu are entered again while they are still on the back stack.
+                foreach (var scene in new[] { "Shop", "UnitMenu", "Gacha", "Shop", "UnitMenu" })
+                {
+                    Assert.Equal("ok", device.Send("call MainOverlayController.OnClick" + scene + "Button"));
+                    device.ShowWhen("scene: " + (scene == "Gacha" ? "GachaMenu" : scene), "ReturnButton");
+                }
+
+                Assert.Equal("ok", device.Send("tap ReturnButton"));
+                Assert.Contains("scene: Shop", device.ShowWhen("scene: Shop"));
+            }
+        }
+
+        [Fact]
         public void TheDebugLocalLoginCallsThisMachinesServer()
         {
             using (var api = new ApiServer())

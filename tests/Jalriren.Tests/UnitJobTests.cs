@@ -182,6 +182,25 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>桜's three skills, then 椿's one (癒しの風, CT 10): 桜's other two leave the page.</summary>
+        [Fact]
+        public void TheSkillPageShowsOnlyThePickedUnitsSkills()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                OpenUnitMenu(server, device);
+                device.Send("call UnitMenuSceneController.OnClickSkillButton");
+                device.ShowWhen("CTValue: 12");
+                PickTsubaki(device);
+
+                var screen = device.ShowWhen("TitleText: 癒しの風 Lv.1");
+                Assert.Contains("CTValue: 10", screen);
+                Assert.DoesNotContain("CTValue: 12", screen);
+                Assert.Empty(device.Exceptions());
+            }
+        }
+
         [Fact]
         public void ThePlayerDressesAUnitInACostumeAndGivesItADropBonus()
         {

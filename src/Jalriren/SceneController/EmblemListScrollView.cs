@@ -206,8 +206,8 @@ namespace Jalriren.SceneController
         public void AddEmblemItemList(EmblemListItem listItem)
         {
             // The listener reads _onClick when the click happens, so a handler set later still
-            // applies; clicking with no handler set throws.
-            listItem.GetComponent<Button>().onClick.AddListener(() => { this._onClick(listItem); });
+            // applies; clicking with no handler set does nothing.
+            listItem.GetComponent<Button>().onClick.AddListener(() => { this._onClick?.Invoke(listItem); });
             _emblemItemList.Add(listItem);
         }
 

@@ -83,7 +83,7 @@ namespace Scenes.WorldMap.CharMapsList
 		{
 			charMapListItem.GetComponent<Button>().onClick.AddListener(()=>
 			{
-				_onClick(charMapListItem._charMapUnit._regionVO);
+				_onClick?.Invoke(charMapListItem._charMapUnit._regionVO);
 							
 			});
         }

@@ -82,7 +82,7 @@ namespace Scenes.Produce
             }
 
             _keyRingsListScrollView.Init(keyRingVOs, OnClickKeyRingItem, true, _selectedList, KeyRingsListScrollView.ShadowState.set);
-            _keyRingDetailModule.SetData(keyRingVOs[0]);
+            _keyRingDetailModule.SetData(keyRingVOs.FirstOrDefault(vo => _selectedList.Contains(vo.id)) ?? keyRingVOs[0]);
         }
 
         public void OnClickKeyRingItem(KeyRingsListItem keyRingsListItem)

@@ -393,6 +393,30 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>With no favourite unit, the icon list under the favourites filter is empty, and it opens again so.</summary>
+        [Fact]
+        public void TheIconListOpensWithTheFilterMatchingNoUnit()
+        {
+            using (var server = StandInServer.Start(0))
+            using (var device = new Device(server, Device.KnownPlayerUuid))
+            {
+                server.State.Players[Device.KnownPlayerId].Unit(1)["favorited"] = false;
+                device.EnterGarden();
+                device.Send("call MainOverlayController.OnClickProfileButton");
+                device.ShowWhen("PlayerRank: RANK 5");
+                device.Send("call ProfileWindow.OnClickChangeIconButton");
+                device.ShowWhen("FavoriteUnitSelectScreen", "NameText: 桜");
+                device.Send("call UnitFilterToggle.OnClick");
+                device.Send("call FavoriteUnitSelectScreen.OnClickClose");
+                device.ShowWhen("PlayerRank: RANK 5");
+                device.Send("call ProfileWindow.OnClickChangeIconButton");
+
+                Assert.DoesNotContain("UnitIcon:", device.ShowWhen("FavoriteUnitSelectScreen.OnClickDecide"));
+                Assert.DoesNotContain("error:", device.Send("call FavoriteUnitSelectScreen.OnClickDecide"));
+                Assert.Empty(device.Exceptions());
+            }
+        }
+
         [Fact]
         public void LinkingTwitterFailsWithNobodySignedIn()
         {

@@ -81,7 +81,9 @@ namespace Jalriren.Tests
                 device.Send("call RaidMenuScreen.OnClickNormalBossList");
                 Assert.Contains("HPText: 120", device.ShowWhen("NormalBossButtonImage: [SelectedFrame]", "TribeText: 鬼"));
                 device.Send("call RaidMenuScreen.OnClickEventBossList");
-                Assert.Contains("RANK / 8で解放", device.ShowWhen("EventBossButtonImage: [EventSelectedFrame]"));
+                var eventList = device.ShowWhen("EventBossButtonImage: [EventSelectedFrame]");
+                Assert.Contains("RANK / 8で解放", eventList);
+                Assert.DoesNotContain("SealedIconSprite", eventList);
                 device.Send("call RaidMenuScreen.OnClickRoomList");
                 Assert.Contains("RoomButtonImage: [SelectedFrame]", device.ShowWhen("RoomButtonImage: [SelectedFrame]"));
                 Assert.Empty(device.Exceptions());

@@ -1253,8 +1253,8 @@ namespace Scenes.Gacha
 			}
 			GoTweenConfig config = new GoTweenConfig();
 			config.addTweenProperty(new FloatTweenProperty("alpha", 0));
-			GoTween aaa = Go.to(canvasGroup, 0.5f , config);
-			aaa.setOnCompleteHandler((tween) =>
+			GoTween fadeTween = Go.to(canvasGroup, 0.5f , config);
+			fadeTween.setOnCompleteHandler((tween) =>
 			{
 				Destroy(gameObject);
 			});

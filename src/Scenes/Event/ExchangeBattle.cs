@@ -283,26 +283,26 @@ namespace Scenes.Event
         /// </summary>
         private void CheckAndFixEnemyChipPos(Vector3 parentPos)
         {
-            List<float> tempParams0 = new List<float>();
-            List<float> tempParams1 = new List<float>();
-            List<float> tempParams2 = new List<float>();
-            List<float> tempParams3 = new List<float>();
+            List<float> rightEdges = new List<float>();
+            List<float> topEdges = new List<float>();
+            List<float> bottomEdges = new List<float>();
+            List<float> leftEdges = new List<float>();
 
             foreach (Transform tr in _enemyChipParent.transform)
             {
                 RectTransform rtr = tr as RectTransform;
                 // Right, top, bottom and left edges of each part, found from its position, size
                 // and pivot.
-                tempParams0.Add(rtr.anchoredPosition.x + rtr.sizeDelta.x * (1.0f - rtr.pivot.x));
-                tempParams1.Add(rtr.anchoredPosition.y + rtr.sizeDelta.y * (1.0f - rtr.pivot.y));
-                tempParams2.Add(rtr.anchoredPosition.y - rtr.sizeDelta.y * rtr.pivot.y);
-                tempParams3.Add(rtr.anchoredPosition.x - rtr.sizeDelta.x * rtr.pivot.x);
+                rightEdges.Add(rtr.anchoredPosition.x + rtr.sizeDelta.x * (1.0f - rtr.pivot.x));
+                topEdges.Add(rtr.anchoredPosition.y + rtr.sizeDelta.y * (1.0f - rtr.pivot.y));
+                bottomEdges.Add(rtr.anchoredPosition.y - rtr.sizeDelta.y * rtr.pivot.y);
+                leftEdges.Add(rtr.anchoredPosition.x - rtr.sizeDelta.x * rtr.pivot.x);
             }
 
             // Max and Min throw on an empty list, so at least one sprite part must have been
             // created.
-            float centerX = (tempParams0.Max(a => a) + tempParams3.Min(a => a)) * 0.5f;
-            float centerY = (tempParams1.Max(a => a) + tempParams2.Min(a => a)) * 0.5f;
+            float centerX = (rightEdges.Max(a => a) + leftEdges.Min(a => a)) * 0.5f;
+            float centerY = (topEdges.Max(a => a) + bottomEdges.Min(a => a)) * 0.5f;
 
             foreach (Transform tr in _enemyChipParent.transform)
             {

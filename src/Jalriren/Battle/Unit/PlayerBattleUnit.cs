@@ -297,7 +297,7 @@ namespace Jalriren.Battle.Unit
             unitMovieClip.GotoAndPlay(walkMotion, true, 1.0f);
             unitMovieClip.reverse = true;
             
-            bool isActive = App.core.currentBattleVO.p_active_unitVOs.Any(unitdVO => unitdVO.id == info.id);
+            bool isActive = App.core.currentBattleVO.p_active_unitVOs.Any(activeUnitVO => activeUnitVO.id == info.id);
             gameObject.SetActive(isActive);
         }
 

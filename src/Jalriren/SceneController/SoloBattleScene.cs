@@ -292,7 +292,7 @@ namespace Jalriren.SceneController
                 {
                     case 1:
                         int regionCode = regionVO.code;
-                        Action onWorldMapLoaded_1 = () =>
+                        Action onWorldMapLoaded = () =>
                         {
                             SceneLoader.Instance.blackOutInLayer.BlackIn();
                             SceneLoader.Instance.EnterOverlay(false);
@@ -301,7 +301,7 @@ namespace Jalriren.SceneController
                         var returnTutorialMapAreaMasterVO = newPlayerAreaMasterVO;
                         WorldMapSceneController.Load(
                             regionCode,
-                            onWorldMapLoaded_1,
+                            onWorldMapLoaded,
                             returnTutorialMapAreaMasterVO);
                         break;
                     case 2:

@@ -361,16 +361,13 @@ namespace Jalriren.SceneController
 
                     // Unknown kinds fall back to the world map without the tutorial return area.
                     default:
-                        var regionCode0 = regionVO.code;
-                        Action onWorldMapLoaded0 = () =>
-                        {
-                            SceneLoader.Instance.blackOutInLayer.BlackIn();
-                            SceneLoader.Instance.EnterOverlay(false);
-                        };
-
                         WorldMapSceneController.Load(
-                            regionCode0,
-                            onWorldMapLoaded0);
+                            regionVO.code,
+                            () =>
+                            {
+                                SceneLoader.Instance.blackOutInLayer.BlackIn();
+                                SceneLoader.Instance.EnterOverlay(false);
+                            });
                         break;
                 }
             }

@@ -181,14 +181,14 @@ namespace Scenes.UnitMenu
             //スキップアイテムの項目を追加する
             foreach (var itemMetaVO in itemMasterVOList)
             {
-                var enhanceMethodListItem1 = Instantiate(this._enhanceMethodListItemPrefab).GetComponent<EnhanceMethodListItem>();
+                var skipItemListItem = Instantiate(this._enhanceMethodListItemPrefab).GetComponent<EnhanceMethodListItem>();
 
                 //スキップアイテム選択可能かチェック
                 bool selectable = itemMetaVO.have_num > 0;
 
-                enhanceMethodListItem1.Initialize(cnt, selectable, new System.Action<int>(SelectEnhanceMethod), itemMetaVO);
-                enhanceMethodListItem1.gameObject.transform.SetParent(this._enhanceMethodListParentGO.transform, false);
-                this._enhanceMethodListItemList.Add(enhanceMethodListItem1);
+                skipItemListItem.Initialize(cnt, selectable, new System.Action<int>(SelectEnhanceMethod), itemMetaVO);
+                skipItemListItem.gameObject.transform.SetParent(this._enhanceMethodListParentGO.transform, false);
+                this._enhanceMethodListItemList.Add(skipItemListItem);
                 cnt += 1;
             }
         }

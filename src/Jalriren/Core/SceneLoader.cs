@@ -680,7 +680,7 @@ namespace Jalriren.Core
             UnityEngine.Object target;
             assetBundleNameToAssetMap.TryGetValue(a_name, out target);
             // A missing key, or a stored asset of a different type, yields null.
-            return (target != null) ? target as T : (T)(object)null;
+            return (target != null) ? target as T : null;
         }
 
         private bool isClickReturn = false;

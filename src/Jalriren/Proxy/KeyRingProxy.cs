@@ -190,7 +190,7 @@ namespace Jalriren.Proxy
 				
 				// Sold rings give KeyRingSoul items; if the player has none locally there is no
 				// entry to add to.
-				var keyRingSoul = App.core.items.FirstOrDefault(a => (int)a.master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING_SOUL);
+				var keyRingSoul = App.core.items.FirstOrDefault(a => a.master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING_SOUL);
 				if(unit_ids.Count != 0)
 				{
 					App.proxy.unitProxy.LoadSelfUnits(() => {

@@ -134,7 +134,7 @@ namespace Jalriren.VO
         /// Example: 1321 gives digit0=1, digit1=2, digit2=3, digit3=1. This goes through float
         /// math, so very large codes may lose precision.
         /// </summary>
-        int ParameterDigit(int digit) { return (int)((int)this.parameter_code % Mathf.Pow(10, digit+1)/Mathf.Pow(10,digit)); }
+        int ParameterDigit(int digit) { return (int)(this.parameter_code % Mathf.Pow(10, digit+1)/Mathf.Pow(10,digit)); }
 
         /// <summary>
         /// Same digit layout as the instance members (X at 3, Y at 2, height at 1), but without the

@@ -835,8 +835,8 @@ namespace Scenes.Garden
                 case GardenObjectVO.ACTION.SIT_OPPOSITE:
                 case GardenObjectVO.ACTION.ATTACK:
                     {
-                        float parentInverseX = (float)1 / gardenBuilding3d.transform.localScale.x;
-                        float parentInverseZ = (float)1 / gardenBuilding3d.transform.localScale.z;
+                        float parentInverseX = 1f / gardenBuilding3d.transform.localScale.x;
+                        float parentInverseZ = 1f / gardenBuilding3d.transform.localScale.z;
                         int sizeX = Mathf.RoundToInt(gardenBuilding3d.gardenObjectVO.collision.x);
                         int sizeZ = Mathf.RoundToInt(gardenBuilding3d.gardenObjectVO.collision.y);
 

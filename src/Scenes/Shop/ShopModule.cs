@@ -58,8 +58,8 @@ namespace Scenes.Shop{
 				});
 			_shopEntrances.Initialize(
 				category.code,
-				new System.Action<int>(_shopCabinet.SetCurrencyItemNumText),
-				new System.Action<List<ShopItemVO>,ShopCategoryMasterVO>(_shopCabinet.ViewShopItems),
+				_shopCabinet.SetCurrencyItemNumText,
+				_shopCabinet.ViewShopItems,
 				new System.Action<int>((int code) => {
 					CheckExchange(code);
 					}),
@@ -78,7 +78,7 @@ namespace Scenes.Shop{
             CutinNpcFaceIcon();
 
 			//エントランスはクリックやられたらオブジェクト生成なので最後に
-			_shopEntrances.CreateShopEntrance(new System.Action<ShopMasterVO>(_shopCabinet.SetRefreshTime));
+			_shopEntrances.CreateShopEntrance(_shopCabinet.SetRefreshTime);
 		}
 
 		/// <summary>
@@ -136,7 +136,7 @@ namespace Scenes.Shop{
 				_shopEntrances.ClearCache();
 			}
 			int currentCategoryCode = _shopEntrances.currentCategoryCode;
-			_shopEntrances.CreateShopEntrance(new System.Action<ShopMasterVO>(_shopCabinet.SetRefreshTime));
+			_shopEntrances.CreateShopEntrance(_shopCabinet.SetRefreshTime);
 			ShopCategoryMasterVO currentCategoryVO = ShopCategoryMasterVO.FindByCode(currentCategoryCode);
 			MashiroCheck(currentCategoryVO.currency_item_code);
 			_shopCabinet.SetRefreshTime(currentCategoryVO.FindShopMaster());

@@ -173,7 +173,7 @@ namespace Scenes.UnitMenu
 
             //必要素材を消費する項目を追加する
             var enhanceMethodListItem = Instantiate(this._enhanceMethodListItemPrefab).GetComponent<EnhanceMethodListItem>();
-            enhanceMethodListItem.Initialize(cnt, this._hasRequireItems, new System.Action<int>(SelectEnhanceMethod));
+            enhanceMethodListItem.Initialize(cnt, this._hasRequireItems, SelectEnhanceMethod);
             enhanceMethodListItem.gameObject.transform.SetParent(this._enhanceMethodListParentGO.transform, false);
             this._enhanceMethodListItemList.Add(enhanceMethodListItem);
             cnt += 1;
@@ -186,7 +186,7 @@ namespace Scenes.UnitMenu
                 //スキップアイテム選択可能かチェック
                 bool selectable = itemMetaVO.have_num > 0;
 
-                skipItemListItem.Initialize(cnt, selectable, new System.Action<int>(SelectEnhanceMethod), itemMetaVO);
+                skipItemListItem.Initialize(cnt, selectable, SelectEnhanceMethod, itemMetaVO);
                 skipItemListItem.gameObject.transform.SetParent(this._enhanceMethodListParentGO.transform, false);
                 this._enhanceMethodListItemList.Add(skipItemListItem);
                 cnt += 1;

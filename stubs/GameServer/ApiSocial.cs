@@ -345,7 +345,7 @@ namespace GameServer
                 r.Player.Data["battle"] = new JsonObject {
                     ["id"] = battleId,
                     ["hunting_code"] = (int)master["code"],
-                    ["mode"] = 0,
+                    ["mode"] = BATTLE_MODE_BEFORE_START,
                     ["enemy_group_codes"] = new JsonArray(groupCode),
                     ["enemy_hp"] = (int)hunting["enemy_hp"],
                     ["reward"] = reward.DeepClone(),
@@ -365,7 +365,7 @@ namespace GameServer
                             ["limit_time"] = 0,
                             ["enemy_group_codes"] = new JsonArray(groupCode),
                         },
-                        ["mode"] = 0,
+                        ["mode"] = BATTLE_MODE_BEFORE_START,
                         ["other_parties"] = new JsonArray(),
                         ["raid_flag"] = false,
                         ["matching"] = null,

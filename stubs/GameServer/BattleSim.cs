@@ -170,7 +170,7 @@ namespace GameServer
                     pushes.Add(Info(playerCh, "player_ids", new JsonArray(battle.Player.Id)));
                     break;
                 case "mode":
-                    pushes.Add(Info(playerCh, "mode", new JsonObject { ["mode"] = battle.Over ? 10 : battle.Started ? 1 : 0 }));
+                    pushes.Add(Info(playerCh, "mode", new JsonObject { ["mode"] = battle.Over ? BATTLE_MODE_FINISHED : battle.Started ? BATTLE_MODE_IN_BATTLE : 0 }));
                     break;
                 case "set_auto_target":
                     var target = Enemy(battle, Int(command, "target_index"));

@@ -208,10 +208,10 @@ namespace Jalriren.Proxy
                         int point = MasterVO.Instance.AvatarMasterDic[rewardVO.avatarCode].point;
 
                         //風船アイテムがあれば加算、なければ未所持アイテムとして追加
-                        ItemVO itemVO = App.core.items.Where(item => item.master.kind == 20).FirstOrDefault();
-                        // This throws if no item master has kind 20. It is resolved even when an
+                        ItemVO itemVO = App.core.items.Where(item => item.master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL).FirstOrDefault();
+                        // This throws if no item master is an avatar soul. It is resolved even when an
                         // owned item is found and the code is not needed.
-                        int itemCode = MasterVO.Instance.ItemMasterVOs.Find(master => master.kind == 20).code;
+                        int itemCode = MasterVO.Instance.ItemMasterVOs.Find(master => master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL).code;
 
                         if (itemVO != null)
                         {
@@ -219,8 +219,8 @@ namespace Jalriren.Proxy
                         }
                         else
                         {
-                            // AddItemVO is called only when the player does not yet own the kind
-                            // 20 item.
+                            // AddItemVO is called only when the player does not yet own the avatar
+                            // soul item.
                             App.proxy.inventoryProxy.AddItemVO(itemCode, point);
                         }
 
@@ -229,8 +229,8 @@ namespace Jalriren.Proxy
                         if (rewardVO.got_second_avatar && rewardVO.secondAvatarVO == null)
                         {
                             // The item is looked up again because the call on line 202 may have
-                            // added the kind 20 item just above.
-                            itemVO = App.core.items.Where(item => item.master.kind == 20).FirstOrDefault();
+                            // added the avatar soul item just above.
+                            itemVO = App.core.items.Where(item => item.master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL).FirstOrDefault();
                             if (itemVO != null)
                             {
                                 itemVO.num += point;

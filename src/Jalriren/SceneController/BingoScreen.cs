@@ -320,7 +320,7 @@ namespace Jalriren.SceneController
 				// reads rewardDataList[0].
 				if (i == 0)
 				{
-					var isShowButton = MasterVO.Instance.ItemMasterDic[data.code].kind == 1;
+					var isShowButton = MasterVO.Instance.ItemMasterDic[data.code].kind == (int)ItemMasterVO.ITEM_KIND.KEYRING;
 					_keyRingStatusButtonGO.SetActive(isShowButton);
 				}
 				// _rewards must have at least as many slots as the master has rewards.

@@ -21,8 +21,8 @@ namespace Jalriren.SceneController
 
 		public void Initialize()
 		{
-			// Lists owned items whose master kind is 999, ordered by item code.
-			var masters = App.core.items.Where(a => a.master.kind == 999).OrderBy(a => a.item_code).ToList();
+			// Lists owned items whose master kind is ENHANCEMENT, ordered by item code.
+			var masters = App.core.items.Where(a => a.master.kind == (int)ItemMasterVO.ITEM_KIND.ENHANCEMENT).OrderBy(a => a.item_code).ToList();
 
 			foreach (var item in masters) {
 				var itemListItem = Instantiate(_itemListItemPrefab).GetComponent<EnhancementItemListItem>();

@@ -275,7 +275,7 @@ namespace Jalriren.SceneController
 		public bool HasEnhanceableSkipItems()
 		{
 			// 特別な強化アイテムをリストアップ
-			var itemMasterVOs = MasterVO.Instance.ItemMasterVOs.Where(vo => vo.kind == 140).ToList();
+			var itemMasterVOs = MasterVO.Instance.ItemMasterVOs.Where(vo => vo.kind == (int)ItemMasterVO.ITEM_KIND.ENHANCEMENT_SKIP).ToList();
 
 			foreach (var vo in itemMasterVOs)
 			{

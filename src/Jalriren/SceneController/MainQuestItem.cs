@@ -87,9 +87,9 @@ namespace Jalriren.SceneController
 
         void SetItemIcon()
         {
-            // Kind 7 rewards use the garden object icon; every other kind uses the normal item
+            // GARDEN_OBJECT rewards use the garden object icon; every other kind uses the normal item
             // icon.
-            if (rewardItem.kind == 7)
+            if (rewardItem.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
             {
                 _itemIcon.gameObject.SetActive(false);
                 _gardenObjectIcon.gameObject.SetActive(true);

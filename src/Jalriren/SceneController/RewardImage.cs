@@ -15,27 +15,27 @@ namespace Jalriren.SceneController
         [SerializeField] private AvatarIcon _avatarIcon;
 
         /// <summary>
-        /// Selects the icon by item kind, 1, 120, 130 or 7, with any other kind as a plain item.
-        /// Kind 1 needs kind_code present in keyRingMasterDic or the lookup throws.
+        /// Selects the icon by item kind, KEYRING, KATAGAMI, AVATAR or GARDEN_OBJECT, with any other
+        /// kind as a plain item. KEYRING needs kind_code present in keyRingMasterDic or the lookup throws.
         /// </summary>
         public void Initialize(ItemMasterVO master)
         {
-            if (master.kind == 1)
+            if (master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING)
             {
                 _keyRingIcon.gameObject.SetActive(true);
                 _keyRingIcon.Initialize(App.core.keyRingMasterDic[master.kind_code]);
             }
-            else if (master.kind == 120)
+            else if (master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
             {
                 _katagamiIcon.gameObject.SetActive(true);
                 _katagamiIcon.Initialize(master);
             }
-            else if (master.kind == 130)
+            else if (master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR)
             {
                 _avatarIcon.gameObject.SetActive(true);
                 _avatarIcon.Initialize(master);
             }
-            else if (master.kind == 7)
+            else if (master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
             {
                 _gardenObjectIcon.gameObject.SetActive(true);
                 _gardenObjectIcon.SetGardenObjectIcon(master);

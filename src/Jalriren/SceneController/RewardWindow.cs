@@ -33,22 +33,22 @@ namespace Jalriren.SceneController
             _rewardTitleText.text = "実績報酬";
 
             ItemMasterVO itemVO = App.core.itemMasters[vo.reward_item_code];
-            if (itemVO.kind == 1)
+            if (itemVO.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING)
             {
                 _keyRingIcon.gameObject.SetActive(true);
                 _keyRingIcon.Initialize(App.core.keyRingMasterDic[itemVO.kind_code]);
             }
-            else if (itemVO.kind == 120)
+            else if (itemVO.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
             {
                 _katagamiIcon.gameObject.SetActive(true);
                 _katagamiIcon.Initialize(itemVO);
             }
-            else if (itemVO.kind == 130)
+            else if (itemVO.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR)
             {
                 _avatarIcon.gameObject.SetActive(true);
                 _avatarIcon.Initialize(itemVO);
             }
-            else if (itemVO.kind == 7)
+            else if (itemVO.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
             {
                 _gardenObjectIcon.gameObject.SetActive(true);
                 _gardenObjectIcon.SetGardenObjectIcon(itemVO);
@@ -72,22 +72,22 @@ namespace Jalriren.SceneController
             _rewardTitleText.text = "贈り物";
 
 
-            if (vo.itemVO.master.kind == 1)
+            if (vo.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING)
             {
                 _keyRingIcon.gameObject.SetActive(true);
                 _keyRingIcon.Initialize(App.core.keyRingMasterDic[vo.itemVO.master.kind_code]);
             }
-            else if (vo.itemVO.master.kind == 120)
+            else if (vo.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
             {
                 _katagamiIcon.gameObject.SetActive(true);
                 _katagamiIcon.Initialize(vo.itemVO.master);
             }
-            else if (vo.itemVO.master.kind == 130)
+            else if (vo.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR)
             {
                 _avatarIcon.gameObject.SetActive(true);
                 _avatarIcon.Initialize(vo.itemVO.master);
             }
-            else if (vo.itemVO.master.kind == 7)
+            else if (vo.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT)
             {
                 _gardenObjectIcon.gameObject.SetActive(true);
                 _gardenObjectIcon.SetGardenObjectIcon(vo.itemVO.master);

@@ -111,9 +111,9 @@ namespace Jalriren.VO
             {
                 if (_item_master == null)
                 {
-                    // Picks the item master of kind 160 whose kind_code equals this emblem's code.
+                    // Picks the item master of kind EMBLEM whose kind_code equals this emblem's code.
                     // A null result is not cached, so the search repeats.
-                    _item_master = App.core.itemMasters.FirstOrDefault(a => a.Value.kind_code == code && a.Value.kind == 160).Value;
+                    _item_master = App.core.itemMasters.FirstOrDefault(a => a.Value.kind_code == code && a.Value.kind == (int)ItemMasterVO.ITEM_KIND.EMBLEM).Value;
                 }
                 return _item_master;
             }

@@ -21,16 +21,16 @@ namespace Jalriren.VO
 
 		public ShikihimeMasterVO shikihime_master {
 			get {
-				// Only kind 120 items map to shikihime, through kind_code. A missing entry yields
+				// Only KATAGAMI items map to shikihime, through kind_code. A missing entry yields
 				// null instead of throwing.
-				return (item_master != null && item_master.kind == 120 && App.core.shikihimeMasters.ContainsKey (item_master.kind_code)) ? App.core.shikihimeMasters [item_master.kind_code] : null;
+				return (item_master != null && item_master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI && App.core.shikihimeMasters.ContainsKey (item_master.kind_code)) ? App.core.shikihimeMasters [item_master.kind_code] : null;
 			}
 		}
 
 		public KeyRingMasterVO key_ring_master {
 			get {
-                // Every non-120 kind is tried as a key ring. The two branches never both match.
-                return (item_master != null && item_master.kind != 120 && App.core.keyRingMasterDic.ContainsKey(item_master.kind_code)) ? App.core.keyRingMasterDic [item_master.kind_code] : null;
+                // Every kind but KATAGAMI is tried as a key ring. The two branches never both match.
+                return (item_master != null && item_master.kind != (int)ItemMasterVO.ITEM_KIND.KATAGAMI && App.core.keyRingMasterDic.ContainsKey(item_master.kind_code)) ? App.core.keyRingMasterDic [item_master.kind_code] : null;
 			}
 		}
 

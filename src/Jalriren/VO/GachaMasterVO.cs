@@ -76,8 +76,8 @@ namespace Jalriren.VO
 				} else if (recommended_avatar_codes.Count > 0) {
 					// avatar_codeしかない場合（9011～9012）
 					foreach (int avatar_code in recommended_avatar_codes) {
-						// Picks the first kind 130 item whose kind_code equals the avatar code.
-						recommended_avatar_item_codes.Add (MasterVO.Instance.ItemMasterDic.Values.ToList ().FirstOrDefault (a => a.kind == 130 && a.kind_code == avatar_code).code);
+						// Picks the first AVATAR item whose kind_code equals the avatar code.
+						recommended_avatar_item_codes.Add (MasterVO.Instance.ItemMasterDic.Values.ToList ().FirstOrDefault (a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR && a.kind_code == avatar_code).code);
 					}
 					return recommended_avatar_item_codes;
 				} else {

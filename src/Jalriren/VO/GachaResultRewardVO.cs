@@ -32,7 +32,7 @@ namespace Jalriren.VO
 
 		//リリース時にケアが入りたくさんのレアリティと引かれるかも
 		public int rarity{
-			// Checks run in order: unit, key ring, item. Item kind 120 uses the shikihime's
+			// Checks run in order: unit, key ring, item. Item kind KATAGAMI uses the shikihime's
 			// first_rarity, and a key ring ticket gives 3. Anything else is 1.
 			get {
 				if (unitVO != null) {
@@ -40,7 +40,7 @@ namespace Jalriren.VO
 				} else if (keyRingVO != null) {
 					return keyRingVO.master.rarity;
                 } else if (itemVO != null) {
-                    if (itemVO.master.kind == 120) return App.core.shikihimeMasters[itemVO.master.kind_code].first_rarity;
+                    if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI) return App.core.shikihimeMasters[itemVO.master.kind_code].first_rarity;
                     else if (itemVO.master.is_key_ring_ticket) return 3;
                 }
                 return 1;

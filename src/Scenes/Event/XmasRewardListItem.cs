@@ -38,8 +38,8 @@ namespace Scenes.Event
             // The count and icon come from the first reward item only.
             _rewardNum.text = reward.rewardItemList[0].num.ToString();
             var itemMaster = Jalriren.VO.MasterVO.Instance.ItemMasterDic[reward.rewardItemList[0].itemCode];
-            // Items of kind 130 show an avatar icon in place of a loaded texture.
-            if (itemMaster.kind == 130)
+            // Avatar items show an avatar icon in place of a loaded texture.
+            if (itemMaster.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR)
             {
                 _itemIcon.gameObject.SetActive(false);
                 _avatarIcon.gameObject.SetActive(true);

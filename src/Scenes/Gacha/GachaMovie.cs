@@ -215,9 +215,9 @@ namespace Scenes.Gacha
 				int r = 0;
 				if(vo.itemVO != null)
 				{
-					// Items of kind 120 take the rarity of the character they stand for, and a key
+					// Katagami items take the rarity of the character they stand for, and a key
 					// ring ticket counts as 3; other items count as 0 and never raise the rarity.
-					if(vo.itemVO.master.kind == 120)
+					if(vo.itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI)
 					{
 						r = App.core.shikihimeMasters[vo.itemVO.master.kind_code].first_rarity;
 					}
@@ -803,10 +803,10 @@ namespace Scenes.Gacha
 						else
 						{
 							GachaResultListItem secondScript = Instantiate(_listItemPrefab, contents, false).GetComponent<GachaResultListItem>();
-							// A second costume with no costume data is shown as points: the item
-							// of kind 20 with the costume's point value as its count.
+							// A second costume with no costume data is shown as points: the avatar
+							// soul item with the costume's point value as its count.
 							int point = MasterVO.Instance.AvatarMasterDic[vo.avatarCode].point;
-							secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+							secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 						}
 					}
 				}
@@ -814,12 +814,12 @@ namespace Scenes.Gacha
 				{
 					GachaResultListItem script = Instantiate(_listItemPrefab, contents, false).GetComponent<GachaResultListItem>();
 					int point = MasterVO.Instance.AvatarMasterDic[vo.avatarCode].point;
-					script.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+					script.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 
 					if (vo.got_second_avatar)
 					{
 						GachaResultListItem secondScript = Instantiate(_listItemPrefab, contents, false).GetComponent<GachaResultListItem>();
-						secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+						secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 					}
 				}
 			}
@@ -849,19 +849,19 @@ namespace Scenes.Gacha
 						{
 							GachaResultListItem secondScript = Instantiate(_listItemPrefab, _subWindowGO.transform, false).GetComponent<GachaResultListItem>();
 							int point = MasterVO.Instance.AvatarMasterDic[_resultVO.gachaStopperReward.avatarCode].point;
-							secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+							secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 						}
 					}
 				}
 				else if (_resultVO.gachaStopperReward.avatarCode != 0)
 				{
 					int point = MasterVO.Instance.AvatarMasterDic[_resultVO.gachaStopperReward.avatarCode].point;
-					script.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+					script.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 
 					if (_resultVO.gachaStopperReward.got_second_avatar)
 					{
 						GachaResultListItem secondScript = Instantiate(_listItemPrefab, _subWindowGO.transform, false).GetComponent<GachaResultListItem>();
-						secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == 20), 1, false, point);
+						secondScript.InitializeItemIcon(MasterVO.Instance.ItemMasterVOs.Find(a => a.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL), 1, false, point);
 					}
 				}
 			}

@@ -67,9 +67,9 @@ namespace Scenes.Gacha
 		/// </summary>
 		public void InitializeItemIcon (ItemMasterVO vo, int rarity, bool isNew = false, int value = 0)
 		{
-			// Kind 120 uses the katagami icon with its own rarity effects, kind 7 uses the garden
+			// KATAGAMI uses the katagami icon with its own rarity effects, GARDEN_OBJECT uses the garden
 			// object icon, and every other kind uses the plain item icon.
-			if (vo.kind == 120) {
+			if (vo.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI) {
 				_katagamiIconGO.SetActive (true);
 				_katagamiIconGO.GetComponent<KatagamiIcon> ().Initialize (vo);
 				if (3 <= rarity) {
@@ -77,7 +77,7 @@ namespace Scenes.Gacha
 				} else if (2 <= rarity) {
 					_effectKatagamiGold.SetActive (true);
 				}
-			} else if (vo.kind == 7) {
+			} else if (vo.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT) {
 				_gardenObjectIconGO.SetActive (true);
 				_gardenObjectIconGO.GetComponent<GardenObjectIcon> ().SetGardenObjectIcon (vo);
 			} else {

@@ -34,10 +34,10 @@ namespace Scenes.Gacha
 		public void InitializeItemReward (ItemVO itemVO, Action callback)
 		{
 			_callback = callback;
-			if (itemVO.master.kind == 120) {
+			if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.KATAGAMI) {
 				_katagamiIcon.gameObject.SetActive (true);
 				_katagamiIcon.Initialize (itemVO.master);
-			} else if (itemVO.master.kind == 7) {
+			} else if (itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT) {
 				_itemIcon.gameObject.SetActive (true);
 				_itemIcon.Initialize (itemVO.master);
 				(_itemIcon.transform as RectTransform).sizeDelta = GardenObjectVO.GetIconSize (itemVO.master.image_name) * 0.5f;

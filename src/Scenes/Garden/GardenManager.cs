@@ -157,7 +157,7 @@ namespace Scenes.Garden
         {
             var haveBuildingIconVOs = App.core.items.FindAll(((itemVO) =>
             {
-                return itemVO.master.kind == 7;
+                return itemVO.master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT;
             }));
             _haveBuildingWindow.Initialize(haveBuildingIconVOs, OnClickHaveBuildingIcon);
         }

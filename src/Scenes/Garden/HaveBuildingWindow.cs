@@ -215,7 +215,7 @@ namespace Scenes.Garden {
 			// The list is reloaded only when the core item count grew; a shrink or same-size
 			// change keeps the cached list.
 			if (_itemVOs.Count < App.core.items.Count) {
-				_itemVOs = App.core.items.FindAll(vo => vo.master.kind == 7);
+				_itemVOs = App.core.items.FindAll(vo => vo.master.kind == (int)ItemMasterVO.ITEM_KIND.GARDEN_OBJECT);
 				UpdateScrollView(-1);
 			}
 

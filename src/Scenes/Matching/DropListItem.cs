@@ -46,8 +46,8 @@ namespace Scenes.Matching
       _itemRatio.material = textMaterial;
 
       // The button is only switched on here, never off, and only when both references are set and
-      // the item kind is 1.
-      if (_keyRingStatusWindowPrefab != null && _keyRingStatusButtonGO != null && dropItem.master.kind == 1) {
+      // the item kind is KEYRING.
+      if (_keyRingStatusWindowPrefab != null && _keyRingStatusButtonGO != null && dropItem.master.kind == (int)ItemMasterVO.ITEM_KIND.KEYRING) {
         _keyRingStatusButtonGO.SetActive(true);
       }
     }

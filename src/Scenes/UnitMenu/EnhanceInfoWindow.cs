@@ -144,8 +144,8 @@ namespace Scenes.UnitMenu
         private List<ItemMasterVO> CreateSkipItemMasterVOs()
         {
             var _itemMasterVOList = new List<ItemMasterVO>();
-            // Kind 140 marks skip items; kind_code is the level the item raises the unit to.
-            var skipItemInfos = MasterVO.Instance.ItemMasterVOs.Where(vo => vo.kind == 140).ToList();
+            // ENHANCEMENT_SKIP marks skip items; kind_code is the level the item raises the unit to.
+            var skipItemInfos = MasterVO.Instance.ItemMasterVOs.Where(vo => vo.kind == (int)ItemMasterVO.ITEM_KIND.ENHANCEMENT_SKIP).ToList();
             foreach (var skipItemInfo in skipItemInfos)
             {
                 //既にそのレベルに到達していれば、次のループに移る

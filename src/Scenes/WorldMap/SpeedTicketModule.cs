@@ -175,9 +175,9 @@ namespace Scenes.WorldMap {
             _areaMasterVO = areaMasterVO;
             _regionMasterVO = regionMasterVO;
             _isActive = true;
-            // Takes the first item master whose kind is 2 as the ticket; if none exists,
+            // Takes the first item master whose kind is SPEED_TICKET as the ticket; if none exists,
             // FirstOrDefault yields a default pair and have_num throws.
-            ItemMasterVO speedTicketMaster = App.core.itemMasters.Where(vo => vo.Value.kind == 2).FirstOrDefault().Value;
+            ItemMasterVO speedTicketMaster = App.core.itemMasters.Where(vo => vo.Value.kind == (int)ItemMasterVO.ITEM_KIND.SPEED_TICKET).FirstOrDefault().Value;
             _haveTicketNum = speedTicketMaster.have_num;
             _speedTicketNum.text = _haveTicketNum.ToString();
             // Starts at the most the player can use, capped at the first-tap amount, so someone
@@ -432,7 +432,7 @@ namespace Scenes.WorldMap {
             }
             App.proxy.battleProxy.UseSpeedTicket(_currentPartyIndexes, _areaMasterVO.code, num, delegate(List<BattleRewardVO> battleRewardVOs) {
                 CreateRewardWindow(_currentPartyIndexes, num, battleRewardVOs);
-                ItemMasterVO speedTicketMaster = App.core.itemMasters.Where(vo => vo.Value.kind == 2).FirstOrDefault().Value;
+                ItemMasterVO speedTicketMaster = App.core.itemMasters.Where(vo => vo.Value.kind == (int)ItemMasterVO.ITEM_KIND.SPEED_TICKET).FirstOrDefault().Value;
                 // Lowers the local item count by the tickets used; the held count is then read
                 // back from the master's have_num.
                 App.core.items.FirstOrDefault(vo => vo.item_code == speedTicketMaster.code).num -= num;

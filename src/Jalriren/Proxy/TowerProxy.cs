@@ -41,14 +41,14 @@ namespace Jalriren.Proxy
 					// cleared progress must be dropped.
 					if (App.core.playerVO.towers [vo.tower_code].current_area_code > vo.current_area_code) {
 						
-						// Regions of kind 3 belonging to this tower.
-						var regions = App.core.regionMasterDic.Values.Where (a => a.kind == 3 && a.tower_code == vo.tower_code).ToList ();
+						// Tower regions belonging to this tower.
+						var regions = App.core.regionMasterDic.Values.Where (a => a.kind == (int)RegionMasterVO.KIND.TOWER && a.tower_code == vo.tower_code).ToList ();
 						// First removes areas whose master is kind 3 and whose region is one of
 						// this tower's regions.
 						App.core.playerVO.areas.RemoveAll (_ => _.master.kind == 3 && regions.FirstOrDefault (r => r.code == _.master.region_code) != null);
-						// Then removes every area with region kind 3 at or past the new current
+						// Then removes every area in a tower region at or past the new current
 						// area, whichever tower it belongs to.
-						App.core.playerVO.areas.RemoveAll (a => a.master.region_kind == 3 && a.area_code >= vo.current_area_code);
+						App.core.playerVO.areas.RemoveAll (a => a.master.region_kind == (int)RegionMasterVO.KIND.TOWER && a.area_code >= vo.current_area_code);
 						
 						// Tutorial 116 is unlocked only on the reset path, not in ResetEventTower.
 						App.core.playerVO.UnlockTutorial (116);
@@ -136,10 +136,10 @@ namespace Jalriren.Proxy
 					// Same reset pruning as EnterTower, but without the tutorial unlock.
 					if (App.core.playerVO.towers [vo.tower_code].current_area_code > vo.current_area_code) {
 						
-						var regions = App.core.regionMasterDic.Values.Where (a => a.kind == 3 && a.tower_code == vo.tower_code).ToList ();
+						var regions = App.core.regionMasterDic.Values.Where (a => a.kind == (int)RegionMasterVO.KIND.TOWER && a.tower_code == vo.tower_code).ToList ();
 						App.core.playerVO.areas.RemoveAll (a => a.master.kind == 3 && 
                             regions.Select<RegionMasterVO, int>(region => region.code).Contains(a.master.region_code));
-						App.core.playerVO.areas.RemoveAll (a => a.master.region_kind == 3 && a.area_code >= vo.current_area_code);
+						App.core.playerVO.areas.RemoveAll (a => a.master.region_kind == (int)RegionMasterVO.KIND.TOWER && a.area_code >= vo.current_area_code);
 					}
 					
 					App.core.playerVO.towers [vo.tower_code] = vo;

@@ -157,12 +157,12 @@ namespace Jalriren.SceneController
                     AreaMasterVO areaMasterVO = App.core.areaMasterDic[_questVO.master.kind_code];
                     RegionMasterVO regionVO = App.core.regionMasterDic[areaMasterVO.region_code];
                     // 通常マップ
-                    if (regionVO.kind == 1)
+                    if (regionVO.kind == (int)RegionMasterVO.KIND.MAIN)
                     {
                         WorldMapSceneController.Load();
                     }
                     // 塔マップ
-                    else if (regionVO.kind == 3)
+                    else if (regionVO.kind == (int)RegionMasterVO.KIND.TOWER)
                     {
                         TowerMapSceneController.Load();
                     }

@@ -290,7 +290,7 @@ namespace Jalriren.SceneController
 
                 switch (regionType)
                 {
-                    case 1:
+                    case (int)RegionMasterVO.KIND.MAIN:
                         int regionCode = regionVO.code;
                         Action onWorldMapLoaded = () =>
                         {
@@ -304,7 +304,7 @@ namespace Jalriren.SceneController
                             onWorldMapLoaded,
                             returnTutorialMapAreaMasterVO);
                         break;
-                    case 2:
+                    case (int)RegionMasterVO.KIND.CHAR:
                         CharMapSceneController.Load(
                             regionVO.required_shikihime_code,
                             () =>
@@ -313,7 +313,7 @@ namespace Jalriren.SceneController
                                 SceneLoader.Instance.EnterOverlay(false);
                             });
                         break;
-                    case 3:
+                    case (int)RegionMasterVO.KIND.TOWER:
                         // This is always null here, so the tower map always gets no tutorial
                         // return.
                         TowerMasterVO returntutorialMapTowerMasterVO = null; // 今は無い↓
@@ -334,7 +334,7 @@ namespace Jalriren.SceneController
                             code: regionVO.tower_code);
 
                         break;
-                    case 4:
+                    case (int)RegionMasterVO.KIND.EVENT:
                         EventMapSceneController.Load(
                             regionVO.event_code,
                             () =>
@@ -347,7 +347,7 @@ namespace Jalriren.SceneController
 
                         break;
 
-                    case 5:
+                    case (int)RegionMasterVO.KIND.SUB_STORY:
                         // 今は無い↓
                         returnTutorialMapAreaMasterVO = null;
 

@@ -64,7 +64,7 @@ namespace Jalriren.SceneController
                 regionMasterVO = App.core.regionMasterDic[regionCode];
             }
 
-            var allRegionMasterVOList = App.core.regionMasterDic.Values.ToList().Where(vo => vo.kind == 1).ToList();
+            var allRegionMasterVOList = App.core.regionMasterDic.Values.ToList().Where(vo => vo.kind == (int)RegionMasterVO.KIND.MAIN).ToList();
             // The map info panel is shown only when no area is to be opened right away.
             var mapInfoActive = openAreaPoint == null;
 

@@ -41,24 +41,24 @@ namespace Scenes.Shared
 			foreach (var areaMaster in MasterVO.Instance.AreaMasterVOs)
 			{
 				/* 重複したエリアは除く */
-				if (areaMaster.region_kind == 3 && result.Where(a => a.region_code == areaMaster.region_code).ToList().Count > 0)
+				if (areaMaster.region_kind == (int)RegionMasterVO.KIND.TOWER && result.Where(a => a.region_code == areaMaster.region_code).ToList().Count > 0)
 				{
 					continue;
 				}
 
-				if (areaMaster.region_kind == 2)
+				if (areaMaster.region_kind == (int)RegionMasterVO.KIND.CHAR)
 				{
 					continue;
 				}
 
 				var regionMaster = MasterVO.Instance.RegionMasterDic[areaMaster.region_code];
 				// 即戦闘エリアは除く
-				if (areaMaster.region_kind != 3 && areaMaster.isInstantBattleArea)
+				if (areaMaster.region_kind != (int)RegionMasterVO.KIND.TOWER && areaMaster.isInstantBattleArea)
 				{
 					continue;
 				}
 				// 開催外のイベントは除く
-				if (areaMaster.region_kind == 4 && !(MasterVO.Instance.EventMasterDic[regionMaster.event_code].isOpen))
+				if (areaMaster.region_kind == (int)RegionMasterVO.KIND.EVENT && !(MasterVO.Instance.EventMasterDic[regionMaster.event_code].isOpen))
 				{
 					continue;
 				}

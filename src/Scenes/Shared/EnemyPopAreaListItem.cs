@@ -17,8 +17,8 @@ namespace Scenes.Shared
 		public void Initialize(AreaMasterVO areaMaster, Action close)
 		{
 			var regionMaster = App.core.regionMasterDic[areaMaster.region_code];
-			// Kind 3 regions get a label with no button, showing only the region name.
-			if (areaMaster.region_kind == 3)
+			// Tower regions get a label with no button, showing only the region name.
+			if (areaMaster.region_kind == (int)RegionMasterVO.KIND.TOWER)
 			{
 				_button.gameObject.SetActive(false);
 				_text.text = regionMaster.name;

@@ -58,14 +58,14 @@ namespace Scenes.WorldMap {
 			if (vo.isInstantBattleArea) {
 
 				var regionMaster	= App.core.regionMasterDic[vo.region_code];
-				// Region kinds other than 1, 4 and 5 keep b true, so the button stays disabled.
+				// Region kinds other than MAIN, EVENT and SUB_STORY keep b true, so the button stays disabled.
 				bool b				= true;
 
-				if (regionMaster.kind == 1) {
+				if (regionMaster.kind == (int)RegionMasterVO.KIND.MAIN) {
 					b = !(App.core.playerVO.current_area_code == vo.code);
-				} else if (regionMaster.kind == 4) {
+				} else if (regionMaster.kind == (int)RegionMasterVO.KIND.EVENT) {
 					b = !(App.core.playerVO.current_event_area_code(regionMaster.event_code) == vo.code);
-				} else if (regionMaster.kind == 5) {
+				} else if (regionMaster.kind == (int)RegionMasterVO.KIND.SUB_STORY) {
 					b = !(App.core.playerVO.current_sub_story_area_code(regionMaster.sub_story_code) == vo.code);
 				}
 

@@ -357,7 +357,7 @@ namespace Scenes.ExpeditionMenu.Result
 
 			int region_code = App.core.areaMasterDic[App.core.currentBattleVO.area_code].region_code;
 
-			if (App.core.regionMasterDic[region_code].kind == 4) //冒険
+			if (App.core.regionMasterDic[region_code].kind == (int)RegionMasterVO.KIND.EVENT) //冒険
 			{
 				int event_code = App.core.regionMasterDic[region_code].event_code;
 				ret_playable = false;
@@ -452,7 +452,7 @@ namespace Scenes.ExpeditionMenu.Result
 				return false;
 			}
 
-			if (regionMasterVO.kind != 1)
+			if (regionMasterVO.kind != (int)RegionMasterVO.KIND.MAIN)
 			{
 				return false;
 			}

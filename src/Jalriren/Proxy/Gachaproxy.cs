@@ -138,8 +138,8 @@ namespace Jalriren.Proxy
         public void UpdateAppData(GachaResultVO resultVO)
         {
             // The difference between the player's current point total and the server's post-draw
-            // total is reported as power spent, so this must run before line 136 overwrites the
-            // point total. Example: 300 before and 250 after reports 50.
+            // total is reported as power spent, so this must run before the assignment below
+            // overwrites the point total. Example: 300 before and 250 after reports 50.
             int spentCnt = App.core.playerVO.point - resultVO.afterPower;
             AppsFlyerManager.Instance.trackSpentingPower(AppsFlyerManager.SpentPowerType.Gacha, spentCnt);
 
@@ -228,8 +228,8 @@ namespace Jalriren.Proxy
                         //２つ目のアバターも出なかった場合、同じポイント数をもう一度アイテムとして付与
                         if (rewardVO.got_second_avatar && rewardVO.secondAvatarVO == null)
                         {
-                            // The item is looked up again because the call on line 202 may have
-                            // added the avatar soul item just above.
+                            // The item is looked up again because the AddItemVO call above may have
+                            // added the avatar soul item.
                             itemVO = App.core.items.Where(item => item.master.kind == (int)ItemMasterVO.ITEM_KIND.AVATAR_SOUL).FirstOrDefault();
                             if (itemVO != null)
                             {

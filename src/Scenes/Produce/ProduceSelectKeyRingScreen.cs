@@ -166,7 +166,7 @@ namespace Scenes.Produce
 
             if (isInit)
             {
-                // A full re-init drops the selection and clears the click handler.
+                // A full re-init keeps the selection and the click handler, since neither is passed to Init.
                 _keyRingsListScrollView.Init(keyRingVOs, null, true, null, KeyRingsListScrollView.ShadowState.set);
             }
             else

@@ -53,6 +53,8 @@ namespace Jalriren.Tests
                 var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
                 {
+                    // The buttons act on the unit shown, which is set once its name and power are.
+                    device.ShowWhen("NameText: 桜", "PowerValue: 50");
                     device.Send("call UnitMenuSceneController.OnClickEmblemButton");
                     device.ShowWhen("EmblemEquipScreenPrefab(Clone)/EmblemListScrollView/CellBase(Clone)");
                     device.Send("tap EmblemListScrollView/CellBase(Clone)");
@@ -77,6 +79,8 @@ namespace Jalriren.Tests
                 var player = server.State.Players[Device.KnownPlayerId];
                 using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
                 {
+                    // The buttons act on the unit shown, which is set once its name and power are.
+                    device.ShowWhen("NameText: 桜", "PowerValue: 50");
                     device.Send("call UnitMenuSceneController.OnClickKeyRingsButton");
                     device.ShowWhen("KeyRingPrefab(Clone)/Install");
                     device.Send("tap Install[0]");

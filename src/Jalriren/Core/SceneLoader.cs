@@ -456,19 +456,13 @@ namespace Jalriren.Core
             // appears at most once and going back to a scene does not leave a loop.
             if (returnActionDic.Keys.Contains(newSceneName))
             {
-                int removedNewIndex = returnActionDic[newSceneName].index;
-                returnActionDic.Remove(newSceneName);
-                returnActionDic.Where(a => a.Value.index > removedNewIndex)
-                    .ForEach(entry => entry.Value.index--);
+                RemoveReturnAction(newSceneName);
             }
             // Because the current scene's entry is always removed just above, the ContainsKey
             // branch below never matches, and a new entry is always added with index Count + 1.
             if(returnActionDic.Keys.Contains(currentController.name))
             {
-                int removedCurrentIndex = returnActionDic[currentController.name].index;
-                returnActionDic.Remove(currentController.name);
-                returnActionDic.Where(a => a.Value.index > removedCurrentIndex)
-                    .ForEach(entry => entry.Value.index--);
+                RemoveReturnAction(currentController.name);
             }
             if (returnAction != null)
             {
@@ -684,6 +678,18 @@ namespace Jalriren.Core
         }
 
         private bool isClickReturn = false;
+
+        /// <summary>
+        /// Takes a scene out of the back stack; the entries above it move down by one, so the
+        /// indices stay a dense 1..Count sequence.
+        /// </summary>
+        private void RemoveReturnAction(string sceneName)
+        {
+            int removedIndex = returnActionDic[sceneName].index;
+            returnActionDic.Remove(sceneName);
+            returnActionDic.Where(a => a.Value.index > removedIndex)
+                .ForEach(entry => entry.Value.index--);
+        }
 
         public List<string> loadAssetBundleNameList = new List<string>();
 

@@ -194,13 +194,8 @@ namespace Jalriren.Proxy
                     if (rewardVO.avatarVO != null)
                     {
                         //アバター景品
-                        var ownedAvatar = App.core.playerVO.avatars.FirstOrDefault(avatar => avatar.master.appearance_code == rewardVO.avatarVO.appearance_code);
-                        // An avatar whose appearance_code is already owned is not added a second
-                        // time, and no points are given for it on this path.
-                        if (ownedAvatar == null)
-                        {
-                            App.core.playerVO.avatars.Add(rewardVO.avatarVO);
-                        }
+                        // No points are given on this path for an avatar already owned.
+                        AddAvatarUnlessOwned(rewardVO.avatarVO);
                     }
                     else
                     {
@@ -245,13 +240,19 @@ namespace Jalriren.Proxy
                     //２つ目のアバター景品
                     if (rewardVO.secondAvatarVO != null)
                     {
-                        var ownedSecondAvatar = App.core.playerVO.avatars.FirstOrDefault(avatar => avatar.master.appearance_code == rewardVO.secondAvatarVO.appearance_code);
-                        if (ownedSecondAvatar == null)
-                        {
-                            App.core.playerVO.avatars.Add(rewardVO.secondAvatarVO);
-                        }
+                        AddAvatarUnlessOwned(rewardVO.secondAvatarVO);
                     }
                 }
+            }
+        }
+
+        // An avatar whose appearance_code is already owned is not added a second time.
+        private void AddAvatarUnlessOwned(AvatarVO avatarVO)
+        {
+            var ownedAvatar = App.core.playerVO.avatars.FirstOrDefault(avatar => avatar.master.appearance_code == avatarVO.appearance_code);
+            if (ownedAvatar == null)
+            {
+                App.core.playerVO.avatars.Add(avatarVO);
             }
         }
 

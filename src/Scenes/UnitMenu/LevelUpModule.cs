@@ -121,12 +121,13 @@ namespace Scenes.UnitMenu
 				// Spend rate scales with the current level's requirement, so every level takes
 				// roughly the same time to fill regardless of its size.
 				var tmpUseMoney = UseMoneyPerSec() * Time.deltaTime;
+				var missingExp = expMaster[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value;
 				var levelUp = false;
 				// The step is clamped to the exp still missing, so one frame never overflows past
 				// a level boundary; any excess is dropped, not carried over.
-				if (tmpUseMoney >= App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value)
+				if (tmpUseMoney >= missingExp)
 				{
-					tmpUseMoney = App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value;
+					tmpUseMoney = missingExp;
 					levelUp = true;
 				}
 				// This clamp runs after the level-up clamp and can shrink the step, so levelUp
@@ -134,7 +135,7 @@ namespace Scenes.UnitMenu
 				if (App.core.playerVO.money - (_totalUseMoney.Value + tmpUseMoney ) <= 0)
 				{
 					tmpUseMoney = App.core.playerVO.money - _totalUseMoney.Value;
-					levelUp = tmpUseMoney >= App.core.nextJobExpMasters[_unitVO.exp_code][_unitVO.job_level + _levelUpCnt] - _tmpExp.Value;
+					levelUp = tmpUseMoney >= missingExp;
 				}
 
 				if (levelUp)

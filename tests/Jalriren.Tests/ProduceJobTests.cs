@@ -25,8 +25,10 @@ namespace Jalriren.Tests
             }
         }
 
-        /// <summary>From the garden through the next challenge, a quest of this kind, into its menu.</summary>
-        static Device OpenByNextChallenge(StandInServer server, int questKind, string scene)
+        /// <summary>From the garden through the next challenge, a quest of this kind, into its menu,
+        /// once it shows what is given too (the unit menu's buttons act on the unit shown, set once
+        /// its name and power are).</summary>
+        static Device OpenByNextChallenge(StandInServer server, int questKind, string scene, params string[] shown)
         {
             AddRows(server, "quest_masters", "[{\"code\":990,\"name\":\"次の挑戦\",\"kind\":" + questKind + ",\"kind_code\":0,\"kind_amount\":1," +
                 "\"category\":0,\"position\":0,\"shikihime_code\":0,\"reward_item_code\":1,\"reward_item_amount\":100,\"beginning_at\":null,\"end_at\":null}]");
@@ -36,7 +38,7 @@ namespace Jalriren.Tests
             device.Send("call GardenSceneController.OnClickNextChallengeButton false");
             device.ShowWhen("QuestTitleText: 次の挑戦");
             device.Send("call NextChallengeBalloon.OnClickChallengeButton");
-            device.ShowWhen("scene: " + scene, "PlayerNameText");
+            device.ShowWhen(new[] { "scene: " + scene, "PlayerNameText" }.Concat(shown).ToArray());
             return device;
         }
 
@@ -51,10 +53,8 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             {
                 var player = server.State.Players[Device.KnownPlayerId];
-                using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
+                using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu", "NameText: 桜", "PowerValue: 50"))
                 {
-                    // The buttons act on the unit shown, which is set once its name and power are.
-                    device.ShowWhen("NameText: 桜", "PowerValue: 50");
                     device.Send("call UnitMenuSceneController.OnClickEmblemButton");
                     device.ShowWhen("EmblemEquipScreenPrefab(Clone)/EmblemListScrollView/CellBase(Clone)");
                     device.Send("tap EmblemListScrollView/CellBase(Clone)");
@@ -77,10 +77,8 @@ namespace Jalriren.Tests
             using (var server = StandInServer.Start(0))
             {
                 var player = server.State.Players[Device.KnownPlayerId];
-                using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu"))
+                using (var device = OpenByNextChallenge(server, QUEST_KIND_ENHANCEMENT, "UnitMenu", "NameText: 桜", "PowerValue: 50"))
                 {
-                    // The buttons act on the unit shown, which is set once its name and power are.
-                    device.ShowWhen("NameText: 桜", "PowerValue: 50");
                     device.Send("call UnitMenuSceneController.OnClickKeyRingsButton");
                     device.ShowWhen("KeyRingPrefab(Clone)/Install");
                     device.Send("tap Install[0]");

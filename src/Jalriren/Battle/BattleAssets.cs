@@ -97,7 +97,7 @@ namespace Jalriren.Battle
                     {
                         firstOrderImageNames.Add(unit.image_name);
                     }
-                    foreach (var ability in unit.active_abilities)
+                    foreach (var ability in unit.active_abilities ?? new List<ActiveAbilityVO>())
                     {
                         int code = ability.master.switch_shikihime_code;
                         if (code > 0)

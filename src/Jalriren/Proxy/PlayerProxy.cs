@@ -74,10 +74,9 @@ namespace Jalriren.Proxy
             loader.GetJSON(url, null, json => {
                 PlayerVO vo = BuildPlayerVO(json);
                 List<UnitVO> list = new List<UnitVO>();
-                // Iterates the player JSON itself as an array, so each element is built as a unit.
-                for (int i = 0; i < json.Count; i++)
+                for (int i = 0; i < json["units"].Count; i++)
                 {
-                    JsonData obj = json[i];
+                    JsonData obj = json["units"][i];
                     UnitVO unitVo = App.proxy.unitProxy.BuildOrUpdateUnitVO(obj);
                     list.Add(unitVo);
                 }

@@ -43,14 +43,11 @@ namespace Jalriren.Proxy
             {
                 UpdateSpiritMedal( json[ "reward_item" ] );
                 App.core.playerVO.vote_event_status++;
+                if( callback != null )
+                {
+                    callback();
+                }
             }, null, false, null, true, true, false );
-
-            // The callback runs right after the request is sent, without waiting for the response,
-            // so vote_event_status may not be raised yet when it runs.
-            if( callback != null )
-            {
-                callback();
-            }
         }
 
         /// <summary>

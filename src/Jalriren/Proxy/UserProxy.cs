@@ -48,13 +48,12 @@ namespace Jalriren.Proxy
                 // Open windows are closed first so the error dialog is the only one shown.
                 WindowManager.CloseAllWindow();
 
-                var errorJson = JsonMapper.ToObject(www.text);
-                var errorResponse = errorJson["response"];
-                var errorHead = errorResponse["head"];
+                // A transport error brings no API reply to read.
+                var errorHead = string.IsNullOrEmpty(www.error) ? JsonMapper.ToObject(www.text)["response"]["head"] : null;
 
                 // A server-supplied message is shown as is; otherwise a generic failure text is
                 // used. Both paths return to the tap-start scene.
-                if (errorHead.Keys.Contains("message"))
+                if (errorHead != null && errorHead.Keys.Contains("message"))
                 {
                     string message = (string)errorHead["message"];
 

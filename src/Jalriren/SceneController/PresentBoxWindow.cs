@@ -42,7 +42,7 @@ namespace Jalriren.SceneController
         #endregion
 
         enum ListType { PresentList, ReceivedPresentList };
-        List<PresentVO> _receivedPresentBox;
+        List<PresentVO> _receivedPresentBox = new List<PresentVO>();
         /// <summary>
         /// Gift count when the history was last loaded. A change in the count triggers a fresh
         /// history request.
@@ -119,11 +119,12 @@ namespace Jalriren.SceneController
             _pickedNpc = App.core.npcMasterDic[1];
             listType = ListType.PresentList;
 
-            // The history loads in the background. Opening it before this reply arrives leaves
-            // _receivedPresentBox null.
+            // The history loads in the background. Opened before this reply arrives, it shows empty
+            // until the reply fills it.
             App.proxy.presentBoxProxy.UpdateReceivedPresentList((List<PresentVO> receivedList) =>
                 {
                     _receivedPresentBox = new List<PresentVO>(receivedList);
+                    if (listType == ListType.ReceivedPresentList) UpdateScrollView(_receivedPresentBox, true);
                 });
 
             _presentBoxNum = App.core.presentVOs.Count;

@@ -43,12 +43,11 @@ namespace Jalriren.SceneController
 
                 if(listvo == null)
                 {
-                    qList.Add(vo);
+                    // A tile of its own, so summing leaves the cached quest master as it is.
+                    qList.Add(new QuestMasterVO { reward_item_code = vo.reward_item_code, reward_item_amount = vo.reward_item_amount });
                 }
                 else 
                 {
-                    // Summing writes into the first matching VO from the caller's list, so that
-                    // shared object's amount is changed too.
                     listvo.reward_item_amount += vo.reward_item_amount;
                 }
             }

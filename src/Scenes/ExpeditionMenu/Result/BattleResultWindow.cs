@@ -108,6 +108,7 @@ namespace Scenes.ExpeditionMenu.Result
 					}
 				});
 			});
+			DisplayAvatarBonus();
 			_rewardResult.Initialize(_battleResultVO, null, unitVOs, OnCompleteItemPopTweenFlow, _isInstance, _displayAvatarBonus);
 
 			_areaText.text  = stageName;
@@ -143,7 +144,6 @@ namespace Scenes.ExpeditionMenu.Result
 			}
 			
 			SetAgainButton();
-			DisplayAvatarBonus();
 		}
 
 		private void AutoDefeatDialog () {

@@ -755,7 +755,7 @@ namespace ScenarioWindow
 	[Serializable]
 	public class ButtonsAction : Action
 	{
-		public ActionType type;
+		public ActionType type = ActionType.Buttons;
 
 		public ButtonDef[] buttons = new ButtonDef[0];
 

@@ -331,6 +331,8 @@ namespace Jalriren.Core {
             proxy.userProxy.Login(callback: delegate {
                 Utils.Log ("ログイン 成功\n", Utils.LogLevel.INFO);
                 GameInit(promise);
+            }, errorCallback: delegate {
+                promise.Reject(new Exception("ログイン 失敗"));
             });
             return promise;
         }

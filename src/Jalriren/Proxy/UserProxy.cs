@@ -10,7 +10,7 @@ namespace Jalriren.Proxy
     {
         public UserProxy() : base() {}
 
-        public void Login(Action callback = null)
+        public void Login(Action callback = null, Action errorCallback = null)
         {
             // Login identity is persisted, so the same uuid is reused across launches.
             var loginId = SavableSingleton<LoginID>.Instance;
@@ -69,6 +69,7 @@ namespace Jalriren.Proxy
                         TapStartSceneController.Load(null);
                     }, "閉じる"), true);
                 }
+                if (errorCallback != null) errorCallback();
 
             }, false, App.serverConfig.apiHost);
         }

@@ -333,11 +333,11 @@ namespace Jalriren.Proxy
 							// The mission-finished state compares the new area with the player's
 							// stored copy, which is why it runs before a win replaces that copy.
 							App.core.currentBattleVO.battleResultVO.areaVO.SetMissionFinishedNow(vo.areaVO, App.core.playerVO.areas[i]);
+							target_area_flag = true;
 							// Area progress is stored only on a win; a loss leaves the stored area
 							// as it was.
 							if (vo.won)
 							{
-								target_area_flag = true;
 								App.core.playerVO.areas[i] = vo.areaVO; 
 							}
 							break;

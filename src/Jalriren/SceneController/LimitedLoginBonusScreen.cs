@@ -68,9 +68,9 @@ namespace Jalriren.SceneController
 
 			// The day counts from 1, so a day of 10 gives _getBonusDay 9.
 			_getBonusDay = _loginBonusVO.day - 1;
-			// For example, a _getBonusDay of 9 gives 9/8+1 = page 2; integer division floors the
-			// result.
-			_currentPage = _getBonusDay / (WEEK_DAYS + 1) + 1;
+			// For example, a _getBonusDay of 9 gives (9-1)/7+1 = page 2, the page of the stamp
+			// below; integer division floors the result.
+			_currentPage = (_getBonusDay - 1) / WEEK_DAYS + 1;
 			// For example, 14 items give 14/8+1 = 2 pages.
 			_maxPageNum = _loginBonusVO.master.itemList.Count / (WEEK_DAYS + 1) + 1;
 

@@ -94,6 +94,33 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>A login lost to a transport error (the server gone after the title opened) shows
+        /// the login-failed dialog, whose close goes back to the title.</summary>
+        [Fact]
+        public void ALoginThatFindsTheServerGoneShowsTheLoginFailedDialogAndGoesBackToTheTitle()
+        {
+            var server = StandInServer.Start(0);
+            try
+            {
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    device.ShowWhen("scene: TapStart", "タップしてスタート");
+                    var port = server.Port;
+                    server.Dispose();
+                    Assert.Equal("ok", device.Send("call TapStartSceneController.OnClickTapStart"));
+                    Assert.Contains("MainText: ログインできませんでした。", device.ShowWhen("ログイン失敗", "MainText: ログインできませんでした。"));
+                    Assert.Empty(device.Exceptions());
+                    server = StandInServer.Start(port);
+                    Confirm(device, "MainText: ログインできませんでした。");
+                    LogsInAgainFromTheTitle(device);
+                }
+            }
+            finally
+            {
+                server.Dispose();
+            }
+        }
+
         [Fact]
         public void AKnownPlayerSentBackWhenTheRealtimeConnectionDropsLogsInAgain()
         {

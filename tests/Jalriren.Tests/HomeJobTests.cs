@@ -330,6 +330,31 @@ namespace Jalriren.Tests
         }
 
         [Fact]
+        public void AThreeWeekLimitedBonusOpensOnThePageOfTheDayJustStamped()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                // The limited bonus runs three weeks, and the owner has had two of them: the login
+                // stamps day 15, the first of the third page.
+                var items = server.State.MasterRow("login_bonus_masters", 2)["items"].AsArray();
+                for (int i = 0; i < 7; i++)
+                {
+                    var item = items[i].DeepClone().AsObject();
+                    item["day"] = 15 + i;
+                    items.Add(item);
+                }
+                server.State.Players[Device.OwnerPlayerId].Data["login_bonus_days"] = new JsonObject { ["2"] = 14 };
+                using (var device = new Device(server, OwnerUuid))
+                {
+                    TapStart(device);
+                    var screen = device.ShowWhen("LimitedLoginBonusScreen", "日目");
+                    var days = screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("DayText: ")).ToArray();
+                    Assert.Equal(Enumerable.Range(15, 7).Select(day => "DayText: " + day + "日目").ToArray(), days);
+                }
+            }
+        }
+
+        [Fact]
         public void AReturningPlayerSeesTheComebackCampaign()
         {
             using (var server = StandInServer.Start(0))
@@ -373,6 +398,7 @@ namespace Jalriren.Tests
                 device.Send("call RewardsWindow.OnClickCloseButton");
                 device.Send("call PresentBoxWindow.OnClickReceivePresentHistoryButton");
                 Assert.Contains("ReceivedTimeText: " + server.State.Now.ToString("yyyy/MM/dd"), device.ShowWhen("ReceivedTimeText"));
+
             }
         }
 

@@ -399,6 +399,16 @@ namespace Jalriren.Tests
                 device.Send("call PresentBoxWindow.OnClickReceivePresentHistoryButton");
                 Assert.Contains("ReceivedTimeText: " + server.State.Now.ToString("yyyy/MM/dd"), device.ShowWhen("ReceivedTimeText"));
 
+                // Opened again, the box's history is asked for in the background: the history
+                // opened in the frame the box was made, before that reply, shows and then fills.
+                Until(device, "call PresentBoxWindow.OnClickCloseButton", "PresentBoxWindow.");
+                device.Send("call GardenSceneController.OnClickPresentBoxButton");
+                var answer = "no active PresentBoxWindow";
+                for (int i = 0; i < 1000 && answer == "no active PresentBoxWindow"; i++) answer = device.Send("call PresentBoxWindow.OnClickReceivePresentHistoryButton");
+                Assert.Equal("ok", answer);
+                var history = device.ShowWhen("ReceivedTimeText");
+                Assert.Equal(3, history.Split("ReceivedTimeText: " + server.State.Now.ToString("yyyy/MM/dd")).Length - 1);
+                Assert.Empty(device.Exceptions());
             }
         }
 

@@ -275,6 +275,44 @@ namespace Jalriren.Tests
             }
         }
 
+        /// <summary>A bulk claim of the daily tab sums the money of quests 1 and 6 on one tile; the
+        /// next day's quest 1 still shows its own 1000, not the sum (issue 26, find 7).</summary>
+        [Fact]
+        public void ABulkClaimSumsSharedRewardsAndTheNextDaysQuestShowsItsOwnAmount()
+        {
+            using (var server = StandInServer.Start(0))
+            {
+                var player = server.State.Players[Device.KnownPlayerId];
+                Row(player, "quests", "quest_code", 1)["status"] = 2;
+                Row(player, "quests", "quest_code", 1)["kind_amount"] = 3;
+                player.Data["quests"].AsArray().Add(new JsonObject { ["id"] = 6, ["quest_code"] = 6, ["status"] = 2, ["kind_amount"] = 1 });
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    Garden(device);
+                    Do(device, "call MainOverlayController.OnClickQuestButton", "MainText: 式姫を強化する");
+                    var claimed = Do(device, "call MainQuestWindow.OnCompleteAllButton", "下記の報酬を一括で受け取りました");
+                    Assert.Contains("Icon: [item_money]\n  NumText: 1100\n", claimed.Replace("\r", ""));
+                    Do(device, "call RewardsWindow.OnClickCloseButton", "[call] MainQuestWindow.OnClickCloseButton");
+                    SocialJobTests.Until(device, "call MainQuestWindow.OnClickCloseButton", "[call] MainQuestWindow");
+
+                    // The next day the server hands out the daily quests again (the stand-in does not
+                    // renew them itself); the client keeps the masters it loaded at its start.
+                    lock (server.State.Sync)
+                    {
+                        foreach (var code in new[] { 1, 6 })
+                        {
+                            Row(player, "quests", "quest_code", code)["status"] = 1;
+                            Row(player, "quests", "quest_code", code)["kind_amount"] = 0;
+                        }
+                    }
+                    var list = Do(device, "call MainOverlayController.OnClickQuestButton", "MainText: 「里の入り口」を3回攻略する", "MainText: 式姫を強化する");
+                    Assert.Contains("Icon: [item_money]\n  NumText: 1000\n  RewardText: 0/3", list.Replace("\r", ""));
+                    Assert.Contains("Icon: [item_money]\n  NumText: 100\n  RewardText: 0/1", list.Replace("\r", ""));
+                    Assert.Empty(device.Exceptions());
+                }
+            }
+        }
+
         [Fact]
         public void AHeldTitleIsSetFromTheProfile()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using GameServer;
 using Xunit;
@@ -22,22 +23,32 @@ namespace Jalriren.Tests
             Do(device, "call PartySelectScreen.OnClickGoExpeditionButton", "scene: SoloBattle", "CharaName: 桜");
         }
 
+        /// <summary>
+        /// 鎮守の森's first enemy group may drop a bonus item (at ratio 0: it never does), and 桜
+        /// has avatar bonus level 3: her row in the result's unit list shows it.
+        /// </summary>
         [Fact]
         public void AWonBattleShowsItsRewardAndMissionsAndOpensTheNextArea()
         {
             using (var server = StandInServer.Start(0))
-            using (var device = new Device(server, Device.KnownPlayerUuid))
             {
-                SetOut(device);
-                var result = device.ShowWhen("AgainText: もう一度");
-                Assert.Contains("AreaText: はじまりの里 鎮守の森", result);
-                Assert.Contains("MissionText: 式姫が一体も倒れずに勝利する", result);
+                server.State.MasterRow("enemy_group_masters", 2)["drop_item_masters"].AsArray()
+                    .Add(JsonNode.Parse("{\"item_code\":101,\"drop_type\":2,\"drop_num\":1,\"drop_ratio\":0}"));
+                Row(server.State.Players[Device.KnownPlayerId], "units", "id", 1)["drop_bonus_level"] = 3;
+                using (var device = new Device(server, Device.KnownPlayerUuid))
+                {
+                    SetOut(device);
+                    var result = device.ShowWhen("AgainText: もう一度");
+                    Assert.Contains("AreaText: はじまりの里 鎮守の森", result);
+                    Assert.Contains("MissionText: 式姫が一体も倒れずに勝利する", result);
+                    Assert.Contains("StatusText: Lv5" + Environment.NewLine + "  LevelText: 3" + Environment.NewLine, result);
 
-                var player = server.State.Players[Device.KnownPlayerId];
-                Assert.Equal(3, player.GetInt("current_area_code"));
-                Assert.Equal(37, player.GetInt("ap"));
-                Assert.NotNull(Row(player, "areas", "area_code", 2)["first_mission_finished_at"]);
-                Do(device, "call BattleResultWindow.OnClickNextButton", "scene: WorldMap");
+                    var player = server.State.Players[Device.KnownPlayerId];
+                    Assert.Equal(3, player.GetInt("current_area_code"));
+                    Assert.Equal(37, player.GetInt("ap"));
+                    Assert.NotNull(Row(player, "areas", "area_code", 2)["first_mission_finished_at"]);
+                    Do(device, "call BattleResultWindow.OnClickNextButton", "scene: WorldMap");
+                }
             }
         }
 

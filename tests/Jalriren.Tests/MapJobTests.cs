@@ -276,7 +276,7 @@ namespace Jalriren.Tests
         }
 
         /// <summary>A bulk claim of the daily tab sums the money of quests 1 and 6 on one tile; the
-        /// next day's quest 1 still shows its own 1000, not the sum (issue 26, find 7).</summary>
+        /// next day's quest 1 still shows its own 1000, not the sum.</summary>
         [Fact]
         public void ABulkClaimSumsSharedRewardsAndTheNextDaysQuestShowsItsOwnAmount()
         {
